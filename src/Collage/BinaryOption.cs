@@ -1,0 +1,11 @@
+namespace Collage
+{
+	/// <summary>
+	/// Disabled is 0, so default(BinaryOption) is Disabled.
+	/// </summary>
+	internal enum BinaryOption
+	{
+		Disabled,
+		Enabled
+	}
+}

@@ -1,0 +1,31 @@
+using System.Windows;
+using System.Windows.Controls;
+namespace Collage
+{
+	public partial class GettingStartedWindow : Window
+	{
+		public GettingStartedWindow()
+		{
+			InitializeComponent();
+		}
+
+		private void viewQuickStart(object sender, RoutedEventArgs e)
+		{
+			System.Diagnostics.Process.Start("https://www.photoapp.example/help.html?utm_source=winapp&utm_medium=fg2winapp&utm_campaign=fg2winapp_quickstart#quick-start-video");
+		}
+
+		private void closeGettingStarted(object sender, RoutedEventArgs e)
+		{
+			base.Close();
+		}
+
+		/// <summary>
+		/// Only Checked is handled, so the value written is always true, and unchecking later does
+		/// not rewrite it.
+		/// </summary>
+		private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
+		{
+			AppSettings.smethod_10("dontShowGettingStarted-2FF7B523-1CFA-4D86-B94F-32B419F2348D", this.DontShowCheckBox.IsChecked.Value);
+		}
+	}
+}

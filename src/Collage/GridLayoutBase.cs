@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows;
+
+namespace Collage
+{
+    abstract class GridLayoutBase : CollageBase
+    {
+        public int GridRowCount = 2;
+        public int GridColumnCount = 2;
+        public double CellSpacing = 0.1;
+
+        public abstract int HitTestCell(Point point, double width, double height);
+
+        public abstract double GetCellWidth();
+        public abstract int GetItemCount();
+
+        public double GetMinCellSpacing()
+        {
+            return 0;
+        }
+
+        public double GetMaxCellSpacing()
+        {
+            return 0.2;
+        }
+
+        public override void SwapImageSize(int orientation)
+        {
+            ClearSelectionIndices();
+            if ((orientation == 0 && Height > Width) || (orientation == 1 && Height < Width))
+            {
+                int t = Height;
+                Height = Width;
+                Width = t;
+                SetPreview(true);
+                ResetAll();
+            }
+        }
+
+        public override void ApplyImageSize(PaperSize paperSize)
+        {
+            base.ApplyImageSize(paperSize);
+            ResetAll();
+            SetPreview(true);
+        }
+
+        public override void ArrangeCells(Point point, double width, double height, List<int> imageIndices)
+        {
+            if (!UseNameRegistry)
+            {
+                int grn = HitTestCell(point, width, height);
+                if (grn >= 0)
+                {
+                    ClearSelectedImage();
+                    CellBase cla = CreateCell();
+                    cla.ImageName = (string)ImageNames[imageIndices[0]];
+                    Cells[grn] = cla;
+                    SelectedImagePos = grn;
+                }
+            }
+        }
+
+        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool flag)
+        {
+            base.FillStateDictionary(state, flag);
+            state.Add("grc", GridRowCount);
+            state.Add("gcc", GridColumnCount);
+            state.Add("cllspa", CellSpacing);
+            return state;
+        }
+
+        public override void LoadStateDictionary(Dictionary<object, object> state)
+        {
+            base.LoadStateDictionary(state);
+            if (state.ContainsKey("grc"))
+            {
+                GridRowCount = (int)(long)state["grc"];
+            }
+            if (state.ContainsKey("gcc"))
+            {
+                GridColumnCount = (int)(long)state["gcc"];
+            }
+            if (state.ContainsKey("cllspa"))
+            {
+                CellSpacing = Convert.ToDouble(state["cllspa"]);
+            }
+            if (CellSpacing > GetMaxCellSpacing())
+            {
+                CellSpacing = GetMaxCellSpacing();
+            }
+            if (CellSpacing < GetMinCellSpacing())
+            {
+                CellSpacing = GetMinCellSpacing();
+            }
+        }
+    }
+}

@@ -1,0 +1,676 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Resources;
+
+namespace Collage
+{
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// Finds the box around dark pixels and returns it with 1% extra on each side, clamped to
+        /// the bitmap. Returns the whole bitmap when nothing is dark.
+        /// </summary>
+        private Rect FindContentBounds(RenderTargetBitmap source)
+        {
+            byte[] colourBytesBgra = AppUtilities.GetPixelBytes(source);   //B, G, R, A
+            // Assumes 4 bytes per pixel with no row padding, so pixel (x, y) starts at y * width *
+            // 4 + x * 4.
+            int rowLengthBytes = source.PixelWidth * 4;
+
+            // Min starts at the far edge and max at zero, so the first dark pixel sets both ends.
+            int minx = source.PixelWidth - 1;
+            int maxx = 0;
+            int miny = source.PixelHeight - 1;
+            int maxy = 0;
+            //find minx
+            for (int x = 0; x < source.PixelWidth; x++) {
+                for (int y = 0; y < source.PixelHeight; y++) {
+                    int xByteIndex = y * rowLengthBytes + x * 4;
+                    // Reads byte offset 2 of each 4-byte pixel. Divided by 256, a byte of 230
+                    // gives 0.898 and counts as content, while 231 gives 0.902 and counts as
+                    // background.
+                    double blue = (double)colourBytesBgra[xByteIndex + 2] / 256.0;
+                    if (blue < 0.9) {
+                        if (x < minx) { minx = x; }
+                        if (x > maxx) { maxx = x; }
+                        if (y < miny) { miny = y; }
+                        if (y > maxy) { maxy = y; }
+                    }
+                }
+            }
+
+            AppUtilities.Log("findShapeContainingRect x:" + minx + " y:" + miny + " width:" + (maxx - minx + 1) + " height:" + (maxy - miny + 1));
+            // With no dark pixel, width is 0 - (PixelWidth - 1) + 1 = 2 - PixelWidth, which is not
+            // positive above 1 pixel, so the full-bitmap rect below is returned.
+            if ((maxx - minx + 1) > 0 && (maxy - miny + 1) > 0) {
+                int x1 = minx;
+                int y1 = miny;
+                int width1 = (maxx - minx + 1);
+                int height1 = (maxy - miny + 1);
+                //expand othe image to catch more
+                x1 = (int)((double)x1 - 0.01 * width1);
+                if (x1 < 0) {
+                    x1 = 0;
+                }
+                width1 = (int)((double)width1 * 1.02);
+                // Clamps so the crop never runs past the right edge, because CroppedBitmap rejects
+                // a rect outside its source.
+                if ((width1 + x1) > source.PixelWidth) {
+                    width1 = source.PixelWidth - x1;
+                }
+                //--height
+                y1 = (int)((double)y1 - 0.01 * height1);
+                if (y1 < 0) {
+                    y1 = 0;
+                }
+                height1 = (int)((double)height1 * 1.02);
+                if ((height1 + y1) > source.PixelHeight) {
+                    height1 = source.PixelHeight - y1;
+                } //--height
+
+                Rect shape_rect = new Rect((double)x1, (double)y1, (double)width1, (double)height1);
+
+                return shape_rect;
+            }
+
+            AppUtilities.Log("no shape");
+            return new Rect(0.0, 0.0, (double)source.PixelWidth, (double)source.PixelHeight);
+        } //region FindContentBounds
+        /// <summary>
+        /// Crops to the content box, then centres it on a white bitmap 10% larger in each axis.
+        /// Example: a 200x100 crop gives a 220x110 bitmap with the image at (10, 5).
+        /// </summary>
+        private RenderTargetBitmap CropToContent(RenderTargetBitmap source)
+        {
+            Rect rect_shape = FindContentBounds(source);
+            // The rect holds whole numbers from FindContentBounds, so these casts lose nothing.
+            CroppedBitmap croppedBitmap = new CroppedBitmap(source, new Int32Rect((int)rect_shape.X, (int)rect_shape.Y, (int)rect_shape.Width, (int)rect_shape.Height));
+
+            int bitmap_width = (int)(croppedBitmap.PixelWidth * 1.1);
+            int bitmap_height = (int)(croppedBitmap.PixelHeight * 1.1);
+            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(bitmap_width, bitmap_height, 96.0, 96.0, PixelFormats.Pbgra32);
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext drawingContext = visual.RenderOpen()) {
+                // The white fill is drawn first so the 10% margin reads as background, not
+                // transparent.
+                drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new Rect(0.0, 0.0, (double)renderTargetBitmap.PixelWidth, (double)renderTargetBitmap.PixelHeight));
+                drawingContext.DrawImage(croppedBitmap, new Rect(((double)bitmap_width - rect_shape.Width) * 0.5, ((double)bitmap_height - rect_shape.Height) * 0.5, rect_shape.Width, rect_shape.Height));
+            }
+            renderTargetBitmap.Render(visual);
+            return renderTargetBitmap;
+        } //region CropToContent
+        /// <summary>
+        /// Crops the source to its content, then letterboxes it into a fresh thumbnail-sized
+        /// bitmap, keeping the aspect ratio and centring it on white.
+        /// </summary>
+        private RenderTargetBitmap FitBitmapToCanvas(RenderTargetBitmap source)
+        {
+            RenderTargetBitmap renderTargetBitmap = CropToContent(source);
+            RenderTargetBitmap renderTargetBitmap2 = this.document.CreateThumbnailBitmap();
+            Rect rect = default(Rect);
+            // If the content is narrower in aspect than the canvas, the height is fitted;
+            // otherwise the width is. Example: 220x110 (2.0) into 300x300 (1.0) takes the else
+            // branch, giving width 300, height 150 and y 75.
+            if (((double)renderTargetBitmap.PixelWidth / (double)renderTargetBitmap.PixelHeight) < (((double)renderTargetBitmap2.PixelWidth * 1.0) / (double)renderTargetBitmap2.PixelHeight)) {
+                rect.Y = 0.0;
+                rect.Height = renderTargetBitmap2.PixelHeight;
+                rect.Width = renderTargetBitmap2.PixelHeight * ((double)renderTargetBitmap.PixelWidth / (double)renderTargetBitmap.PixelHeight);
+                rect.X = ((double)renderTargetBitmap2.PixelWidth - rect.Width) * 0.5;
+            }
+            else {
+                rect.X = 0.0;
+                rect.Width = renderTargetBitmap2.PixelWidth;
+                rect.Height = renderTargetBitmap2.PixelWidth * ((double)renderTargetBitmap.PixelHeight / (double)renderTargetBitmap.PixelWidth);
+                rect.Y = ((double)renderTargetBitmap2.PixelHeight - rect.Height) * 0.5;
+            }
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext drawingContext = visual.RenderOpen()) {
+                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, (double)renderTargetBitmap2.PixelWidth, (double)renderTargetBitmap2.PixelHeight));
+                drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
+                drawingContext.DrawImage(renderTargetBitmap, rect);
+            }
+            renderTargetBitmap2.Render(visual);
+            return renderTargetBitmap2;
+        } //region FitBitmapToCanvas
+        public RenderTargetBitmap GetCollageBitmap()
+        {
+            return this.document.CreateThumbnailBitmap();
+        } //region GetCollageBitmap
+        /// <summary>
+        /// Encodes the bitmap as PNG in memory and passes the bytes and flag to
+        /// ApplyBackgroundImage.
+        /// </summary>
+        public void SavePng(RenderTargetBitmap bitmap, bool flag)
+        {
+            BitmapEncoder bitmapEncoder = new PngBitmapEncoder();
+            BitmapMetadata metadata = new BitmapMetadata("png");
+            ColorContext value = new ColorContext(PixelFormats.Pbgra32);
+            List<ColorContext> list = new List<ColorContext>();
+            list.Add(value);
+
+            BitmapFrame item = BitmapFrame.Create(bitmap, null, metadata, new ReadOnlyCollection<ColorContext>(list));
+            bitmapEncoder.Frames.Add(item);
+            // Any exception from encoding or from ApplyBackgroundImage stops here and never
+            // reaches the caller.
+            try {
+                System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+                bitmapEncoder.Save(memoryStream);
+                memoryStream.Seek(0L, System.IO.SeekOrigin.Begin);
+                byte[] bitmapData = memoryStream.ToArray();
+                memoryStream.Close();
+                this.ApplyBackgroundImage(bitmapData, flag);
+            }
+            catch (Exception) {
+            }
+        } //region SavePng
+
+        /// <summary>
+        /// Switches to tab index 1 before showing the same dialog the tab's own button opens.
+        /// </summary>
+        private void selectStandardShapeStartCalledFromToolbar(object obj, RoutedEventArgs ea)
+        {
+            this.mainTabs.SelectedIndex = 1;
+            this.selectStandardShapeStart(obj, ea);
+        } //region selectStandardShapeStartCalledFromToolbar
+
+        private void selectStandardShapeStart(object obj, RoutedEventArgs ea)
+        {
+            // Every handler in this window returns at once while autoSaveEnabled is true, so
+            // controls do nothing during that time.
+            if (this.autoSaveEnabled) { return; }
+            SelectStandardShapeWindow editSelectShape = new SelectStandardShapeWindow();
+            editSelectShape.Owner = this;
+            editSelectShape.ShowDialog();
+        } //region selectStandardShapeStart
+        /// <summary>
+        /// Draws the file's image on white at its own pixel size, then letterboxes it into the
+        /// canvas and applies it as background with flag true.
+        /// </summary>
+        public void ExportImageFile(string fileName)
+        {
+            BitmapImage bitmapImage = AppUtilities.GetBitmapImageFrom(fileName, false, 1000);
+            RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext drawingContext = visual.RenderOpen()) {
+                drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)bitmapImage.PixelWidth, (double)bitmapImage.PixelHeight)));
+                drawingContext.DrawImage(bitmapImage, new Rect(0.0, 0.0, (double)bitmapImage.PixelWidth, (double)bitmapImage.PixelHeight));
+            }
+            bitmapRep.Render(visual);
+            RenderTargetBitmap bitmap = this.FitBitmapToCanvas(bitmapRep);
+            this.SavePng(bitmap, true);
+        } //region ExportImageFile
+        private void selectTextShapeStart(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) {
+                return;
+            }
+
+            TextShapeWindow theShapingRequest = new TextShapeWindow(this);
+            theShapingRequest.ShowDialog();
+        } //region selectTextShapeStart
+        /// <summary>
+        /// With no text, returns the blank thumbnail bitmap as created. Otherwise draws the text in
+        /// black on white, scaled to nearly fill the canvas, then crops and refits it.
+        /// </summary>
+        public RenderTargetBitmap RenderTextOverlay()
+        {
+            RenderTargetBitmap tempBitmapRep = this.document.CreateThumbnailBitmap();
+            if (this.DefaultFontFamily != null && this.DefaultFontFamily.Trim().Length > 0) {
+                tempBitmapRep = this.document.CreateThumbnailBitmap();
+                DrawingVisual visual = new DrawingVisual();
+                using (DrawingContext drawingContext = visual.RenderOpen()) {
+                    drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)tempBitmapRep.PixelWidth, (double)tempBitmapRep.PixelHeight)));
+
+                    // The string in DefaultFontFamily is the text drawn, FontFamilyName picks the
+                    // face, and Verdana is the fallback face.
+                    FormattedText formattedText = new FormattedText(this.DefaultFontFamily, CultureInfo.InstalledUICulture, FlowDirection.LeftToRight, new Typeface(new FontFamily(this.FontFamilyName), this.TextFontStyle, this.TextFontWeight, this.TextFontStretch, new FontFamily("Verdana")), this.TextFontSize, new SolidColorBrush(Color.FromArgb(255, 0, 0, 0)));
+                    formattedText.TextAlignment = this.TextAlign;
+                    AppUtilities.Log("p formattedText.Width:" + formattedText.Width + " formattedText.Height: " + formattedText.Height);
+                    // Shrinks by 1% steps until both dimensions fit, or grows by 1% steps until
+                    // either reaches 95% of the canvas. Example: text 1000 wide on an 800-wide
+                    // canvas takes about 23 shrink steps, since 0.99^23 is about 0.79.
+                    if (formattedText.Width > (double)tempBitmapRep.PixelWidth || formattedText.Height > (double)tempBitmapRep.PixelHeight) {
+                        while (formattedText.Width > (double)tempBitmapRep.PixelWidth || formattedText.Height > (double)tempBitmapRep.PixelHeight) {
+                            // The fitted size is written back to TextFontSize, so the next call
+                            // starts from it.
+                            this.TextFontSize = 0.99 * this.TextFontSize;
+                            formattedText.SetFontSize(this.TextFontSize);
+                        }
+                    }
+                    else {
+                        while (formattedText.Width < 0.95 * (double)tempBitmapRep.PixelWidth && formattedText.Height < 0.95 * (double)tempBitmapRep.PixelHeight) {
+                            this.TextFontSize = 1.01 * this.TextFontSize;
+                            formattedText.SetFontSize(this.TextFontSize);
+                        }
+                    }
+                    AppUtilities.Log("a formattedText.Width:" + formattedText.Width + " formattedText.Height: " + formattedText.Height);
+
+                    AppUtilities.Log("a tempBitmapRep.PixelWidth:" + tempBitmapRep.PixelWidth + " tempBitmapRep.PixelHeight: " + tempBitmapRep.PixelHeight);
+
+                    // The origin x depends on alignment, because FormattedText with no
+                    // MaxTextWidth places centred text around the origin and right-aligned text
+                    // ending at it. Example: canvas 800 and text 600 give x 100 for left, 400 for
+                    // centre and 700 for right.
+                    Point origin = new Point(((double)tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                    if (this.TextAlign == TextAlignment.Center) {
+                        origin = new Point((double)tempBitmapRep.PixelWidth / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                    }
+                    else {
+                        if (this.TextAlign == TextAlignment.Right) {
+                            origin = new Point((double)tempBitmapRep.PixelWidth - ((double)tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                        }
+                    }
+                    drawingContext.DrawText(formattedText, origin);
+                }
+                tempBitmapRep.Render(visual);
+                // Runs through FitBitmapToCanvas, so the text is cropped to its dark pixels and
+                // scaled up to the canvas.
+                tempBitmapRep = this.FitBitmapToCanvas(tempBitmapRep);
+            }
+            return tempBitmapRep;
+        } //region RenderTextOverlay
+        private void drawEditShapeStart(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            // EditSourceBitmap is filled before the dialog opens. The background image is
+            // stretched to the full canvas, not aspect-fitted.
+            this.EditSourceBitmap = this.document.CreateThumbnailBitmap();
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext drawingContext = visual.RenderOpen()) {
+                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
+                drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
+                if (this.document.BackgroundImage != null) {
+                    drawingContext.DrawImage(this.document.BackgroundImage, new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
+                }
+            }
+            this.EditSourceBitmap.Render(visual);
+
+            DrawShapeWindow shapingWindow = new DrawShapeWindow(this);
+            shapingWindow.ShowDialog();
+        } //region drawEditShapeStart
+        private void selectPictureAsShapeStart(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) {
+                return;
+            }
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.Filter = "Image Files (.jpeg, .jpg, .png, .bmp, .tiff, .gif)|*.jpeg;*.jpg;*.png;*.bmp;*.tiff;*.tif;*.gif";
+            openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            openFileDialog.Title = "Select Background Photo";
+
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.CheckPathExists = true;
+            openFileDialog.DereferenceLinks = true;
+            openFileDialog.Multiselect = false;
+            openFileDialog.ValidateNames = true;
+
+            bool? nullable = openFileDialog.ShowDialog();
+            bool flag = true;
+            // Proceeds only on OK with a file chosen.
+            if (nullable.GetValueOrDefault() == flag && nullable.HasValue && openFileDialog.FileNames.Length != 0) {
+                BitmapImage bitmapImage = AppUtilities.GetBitmapImageFrom(openFileDialog.FileName, false, 1000);
+                if (bitmapImage != null) {
+                    RenderTargetBitmap bmp = this.document.CreateThumbnailBitmap();
+                    DrawingVisual visual = new DrawingVisual();
+                    using (DrawingContext drawingContext = visual.RenderOpen()) {
+                        drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)bmp.PixelWidth, (double)bmp.PixelHeight)));
+                        double width;
+                        double height;
+                        // Aspect-fits the picture inside the canvas. Example: a 4:3 picture on a
+                        // square canvas is wider, so it takes the full width at 0.75 of the
+                        // height, centred vertically.
+                        if (bitmapImage.Width / bitmapImage.Height > (1.0 * (double)bmp.PixelWidth / (double)bmp.PixelHeight)) {
+                            width = (double)bmp.PixelWidth;
+                            height = width * (bitmapImage.Height / bitmapImage.Width);
+                        } else {
+                            height = bmp.PixelHeight;
+                            width = height * (bitmapImage.Width / bitmapImage.Height);
+                        }
+                        drawingContext.DrawImage(bitmapImage, new Rect(((double)bmp.PixelWidth - width) * 0.5, ((double)bmp.PixelHeight - height) * 0.5, width, height));
+                    }
+                    bmp.Render(visual);
+
+                    CropDialog cropWindow = new CropDialog();
+                    cropWindow.Owner = this;
+                    Dictionary<string, object> Parameters = new Dictionary<string, object>();
+                    Parameters.Add("TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY", "TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY");
+                    // The crop dialog gets the document's width-to-height ratio.
+                    cropWindow.LoadImage(bmp, ((double)this.document.Width / (double)this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
+                }
+            }
+        } //region selectPictureAsShapeStart
+        public void OpenOptionsDialog()
+        {
+            if (this.autoSaveEnabled) { return; }
+            ThresholdWindow borderAndColor = new ThresholdWindow(this);
+            borderAndColor.ShowDialog();
+        } //region OpenOptionsDialog
+
+        private void increaseDuplicateSpacing(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, false, "increaseDuplicateSpacing");
+            // There is no upper bound here. The decrease handler below stops at zero.
+            this.document.DuplicateSpacing = this.document.DuplicateSpacing + 1;
+            // Spacing and placement changes call ResetAll after updating the value, so the layout
+            // is rebuilt from the new setting.
+            this.document.ResetAll();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region increaseDuplicateSpacing
+
+        private void decreaseDuplicateSpacing(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, false, "decreaseDuplicateSpacing");
+            int newValue = this.document.DuplicateSpacing - 1;
+            if (newValue < 0) {
+                newValue = 0;
+            }
+            this.document.DuplicateSpacing = newValue;
+            this.document.ResetAll();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region decreaseDuplicateSpacing
+
+        private void changeOrientation(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, false, "changeOrientation");
+            bool? nullable = this.HorizontalRadio.IsChecked;
+            bool flag = true;
+            // Horizontal swaps with 0 and vertical with 1. If neither radio is checked, no swap
+            // happens, but the redraw and refresh still run.
+            if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+                this.document.SwapImageSize(0);
+            }
+            else {
+                nullable = this.VerticalRadio.IsChecked;
+                flag = true;
+                if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+                    this.document.SwapImageSize(1);
+                }
+            }
+            // Called with flag false after the size change, so a background image is refitted to
+            // the reoriented canvas.
+            this.RedrawBackground(false);
+            this.RefreshTopCanvas();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeOrientation
+
+        private void changeCollageSize(object obj, SelectionChangedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            if (this.LayoutTypeBox.SelectedIndex < 0) { return; }
+            // cellPairs is indexed by the combo box selection, so its order must match the box's
+            // items.
+            PaperSize collageProfile = (PaperSize)this.cellPairs[this.LayoutTypeBox.SelectedIndex];
+            if (collageProfile.IsCustomSize) {
+                this.OpenCustomSizeDialog();
+            }
+            else {
+                this.ApplyCollageLayout(collageProfile);
+            }
+        } //region changeCollageSize
+
+        private void setCustomSize(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.OpenCustomSizeDialog();
+        } //region setCustomSize
+
+        private void OpenCustomSizeDialog()
+        {
+            CustomSizeWindow customSize = new CustomSizeWindow(this.document.Width, this.document.Height, this.document.Resolution);
+            customSize.Owner = this;
+            bool? nullable = customSize.ShowDialog();
+            bool flag = true;
+            // Only the cancel path refreshes the controls and ends the edit here. On OK, this
+            // method does nothing further.
+            if (!(nullable.GetValueOrDefault() == flag && nullable.HasValue)) {
+                this.UpdateControlsFromCollage();
+                this.NotifyEditFinished();
+                return;
+            }
+        } //region OpenCustomSizeDialog
+
+        public void ApplyCollageLayout(PaperSize paperSize)
+        {
+            // The document is marked dirty before ApplyImageSize changes it. The background is
+            // then refitted against the resized document.
+            this.MarkDocumentDirty(true, false, "changeCollageSizeTo");
+            this.document.ApplyImageSize(paperSize);
+            this.RedrawBackground(false);
+            this.RefreshTopCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.RefreshOverlayCanvas();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region ApplyCollageLayout
+
+        /// <summary>
+        /// Does nothing without a background image. Otherwise it refits that image to the current
+        /// canvas and reapplies it through SavePng with the given flag.
+        /// </summary>
+        private void RedrawBackground(bool flag)
+        {
+            if (this.document.BackgroundImage != null) {
+                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.GetTargetHeightRenderTargetBitmap(this.document.BackgroundImage));
+                this.SavePng(rgbBitmap, flag);
+            }
+        } //region RedrawBackground
+
+        private void changeCellSize(object obj, SelectionChangedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            if (this.GridStyleBox.SelectedIndex < 0) { return; }
+            this.MarkDocumentDirty(true, false, "changeCellSize");
+            ((MosaicGridLayout)this.document).SetAspectRatioPreset(this.GridStyleBox.SelectedIndex);
+
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeCellSize
+
+        private void changeCellPlacement(object obj, SelectionChangedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            if (this.RowsBox.SelectedIndex < 0) { return; }
+            // Choosing the placement already in effect returns before the document is marked
+            // dirty. This compares the index with the enum's integer value.
+            if (this.RowsBox.SelectedIndex == (int)this.document.CellAlignment)
+                return;
+            this.MarkDocumentDirty(true, false, "changeCellPlacement");
+            // Indexes 0, 1 and 2 map to Value0, Value1 and Value2. Any other index marks the
+            // document dirty but leaves the alignment as it was.
+            if (this.RowsBox.SelectedIndex == 0) {
+                this.document.CellAlignment = TripleState.Value0;
+            }
+            else {
+                if (this.RowsBox.SelectedIndex == 1) {
+                    this.document.CellAlignment = TripleState.Value1;
+                }
+                else {
+                    if (this.RowsBox.SelectedIndex == 2) {
+                        this.document.CellAlignment = TripleState.Value2;
+                    }
+                }
+            }
+            this.document.ResetAll();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeCellPlacement
+
+        private void fastIncreasePositions(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "fastIncreasePositions");
+            // Five calls give five single steps, matching increasePositions called five times.
+            this.document.ResetState();
+            this.document.ResetState();
+            this.document.ResetState();
+            this.document.ResetState();
+            this.document.ResetState();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region fastIncreasePositions
+
+        private void increasePositions(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "increasePositions");
+            this.document.ResetState();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region increasePositions
+
+        private void fastDecreasePositions(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "fastDecreasePositions");
+            // Five calls give five single steps, matching decreasePositions called five times.
+            this.document.CommitChanges();
+            this.document.CommitChanges();
+            this.document.CommitChanges();
+            this.document.CommitChanges();
+            this.document.CommitChanges();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region fastDecreasePositions
+
+        private void decreasePositions(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "decreasePositions");
+            this.document.CommitChanges();
+            this.RefreshOverlayCanvas();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region decreasePositions
+
+        private void changePilePhotoSize(object obj, RoutedPropertyChangedEventArgs<double> ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            // Slider handlers pass true as MarkDocumentDirty's second argument and only
+            // invalidate. They call neither UpdateControlsFromCollage nor NotifyEditFinished.
+            this.MarkDocumentDirty(true, true, "changePilePhotoSize");
+            ((FreeformMosaicLayout)this.document).SizeVariation = this.SpacingSlider.Value;
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+        } //region changePilePhotoSize
+
+        private void changePilePhotoRotation(object obj, RoutedPropertyChangedEventArgs<double> ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "changePilePhotoRotation");
+            ((FreeformMosaicLayout)this.document).RotationRange = (int)this.MarginSlider.Value;
+            ((FreeformMosaicLayout)this.document).RandomizeRotations();
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+        } //region changePilePhotoRotation
+
+        #region Border And Background
+
+        private void changePileBorderWidth(object obj, RoutedPropertyChangedEventArgs<double> ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "changePileBorderWidth");
+            ((FreeformMosaicLayout)this.document).ColorBlendAmount = this.BackgroundOpacitySlider.Value;
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+        } //region changePileBorderWidth
+
+        private void changeBorderColor(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+
+            // MarkDocumentDirty runs before the picker opens, so it runs whether or not a colour
+            // is chosen.
+            this.MarkDocumentDirty(true, false, "changeBackgroundColor");
+
+            ColorPickerControl.ColorPickerDialog colorPicker = new ColorPickerControl.ColorPickerDialog();
+            colorPicker.StartingColor = ((FreeformMosaicLayout)this.document).GlowColor;
+            colorPicker.Owner = this;
+
+            bool? nullable = colorPicker.ShowDialog();
+            bool flag = true;
+            if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+                ((FreeformMosaicLayout)this.document).GlowColor = colorPicker.SelectedColor;
+                this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).GlowColor);
+            }
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeBorderColor
+
+        private void changeCellSpacing(object obj, RoutedPropertyChangedEventArgs<double> ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            this.MarkDocumentDirty(true, true, "changeCellSpacing");
+            ((GridLayoutBase)this.document).CellSpacing = this.BorderWidthSlider.Value;
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+        } //region changeCellSpacing
+
+        private void changeBackgroundIs(object obj, SelectionChangedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+            if (this.BorderColorBox.SelectedIndex < 0) { return; }
+            this.MarkDocumentDirty(true, false, "changeBackgroundIs");
+            // Index 0 maps to Value1 and index 1 to Value3. Any other index marks the document
+            // dirty but leaves the mode unchanged.
+            if (this.BorderColorBox.SelectedIndex == 0) {
+                this.document.CurrentBackgroundMode = AlternatingMode.Value1;
+            }
+            else {
+                if (this.BorderColorBox.SelectedIndex == 1) {
+                    this.document.CurrentBackgroundMode = AlternatingMode.Value3;
+                }
+            }
+            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeBackgroundIs
+
+        private void changeBackgroundColor(object obj, RoutedEventArgs ea)
+        {
+            if (this.autoSaveEnabled) { return; }
+
+            // The document is marked dirty before the picker opens, so cancelling still leaves it
+            // marked. Controls are refreshed and the edit finished either way.
+            this.MarkDocumentDirty(true, false, "changeBackgroundColor");
+            ColorPickerControl.ColorPickerDialog colorPicker = new ColorPickerControl.ColorPickerDialog();
+            colorPicker.StartingColor = this.document.BackgroundColor;
+            colorPicker.Owner = this;
+
+            bool? isSelected = colorPicker.ShowDialog();
+            if (isSelected.HasValue && isSelected.Value) {
+                this.document.BackgroundColor = colorPicker.SelectedColor;
+                this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                this.backgroundSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
+            }
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+        } //region changeBackgroundColor
+        #endregion
+    }
+}

@@ -1,0 +1,720 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Media;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
+using Newtonsoft.Json;
+
+namespace Collage
+{
+    public partial class MainWindow : Window
+    {
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            AppUtilities.Log("Window_Loaded Start");
+            if (LicenseCheck.GetLicenseRecord() == PercentageChoice.Choice25)
+            {
+                this.ExportButton.Visibility = Visibility.Visible;
+                RegisterWindow registerWindow = new RegisterWindow();
+                registerWindow.Owner = this;
+                registerWindow.ShowDialog();
+            }
+            else
+            {
+                this.ExportButton.Visibility = Visibility.Collapsed;
+            }
+            LicenseCheck.CheckPiracy();
+            if (!PreferenceStore.ReadBool(""))
+            {
+                GettingStartedWindow gettingStartedWindow = new GettingStartedWindow();
+                gettingStartedWindow.Owner = this;
+                gettingStartedWindow.ShowDialog();
+            }
+            if (this.subscribeWindow != null && !this.collageGenerated)
+            {
+                AppUtilities.Log("show from Window_Loaded");
+                this.subscribeWindow.Owner = this;
+                this.subscribeWindow.ShowDialog();
+                this.collageGenerated = true;
+            }
+            this.CheckForUpdates(false);
+        }
+
+        public void ShowThanksMessage()
+        {
+            string caption = "Thanks for Joining!";
+            string messageBoxText = "We are sending you a confirmation email. Please be sure your mail filters will not block any replies from us.";
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxImage icon = MessageBoxImage.Asterisk;
+            MessageBox.Show(messageBoxText, caption, button, icon);
+        }
+
+        public void ShowSubscribeError()
+        {
+            string caption = "Subscribe Error";
+            string messageBoxText = "We are currently facing a problem in subscribing you to the email list. Please try again later.";
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxImage icon = MessageBoxImage.Asterisk;
+            MessageBox.Show(messageBoxText, caption, button, icon);
+        }
+
+        public void MarkDocumentDirty(bool recordUndo, bool throttle, string source)
+        {
+            AppUtilities.Log("makeDocumentDirty source:" + source);
+            this.selectedPictures.Clear();
+            bool flag = false;
+            if (!this.document.IsBackgroundSet)
+            {
+                flag = true;
+            }
+            this.document.IsBackgroundSet = true;
+            if (flag)
+            {
+                this.UpdateTitle();
+            }
+            if (recordUndo && this.document != null)
+            {
+                TimeSpan timeSpan = DateTime.Now.Subtract(this.startTime);
+                if (!throttle || timeSpan.TotalMilliseconds > 2000.0)
+                {
+                    this.startTime = DateTime.Now;
+                    ImageEntry item = this.CaptureSnapshot();
+                    int num = 25;
+                    if (this.pendingFiles.Count == num)
+                    {
+                        this.pendingFiles.RemoveAt(0);
+                    }
+                    this.pendingFiles.Add(item);
+                }
+            }
+            AppUtilities.Log("mdd Done undo current count = " + this.pendingFiles.Count);
+            AppUtilities.Log("mdd Done redo current count = " + this.selectedPictures.Count);
+            this.UpdateUndoRedoMenus();
+        }
+
+        private ImageEntry CaptureSnapshot()
+        {
+            if (this.document != null)
+            {
+                ImageEntry snapshot = new ImageEntry();
+                string json = this.document.ToJson(false);
+                snapshot.Path = json;
+                Dictionary<string, BitmapImage> dictionary = new Dictionary<string, BitmapImage>();
+                foreach (KeyValuePair<string, BitmapImage> keyValuePair in this.document.ImageCache)
+                {
+                    dictionary.Add(keyValuePair.Key, keyValuePair.Value);
+                }
+                snapshot.Thumbnails = dictionary;
+                snapshot.Preview = this.document.BackgroundImage;
+                snapshot.Bitmap = this.document.MaskBitmap;
+                return snapshot;
+            }
+            return null;
+        }
+
+        public void Undo()
+        {
+            if (this.pendingFiles.Count > 0)
+            {
+                ImageEntry current = this.CaptureSnapshot();
+                this.selectedPictures.Add(current);
+                ImageEntry previous = this.pendingFiles[this.pendingFiles.Count - 1];
+                this.pendingFiles.RemoveAt(this.pendingFiles.Count - 1);
+                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(previous.Path);
+                string styleName = (string)state["cs"];
+                CollageBase collage = this.CreateCollage(styleName);
+                collage.OwnerHost = this;
+                collage.LoadStateDictionary(state);
+                collage.ImageCache = previous.Thumbnails;
+                collage.BackgroundImage = previous.Preview;
+                collage.MaskBitmap = previous.Bitmap;
+                this.ApplyCollage(collage);
+                this.document.IsBackgroundSet = true;
+                this.UpdateTitle();
+                AppUtilities.Log("undoDone undo current count = " + this.pendingFiles.Count);
+                AppUtilities.Log("undoDone redo current count = " + this.selectedPictures.Count);
+            }
+            else
+            {
+                SystemSounds.Beep.Play();
+            }
+
+            this.UpdateUndoRedoMenus();
+
+        }
+
+        public void Redo()
+        {
+            if (this.selectedPictures.Count > 0)
+            {
+                ImageEntry current = this.CaptureSnapshot();
+                this.pendingFiles.Add(current);
+                ImageEntry next = this.selectedPictures[this.selectedPictures.Count - 1];
+                this.selectedPictures.RemoveAt(this.selectedPictures.Count - 1);
+                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(next.Path);
+                string styleName = (string)state["cs"];
+                CollageBase collage = this.CreateCollage(styleName);
+                collage.OwnerHost = this;
+                collage.LoadStateDictionary(state);
+                collage.ImageCache = next.Thumbnails;
+                collage.BackgroundImage = next.Preview;
+                collage.MaskBitmap = next.Bitmap;
+                this.ApplyCollage(collage);
+                this.document.IsBackgroundSet = true;
+                this.UpdateTitle();
+                AppUtilities.Log("redoDone undo current count = " + this.pendingFiles.Count);
+                AppUtilities.Log("redoDone redo current count = " + this.selectedPictures.Count);
+            }
+            else
+            {
+                SystemSounds.Beep.Play();
+            }
+
+            this.UpdateUndoRedoMenus();
+        }
+
+        public void UpdateUndoRedoMenus()
+        {
+            this.FileMenuItem.IsEnabled = (this.pendingFiles.Count > 0);
+            this.HelpMenuItem.IsEnabled = (this.selectedPictures.Count > 0);
+        }
+
+        private void zoomView_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                this.DragZoomView(e);
+                return;
+            }
+            this.IgnoreMouseMove(e);
+        }
+
+        private void DragZoomView(MouseEventArgs e)
+        {
+            Point point = this.GetZoomViewPoint(e);
+            this.dragOrigin = this.dragEnd;
+            this.dragEnd = point;
+            double num = this.dragEnd.X - this.dragOrigin.X;
+            double num2 = this.dragEnd.Y - this.dragOrigin.Y;
+            if (this.layoutCache == BinaryOption.Enabled)
+            {
+                this.panOffset = new Point(this.panOffset.X + num / this.pictureBounds.Width, this.panOffset.Y + num2 / this.pictureBounds.Height);
+                if (this.panOffset.X < this.normalizedViewport.Width / 2.0)
+                {
+                    this.panOffset = new Point(this.normalizedViewport.Width / 2.0, this.panOffset.Y);
+                }
+                if (this.panOffset.X > 1.0 - this.normalizedViewport.Width / 2.0)
+                {
+                    this.panOffset = new Point(1.0 - this.normalizedViewport.Width / 2.0, this.panOffset.Y);
+                }
+                if (this.panOffset.Y < this.normalizedViewport.Height / 2.0)
+                {
+                    this.panOffset = new Point(this.panOffset.X, this.normalizedViewport.Height / 2.0);
+                }
+                if (this.panOffset.Y > 1.0 - this.normalizedViewport.Height / 2.0)
+                {
+                    this.panOffset = new Point(this.panOffset.X, 1.0 - this.normalizedViewport.Height / 2.0);
+                }
+                this.collageView.InvalidateVisual();
+            }
+            e.Handled = true;
+        }
+
+        private void IgnoreMouseMove(MouseEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private Point GetZoomViewPoint(MouseEventArgs e)
+        {
+            Point position = e.GetPosition(this.overlayCanvas);
+            return new Point(position.X - this.pictureBounds.X, position.Y - this.pictureBounds.Y);
+        }
+
+        private void zoomView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            this.layoutCache = BinaryOption.Disabled;
+            Point currentMousePosition = this.GetZoomViewPoint(e);
+            this.dragStart = currentMousePosition;
+            this.dragOrigin = currentMousePosition;
+            this.dragEnd = currentMousePosition;
+            Rect rectangle = new Rect(this.pictureBounds.Width * this.normalizedViewport.X, this.pictureBounds.Height * this.normalizedViewport.Y, this.pictureBounds.Width * this.normalizedViewport.Width, this.pictureBounds.Height * this.normalizedViewport.Height);
+            if (AppUtilities.Inflate(rectangle, 4.0, 4.0).Contains(currentMousePosition))
+            {
+                this.layoutCache = BinaryOption.Enabled;
+                this.overlayCanvas.Cursor = Cursors.Hand;
+            }
+            else
+            {
+                this.layoutCache = BinaryOption.Disabled;
+            }
+            e.Handled = true;
+        }
+
+        private void zoomView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Point point = this.GetZoomViewPoint(e);
+            this.dragOrigin = this.dragEnd;
+            this.dragEnd = point;
+            if (this.layoutCache != BinaryOption.Disabled)
+            {
+                this.overlayCanvas.Cursor = Cursors.Arrow;
+            }
+            this.layoutCache = BinaryOption.Disabled;
+            e.Handled = true;
+        }
+
+        private void zoomView_MouseLeave(object sender, MouseEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        public void InitializeComponent()
+        {
+            this.Closing += new CancelEventHandler(this.Window_Closing);
+            this.Loaded += new RoutedEventHandler(this.Window_Loaded);
+
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.New, new ExecutedRoutedEventHandler(this.NewCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, new ExecutedRoutedEventHandler(this.OpenCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, new ExecutedRoutedEventHandler(this.SaveCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.SaveAs, new ExecutedRoutedEventHandler(this.SaveAsCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Print, new ExecutedRoutedEventHandler(this.PrintCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, new ExecutedRoutedEventHandler(this.CloseCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Help, new ExecutedRoutedEventHandler(this.HelpCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, new ExecutedRoutedEventHandler(this.UndoCmdExecuted)));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Redo, new ExecutedRoutedEventHandler(this.RedoCmdExecuted)));
+
+            this.MainGrid = new Grid();
+            this.MainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            this.MainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1.0, GridUnitType.Star) });
+            this.MainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            this.MainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300.0) });
+            this.MainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.0, GridUnitType.Star) });
+            this.Content = this.MainGrid;
+
+            // Menu
+            this.MainMenu = new Menu();
+            Grid.SetRow(this.MainMenu, 0);
+            Grid.SetColumnSpan(this.MainMenu, 2);
+            this.MainGrid.Children.Add(this.MainMenu);
+
+            MenuItem fileMenu = new MenuItem { Header = "_File" };
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.New });
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.Open });
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.Save });
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.SaveAs });
+            MenuItem exportMenuItem = new MenuItem { Header = "_Export As..." };
+            exportMenuItem.Click += new RoutedEventHandler(this.ExportAsCmdExecuted);
+            fileMenu.Items.Add(exportMenuItem);
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.Print });
+            fileMenu.Items.Add(new MenuItem { Command = ApplicationCommands.Close });
+            this.MainMenu.Items.Add(fileMenu);
+
+            MenuItem editMenu = new MenuItem { Header = "_Edit" };
+            this.FileMenuItem = new MenuItem { Command = ApplicationCommands.Undo };
+            editMenu.Items.Add(this.FileMenuItem);
+            this.HelpMenuItem = new MenuItem { Command = ApplicationCommands.Redo };
+            editMenu.Items.Add(this.HelpMenuItem);
+            this.MainMenu.Items.Add(editMenu);
+
+            MenuItem helpMenu = new MenuItem { Header = "_Help" };
+            helpMenu.Items.Add(new MenuItem { Command = ApplicationCommands.Help });
+            MenuItem quickStartItem = new MenuItem { Header = "Quick Start Video" };
+            quickStartItem.Click += new RoutedEventHandler(this.QuickStartVideo_Click);
+            helpMenu.Items.Add(quickStartItem);
+            MenuItem supportItem = new MenuItem { Header = "Support Webpage" };
+            supportItem.Click += new RoutedEventHandler(this.SupportWebpage_Click);
+            helpMenu.Items.Add(supportItem);
+            MenuItem registerItem = new MenuItem { Header = "Register..." };
+            registerItem.Click += new RoutedEventHandler(this.RegisterTurboCollage_Click);
+            helpMenu.Items.Add(registerItem);
+            MenuItem purchaseItem = new MenuItem { Header = "Purchase..." };
+            purchaseItem.Click += new RoutedEventHandler(this.PurchaseTurboCollage_Click);
+            helpMenu.Items.Add(purchaseItem);
+            MenuItem updatesItem = new MenuItem { Header = "Check for Updates" };
+            updatesItem.Click += new RoutedEventHandler(this.CheckForUpdates_Click);
+            helpMenu.Items.Add(updatesItem);
+            MenuItem preferencesItem = new MenuItem { Header = "Preferences..." };
+            preferencesItem.Click += new RoutedEventHandler(this.Preferences_Click);
+            helpMenu.Items.Add(preferencesItem);
+            MenuItem aboutItem = new MenuItem { Header = "About" };
+            aboutItem.Click += new RoutedEventHandler(this.AboutTurboCollage_Click);
+            helpMenu.Items.Add(aboutItem);
+            this.MainMenu.Items.Add(helpMenu);
+
+            // Side tabs
+            this.mainTabs = new TabControl();
+            Grid.SetRow(this.mainTabs, 1);
+            Grid.SetColumn(this.mainTabs, 0);
+            this.MainGrid.Children.Add(this.mainTabs);
+
+            this.FileTab = new TabItem { Header = "Pictures" };
+            DockPanel picturesPanel = new DockPanel();
+            StackPanel pictureButtons = new StackPanel { Orientation = Orientation.Horizontal };
+            DockPanel.SetDock(pictureButtons, Dock.Top);
+            this.OpenButton = new Button { Content = "Add Pictures" };
+            this.OpenButton.Click += new RoutedEventHandler(this.addImagesButtonClicked);
+            pictureButtons.Children.Add(this.OpenButton);
+            this.PageSizeBox = new ComboBox { MinWidth = 100.0 };
+            this.PageSizeBox.SelectionChanged += new SelectionChangedEventHandler(this.addSampleTilePictures);
+            pictureButtons.Children.Add(this.PageSizeBox);
+            this.SaveButton = new Button { Content = "Remove" };
+            this.SaveButton.Click += new RoutedEventHandler(this.removeImageButtonClicked);
+            pictureButtons.Children.Add(this.SaveButton);
+            picturesPanel.Children.Add(pictureButtons);
+            this.CountLabel = new Label();
+            DockPanel.SetDock(this.CountLabel, Dock.Bottom);
+            picturesPanel.Children.Add(this.CountLabel);
+            this.PictureList = new ListBox { AllowDrop = true, SelectionMode = SelectionMode.Extended };
+            this.PictureList.Drop += new DragEventHandler(this.imageBrowser_Drop);
+            this.PictureList.KeyDown += new KeyEventHandler(this.imageBrowser_KeyDown);
+            this.PictureList.MouseMove += new MouseEventHandler(this.imageBrowser_MouseMove);
+            picturesPanel.Children.Add(this.PictureList);
+            this.FileTab.Content = picturesPanel;
+            this.mainTabs.Items.Add(this.FileTab);
+
+            this.LayoutTab = new TabItem { Header = "Layout" };
+            StackPanel layoutPanel = new StackPanel();
+
+            layoutPanel.Children.Add(new Label { Content = "Size" });
+            this.LayoutTypeBox = new ComboBox();
+            this.LayoutTypeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageSize);
+            layoutPanel.Children.Add(this.LayoutTypeBox);
+            Button customSizeButton = new Button { Content = "Custom Size..." };
+            customSizeButton.Click += new RoutedEventHandler(this.setCustomSize);
+            layoutPanel.Children.Add(customSizeButton);
+
+            this.HorizontalRadio = new RadioButton { Content = "Landscape", GroupName = "Orientation" };
+            this.HorizontalRadio.Checked += new RoutedEventHandler(this.changeOrientation);
+            layoutPanel.Children.Add(this.HorizontalRadio);
+            this.VerticalRadio = new RadioButton { Content = "Portrait", GroupName = "Orientation" };
+            this.VerticalRadio.Checked += new RoutedEventHandler(this.changeOrientation);
+            layoutPanel.Children.Add(this.VerticalRadio);
+
+            layoutPanel.Children.Add(new Label { Content = "Collage Type" });
+            this.ColumnsBox = new ComboBox();
+            this.ColumnsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageType);
+            layoutPanel.Children.Add(this.ColumnsBox);
+
+            this.ColumnsPanel = new StackPanel();
+            this.ColumnsPanel.Children.Add(new Label { Content = "Placement" });
+            this.RowsBox = new ComboBox();
+            this.RowsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellPlacement);
+            this.ColumnsPanel.Children.Add(this.RowsBox);
+            layoutPanel.Children.Add(this.ColumnsPanel);
+
+            this.RowsPanel = new StackPanel { Orientation = Orientation.Horizontal };
+            this.AddPicturesButton = new Button { Content = "+" };
+            this.AddPicturesButton.Click += new RoutedEventHandler(this.increasePositions);
+            this.RowsPanel.Children.Add(this.AddPicturesButton);
+            this.RemovePicturesButton = new Button { Content = "-" };
+            this.RemovePicturesButton.Click += new RoutedEventHandler(this.decreasePositions);
+            this.RowsPanel.Children.Add(this.RemovePicturesButton);
+            this.MoveUpButton = new Button { Content = "++" };
+            this.MoveUpButton.Click += new RoutedEventHandler(this.fastIncreasePositions);
+            this.RowsPanel.Children.Add(this.MoveUpButton);
+            this.MoveDownButton = new Button { Content = "--" };
+            this.MoveDownButton.Click += new RoutedEventHandler(this.fastDecreasePositions);
+            this.RowsPanel.Children.Add(this.MoveDownButton);
+            layoutPanel.Children.Add(this.RowsPanel);
+
+            this.GridOptionsPanel = new StackPanel();
+            this.GridOptionsPanel.Children.Add(new Label { Content = "Cell Size" });
+            this.GridStyleBox = new ComboBox();
+            this.GridStyleBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellSize);
+            this.GridOptionsPanel.Children.Add(this.GridStyleBox);
+            layoutPanel.Children.Add(this.GridOptionsPanel);
+
+            this.SpacingPanel = new StackPanel();
+            this.SpacingPanel.Children.Add(new Label { Content = "Photo Size" });
+            this.SpacingSlider = new Slider();
+            this.SpacingSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoSize);
+            this.SpacingPanel.Children.Add(this.SpacingSlider);
+            layoutPanel.Children.Add(this.SpacingPanel);
+
+            this.MarginPanel = new StackPanel();
+            this.MarginPanel.Children.Add(new Label { Content = "Photo Rotation" });
+            this.MarginSlider = new Slider();
+            this.MarginSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoRotation);
+            this.MarginPanel.Children.Add(this.MarginSlider);
+            Button invertButton = new Button { Content = "Invert Shape" };
+            invertButton.Click += new RoutedEventHandler(this.invertShape);
+            this.MarginPanel.Children.Add(invertButton);
+            this.backgroundOptions = new OverlayRenderHost();
+            this.MarginPanel.Children.Add(this.backgroundOptions);
+            StackPanel shapeButtons = new StackPanel { Orientation = Orientation.Horizontal };
+            Button standardShapeButton = new Button { Content = "Shape" };
+            standardShapeButton.Click += new RoutedEventHandler(this.selectStandardShapeStart);
+            shapeButtons.Children.Add(standardShapeButton);
+            Button textShapeButton = new Button { Content = "Text" };
+            textShapeButton.Click += new RoutedEventHandler(this.selectTextShapeStart);
+            shapeButtons.Children.Add(textShapeButton);
+            Button pictureShapeButton = new Button { Content = "Picture" };
+            pictureShapeButton.Click += new RoutedEventHandler(this.selectPictureAsShapeStart);
+            shapeButtons.Children.Add(pictureShapeButton);
+            Button drawShapeButton = new Button { Content = "Draw" };
+            drawShapeButton.Click += new RoutedEventHandler(this.drawEditShapeStart);
+            shapeButtons.Children.Add(drawShapeButton);
+            this.MarginPanel.Children.Add(shapeButtons);
+            layoutPanel.Children.Add(this.MarginPanel);
+
+            this.BackgroundLabel = new Label();
+            layoutPanel.Children.Add(this.BackgroundLabel);
+
+            this.BackgroundPanel = new StackPanel();
+            this.BackgroundPanel.Children.Add(new Label { Content = "Spacing" });
+            this.BorderWidthSlider = new Slider();
+            this.BorderWidthSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeCellSpacing);
+            this.BackgroundPanel.Children.Add(this.BorderWidthSlider);
+            layoutPanel.Children.Add(this.BackgroundPanel);
+
+            this.BorderPanel = new StackPanel { Orientation = Orientation.Horizontal };
+            this.BorderPanel.Children.Add(new Label { Content = "Background" });
+            this.BorderColorBox = new ComboBox { MinWidth = 80.0 };
+            this.BorderColorBox.SelectionChanged += new SelectionChangedEventHandler(this.changeBackgroundIs);
+            this.BorderPanel.Children.Add(this.BorderColorBox);
+            this.BorderColorButton = new Button { Content = "Color..." };
+            this.BorderColorButton.Click += new RoutedEventHandler(this.changeBackgroundColor);
+            this.BorderPanel.Children.Add(this.BorderColorButton);
+            this.backgroundSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
+            this.BorderPanel.Children.Add(this.backgroundSwatch);
+            layoutPanel.Children.Add(this.BorderPanel);
+
+            this.BackgroundColorPanel = new StackPanel();
+            this.BackgroundColorPanel.Children.Add(new Label { Content = "Border Width" });
+            this.BackgroundOpacitySlider = new Slider();
+            this.BackgroundOpacitySlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePileBorderWidth);
+            this.BackgroundColorPanel.Children.Add(this.BackgroundOpacitySlider);
+            StackPanel borderColorRow = new StackPanel { Orientation = Orientation.Horizontal };
+            this.BackgroundColorButton = new Button { Content = "Border Color..." };
+            this.BackgroundColorButton.Click += new RoutedEventHandler(this.changeBorderColor);
+            borderColorRow.Children.Add(this.BackgroundColorButton);
+            this.BackgroundSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
+            borderColorRow.Children.Add(this.BackgroundSwatch);
+            this.BackgroundColorPanel.Children.Add(borderColorRow);
+            layoutPanel.Children.Add(this.BackgroundColorPanel);
+
+            this.ShadowPanel = new StackPanel();
+            this.ShadowCheck = new CheckBox { Content = "Shadow" };
+            this.ShadowCheck.Checked += new RoutedEventHandler(this.changeDrawShadow);
+            this.ShadowCheck.Unchecked += new RoutedEventHandler(this.changeDrawShadow);
+            this.ShadowPanel.Children.Add(this.ShadowCheck);
+            this.ShadowPanel.Children.Add(new Label { Content = "X Offset" });
+            this.ShadowOffsetSlider = new Slider();
+            this.ShadowOffsetSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
+            this.ShadowPanel.Children.Add(this.ShadowOffsetSlider);
+            this.ShadowPanel.Children.Add(new Label { Content = "Y Offset" });
+            this.ShadowBlurSlider = new Slider();
+            this.ShadowBlurSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
+            this.ShadowPanel.Children.Add(this.ShadowBlurSlider);
+            this.ShadowPanel.Children.Add(new Label { Content = "Blur" });
+            this.ShadowBlurSlider2 = new Slider();
+            this.ShadowBlurSlider2.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
+            this.ShadowPanel.Children.Add(this.ShadowBlurSlider2);
+            layoutPanel.Children.Add(this.ShadowPanel);
+
+            this.LayoutTab.Content = new ScrollViewer { Content = layoutPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            this.mainTabs.Items.Add(this.LayoutTab);
+
+            // Work area
+            Grid workArea = new Grid();
+            workArea.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            workArea.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1.0, GridUnitType.Star) });
+            workArea.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid.SetRow(workArea, 1);
+            Grid.SetColumn(workArea, 1);
+            this.MainGrid.Children.Add(workArea);
+
+            this.PreviewBorder = new Border();
+            Grid.SetRow(this.PreviewBorder, 0);
+            StackPanel toolbar = new StackPanel { Orientation = Orientation.Horizontal };
+            Button toolbarAddButton = new Button { Content = "Add Pictures" };
+            toolbarAddButton.Click += new RoutedEventHandler(this.addImagesButtonClickedFromToolbar);
+            toolbar.Children.Add(toolbarAddButton);
+            Button toolbarShapeButton = new Button { Content = "Shape" };
+            toolbarShapeButton.Click += new RoutedEventHandler(this.selectStandardShapeStartCalledFromToolbar);
+            toolbar.Children.Add(toolbarShapeButton);
+            Button toolbarGenerateButton = new Button { Content = "Generate" };
+            toolbarGenerateButton.Click += new RoutedEventHandler(this.generateMosaicLayout);
+            toolbar.Children.Add(toolbarGenerateButton);
+            Button toolbarExportButton = new Button { Content = "Export" };
+            toolbarExportButton.Click += new RoutedEventHandler(this.ExportAsCmdExecuted);
+            toolbar.Children.Add(toolbarExportButton);
+            this.ExportButton = new Button { Content = "Buy" };
+            this.ExportButton.Click += new RoutedEventHandler(this.PurchaseTurboCollage_Click);
+            toolbar.Children.Add(this.ExportButton);
+            this.PreviewBorder.Child = toolbar;
+            workArea.Children.Add(this.PreviewBorder);
+
+            this.CanvasBorder = new Border();
+            Grid.SetRow(this.CanvasBorder, 1);
+            this.collageView = new CollageRenderHost();
+            this.CanvasBorder.Child = this.collageView;
+            workArea.Children.Add(this.CanvasBorder);
+
+            this.ZoomBorder = new Border { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetRow(this.ZoomBorder, 1);
+            Button generateButton = new Button { Content = "Generate Collage" };
+            generateButton.Click += new RoutedEventHandler(this.generateMosaicLayout);
+            this.ZoomBorder.Child = generateButton;
+            workArea.Children.Add(this.ZoomBorder);
+
+            this.StatusBorder = new Border();
+            Grid.SetRow(this.StatusBorder, 2);
+            StackPanel canvasStatus = new StackPanel { Orientation = Orientation.Horizontal };
+            this.PageSizeLabel = new Label();
+            canvasStatus.Children.Add(this.PageSizeLabel);
+            Button statusGenerateButton = new Button { Content = "Generate" };
+            statusGenerateButton.Click += new RoutedEventHandler(this.generateMosaicLayout);
+            canvasStatus.Children.Add(statusGenerateButton);
+            this.ZoomInButton = new Button { Content = "Crop" };
+            this.ZoomInButton.Click += new RoutedEventHandler(this.cropSelectedImage);
+            canvasStatus.Children.Add(this.ZoomInButton);
+            this.ZoomOutButton = new Button { Content = "Delete" };
+            this.ZoomOutButton.Click += new RoutedEventHandler(this.deleteSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.ZoomOutButton);
+            this.ZoomResetButton = new Button { Content = "Move Up" };
+            this.ZoomResetButton.Click += new RoutedEventHandler(this.moveUpSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.ZoomResetButton);
+            this.FitButton = new Button { Content = "Move Down" };
+            this.FitButton.Click += new RoutedEventHandler(this.moveDownSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.FitButton);
+            this.StatusBorder.Child = canvasStatus;
+            workArea.Children.Add(this.StatusBorder);
+
+            this.ZoomGrid = new Grid { Visibility = Visibility.Collapsed };
+            this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1.0, GridUnitType.Star) });
+            this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid.SetRowSpan(this.ZoomGrid, 3);
+            this.CloseZoomButton = new Button { Content = "Close", HorizontalAlignment = HorizontalAlignment.Right };
+            this.CloseZoomButton.Click += new RoutedEventHandler(this.closeZoomView);
+            Grid.SetRow(this.CloseZoomButton, 0);
+            this.ZoomGrid.Children.Add(this.CloseZoomButton);
+            this.overlayCanvas = new GuideRenderHost();
+            Grid.SetRow(this.overlayCanvas, 1);
+            this.ZoomGrid.Children.Add(this.overlayCanvas);
+            this.ZoomSlider = new Slider();
+            this.ZoomSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.zoomerZoomView);
+            Grid.SetRow(this.ZoomSlider, 2);
+            this.ZoomGrid.Children.Add(this.ZoomSlider);
+            workArea.Children.Add(this.ZoomGrid);
+
+            // Status bar
+            this.StatusStrip = new StatusBar();
+            Grid.SetRow(this.StatusStrip, 2);
+            Grid.SetColumnSpan(this.StatusStrip, 2);
+            this.BusyProgress = new ProgressBar { Width = 150.0, Height = 14.0 };
+            this.StatusStrip.Items.Add(this.BusyProgress);
+            this.BusyLabel = new Label();
+            this.StatusStrip.Items.Add(this.BusyLabel);
+            this.MainGrid.Children.Add(this.StatusStrip);
+        }
+
+        [Serializable]
+        private sealed class HandlerCache
+        {
+            public static readonly MainWindow.HandlerCache Instance = new MainWindow.HandlerCache();
+            public static DoWorkEventHandler DoWorkHandler;
+
+            internal void Delay(object sender, DoWorkEventArgs e)
+            {
+                Thread.Sleep(10000);
+            }
+        }
+
+        private sealed class AddPicturesJob
+        {
+            public string[] Paths;
+            public BackgroundWorker Worker;
+            public MainWindow Host;
+            internal void LoadImages(object sender, DoWorkEventArgs e)
+            {
+                ArrayList arrayList = new ArrayList();
+                Dictionary<string, BitmapImage> dictionary = new Dictionary<string, BitmapImage>();
+                if (this.Paths != null && this.Paths.Length > 0)
+                {
+                    foreach (string fileOrDirOrUrl in this.Paths)
+                    {
+                        if (Directory.Exists(fileOrDirOrUrl))
+                        {
+                            string[] files = Directory.GetFiles(fileOrDirOrUrl);
+                            foreach (string text in files)
+                            {
+                                BitmapImage bitmapImage = this.Host.GetThumbnail(text);
+                                if (bitmapImage != null && !arrayList.Contains(text))
+                                {
+                                    arrayList.Add(text);
+                                    dictionary.Add(text, bitmapImage);
+                                }
+                                if (arrayList.Count > 0)
+                                {
+                                    Worker.ReportProgress(arrayList.Count);
+                                }
+                            }
+                        }
+                        else if (File.Exists(fileOrDirOrUrl))
+                        {
+                            BitmapImage bitmapImage2 = this.Host.GetThumbnail(fileOrDirOrUrl);
+                            if (bitmapImage2 != null && !arrayList.Contains(fileOrDirOrUrl))
+                            {
+                                arrayList.Add(fileOrDirOrUrl);
+                                dictionary.Add(fileOrDirOrUrl, bitmapImage2);
+                            }
+                            if (arrayList.Count > 0)
+                            {
+                                Worker.ReportProgress(arrayList.Count);
+                            }
+                        }
+                    }
+                }
+                this.Host.document.AddImages(arrayList, dictionary, null);
+            }
+
+        }
+
+        private sealed partial class CacheLoadContext
+        {
+            public ArrayList Items;
+            public CollageBase Document;
+            public ArrayList FailedIndexes;
+            public List<string> FailedPaths;
+            public BackgroundWorker Worker;
+            public string FilePath;
+            public MainWindow Host;
+
+            internal void LoadCachedImages(object sender, DoWorkEventArgs e)
+            {
+                int num = 0;
+                for (int i = 0; i < this.Items.Count; i++)
+                {
+                    string text = (string)this.Items[i];
+                    BitmapImage bitmapImage = this.Host.GetThumbnail(text);
+                    if (bitmapImage != null)
+                    {
+                        num++;
+                        this.Document.ImageCache[text] = bitmapImage;
+                    }
+                    else
+                    {
+                        this.FailedIndexes.Add(i);
+                        this.FailedPaths.Add(text);
+                    }
+                    if (num > 0)
+                    {
+                        this.Worker.ReportProgress(num);
+                    }
+                }
+            }
+        }
+    }
+}

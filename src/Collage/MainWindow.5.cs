@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Text;
+using System.Windows;
+using System.Windows.Media.Imaging;
+
+namespace Collage
+{
+	public partial class MainWindow : Window
+	{
+		private sealed partial class CacheLoadContext
+		{
+			internal void OnLoadCompleted(object sender, RunWorkerCompletedEventArgs e)
+			{
+				// Loading can leave large buffers behind, so memory is released before the dialog
+				// and redraw work below.
+				AppUtilities.ReleaseMemory();
+				Host.HideBusy("Opened Collage");
+				bool flag = false;
+				// Pictures that failed to load are dropped from the document, and the document is
+				// marked as changed so the loss can be saved.
+				if (FailedIndexes.Count > 0)
+				{
+					flag = true;
+					Host.MarkDocumentDirty(false, false, "a1");
+					Document.RemoveImages(FailedIndexes);
+				}
+				// The background is read again from disk. A missing or unreadable file clears the
+				// path, the image and the mask together so they stay consistent.
+				if (Document.BackgroundImagePath != null)
+				{
+					bool flag2 = false;
+					if (File.Exists(Document.BackgroundImagePath))
+					{
+						try
+						{
+							Document.BackgroundImageData = File.ReadAllBytes(Document.BackgroundImagePath);
+						}
+						catch (Exception)
+						{
+							flag2 = true;
+						}
+					}
+					else
+					{
+						flag2 = true;
+					}
+					if (flag2)
+					{
+						flag = true;
+						Host.MarkDocumentDirty(false, false, "a2");
+						Document.BackgroundImagePath = null;
+						Document.BackgroundImage = null;
+						Document.MaskBitmap = null;
+					}
+				}
+				// Runs whether or not the path was cleared above, so background bytes already held
+				// by the document are still decoded.
+				if (Document.BackgroundImageData != null && Document.BackgroundImageData.Length > 0)
+				{
+					BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(Document.BackgroundImageData);
+					if (bitmapImage != null)
+					{
+						Document.BackgroundImage = bitmapImage;
+						Document.UpdateMask();
+						Host.RefreshTopCanvas();
+					}
+					else
+					{
+						Document.BackgroundImage = null;
+						Document.MaskBitmap = null;
+					}
+				}
+				if (flag)
+				{
+					// Missing paths are sorted and listed one per line in the dialog text.
+					FailedPaths.Sort();
+					StringBuilder stringBuilder = new StringBuilder();
+					foreach (string item in FailedPaths)
+					{
+						stringBuilder.Append(item);
+						stringBuilder.Append("\n");
+					}
+					Host.picturesNotFoundWindow = new PicturesNotFoundWindow();
+					Host.picturesNotFoundWindow.pathTextBox.Text = stringBuilder.ToString();
+					// Shown only once per load: only while the window is loaded and before a
+					// collage has been generated.
+					if (Host.IsLoaded && !Host.collageGenerated)
+					{
+						AppUtilities.Log("show from setupWithJsonDataFromDocument");
+						Host.picturesNotFoundWindow.Owner = Host;
+						Host.picturesNotFoundWindow.ShowDialog();
+						Host.collageGenerated = true;
+					}
+					Document.IsBackgroundSet = true;
+				}
+				// Out-of-range sizes are treated as a corrupt file, and nothing is applied.
+				// Bounds: 64..24000 px per side and a resolution of 36..600. At most 24000 × 24000
+				// = 576,000,000 pixels, which stays within int range for the export check.
+				if (Document.Width >= 64 && Document.Width <= 24000 && Document.Height >= 64 && Document.Height <= 24000 && Document.Resolution >= 36 && Document.Resolution <= 600)
+				{
+					PaperSize paperSize = new PaperSize(Document.Width, Document.Height, TriLevelMode.Value3, Document.Resolution, true, null);
+					Host.LoadPictures(paperSize);
+					Host.ApplyCollage(Document);
+					Host.currentFilePath = FilePath;
+					Host.UpdateTitle();
+					AppUtilities.ReleaseMemory();
+				}
+				else
+				{
+					Host.ShowCorruptFileError();
+				}
+			}
+		}
+
+		private sealed class AnalysisWorkContext
+		{
+			public BackgroundWorker worker;
+
+			public MainWindow Main;
+
+			public AnalysisWorkContext()
+			{
+			}
+
+			/// <summary>
+			/// The dictionary reaches the completion handler through e.Result.
+			/// </summary>
+			internal void OnAnalysisDoWork(object sender, DoWorkEventArgs e)
+			{
+				Dictionary<string, string> result = Main.document.BuildPreviewData(worker);
+				e.Result = result;
+			}
+		}
+
+		private sealed class SaveWorkContext
+		{
+			public string SavePath;
+
+			public MainWindow Main;
+
+			public SaveWorkContext()
+			{
+			}
+
+			internal void OnSaveDoWork(object sender, DoWorkEventArgs e)
+			{
+				AppUtilities.ReleaseMemory();
+				string text = Main.GetExportFilterName(SavePath);
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary["saveType"] = text;
+				bool flag = false;
+				// Only the design format is written here; any other filter name leaves saveSuccess
+				// false.
+				if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+				{
+					try
+					{
+						byte[] contents = Main.SerializeCollage();
+						File.WriteAllBytes(SavePath, contents);
+						flag = true;
+					}
+					catch (Exception)
+					{
+						flag = false;
+					}
+				}
+				// OnSaveCompleted reads these keys back, so the names must match on both sides.
+				dictionary["saveSuccess"] = flag;
+				dictionary["filename"] = SavePath;
+				e.Result = dictionary;
+			}
+
+			internal void OnSaveCompleted(object sender, RunWorkerCompletedEventArgs e)
+			{
+				AppUtilities.ReleaseMemory();
+				Dictionary<string, object> dictionary = (Dictionary<string, object>)e.Result;
+				string text = (string)dictionary["saveType"];
+				bool flag = flag = (bool)dictionary["saveSuccess"];
+				if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+				{
+					if (flag)
+					{
+						Main.currentFilePath = SavePath;
+						Main.document.IsBackgroundSet = false;
+					}
+					else
+					{
+						Main.document.IsBackgroundSet = true;
+					}
+				}
+				if (flag)
+				{
+					if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+					{
+						Main.HideBusy("Saved");
+					}
+				}
+				else
+				{
+					Main.HideBusy(null);
+					if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+					{
+						MessageBox.Show("An error occured while saving this photo collage, please save to a different file location.", "Save to different location", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+				}
+				Main.UpdateTitle();
+				AppUtilities.ReleaseMemory();
+			}
+		}
+
+		private sealed class ExportWorkContext
+		{
+			public string ExportPath;
+
+			public bool ToPrint;
+
+			public double Dpi;
+
+			public BackgroundWorker worker;
+
+			public MainWindow Main;
+
+			public ExportWorkContext()
+			{
+			}
+
+			internal void OnExportDoWork(object sender, DoWorkEventArgs e)
+			{
+				AppUtilities.ReleaseMemory();
+				string extension = Path.GetExtension(ExportPath).ToLower();
+				string text = Main.GetExportFilterName(ExportPath);
+				// With no extension the path is left unchanged, and only the local extension value
+				// is set to ".jpg".
+				if (text.Equals("JPEG (.jpg)") && !extension.Equals(".jpg"))
+				{
+					if (extension != null && extension.Length > 0)
+					{
+						ExportPath = Path.ChangeExtension(ExportPath, ".jpg");
+					}
+					extension = ".jpg";
+				}
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary["saveType"] = text;
+				dictionary["toPrint"] = ToPrint;
+				bool flag = false;
+				try
+				{
+					// Above 104,857,600 pixels (100 × 1024 × 1024), JPEG is encoded in pieces. For
+					// example, 10240 × 10240 is exactly that limit and still renders in one piece.
+					if (Main.document.Width * Main.document.Height > 104857600 && text.Equals("JPEG (.jpg)"))
+					{
+						flag = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Dpi, worker);
+					}
+					else
+					{
+						RenderTargetBitmap renderTargetBitmap = Main.RenderFullImage(Main.document.Width, Main.document.Height, worker);
+						// Freezing lets the bitmap be read outside the thread that created it,
+						// such as by the encoder.
+						renderTargetBitmap.Freeze();
+						BitmapEncoder bitmapEncoder = Main.BuildEncoder(renderTargetBitmap, Dpi, text, true);
+						// FileMode.Create overwrites any existing file at the path.
+						using (FileStream stream = new FileStream(ExportPath, FileMode.Create))
+						{
+							bitmapEncoder.Save(stream);
+						}
+						flag = true;
+					}
+				}
+				catch (Exception ex)
+				{
+					// Any failure is recorded as text and reported as an unsuccessful save.
+					Main.lastErrorDetail = ex.ToString();
+					flag = false;
+				}
+				dictionary["saveSuccess"] = flag;
+				dictionary["filename"] = ExportPath;
+				e.Result = dictionary;
+			}
+		}
+	}
+}

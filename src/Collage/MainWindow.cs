@@ -1,0 +1,673 @@
+namespace Collage
+{
+    public partial class MainWindow : System.Windows.Window
+    {
+        private string currentFilePath;
+        private CollageBase document;
+        private System.Collections.ArrayList cellPairs;
+        private double exportQuality;
+        private System.Windows.Point panOffset;
+        private System.Windows.Rect normalizedViewport;
+        private BinaryOption layoutCache;
+        private System.Windows.Point dragStart;
+        private System.Windows.Point dragEnd;
+        private System.Windows.Point dragOrigin;
+        private System.Windows.Rect pictureBounds;
+        public string DefaultFontFamily;
+        public string FontFamilyName;
+        public System.Windows.FontStyle TextFontStyle;
+        public System.Windows.FontWeight TextFontWeight;
+        public System.Windows.FontStretch TextFontStretch;
+        public double TextFontSize;
+        public System.Windows.TextAlignment TextAlign;
+        public System.Windows.Media.Imaging.RenderTargetBitmap EditSourceBitmap;
+        public System.Windows.Media.Imaging.RenderTargetBitmap ExportBitmap;
+        public System.Windows.Media.Imaging.RenderTargetBitmap RenderedBitmap;
+        private bool isBusy;
+        private string lastErrorDetail;
+        private PicturesNotFoundWindow picturesNotFoundWindow;
+        private bool collageGenerated;
+        private bool isInitialized;
+        private UpdateDownloadWindow downloadWindow;
+        private string expectedSetupHash;
+        private string setupDownloadUrl;
+        internal System.Windows.Controls.Grid MainGrid;
+        internal System.Windows.Controls.Menu MainMenu;
+        internal System.Windows.Controls.MenuItem FileMenuItem;
+        internal System.Windows.Controls.MenuItem HelpMenuItem;
+        internal System.Windows.Controls.TabControl mainTabs;
+        internal System.Windows.Controls.TabItem FileTab;
+        internal System.Windows.Controls.Button OpenButton;
+        internal System.Windows.Controls.ComboBox PageSizeBox;
+        internal System.Windows.Controls.Button SaveButton;
+        internal System.Windows.Controls.ListBox PictureList;
+        internal System.Windows.Controls.Label CountLabel;
+        internal System.Windows.Controls.TabItem LayoutTab;
+        internal System.Windows.Controls.ComboBox LayoutTypeBox;
+        internal System.Windows.Controls.RadioButton HorizontalRadio;
+        internal System.Windows.Controls.RadioButton VerticalRadio;
+        internal System.Windows.Controls.ComboBox ColumnsBox;
+        internal System.Windows.Controls.StackPanel ColumnsPanel;
+        internal System.Windows.Controls.ComboBox RowsBox;
+        internal System.Windows.Controls.StackPanel RowsPanel;
+        internal System.Windows.Controls.Button AddPicturesButton;
+        internal System.Windows.Controls.Button RemovePicturesButton;
+        internal System.Windows.Controls.Button MoveUpButton;
+        internal System.Windows.Controls.Button MoveDownButton;
+        internal System.Windows.Controls.StackPanel GridOptionsPanel;
+        internal System.Windows.Controls.ComboBox GridStyleBox;
+        internal System.Windows.Controls.StackPanel SpacingPanel;
+        internal System.Windows.Controls.Slider SpacingSlider;
+        internal System.Windows.Controls.StackPanel MarginPanel;
+        internal System.Windows.Controls.Slider MarginSlider;
+        internal OverlayRenderHost backgroundOptions;
+        internal System.Windows.Controls.Label BackgroundLabel;
+        internal System.Windows.Controls.StackPanel BackgroundPanel;
+        internal System.Windows.Controls.Slider BorderWidthSlider;
+        internal System.Windows.Controls.StackPanel BorderPanel;
+        internal System.Windows.Controls.ComboBox BorderColorBox;
+        internal System.Windows.Controls.Button BorderColorButton;
+        internal System.Windows.Shapes.Rectangle backgroundSwatch;
+        internal System.Windows.Controls.StackPanel BackgroundColorPanel;
+        internal System.Windows.Controls.Slider BackgroundOpacitySlider;
+        internal System.Windows.Controls.Button BackgroundColorButton;
+        internal System.Windows.Shapes.Rectangle BackgroundSwatch;
+        internal System.Windows.Controls.StackPanel ShadowPanel;
+        internal System.Windows.Controls.CheckBox ShadowCheck;
+        internal System.Windows.Controls.Slider ShadowOffsetSlider;
+        internal System.Windows.Controls.Slider ShadowBlurSlider;
+        internal System.Windows.Controls.Slider ShadowBlurSlider2;
+        internal System.Windows.Controls.Border PreviewBorder;
+        internal System.Windows.Controls.Button ExportButton;
+        internal System.Windows.Controls.Border CanvasBorder;
+        internal CollageRenderHost CollageView;
+        internal System.Windows.Controls.Border ZoomBorder;
+        internal System.Windows.Controls.Border StatusBorder;
+        internal System.Windows.Controls.Label PageSizeLabel;
+        internal System.Windows.Controls.Button ZoomInButton;
+        internal System.Windows.Controls.Button ZoomOutButton;
+        internal System.Windows.Controls.Button ZoomResetButton;
+        internal System.Windows.Controls.Button FitButton;
+        internal System.Windows.Controls.Grid ZoomGrid;
+        internal System.Windows.Controls.Button CloseZoomButton;
+        internal GuideRenderHost overlayCanvas;
+        internal System.Windows.Controls.Slider ZoomSlider;
+        internal System.Windows.Controls.Primitives.StatusBar StatusStrip;
+        internal System.Windows.Controls.ProgressBar BusyProgress;
+        internal System.Windows.Controls.Label BusyLabel;
+        private bool isClosing;
+        private bool autoSaveEnabled = true;
+        private System.Collections.Generic.List<ImageEntry> pendingFiles = new System.Collections.Generic.List<ImageEntry>();
+        private System.Collections.Generic.List<ImageEntry> selectedPictures = new System.Collections.Generic.List<ImageEntry>();
+        private System.DateTime startTime = System.DateTime.Now;
+
+        public MainWindow()
+        {
+            this.cellPairs = new System.Collections.ArrayList();
+            this.document = new FreeformMosaicLayout();
+            this.document.OwnerHost = this;
+            this.exportQuality = 1.0;
+            this.panOffset = new System.Windows.Point(0.5, 0.5);
+            AppUtilities.Initialize();
+            this.InitializeComponent();
+            this.LoadImageFiles();
+            this.RefreshImageList();
+            this.CollageView.Main = this;
+            this.backgroundOptions.Main = this;
+            this.overlayCanvas.Main = this;
+            this.RefreshImageItems();
+            this.RefreshLayoutOptions();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+            this.UpdateTitle();
+            this.DefaultFontFamily = "1";
+            this.FontFamilyName = "Verdana";
+            this.TextFontStyle = System.Windows.FontStyles.Normal;
+            this.TextFontWeight = System.Windows.FontWeights.Normal;
+            this.TextFontStretch = System.Windows.FontStretches.Normal;
+            this.TextFontSize = 14.0;
+            this.TextAlign = System.Windows.TextAlignment.Center;
+            if (System.Windows.Application.Current.Properties["FileToLoad"] != null)
+            {
+                string fileToLoad = System.Windows.Application.Current.Properties["FileToLoad"].ToString();
+                if (fileToLoad != null)
+                {
+                    try
+                    {
+                        byte[] data = System.IO.File.ReadAllBytes(fileToLoad);
+                        this.OpenFile(data, fileToLoad);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        AppUtilities.Log(ex.ToString());
+                        throw ex;
+                    }
+                }
+            }
+        }
+
+        public void ResetZoom()
+        {
+            this.exportQuality = 1.0;
+            this.ZoomSlider.Value = 1.0;
+            this.panOffset = new System.Windows.Point(0.5, 0.5);
+            this.ZoomGrid.Visibility = System.Windows.Visibility.Collapsed;
+            this.RefreshOverlayCanvas();
+        }
+
+        private void zoomerZoomView(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
+        {
+            this.exportQuality = this.ZoomSlider.Value;
+            if (this.exportQuality == 1.0)
+            {
+                this.ResetZoom();
+            }
+            else
+            {
+                this.ZoomGrid.Visibility = System.Windows.Visibility.Visible;
+            }
+            this.RefreshOverlayCanvas();
+            this.CollageView.InvalidateVisual();
+        }
+
+        private void closeZoomView(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.ResetZoom();
+            this.CollageView.InvalidateVisual();
+        }
+
+        private void CheckForUpdates_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.CheckForUpdates(true);
+        }
+
+        public void CheckForUpdates(bool userInitiated)
+        {
+            this.isInitialized = userInitiated;
+            if (!this.document.IsBackgroundSet)
+            {
+                bool flag = false;
+                if (TrialMarker.GetMarkerAge().CompareTo(new System.TimeSpan(1, 0, 0, 0)) > 0)
+                {
+                    flag = true;
+                }
+                if (this.isInitialized || flag)
+                {
+                    try
+                    {
+                        System.Net.WebClient webClient = new System.Net.WebClient();
+                        webClient.DownloadDataCompleted += new System.Net.DownloadDataCompletedEventHandler(this.DownloadAppcastDataCompleted);
+                        webClient.DownloadDataAsync(new System.Uri("https://www.photo-maker.example/windowsappcast.xml"));
+                    }
+                    catch (System.Exception ex)
+                    {
+                        AppUtilities.Log("Exception in update");
+                        AppUtilities.Log(ex.ToString());
+                    }
+                    return;
+                }
+            }
+            else if (this.document.IsBackgroundSet && this.isInitialized)
+            {
+                string caption = "Save";
+                string messageBoxText = "Please save your collage and try again.";
+                System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.OK;
+                System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Asterisk;
+                System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+            }
+        }
+
+        private void DownloadAppcastDataCompleted(object sender, System.Net.DownloadDataCompletedEventArgs e)
+        {
+            try
+            {
+                if (!e.Cancelled && e.Error == null && e.Result != null)
+                {
+                    string @string = System.Text.Encoding.UTF8.GetString(e.Result);
+                    AppUtilities.Log("=======Downloaded appcast============");
+                    AppUtilities.Log(@string);
+                    AppUtilities.Log("===================");
+                    System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
+                    xmlDocument.XmlResolver = null;
+                    xmlDocument.LoadXml(@string);
+                    System.Xml.XmlNode xmlNode = xmlDocument.SelectSingleNode("rss/channel/item");
+                    System.Xml.XmlNode xmlNode2 = xmlNode.SelectSingleNode("enclosure");
+                    string value = xmlNode2.Attributes["sparkle:version"].Value;
+                    AppUtilities.Log("Online Version:" + value);
+                    this.setupDownloadUrl = xmlNode2.Attributes["url"].Value;
+                    this.expectedSetupHash = xmlNode2.Attributes["shasum"].Value;
+                    System.Xml.XmlNode xmlNode3 = xmlNode.SelectSingleNode("releaseNotesLink");
+                    string releaseNotesLink = null;
+                    if (xmlNode3 != null && xmlNode3.InnerText != null)
+                    {
+                        releaseNotesLink = xmlNode3.InnerText.Trim();
+                    }
+                    System.Version version = new System.Version(value);
+                    System.Version version2 = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+                    TrialMarker.CreateMarker();
+                    if (version2.CompareTo(version) < 0)
+                    {
+                        AppUtilities.Log("=================== Requires Update =============");
+                        UpdateWindow updateWindow = new UpdateWindow(value, version2.ToString(), releaseNotesLink);
+                        updateWindow.Owner = this;
+                        updateWindow.ShowDialog();
+                    }
+                    else if (version2.CompareTo(version) == 0)
+                    {
+                        AppUtilities.Log("=================== Up to Date =============");
+                        if (this.isInitialized)
+                        {
+                            string caption = "You're up-to-date!";
+                            string messageBoxText = "TeltaNor " + version2.ToString() + " is currently the newest version available.";
+                            System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.OK;
+                            System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Asterisk;
+                            System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+                        }
+                    }
+                    else if (this.isInitialized)
+                    {
+                        string caption2 = "You're running a newer version!";
+                        string messageBoxText2 = "TeltaNor " + version2.ToString() + " is newer than the version available online:" + value;
+                        System.Windows.MessageBoxButton button2 = System.Windows.MessageBoxButton.OK;
+                        System.Windows.MessageBoxImage icon2 = System.Windows.MessageBoxImage.Asterisk;
+                        System.Windows.MessageBox.Show(messageBoxText2, caption2, button2, icon2);
+                    }
+                }
+                else if (this.isInitialized)
+                {
+                    string caption3 = "Update Error!";
+                    string messageBoxText3 = "An error occured in retrieving update information. Please try again later.";
+                    System.Windows.MessageBoxButton button3 = System.Windows.MessageBoxButton.OK;
+                    System.Windows.MessageBoxImage icon3 = System.Windows.MessageBoxImage.Asterisk;
+                    System.Windows.MessageBox.Show(messageBoxText3, caption3, button3, icon3);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                AppUtilities.Log("Exception in DownloadAppcastDataCompleted");
+                AppUtilities.Log(ex.ToString());
+            }
+        }
+
+        public void DownloadUpdate()
+        {
+            try
+            {
+                System.Net.WebClient webClient = new System.Net.WebClient();
+                webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(this.DownloadSetupFileCompleted);
+                webClient.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(this.DownloadSetupProgressCallback);
+                string path = this.GetSetupFilePath();
+                webClient.DownloadFileAsync(new System.Uri(this.setupDownloadUrl), path);
+                this.downloadWindow = new UpdateDownloadWindow();
+                this.downloadWindow.Owner = this;
+                this.downloadWindow.ShowDialog();
+            }
+            catch (System.Exception ex)
+            {
+                AppUtilities.Log("Exception in downloadUpdate");
+                AppUtilities.Log(ex.ToString());
+            }
+        }
+
+        private void DownloadSetupProgressCallback(object sender, System.Net.DownloadProgressChangedEventArgs e)
+        {
+            string[] array = new string[]
+            {
+                "B",
+                "KB",
+                "MB",
+                "GB"
+            };
+            double num = (double)e.BytesReceived;
+            int num2 = 0;
+            while (num >= 1024.0)
+            {
+                if (num2 + 1 >= array.Length)
+                {
+                    break;
+                }
+                num2++;
+                num /= 1024.0;
+            }
+            string text = string.Format("{0:0.##} {1}", num, array[num2]);
+            this.downloadWindow.StatusLabel.Content = "Downloading Update... " + text + " downloaded.";
+        }
+
+        private string GetSetupFilePath()
+        {
+            string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            return System.IO.Path.Combine(folderPath, "TeltaNorSetup.exe");
+        }
+
+        private void DownloadSetupFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+            bool flag = false;
+            try
+            {
+                if (!e.Cancelled && e.Error == null)
+                {
+                    string path = this.GetSetupFilePath();
+                    string text = null;
+                    using (System.IO.FileStream fileStream = System.IO.File.OpenRead(path))
+                    {
+                        System.Security.Cryptography.SHA1Managed sha1Managed = new System.Security.Cryptography.SHA1Managed();
+                        byte[] value = sha1Managed.ComputeHash(fileStream);
+                        text = System.BitConverter.ToString(value).Replace("-", string.Empty);
+                        text = text.ToLower();
+                        AppUtilities.Log("shasum:" + text);
+                    }
+                    if (this.expectedSetupHash.Equals(text))
+                    {
+                        this.downloadWindow.InstallButton.IsEnabled = true;
+                        this.downloadWindow.StatusLabel.Content = "Downloading Update... Download Completed.";
+                    }
+                    else
+                    {
+                        flag = true;
+                    }
+                }
+                else
+                {
+                    flag = true;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                flag = true;
+                AppUtilities.Log("Exception in DownloadSetupFileCompleted");
+                AppUtilities.Log(ex.ToString());
+            }
+            if (flag)
+            {
+                this.downloadWindow.StatusLabel.Content = "Download Error... Try Again Later.";
+            }
+        }
+
+        public void ReservedHook()
+        {
+        }
+
+        public void InstallUpdate()
+        {
+            string path = this.GetSetupFilePath();
+            System.Diagnostics.Process.Start(path);
+            System.Windows.Application.Current.Shutdown();
+        }
+
+        private string GetDocumentName()
+        {
+            if (this.currentFilePath == null)
+            {
+                return "Untitled";
+            }
+            return System.IO.Path.GetFileName(this.currentFilePath);
+        }
+
+        private void UpdateTitle()
+        {
+            base.Title = "TeltaNor - " + this.GetDocumentName() + ((this.document.IsBackgroundSet) ? "*" : "");
+        }
+
+        private void myDrawingView_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        {
+            AppUtilities.Log("myDrawingView_SizeChanged" + AppUtilities.GetMemoryInfo());
+        }
+
+        public void ShowBusy(string message)
+        {
+            this.isBusy = true;
+            this.BusyProgress.Visibility = System.Windows.Visibility.Visible;
+            if (message != null)
+            {
+                this.BusyLabel.Content = message;
+                this.BusyLabel.Visibility = System.Windows.Visibility.Visible;
+            }
+            else
+            {
+                this.BusyLabel.Visibility = System.Windows.Visibility.Collapsed;
+            }
+            this.MainGrid.IsEnabled = false;
+        }
+
+        public void HideBusy(string message)
+        {
+            this.isBusy = false;
+            this.MainGrid.IsEnabled = true;
+            this.BusyProgress.Visibility = System.Windows.Visibility.Collapsed;
+            if (message != null)
+            {
+                this.BusyLabel.Content = message;
+                this.BusyLabel.Visibility = System.Windows.Visibility.Visible;
+            }
+            else
+            {
+                this.BusyLabel.Visibility = System.Windows.Visibility.Collapsed;
+            }
+            System.ComponentModel.BackgroundWorker backgroundWorker = new System.ComponentModel.BackgroundWorker();
+            backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(HandlerCache.Instance.Delay);
+            backgroundWorker.RunWorkerCompleted += delegate (object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+            {
+                if (!this.isBusy)
+                {
+                    this.BusyLabel.Visibility = System.Windows.Visibility.Collapsed;
+                    return;
+                }
+            };
+            backgroundWorker.RunWorkerAsync();
+        }
+
+        public void LoadPictures(PaperSize paperSize)
+        {
+            PaperSize.SaveCustomSize(paperSize);
+            this.LoadImageFiles();
+        }
+
+        private System.Windows.Media.Imaging.RenderTargetBitmap RenderTile(int width, int height, int top, int tileHeight, System.ComponentModel.BackgroundWorker worker, double shadowDepth, double shadowDirection)
+        {
+            int num = tileHeight;
+            if (top + tileHeight > height)
+            {
+                num = height - top;
+            }
+            System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
+            drawingVisual.Transform = new System.Windows.Media.TranslateTransform
+            {
+                X = 0.0,
+                Y = (double)(-(double)top)
+            };
+            this.document.DrawCollage(drawingVisual, width, height, (double)top, (double)num, true, worker, shadowDepth, shadowDirection);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
+            renderTargetBitmap.Render(drawingVisual);
+            return renderTargetBitmap;
+        }
+
+        private System.Windows.Media.Imaging.RenderTargetBitmap RenderFullImage(int width, int height, System.ComponentModel.BackgroundWorker worker)
+        {
+            if (this.document.Resolution < 96)
+            {
+                System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, (double)this.document.Resolution, (double)this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
+                System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
+                this.document.DrawCollage(drawingVisual, (double)width * (96.0 / (double)this.document.Resolution), (double)height * (96.0 / (double)this.document.Resolution), 0.0, (double)height * (96.0 / (double)this.document.Resolution), true, worker, 5.0, 90.0);
+                renderTargetBitmap.Render(drawingVisual);
+                return renderTargetBitmap;
+            }
+            System.Windows.Media.DrawingVisual drawingVisual2 = new System.Windows.Media.DrawingVisual();
+            this.document.DrawCollage(drawingVisual2, (double)width, (double)height, 0.0, (double)height, true, worker, 5.0, 90.0);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap2 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
+            renderTargetBitmap2.Render(drawingVisual2);
+            if (this.document.Resolution == 96)
+            {
+                return renderTargetBitmap2;
+            }
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap3 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, (double)this.document.Resolution, (double)this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
+            System.Windows.Media.DrawingVisual drawingVisual3 = new System.Windows.Media.DrawingVisual();
+            using (System.Windows.Media.DrawingContext drawingContext = drawingVisual3.RenderOpen())
+            {
+                drawingContext.PushTransform(new System.Windows.Media.ScaleTransform((double)(96.0 / (double)this.document.Resolution), (double)(96.0 / (double)this.document.Resolution)));
+                drawingContext.DrawImage(renderTargetBitmap2, new System.Windows.Rect(0.0, 0.0, (double)width, (double)height));
+            }
+            renderTargetBitmap3.Render(drawingVisual3);
+            return renderTargetBitmap3;
+        }
+
+        public System.Windows.Media.Imaging.BitmapEncoder EncodeCollage(string format, double quality, int width, int height, bool includeMetadata)
+        {
+            AppUtilities.CollectGarbage();
+            System.Windows.Media.Imaging.RenderTargetBitmap bitmap = this.RenderFullImage(width, height, null);
+            return this.BuildEncoder(bitmap, quality, format, includeMetadata);
+        }
+
+        public System.Windows.Media.Imaging.BitmapEncoder BuildEncoder(System.Windows.Media.Imaging.RenderTargetBitmap bitmap, double quality, string format, bool includeMetadata)
+        {
+            System.Windows.Media.Imaging.BitmapEncoder bitmapEncoder = null;
+            System.Windows.Media.Imaging.BitmapMetadata bitmapMetadata = null;
+            if (format.Equals("JPEG (.jpg)"))
+            {
+                bitmapEncoder = new System.Windows.Media.Imaging.JpegBitmapEncoder();
+                int num = (int)(100.0 * quality);
+                if (num < 1)
+                {
+                    num = 1;
+                }
+                (bitmapEncoder as System.Windows.Media.Imaging.JpegBitmapEncoder).QualityLevel = num;
+                bitmapMetadata = new System.Windows.Media.Imaging.BitmapMetadata("jpg");
+                bitmapMetadata.ApplicationName = "TeltaNor from www.photo-maker.example";
+                bitmapMetadata.Title = "Made using TeltaNor from www.photo-maker.example ";
+                bitmapMetadata.Subject = "Made using TeltaNor from www.photo-maker.example ";
+                bitmapMetadata.Comment = "Made using TeltaNor from www.photo-maker.example ";
+                System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>
+                {
+                    "TeltaNor"
+                };
+                bitmapMetadata.Keywords = new System.Collections.ObjectModel.ReadOnlyCollection<string>(items);
+            }
+            else if (format.Equals("PNG (.png)"))
+            {
+                bitmapEncoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+                bitmapMetadata = new System.Windows.Media.Imaging.BitmapMetadata("png");
+            }
+            else if (format.Equals("TIFF (.tiff)"))
+            {
+                bitmapEncoder = new System.Windows.Media.Imaging.TiffBitmapEncoder();
+                (bitmapEncoder as System.Windows.Media.Imaging.TiffBitmapEncoder).Compression = System.Windows.Media.Imaging.TiffCompressOption.Default;
+                bitmapMetadata = new System.Windows.Media.Imaging.BitmapMetadata("tiff");
+                bitmapMetadata.ApplicationName = "TeltaNor from www.photo-maker.example";
+                bitmapMetadata.Title = "Made using TeltaNor from www.photo-maker.example ";
+                bitmapMetadata.Subject = "Made using TeltaNor from www.photo-maker.example ";
+                bitmapMetadata.Comment = "Made using TeltaNor from www.photo-maker.example ";
+                System.Collections.Generic.List<string> items2 = new System.Collections.Generic.List<string>
+                {
+                    "TeltaNor"
+                };
+                bitmapMetadata.Keywords = new System.Collections.ObjectModel.ReadOnlyCollection<string>(items2);
+            }
+            System.Windows.Media.ColorContext item = new System.Windows.Media.ColorContext(System.Windows.Media.PixelFormats.Pbgra32);
+            System.Collections.Generic.List<System.Windows.Media.ColorContext> items3 = new System.Collections.Generic.List<System.Windows.Media.ColorContext>
+            {
+                item
+            };
+            if (!includeMetadata)
+            {
+                bitmapMetadata = null;
+            }
+            System.Windows.Media.Imaging.BitmapFrame item2 = System.Windows.Media.Imaging.BitmapFrame.Create(bitmap, null, bitmapMetadata, new System.Collections.ObjectModel.ReadOnlyCollection<System.Windows.Media.ColorContext>(items3));
+            bitmapEncoder.Frames.Add(item2);
+            AppUtilities.CollectGarbage();
+            return bitmapEncoder;
+        }
+
+        public void RefreshLayoutOptions()
+        {
+            if (this.document.StyleName.Equals("grid"))
+            {
+                this.GridOptionsPanel.Visibility = System.Windows.Visibility.Visible;
+                this.SpacingPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.MarginPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.BackgroundPanel.Visibility = System.Windows.Visibility.Visible;
+                this.BackgroundLabel.Content = "Background Behind Picture Tiles";
+                this.BackgroundColorPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.ShadowPanel.Visibility = System.Windows.Visibility.Collapsed;
+                return;
+            }
+            if (this.document.StyleName.Equals("hexagon"))
+            {
+                this.GridOptionsPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.SpacingPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.MarginPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.BackgroundPanel.Visibility = System.Windows.Visibility.Visible;
+                this.BackgroundLabel.Content = "Background Behind Picture Tiles";
+                this.BackgroundColorPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.ShadowPanel.Visibility = System.Windows.Visibility.Collapsed;
+                return;
+            }
+            if (this.document.StyleName.Equals("freeform"))
+            {
+                this.GridOptionsPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.SpacingPanel.Visibility = System.Windows.Visibility.Visible;
+                this.MarginPanel.Visibility = System.Windows.Visibility.Visible;
+                this.BackgroundPanel.Visibility = System.Windows.Visibility.Collapsed;
+                this.BackgroundLabel.Content = "Background";
+                this.BackgroundColorPanel.Visibility = System.Windows.Visibility.Visible;
+                this.ShadowPanel.Visibility = System.Windows.Visibility.Visible;
+            }
+        }
+
+        private System.Windows.Media.Imaging.BitmapImage GetThumbnail(string path)
+        {
+            foreach (string objA in this.document.ImageNames)
+            {
+                if (objA.Equals(path))
+                {
+                    return null;
+                }
+            }
+            return AppUtilities.LoadBitmapImage(path, false, 100);
+        }
+
+        public void AddPictures(string[] paths)
+        {
+            AddPicturesJob job = new AddPicturesJob();
+            job.Host = this;
+            job.Paths = paths;
+            this.MarkDocumentDirty(true, false, "addImagesFromDirectoriesOrFiles");
+            this.ShowBusy("Adding Pictures... This will take a few minutes.");
+            job.Worker = new System.ComponentModel.BackgroundWorker();
+            job.Worker.WorkerReportsProgress = true;
+            job.Worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.AddImagesWorker_ProgressChanged);
+            job.Worker.DoWork += new System.ComponentModel.DoWorkEventHandler(job.LoadImages);
+            job.Worker.RunWorkerCompleted += delegate (object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+            {
+                this.RefreshImageList();
+                this.CollageView.InvalidateVisual();
+                this.UpdateControlsFromCollage();
+                this.NotifyEditFinished();
+                AppUtilities.CollectGarbage();
+                this.HideBusy("Added Pictures");
+            };
+            job.Worker.RunWorkerAsync();
+        }
+
+        private void AddImagesWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        {
+            this.BusyLabel.Content = "Adding Pictures..." + e.ProgressPercentage;
+        }
+
+        public void RemovePictures(System.Collections.ArrayList pictures)
+        {
+            AppUtilities.CollectGarbage();
+            this.MarkDocumentDirty(true, false, "removePictures");
+            this.document.RemoveImages(pictures);
+            this.RefreshOverlayCanvas();
+            this.RefreshImageList();
+            this.CollageView.InvalidateVisual();
+            this.UpdateControlsFromCollage();
+            this.NotifyEditFinished();
+            AppUtilities.CollectGarbage();
+        }
+
+        public void ShowCorruptFileError()
+        {
+            System.Windows.MessageBox.Show("This file is corrupt and can't be opened.", "File couldn't be opened", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+        }
+    }
+}

@@ -1,0 +1,696 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Microsoft.Win32;
+using System.Windows.Controls.Primitives;
+using System.Windows.Threading;
+using Newtonsoft.Json;
+using System.Reflection;
+using System.IO.Compression;
+using System.ComponentModel;
+namespace Collage
+{
+	public partial class MainWindow : Window
+	{
+		
+		#region Collage file specific
+
+		public byte[] SerializeCollage()
+		{
+			byte[] teltaNorNonNaturalHeader = AppUtilities.GetFileHeader("");
+
+			//first serialize to json string
+			byte[] jsonBytes = this.document.ToJsonBytes();
+			byte[] jsonSha = AppUtilities.ComputeHash(jsonBytes);
+			string infoJson = "202,"+jsonBytes.Length+",";
+			string filler = "00000000000000000000000000000000";
+			infoJson = infoJson + filler.Substring(0,32-infoJson.Length);
+			byte[] infoJsonBytesOfLength32 = Encoding.UTF8.GetBytes(infoJson);
+			byte[] wholeBytes = new byte[202+jsonBytes.Length];
+			int current = 0;
+
+			Array.Copy(teltaNorNonNaturalHeader, 0, wholeBytes, current, teltaNorNonNaturalHeader.Length);
+			current = current + teltaNorNonNaturalHeader.Length;
+			wholeBytes[current] = (byte) 11;
+			current ++;
+			wholeBytes[current] = (byte) 1;
+			current ++;
+			Array.Copy(infoJsonBytesOfLength32, 0, wholeBytes, current, infoJsonBytesOfLength32.Length);
+			current = current + infoJsonBytesOfLength32.Length;
+			current = current + 128;
+			byte[] infoJsonSha = new byte[170];
+			Array.Copy(wholeBytes, 0, infoJsonSha, 0, 170);
+			byte[] infoJsonShaSha = AppUtilities.ComputeHash(infoJsonSha);
+			Array.Copy(infoJsonShaSha, 0, wholeBytes, current, infoJsonShaSha.Length);
+			current = current + infoJsonShaSha.Length;
+			Array.Copy(jsonSha, 0, wholeBytes, current, jsonSha.Length);
+			current = current + jsonSha.Length;
+			Array.Copy(jsonBytes, 0, wholeBytes, current, jsonBytes.Length);
+			current = current + jsonBytes.Length;
+			
+			return wholeBytes;
+		}
+		#endregion
+	
+		#region Open-TeltaNor-File-1
+
+		private CollageBase CreateCollage(string styleName) {
+			CollageBase collageInfoToSet = null;
+			if (styleName.Equals("grid")) {
+				collageInfoToSet = new MosaicGridLayout();
+				
+			} else if (styleName.Equals("hexagon")) {
+				collageInfoToSet = new MosaicGenerator();
+				
+			} else if (styleName.Equals("freeform")) {
+				collageInfoToSet = new FreeformMosaicLayout();
+				
+			} else {
+				throw new Exception("getNewCollageFor: unknown collage str"+styleName);
+			}
+			return collageInfoToSet;
+		}
+		#endregion
+		#region Change-Tile-Shape
+
+		public void LoadImageFiles()
+		{
+			this.cellPairs.Clear(); 
+			this.cellPairs.AddRange(PaperSize.GetAllSizes()); 
+			this.RefreshImageItems(); 
+			
+		}
+		private void RefreshImageItems() 
+		{
+			this.LayoutTypeBox.Items.Clear();
+			foreach (PaperSize info in this.cellPairs)
+			{
+				var comboBoxItem = new System.Windows.Controls.ComboBoxItem();
+				comboBoxItem.Content = info.DisplayText;
+				this.LayoutTypeBox.Items.Add(comboBoxItem);
+			}
+		}
+		#endregion
+		#region Open-TeltaNor-File-2
+		
+		public void OpenFile(byte[] fileBytes, string filePath) {
+			var loadContext = new CacheLoadContext();
+			loadContext.Host = this;
+			loadContext.FilePath = filePath;
+			bool validFile = true;
+			
+			if (fileBytes == null || fileBytes.Length < 202 ) {
+				validFile = false;
+			}
+			if (validFile) {
+				byte[] be2Bytes = AppUtilities.GetFileHeader("");
+				if(!AppUtilities.BytesEqual(be2Bytes,0,be2Bytes.Length, fileBytes, 0,8)) {
+					validFile = false;
+				}
+			}
+			if (validFile) {
+				byte mode = (fileBytes[8 + 0]);
+				if (mode > 11) {
+					MessageBox.Show("This file has been created using a more recent version of TeltaNor than yours. Please download and install the latest version of TeltaNor from www.photo-tiles.example to open this file.", "Update to latest version of TeltaNor", MessageBoxButton.OK);
+					return;
+				}
+				byte[] infoJsonBytes = new byte[170];
+				Array.Copy(fileBytes, 0, infoJsonBytes, 0, 170);
+				byte[] thisShaRecordedShortShouldBe16Bytes = AppUtilities.ComputeHashRange(infoJsonBytes,0,170);
+				if(!AppUtilities.BytesEqual(fileBytes, 170, 16, thisShaRecordedShortShouldBe16Bytes, 0,16)) {
+					validFile = false;
+				}
+			}
+			if (validFile) {
+				//the next 32 bytes (10th to 42th (exclusive)) hold the offset and the length of the json bytes
+				string infolength32Str = Encoding.UTF8.GetString(fileBytes, 10,32);
+				string[] infolength32Arr = infolength32Str.Split(',');
+				int jsonBytesLength = Convert.ToInt32(infolength32Arr[0]);
+				int jsonBytesShaLength = Convert.ToInt32(infolength32Arr[1]);
+				byte[] jsonBytes = AppUtilities.ComputeHashRange(fileBytes,jsonBytesLength,jsonBytesShaLength);
+				if(!AppUtilities.BytesEqual(fileBytes, 186, 16, jsonBytes, 0,16)) {
+					validFile = false;
+				}
+				if(validFile) {
+					string json = Encoding.UTF8.GetString(fileBytes,jsonBytesLength,jsonBytesShaLength);
+					Dictionary<object, object> openedJson = JsonConvert.DeserializeObject<Dictionary<object, object>>(json);
+					string csString = (string) openedJson["cs"];
+					loadContext.Document = this.CreateCollage(csString);
+					if (loadContext.Document == null) {
+						validFile = false;
+					}
+					else {
+						loadContext.Document.LoadStateDictionary(openedJson);
+						loadContext.Document.OwnerHost = this;
+						this.document = new FreeformMosaicLayout();
+						loadContext.Items = loadContext.Document.ImageNames;
+						loadContext.FailedIndexes = new ArrayList();
+						loadContext.FailedPaths = new List<string>();
+
+						this.ShowBusy("Opening...");
+						loadContext.Worker = new BackgroundWorker();
+						loadContext.Worker.WorkerReportsProgress = true;
+						loadContext.Worker.ProgressChanged += OpeningFileAddImagesWorker_ProgressChanged;
+						loadContext.Worker.DoWork += loadContext.LoadCachedImages;
+						loadContext.Worker.RunWorkerCompleted += loadContext.OnLoadCompleted;
+						loadContext.Worker.RunWorkerAsync();
+					}
+				}
+			} 
+			if (!validFile) {
+				this.ShowCorruptFileError();
+			}
+			
+		}
+
+		private void OpeningFileAddImagesWorker_ProgressChanged(object sender, ProgressChangedEventArgs e) {
+			this.BusyLabel.Content = "Opening. Adding Pictures..." + e.ProgressPercentage;
+		}
+
+		#endregion	
+		#region Title-Click-Current-Design
+		public string ExportToTempFile(int width, int height) {
+			AppUtilities.LogTime();
+
+			string localpath = GetExportFilterName(currentFilePath);
+			if (localpath.Equals("TeltaNor Collage Design (.teltanor)")) {
+				localpath = "JPEG (.jpg)";
+			}
+			
+			string filenamePrefix = System.IO.Path.GetTempPath();
+			string body = "TeltaNor-print-this-file";
+			var myuuid = System.Guid.NewGuid();
+			filenamePrefix = filenamePrefix + body + myuuid.ToString();
+			string suffix = null;
+			if (localpath.Equals("JPEG (.jpg)")) {
+				suffix = ".jpg";
+			} else if (localpath.Equals("PNG (.png)")) {
+				suffix = ".png";
+			} else if (localpath.Equals("TIFF (.tiff)")) {
+				suffix = ".tiff";
+			}
+
+			filenamePrefix = filenamePrefix + suffix;
+
+			BitmapEncoder encoder = null;
+			FileStream fs = null;
+			bool success = false;
+			try {
+				encoder = EncodeCollage(localpath, 1, width, height, false);
+				fs = new FileStream(filenamePrefix, FileMode.Create);
+				encoder.Save(fs);
+				success = true;
+			} catch (Exception) {
+				success = false;
+			} finally {
+				if (fs!=null)
+					fs.Close();
+			}
+			AppUtilities.LogTime();
+
+			if (success) {
+				return filenamePrefix;
+			}
+			return null;
+		}
+		#endregion
+		
+		public void RefreshTopCanvas() {
+			backgroundOptions.InvalidateVisual();
+		}
+		#region add image files
+
+		public void RefreshOverlayCanvas() {
+			overlayCanvas.InvalidateVisual();
+		}
+
+		private void RefreshImageList() {
+			this.PictureList.Items.Clear();
+			
+			if (document !=null && document.ImageNames!=null)
+			foreach (string keyToAdd in document.ImageNames) {
+				if (document.ImageCache.ContainsKey(keyToAdd)) {
+					this.PictureList.Items.Add (document.ImageCache[keyToAdd]);
+				}
+			}
+		}
+
+		private void imageBrowser_Drop (object sender, DragEventArgs e)	{
+			if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
+				string[] files = e.Data.GetData(DataFormats.FileDrop, true) as string[];
+				if (files !=null && !(files.Length == 0)) {
+					AddPictures(files);
+				}
+			}
+		}
+
+		private void addImagesButtonClickedFromToolbar (object sender, RoutedEventArgs e) {
+			this.mainTabs.SelectedIndex = 0;
+			addImagesButtonClicked(sender, e);
+		}
+
+		private void addImagesButtonClicked(object sender, RoutedEventArgs e) {
+			OpenFileDialog op1 = new OpenFileDialog();
+			op1.Filter = "Image Files (.jpeg, .jpg, .png, .bmp, .tiff, .gif)|*.jpeg;*.jpg;*.png;*.bmp;*.tiff;*.tif;*.gif";
+			op1.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+			op1.Title = "Select Photos";
+
+			op1.CheckFileExists = true;
+			op1.CheckPathExists = true;
+			op1.DereferenceLinks = true;
+			op1.Multiselect = true;
+			op1.ValidateNames = true;
+			bool? result = op1.ShowDialog();
+			
+			if (result ==true) {
+				if (!(op1.FileNames.Length == 0)) {
+					AddPictures(op1.FileNames);
+				}
+			}
+		}
+		#region Sample Tiles
+		private void addSampleTilePictures(object sender, SelectionChangedEventArgs e) {
+			
+			if (this.autoSaveEnabled)
+				return;
+			string exeAssemblyPath = Assembly.GetExecutingAssembly().Location;
+			AppUtilities.Log("exepath:"+exeAssemblyPath);
+			int sampleTilesIndexSelected = this.PageSizeBox.SelectedIndex;
+			this.PageSizeBox.SelectedIndex = 0;
+			
+			if (exeAssemblyPath != null && exeAssemblyPath.Trim().Length > 0) {
+				string overallAppContainerDirectory = System.IO.Directory.GetParent(exeAssemblyPath).FullName;
+				AppUtilities.Log("overallAppContainerDirectory:"+overallAppContainerDirectory);
+				string dirInWhichTheZipsLie = System.IO.Path.Combine(overallAppContainerDirectory, "SampleTilePictures");
+				string zipPath = null;
+				if (sampleTilesIndexSelected == 1) {
+					zipPath = System.IO.Path.Combine(dirInWhichTheZipsLie, "TeltaNor-Sample-200-Images.zip");
+				}
+				else if (sampleTilesIndexSelected == 2) {
+					zipPath = System.IO.Path.Combine(dirInWhichTheZipsLie, "TeltaNor-Sample-Flower-Images.zip");
+				}
+				else if (sampleTilesIndexSelected == 3) {
+					zipPath = System.IO.Path.Combine(dirInWhichTheZipsLie, "TeltaNor-Sample-Dog-Images.zip");
+				}
+				
+				AppUtilities.Log("zipPath:"+zipPath);
+				if (zipPath != null && zipPath.Length >0) {
+					string picturesFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+
+					string vncFolderInPictures = System.IO.Path.Combine(picturesFolder, "TeltaNor-Sample-Pictures-Dont-Modify-Or-Delete");
+					string repoUnzippedLocation = null;
+					if (sampleTilesIndexSelected == 1) {
+						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+							"TeltaNor-Sample-200-Images");
+					}
+					else if (sampleTilesIndexSelected == 2) {
+						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+							"TeltaNor-Sample-Flower-Images");
+					}
+					else if (sampleTilesIndexSelected == 3) {
+						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+							"TeltaNor-Sample-Dog-Images");
+					}
+					if (repoUnzippedLocation != null && repoUnzippedLocation.Length >0) {
+						
+						
+						bool showDownloadSampleTilesWebsite = true;
+						bool logExtractToDirectoryException = false;
+
+						if (!System.IO.Directory.Exists(repoUnzippedLocation)) {
+							
+							try {
+								System.IO.Compression.ZipFile.ExtractToDirectory (zipPath, vncFolderInPictures);
+							}
+							catch (Exception) {
+								logExtractToDirectoryException = true;
+							}
+						}
+						if (!logExtractToDirectoryException) {
+							//clicking again will load the new pictures
+							if (System.IO.Directory.Exists(repoUnzippedLocation)) {
+								AddPictures(new String[]{repoUnzippedLocation});
+								showDownloadSampleTilesWebsite = false;
+							}
+						}
+						if (showDownloadSampleTilesWebsite) {
+							MessageBox.Show("We will take you to the webpage where you can download sample pictures.","Download Sample Pictures", MessageBoxButton.OK, MessageBoxImage.Information);
+							System.Diagnostics.Process.Start("https://www.photo-tiles.example/use-sample-tile-pictures.html?utm_source=desktopapp");
+						}
+					}
+
+
+				}
+			}
+		}
+		#endregion
+
+		private void removeImageButtonClicked (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled) {
+				return;
+			}
+			ArrayList arrayListIntersection = new ArrayList();
+			for (int i=0; i< PictureList.SelectedItems.Count; i++) {
+				for (int j= 0; j< document.ImageNames.Count; j++) {
+					if (PictureList.SelectedItems[i] == (object) document.ImageCache[((string) document.ImageNames[j])]) {
+						arrayListIntersection.Add(j);
+					}
+				}
+			}
+			RemovePictures(arrayListIntersection);
+		}
+
+
+		private void imageBrowser_KeyDown (object sender, KeyEventArgs e) {
+			if (this.autoSaveEnabled) {
+				return;
+			}
+			if (e.Key == Key.Delete) {
+				removeImageButtonClicked(null,null);
+				e.Handled = true;
+			}
+		}
+		#endregion
+		#region change-bitmap-update
+		private void changeCollageType (object sender, SelectionChangedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			CollageBase toAdd = null;
+
+			if (ColumnsBox.SelectedIndex == 1) {
+				if (!document.StyleName.Equals("grid")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGridLayout();
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 3) {
+				if (!document.StyleName.Equals("hexagon")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value0;
+				} else if (((MosaicGenerator)document).Shape!=FiveLevelMode.Value0) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value0;
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 4) {
+				if (!document.StyleName.Equals("hexagon")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value1;
+				} else if (((MosaicGenerator)document).Shape!=FiveLevelMode.Value1) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value1;
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 2) {
+				if (!document.StyleName.Equals("hexagon")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value2;
+				} else if (((MosaicGenerator)document).Shape!=FiveLevelMode.Value2) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value2;
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 5) {
+				if (!document.StyleName.Equals("hexagon")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value3;
+				} else if (((MosaicGenerator)document).Shape!=FiveLevelMode.Value3) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value3;
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 6) {
+				if (!document.StyleName.Equals("hexagon")) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value4;
+				} else if (((MosaicGenerator)document).Shape!=FiveLevelMode.Value4) {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new MosaicGenerator();
+					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value4;
+				} else {
+					return;
+				}
+			} else if (ColumnsBox.SelectedIndex == 0) {
+				if (document.StyleName.Equals("freeform")) {
+					return;
+				} else {
+					MarkDocumentDirty(true, false, "changeCollageType");
+					toAdd = new FreeformMosaicLayout();
+				}
+			} else {
+				return;
+			}
+			
+			toAdd.CopyFrom(this.document);
+			
+			toAdd.AddImages(this.document.ImageNames
+				,this.document.ImageCache
+				,this.document.ImagePlacements
+			);
+
+			
+			toAdd.SetPreview(false); 
+			
+			ApplyCollage(toAdd); 
+		}
+
+		private void ApplyCollage(CollageBase collage) {
+			
+			this.document = collage;
+			collage.OwnerHost = this;
+
+			RefreshImageList();
+			RefreshLayoutOptions();
+			UpdateControlsFromCollage(); 
+			
+			NotifyEditFinished();
+			
+			RefreshOverlayCanvas();
+			collageCanvas.InvalidateVisual();
+			
+			RefreshTopCanvas();
+		} 
+		#endregion
+		#region Tile-A-Single-Shape
+		private void todo (object sender, RoutedEventArgs e) {
+			
+		}
+
+		private void invertShape (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			if (document.BackgroundImage == null) {
+				MessageBox.Show (this, "No Shape", "Please select a Shape.", MessageBoxButton.OK, MessageBoxImage.Information);
+				return;
+			}
+			RenderTargetBitmap rendered = document.CreateThumbnailBitmap();
+			
+			DrawingVisual drawingVisual = new DrawingVisual();
+			using (DrawingContext context2 = drawingVisual.RenderOpen()) {
+				Geometry geometry = new RectangleGeometry (new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
+				context2.DrawGeometry (new SolidColorBrush (Color.FromArgb(255, 255, 255, 255)), null, geometry);
+				if (document.BackgroundImage != null) {
+					context2.DrawImage (document.BackgroundImage, new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
+				}
+			}
+			rendered.Render (drawingVisual);
+			byte[] itemSourceBytes = AppUtilities.GetPixelBytes (rendered);
+			int itemSourceBytesStride = rendered.PixelWidth*4;
+			
+			RenderTargetBitmap rtc = document.CreateThumbnailBitmap();
+			DrawingVisual inverted = new DrawingVisual();
+			using (DrawingContext busyDc = inverted.RenderOpen()) {
+			
+				for (int x =0; x< rendered.PixelWidth; x++) {
+					for (int y = 0; y < rendered.PixelHeight; y++) {
+						int i = y*itemSourceBytesStride + 4*x;
+
+						double r = ((Double)itemSourceBytes[i + 2])/255;
+						double g = ((Double)itemSourceBytes[i + 1])/255;
+						double b = ((Double)itemSourceBytes[i + 0])/255;
+						double a = ((Double)itemSourceBytes[i + 3])/255;
+
+						double newA = a;
+						double newR = 1 - r;
+						double newG = 1 - g;
+						double newB = 1 - b;
+						busyDc.DrawRectangle(new SolidColorBrush(Color.FromArgb((byte) (newA*255), (byte) (newR*255),(byte) (newG*255),(byte) (newB*255))), null, 
+							new Rect (
+								new Point(x,y), 
+								new Size (1,1)
+							)
+						);
+					}
+				}
+			}
+			rtc.Render(inverted);
+
+			SavePng(rtc, true);
+		}
+
+		private void cropSelectedImage (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			#region crop
+			if (document.StyleName.Equals("grid")) {
+				document.ClearOverlays();
+			}
+			#endregion
+			#region crop-applyfilter
+			if (document.StyleName.Equals("hexagon")) {
+				document.ClearOverlays();
+			}
+			#endregion crop-applyfilter
+		}
+		#endregion
+
+		#region Freeform-Shape-Layering
+		
+		#region Update-Sample-Shape-Demo
+		private void deleteSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			if (document.StyleName.Equals("freeform")) {
+				this.MarkDocumentDirty(true, false, null);
+				((FreeformMosaicLayout) document).DeleteSelected();
+				this.collageCanvas.InvalidateVisual();
+				UpdateControlsFromCollage();
+				NotifyEditFinished();
+			}
+		}
+		
+		private void moveUpSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			if (document.StyleName.Equals("freeform")) {
+				this.MarkDocumentDirty(true, false, null);
+				((FreeformMosaicLayout) document).MoveSelectedToEnd();
+				this.collageCanvas.InvalidateVisual();
+				UpdateControlsFromCollage();
+				NotifyEditFinished();
+			}
+		}
+		
+		private void moveDownSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			if (document.StyleName.Equals("freeform")) {
+				this.MarkDocumentDirty(true, false, null);
+				((FreeformMosaicLayout) document).MoveSelectedToStart();
+				this.collageCanvas.InvalidateVisual();
+				UpdateControlsFromCollage();
+				NotifyEditFinished();
+			}
+		}
+		#endregion
+		#region freeform-saves
+		private void generateMosaicLayout(object sender, RoutedEventArgs e)
+		{
+			var analysisContext = new AnalysisWorkContext();
+			analysisContext.Main = this;
+			if (this.autoSaveEnabled)
+				return;
+			MarkDocumentDirty(true, false, "generateMosaicLayout");
+			ShowBusy("Generating Collage. This will take a few minutes...");
+			analysisContext.worker = new BackgroundWorker();
+			analysisContext.worker.WorkerReportsProgress = true;
+			analysisContext.worker.DoWork += analysisContext.OnAnalysisDoWork;
+			analysisContext.worker.ProgressChanged += GenerateMosaicWorker_ProgressChanged;
+			analysisContext.worker.RunWorkerCompleted += delegate(object sender_, RunWorkerCompletedEventArgs e_) {
+				Dictionary<string,string> result = (Dictionary<string, string>) e_.Result;
+				if (result ==null) {
+					document.UseNameRegistry = false;
+					HideBusy("Collage Generated.");
+				} else {
+					HideBusy(null);
+					MessageBox.Show (this, result["GENERATE_MOSAIC_ERROR_TITLE_KEY"], result["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"], MessageBoxButton.OK, MessageBoxImage.Information);
+				}
+				collageCanvas.InvalidateVisual();
+				UpdateControlsFromCollage();
+				NotifyEditFinished();
+			};
+
+			analysisContext.worker.RunWorkerAsync();
+		}
+
+		private void GenerateMosaicWorker_ProgressChanged (object sender, ProgressChangedEventArgs e) {
+			this.BusyLabel.Content = "Generating Collage... "+e.ProgressPercentage+"%";
+		}
+		#endregion
+		#endregion
+
+		#region change-background
+		private void ApplyBackgroundImage(byte[] imageBytes, bool markDirty) {
+			if (markDirty) {
+				MarkDocumentDirty(true, false, "changeBackgroundImage");
+			}
+			document.SetBackgroundImage(imageBytes);
+			document.MainPlacement = null;
+			document.ResetAll();
+			
+			RefreshOverlayCanvas();
+			RefreshTopCanvas();
+			collageCanvas.InvalidateVisual();
+			
+			UpdateControlsFromCollage();
+			NotifyEditFinished();
+		}
+		#endregion
+
+		#region crop-main-photo 
+
+		private void cropMainPhoto (object sender, RoutedEventArgs e) {
+			if (this.autoSaveEnabled)
+				return;
+			
+			document.OpenCropDialog();
+		}
+
+		
+		#endregion
+		#region GenerateAndSubmitImage
+		
+		public Rect ComputeFitRect(Rect bounds) {
+			double num;
+			double num2;
+			
+			if (document.Width > document.Height)  {
+				 num = bounds.Width;
+				 num2 = num * ( (this.document.Height*1.00000) / this.document.Width);
+			} else {
+				num2 = bounds.Height;
+				 num = num2 * ( (this.document.Width*1.00000) / this.document.Height);
+			}
+			Rect rect;
+			if (num > num2) {
+				rect = new Rect(0.0, 0.0, num, num2);
+			} else {
+				rect = new Rect(0.0, 0.0, num, num2);
+			}
+			return rect;
+		}
+		#endregion
+	}
+}	

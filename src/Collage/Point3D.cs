@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using System.Windows;
+
+namespace Collage
+{
+    class Point3D
+    {
+        public double X;
+        public double Y;
+        public double Z;
+        public Point3D(double x, double y, double z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+    }
+}

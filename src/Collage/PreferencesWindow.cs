@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+namespace Collage
+{
+	public partial class PreferencesWindow : Window
+	{
+		public PreferencesWindow()
+		{
+			this.InitializeComponent();
+			bool flag = PreferenceStore.GetBool("");
+			this.gettingStartedCheckBox.IsChecked = new bool?(!flag);
+			this.customSizesStatusText.Visibility = Visibility.Hidden;
+		}
+		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
+		{
+			bool showContent = !(this.gettingStartedCheckBox.IsChecked == true);
+			PreferenceStore.SetBool("", showContent);
+		}
+		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
+		{
+			PreferenceStore.Remove("com.TeltaNor.custom_sizes");
+			this.customSizesStatusText.Visibility = Visibility.Visible;
+		}
+	}
+}

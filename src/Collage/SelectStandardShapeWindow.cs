@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+namespace Collage
+{
+	public partial class SelectStandardShapeWindow : Window
+	{
+		public SelectStandardShapeWindow()
+		{
+			this.InitializeComponent();
+			this.LoadShapes();
+		}
+		private void LoadShapes()
+		{
+			this.shapeListBox.Items.Clear();
+			string location = Assembly.GetExecutingAssembly().Location;
+			AppUtilities.Log("exepath:" + location);
+			if (location != null && location.Trim().Length > 0)
+			{
+				string text = Directory.GetParent(location).FullName;
+				AppUtilities.Log("overallAppContainerDirectory:" + text);
+				string path = System.IO.Path.Combine(text, "standard_shapes");
+				string[] files = Directory.GetFiles(path);
+				string[] array = files;
+				for (int i = 0; i < array.Length; i++)
+				{
+					string item = array[i];
+					this.shapeListBox.Items.Add(item);
+				}
+				this.shapeListBox.SelectedIndex = 0;
+			}
+		}
+		private void Cancel_Click(object sender, RoutedEventArgs e)
+		{
+			base.Close();
+		}
+		private void Select_Shape_Click(object sender, RoutedEventArgs e)
+		{
+			if (this.shapeListBox.SelectedIndex != -1)
+			{
+				((MainWindow)this.Owner).ExportImageFile((string)this.shapeListBox.SelectedItem);
+			}
+			base.Close();
+		}
+	}
+}
