@@ -15,7 +15,7 @@ namespace Collage
 		{
 			if (this.Renderer != null)
 			{
-				this.Renderer.method_3(this.visuals, base.ActualWidth, base.ActualHeight);
+				this.Renderer.BuildZoomedPictureVisual(this.visuals, base.ActualWidth, base.ActualHeight);
 			}
 		}
 		protected override int VisualChildrenCount
@@ -31,7 +31,7 @@ namespace Collage
 			return this.visuals[index];
 		}
 
-		public CollageRenderer Renderer;
+		public MainWindow Renderer;
 		private VisualCollection visuals;
 
 		public CollageCanvas()

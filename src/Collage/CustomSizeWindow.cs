@@ -61,7 +61,7 @@ namespace Collage
 							widthValue = double.Parse(this.WidthBox.Text.Trim());
 							int widthPixels = PaperSize.ToPixels(widthValue, this.currentUnit, dpi);
 							widthValue = PaperSize.FromPixels(widthPixels, newUnit, dpi);
-							this.WidthBox.Text = AppUtilities.smethod_44(widthValue);
+							this.WidthBox.Text = PaperSize.FormatNumber(widthValue);
 						}
 						catch (Exception)
 						{
@@ -71,7 +71,7 @@ namespace Collage
 							heightValue = double.Parse(this.HeightBox.Text.Trim());
 							int heightPixels = PaperSize.ToPixels(heightValue, this.currentUnit, dpi);
 							heightValue = PaperSize.FromPixels(heightPixels, newUnit, dpi);
-							this.HeightBox.Text = AppUtilities.smethod_44(heightValue);
+							this.HeightBox.Text = PaperSize.FormatNumber(heightValue);
 						}
 						catch (Exception)
 						{
@@ -183,11 +183,11 @@ namespace Collage
 							this.MessageText.Text = string.Concat(new string[]
 							{
 								"Height should lie between ",
-								AppUtilities.smethod_44(minHeight),
+								PaperSize.FormatNumber(minHeight),
 								" ",
 								PaperSize.UnitName(this.currentUnit),
 								" and ",
-								AppUtilities.smethod_44(maxHeight),
+								PaperSize.FormatNumber(maxHeight),
 								" ",
 								PaperSize.UnitName(this.currentUnit),
 								resolutionText,
@@ -216,11 +216,11 @@ namespace Collage
 						this.MessageText.Text = string.Concat(new string[]
 						{
 							"Width should lie between ",
-							AppUtilities.smethod_44(minSize),
+							PaperSize.FormatNumber(minSize),
 							" ",
 							PaperSize.UnitName(this.currentUnit),
 							" and ",
-							AppUtilities.smethod_44(maxSize),
+							PaperSize.FormatNumber(maxSize),
 							" ",
 							PaperSize.UnitName(this.currentUnit),
 							resolutionText,

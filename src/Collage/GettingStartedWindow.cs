@@ -25,7 +25,7 @@ namespace Collage
 		/// </summary>
 		private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
 		{
-			AppSettings.smethod_10("dontShowGettingStarted-2FF7B523-1CFA-4D86-B94F-32B419F2348D", this.DontShowCheckBox.IsChecked.Value);
+			PreferenceStore.SetBool("dontShowGettingStarted-2FF7B523-1CFA-4D86-B94F-32B419F2348D", this.DontShowCheckBox.IsChecked.Value);
 		}
 	}
 }

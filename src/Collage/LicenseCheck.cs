@@ -93,7 +93,7 @@ namespace Collage
                 }
                 byte[] filebytes = File.ReadAllBytes(regFile);
                 string val = System.Text.Encoding.UTF8.GetString(filebytes);
-                return AppUtilities.ExtractRegCode(val);
+                return getRegCode(val);
             }
             catch (Exception e)
             {

@@ -15,6 +15,7 @@ namespace Collage
 {
 	public partial class MainWindow : Window, IComponentConnector
 	{
+		void IComponentConnector.Connect(int connectionId, object target) { }
 		private void changeDrawShadow(object sender, RoutedEventArgs e)
 		{
 			// While autoSaveEnabled is set, this handler and the others guarded the same way
@@ -30,7 +31,7 @@ namespace Collage
 			bool expected = true;
 			// True only when IsChecked is true; an indeterminate (null) check box counts as off.
 			layout.ShadowEnabled = ((isChecked.GetValueOrDefault() == expected) ? isChecked.HasValue : false);
-			onScreenDrawingView.InvalidateVisual();
+			CollageView.InvalidateVisual();
 			ShadowOffsetSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
 			ShadowBlurSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
 			ShadowBlurSlider2.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
@@ -44,7 +45,7 @@ namespace Collage
 			}
 			MarkDocumentDirty(true, true, "changeShadowXOffset");
 			((FreeformMosaicLayout)document).ShadowOffsetX = ShadowOffsetSlider.Value;
-			onScreenDrawingView.InvalidateVisual();
+			CollageView.InvalidateVisual();
 		}
 
 		private void changeShadowYOffset(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -55,7 +56,7 @@ namespace Collage
 			}
 			MarkDocumentDirty(true, true, "changeShadowYOffset");
 			((FreeformMosaicLayout)document).ShadowOffsetY = ShadowBlurSlider.Value;
-			onScreenDrawingView.InvalidateVisual();
+			CollageView.InvalidateVisual();
 		}
 
 		private void changeShadowBlur(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -66,7 +67,7 @@ namespace Collage
 			}
 			MarkDocumentDirty(true, true, "changeShadowBlur");
 			((FreeformMosaicLayout)document).ShadowBlurScale = ShadowBlurSlider2.Value;
-			onScreenDrawingView.InvalidateVisual();
+			CollageView.InvalidateVisual();
 		}
 
 		private void removeSelectedPictureOrText(object sender, RoutedEventArgs e)
@@ -76,7 +77,7 @@ namespace Collage
 				MarkDocumentDirty(true, false, "removeSelectedPictureOrText");
 				document.RefreshLayout();
 				RefreshImageList();
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -118,7 +119,7 @@ namespace Collage
 				document.SetMainPlacement(placement);
 				RefreshTopCanvas();
 				RefreshOverlayCanvas();
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -144,7 +145,7 @@ namespace Collage
 			{
 				MarkDocumentDirty(true, false, "cropSelectedTo");
 				document.ApplyPlacement(placementValue, placement);
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -164,7 +165,7 @@ namespace Collage
 				int rowCount = ((MosaicGridLayout)document).GridRowCount + 1;
 				((MosaicGridLayout)document).SetRowCount(rowCount);
 				RefreshOverlayCanvas();
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 			}
 			UpdateControlsFromCollage();
 			NotifyEditFinished();
@@ -182,7 +183,7 @@ namespace Collage
 				int rowCount = ((MosaicGridLayout)document).GridRowCount - 1;
 				((MosaicGridLayout)document).SetRowCount(rowCount);
 				RefreshOverlayCanvas();
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 			}
 			UpdateControlsFromCollage();
 			NotifyEditFinished();
@@ -215,7 +216,7 @@ namespace Collage
 						item.FontWeight = fontChooser.FontWeight;
 						item.FontStyle = fontChooser.FontStyle;
 					}
-					onScreenDrawingView.InvalidateVisual();
+					CollageView.InvalidateVisual();
 					UpdateControlsFromCollage();
 					NotifyEditFinished();
 				}
@@ -380,9 +381,9 @@ namespace Collage
 					int item = int.Parse(array[j]);
 					list.Add(item);
 				}
-				Point position = e.GetPosition(onScreenDrawingView);
+				Point position = e.GetPosition(CollageView);
 				AppUtilities.Log("dropPosition.X=" + position.X + " dropPosition.Y=" + position.Y);
-				HandleImageDrop(list, position, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight);
+				HandleImageDrop(list, position, CollageView.ActualWidth, CollageView.ActualHeight);
 			}
 			catch (Exception)
 			{
@@ -422,15 +423,15 @@ namespace Collage
 			if (!document.UseNameRegistry)
 			{
 				MarkDocumentDirty(true, false, "imageDraggedFromImagesCollectionViewIndexes");
-				Point offset = GetPictureOffset(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
-				Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
+				Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
+				Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 				double zoomedWidth = pictureRect.Width * exportQuality;
 				double zoomedHeight = pictureRect.Height * exportQuality;
 				// The drop point is converted to zoomed-canvas coordinates, as the mouse handlers
 				// do.
 				Point canvasPoint = new Point(dropPoint.X + offset.X, dropPoint.Y + offset.Y);
 				document.ArrangeCells(canvasPoint, zoomedWidth, zoomedHeight, indexes);
-				onScreenDrawingView.InvalidateVisual();
+				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -446,50 +447,50 @@ namespace Collage
 			// IsPreviewing stays true from button-down until button-up or the pointer leaving the
 			// view.
 			document.IsPreviewing = true;
-			Point position = e.GetPosition(onScreenDrawingView);
-			Point offset = GetPictureOffset(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
-			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
+			Point position = e.GetPosition(CollageView);
+			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
+			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			double zoomedWidth = pictureRect.Width * exportQuality;
 			double zoomedHeight = pictureRect.Height * exportQuality;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
-			document.OnMouseDown(onScreenDrawingView, canvasPoint, zoomedWidth, zoomedHeight, e);
-			onScreenDrawingView.InvalidateVisual();
+			document.OnMouseDown(CollageView, canvasPoint, zoomedWidth, zoomedHeight, e);
+			CollageView.InvalidateVisual();
 			UpdateControlsFromCollage();
 			NotifyEditFinished();
 		}
 
 		private void onScreenDrawingView_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
 		{
-			Point position = e.GetPosition(onScreenDrawingView);
-			Point offset = GetPictureOffset(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
-			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
+			Point position = e.GetPosition(CollageView);
+			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
+			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			double zoomedWidth = pictureRect.Width * exportQuality;
 			double zoomedHeight = pictureRect.Height * exportQuality;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
 				MarkDocumentDirty(false, true, "onScreenDrawingView_MouseMove");
-				document.OnMouseMove(onScreenDrawingView, canvasPoint, zoomedWidth, zoomedHeight);
-				onScreenDrawingView.InvalidateVisual();
+				document.OnMouseMove(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
+				CollageView.InvalidateVisual();
 			}
 			else
 			{
 				// Moving with the left button up goes to HandleCanvasClick, not to OnMouseMove.
-				document.HandleCanvasClick(onScreenDrawingView, canvasPoint, zoomedWidth, zoomedHeight);
+				document.HandleCanvasClick(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
 			}
 		}
 
 		private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			document.IsPreviewing = false;
-			Point position = e.GetPosition(onScreenDrawingView);
-			Point offset = GetPictureOffset(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
-			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
+			Point position = e.GetPosition(CollageView);
+			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
+			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			double zoomedWidth = pictureRect.Width * exportQuality;
 			double zoomedHeight = pictureRect.Height * exportQuality;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
-			document.OnMouseUp(onScreenDrawingView, canvasPoint, zoomedWidth, zoomedHeight, e);
-			onScreenDrawingView.InvalidateVisual();
+			document.OnMouseUp(CollageView, canvasPoint, zoomedWidth, zoomedHeight, e);
+			CollageView.InvalidateVisual();
 			UpdateControlsFromCollage();
 			NotifyEditFinished();
 		}
@@ -497,13 +498,13 @@ namespace Collage
 		private void onScreenDrawingView_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
 		{
 			document.IsPreviewing = false;
-			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, onScreenDrawingView.ActualWidth, onScreenDrawingView.ActualHeight));
+			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			double zoomedWidth = pictureRect.Width * exportQuality;
 			double zoomedHeight = pictureRect.Height * exportQuality;
 			// A point far outside any item ends a drag without a release landing on something. The
 			// event args are null here, unlike the button-up path.
-			document.OnMouseUp(onScreenDrawingView, new Point(-1000000.0, -1000000.0), zoomedWidth, zoomedHeight, null);
-			onScreenDrawingView.InvalidateVisual();
+			document.OnMouseUp(CollageView, new Point(-1000000.0, -1000000.0), zoomedWidth, zoomedHeight, null);
+			CollageView.InvalidateVisual();
 			UpdateControlsFromCollage();
 			NotifyEditFinished();
 		}

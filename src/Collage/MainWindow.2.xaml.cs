@@ -341,7 +341,7 @@ namespace Collage
                     Dictionary<string, object> Parameters = new Dictionary<string, object>();
                     Parameters.Add("TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY", "TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY");
                     // The crop dialog gets the document's width-to-height ratio.
-                    cropWindow.LoadImage(bmp, ((double)this.document.Width / (double)this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
+                    cropWindow.Open(bmp, ((double)this.document.Width / (double)this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
                 }
             }
         } //region selectPictureAsShapeStart
@@ -362,7 +362,7 @@ namespace Collage
             // is rebuilt from the new setting.
             this.document.ResetAll();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region increaseDuplicateSpacing
@@ -378,7 +378,7 @@ namespace Collage
             this.document.DuplicateSpacing = newValue;
             this.document.ResetAll();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region decreaseDuplicateSpacing
@@ -406,7 +406,7 @@ namespace Collage
             this.RedrawBackground(false);
             this.RefreshTopCanvas();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region changeOrientation
@@ -455,7 +455,7 @@ namespace Collage
             this.document.ApplyImageSize(paperSize);
             this.RedrawBackground(false);
             this.RefreshTopCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.RefreshOverlayCanvas();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
@@ -481,7 +481,7 @@ namespace Collage
             ((MosaicGridLayout)this.document).SetAspectRatioPreset(this.GridStyleBox.SelectedIndex);
 
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region changeCellSize
@@ -512,7 +512,7 @@ namespace Collage
             }
             this.document.ResetAll();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region changeCellPlacement
@@ -528,7 +528,7 @@ namespace Collage
             this.document.ResetState();
             this.document.ResetState();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region fastIncreasePositions
@@ -539,7 +539,7 @@ namespace Collage
             this.MarkDocumentDirty(true, true, "increasePositions");
             this.document.ResetState();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region increasePositions
@@ -555,7 +555,7 @@ namespace Collage
             this.document.CommitChanges();
             this.document.CommitChanges();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region fastDecreasePositions
@@ -566,7 +566,7 @@ namespace Collage
             this.MarkDocumentDirty(true, true, "decreasePositions");
             this.document.CommitChanges();
             this.RefreshOverlayCanvas();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region decreasePositions
@@ -578,7 +578,7 @@ namespace Collage
             // invalidate. They call neither UpdateControlsFromCollage nor NotifyEditFinished.
             this.MarkDocumentDirty(true, true, "changePilePhotoSize");
             ((FreeformMosaicLayout)this.document).SizeVariation = this.SpacingSlider.Value;
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
         } //region changePilePhotoSize
 
         private void changePilePhotoRotation(object obj, RoutedPropertyChangedEventArgs<double> ea)
@@ -587,7 +587,7 @@ namespace Collage
             this.MarkDocumentDirty(true, true, "changePilePhotoRotation");
             ((FreeformMosaicLayout)this.document).RotationRange = (int)this.MarginSlider.Value;
             ((FreeformMosaicLayout)this.document).RandomizeRotations();
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
         } //region changePilePhotoRotation
 
         #region Border And Background
@@ -597,7 +597,7 @@ namespace Collage
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "changePileBorderWidth");
             ((FreeformMosaicLayout)this.document).ColorBlendAmount = this.BackgroundOpacitySlider.Value;
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
         } //region changePileBorderWidth
 
         private void changeBorderColor(object obj, RoutedEventArgs ea)
@@ -616,7 +616,7 @@ namespace Collage
             bool flag = true;
             if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
                 ((FreeformMosaicLayout)this.document).GlowColor = colorPicker.SelectedColor;
-                this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                this.CollageView.InvalidateVisual();
                 this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).GlowColor);
             }
             this.UpdateControlsFromCollage();
@@ -628,7 +628,7 @@ namespace Collage
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "changeCellSpacing");
             ((GridLayoutBase)this.document).CellSpacing = this.BorderWidthSlider.Value;
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
         } //region changeCellSpacing
 
         private void changeBackgroundIs(object obj, SelectionChangedEventArgs ea)
@@ -646,7 +646,7 @@ namespace Collage
                     this.document.CurrentBackgroundMode = AlternatingMode.Value3;
                 }
             }
-            this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
         } //region changeBackgroundIs
@@ -665,7 +665,7 @@ namespace Collage
             bool? isSelected = colorPicker.ShowDialog();
             if (isSelected.HasValue && isSelected.Value) {
                 this.document.BackgroundColor = colorPicker.SelectedColor;
-                this.c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                this.CollageView.InvalidateVisual();
                 this.backgroundSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
             }
             this.UpdateControlsFromCollage();

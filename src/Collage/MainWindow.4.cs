@@ -39,11 +39,11 @@ namespace Collage
                 gettingStartedWindow.Owner = this;
                 gettingStartedWindow.ShowDialog();
             }
-            if (this.subscribeWindow != null && !this.collageGenerated)
+            if (this.picturesNotFoundWindow != null && !this.collageGenerated)
             {
                 AppUtilities.Log("show from Window_Loaded");
-                this.subscribeWindow.Owner = this;
-                this.subscribeWindow.ShowDialog();
+                this.picturesNotFoundWindow.Owner = this;
+                this.picturesNotFoundWindow.ShowDialog();
                 this.collageGenerated = true;
             }
             this.CheckForUpdates(false);
@@ -224,7 +224,7 @@ namespace Collage
                 {
                     this.panOffset = new Point(this.panOffset.X, 1.0 - this.normalizedViewport.Height / 2.0);
                 }
-                this.collageView.InvalidateVisual();
+                this.CollageView.InvalidateVisual();
             }
             e.Handled = true;
         }
@@ -557,8 +557,8 @@ namespace Collage
 
             this.CanvasBorder = new Border();
             Grid.SetRow(this.CanvasBorder, 1);
-            this.collageView = new CollageRenderHost();
-            this.CanvasBorder.Child = this.collageView;
+            this.CollageView = new CollageRenderHost();
+            this.CanvasBorder.Child = this.CollageView;
             workArea.Children.Add(this.CanvasBorder);
 
             this.ZoomBorder = new Border { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };

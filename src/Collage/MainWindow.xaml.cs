@@ -488,7 +488,7 @@ namespace Collage
 			NotifyEditFinished();
 			
 			RefreshOverlayCanvas();
-			collageCanvas.InvalidateVisual();
+			CollageView.InvalidateVisual();
 			
 			RefreshTopCanvas();
 		} 
@@ -575,7 +575,7 @@ namespace Collage
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).DeleteSelected();
-				this.collageCanvas.InvalidateVisual();
+				this.CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -587,7 +587,7 @@ namespace Collage
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).MoveSelectedToEnd();
-				this.collageCanvas.InvalidateVisual();
+				this.CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -599,7 +599,7 @@ namespace Collage
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).MoveSelectedToStart();
-				this.collageCanvas.InvalidateVisual();
+				this.CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
@@ -627,7 +627,7 @@ namespace Collage
 					HideBusy(null);
 					MessageBox.Show (this, result["GENERATE_MOSAIC_ERROR_TITLE_KEY"], result["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"], MessageBoxButton.OK, MessageBoxImage.Information);
 				}
-				collageCanvas.InvalidateVisual();
+				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			};
@@ -652,7 +652,7 @@ namespace Collage
 			
 			RefreshOverlayCanvas();
 			RefreshTopCanvas();
-			collageCanvas.InvalidateVisual();
+			CollageView.InvalidateVisual();
 			
 			UpdateControlsFromCollage();
 			NotifyEditFinished();

@@ -1153,7 +1153,7 @@ namespace Collage
                     // is unavailable.
                     BitmapImage bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, true, 1 * 1024);
                     if (bitmapImage == null) { bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, false, -1); }
-                    cropDialog.OpenImage(bitmapImage, GetScaleFactor(), value, true, GetPictureOrientation(), null);
+                    cropDialog.Open(bitmapImage, GetScaleFactor(), value, true, GetPictureOrientation(), null);
                 }
             }
         }
