@@ -89,7 +89,7 @@ namespace Collage
 
         public override double GetCellWidth()
         {
-            if (backgroundTemplate == TripleState.Value2)
+            if (FillStyle == TripleState.Value2)
             {
                 return 0.99;
             }

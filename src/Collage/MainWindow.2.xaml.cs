@@ -492,21 +492,21 @@ namespace Collage
             if (this.RowsBox.SelectedIndex < 0) { return; }
             // Choosing the placement already in effect returns before the document is marked
             // dirty. This compares the index with the enum's integer value.
-            if (this.RowsBox.SelectedIndex == (int)this.document.CellAlignment)
+            if (this.RowsBox.SelectedIndex == (int)this.document.FillStyle)
                 return;
             this.MarkDocumentDirty(true, false, "changeCellPlacement");
             // Indexes 0, 1 and 2 map to Value0, Value1 and Value2. Any other index marks the
             // document dirty but leaves the alignment as it was.
             if (this.RowsBox.SelectedIndex == 0) {
-                this.document.CellAlignment = TripleState.Value0;
+                this.document.FillStyle = TripleState.Value0;
             }
             else {
                 if (this.RowsBox.SelectedIndex == 1) {
-                    this.document.CellAlignment = TripleState.Value1;
+                    this.document.FillStyle = TripleState.Value1;
                 }
                 else {
                     if (this.RowsBox.SelectedIndex == 2) {
-                        this.document.CellAlignment = TripleState.Value2;
+                        this.document.FillStyle = TripleState.Value2;
                     }
                 }
             }

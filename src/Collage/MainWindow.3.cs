@@ -29,9 +29,9 @@ namespace Collage
 			{
 				this.LayoutTypeBox.SelectedIndex = this.FindCellPairIndex();
 			}
-			if (this.RowsBox.SelectedIndex != (int)this.document.LayoutMode)
+			if (this.RowsBox.SelectedIndex != (int)this.document.FillStyle)
 			{
-				this.RowsBox.SelectedIndex = (int)this.document.LayoutMode;
+				this.RowsBox.SelectedIndex = (int)this.document.FillStyle;
 			}
 			if (this.document.Width > this.document.Height)
 			{
