@@ -124,7 +124,7 @@ namespace Collage
                 {
                     if (!cell.IsTemporaryHidden())
                     {
-                        filepaths.Add(cell.filepath);
+                        filepaths.Add(cell.ImageName);
                     }
                 }
             }            
@@ -149,7 +149,7 @@ namespace Collage
             {
                 MosaicTile cell = (MosaicTile)this.Tiles[i];
 
-                BitmapImage image = this.GetCachedImage(cell.filepath, false, -1);
+                BitmapImage image = this.GetCachedImage(cell.ImageName, false, -1);
 
                 TransformGroup imgTransform = new TransformGroup();
                 imgTransform.Children.Add(new RotateTransform(cell.Rotation));
@@ -230,7 +230,7 @@ namespace Collage
             // Tiles are saved in list order, which is also their stacking order.
             foreach (CellBase cell in this.Tiles)
             {
-                cellInfos.Add(cell.Serialize());
+                cellInfos.Add(cell.SaveState(new Dictionary<object, object>()));
             }
             mosaicInfo.Add("pscppo", cellInfos);
 
@@ -570,7 +570,7 @@ namespace Collage
             foreach (int index in indices)
             {
                 MosaicTile cell = (MosaicTile)this.CreateCell();
-                cell.filepath = (string)this.ImageNames[index];
+                cell.ImageName = (string)this.ImageNames[index];
                 cell.Rotation = GetRandomRotation(this.RotationRange);
                 cell.Position = new Point(pos.X / width, pos.Y / height); 
                 cell.Scale = 1;
@@ -910,7 +910,7 @@ namespace Collage
                         continue;
                     }
 
-                    string filepath = cell.filepath;
+                    string filepath = cell.ImageName;
                     BitmapImage image = this.GetCachedImage(filepath, false, -1);
 
                     DrawingVisual drawingVisual = new DrawingVisual();
@@ -938,7 +938,7 @@ namespace Collage
                             drawingContext.DrawGeometry(new SolidColorBrush(this.GlowColor), null, shadowBackgtoundShape);
                         }
 
-                        this.DrawImageOnContext(drawingContext, cell.filepath, isFinalRender, false, imgRectangle, null, 1.0, 0);
+                        this.DrawImageOnContext(drawingContext, cell.ImageName, isFinalRender, false, imgRectangle, null, 1.0, 0);
 
                         // The white 2.5 pen under the blue 1.5 pen leaves a white edge around a
                         // blue line.

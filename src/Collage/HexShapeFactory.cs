@@ -241,15 +241,15 @@ namespace Collage
         /// <summary>
         /// No fields of its own, so only base state is written and read.
         /// </summary>
-        public override Dictionary<object, object> Serialize(Dictionary<object, object> data)
+        public override Dictionary<object, object> SaveState(Dictionary<object, object> data)
         {
-            base.Serialize(data);
+            base.SaveState(data);
             return data;
         }
 
-        public override void Deserialize(Dictionary<object, object> data)
+        public override void LoadState(Dictionary<object, object> data)
         {
-            base.Deserialize(data);
+            base.LoadState(data);
         }
     }
 }

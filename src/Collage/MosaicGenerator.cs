@@ -324,7 +324,7 @@ namespace Collage
                         int key = GetCellKey(row, column);
                         if (!Cells.ContainsKey(key)) { continue; }
                         HexShapeFactory contentPoint = (HexShapeFactory)Cells[key];
-                        if (contentPoint == null || contentPoint.IsBlackHole()) { continue; }
+                        if (contentPoint == null || contentPoint.IsEmpty()) { continue; }
                         Geometry geomFill = HexShapeFactory.CreateInsetGeometry(shapeWidth, inset, cellSize, offset, width, height, GridRowCount, GridColumnCount, row, column, Shape);
                         if (geomFill.FillContains(point)) { return key; };
                     }
@@ -437,7 +437,7 @@ namespace Collage
                             int key = GetCellKey(row, column);
                             if (!Cells.ContainsKey(key)) { continue; }
                             CellBase point = Cells[key];
-                            if (point == null || point.IsBlackHole()) { continue; }
+                            if (point == null || point.IsEmpty()) { continue; }
                             if (!keysByImage.ContainsKey(point.ImageName)) { keysByImage[point.ImageName] = new List<int>(); }
                             keysByImage[point.ImageName].Add(key);
                         }
@@ -463,7 +463,7 @@ namespace Collage
                             // Cells fully outside the visible band are skipped, with a 1-pixel
                             // margin.
                             if (rect.Y + rect.Height < (visibleTop - 1.0) || rect.Y > (visibleTop + visibleHeight + 1.0)) { continue; }
-                            if (point.IsBlackHole()) { continue; }
+                            if (point.IsEmpty()) { continue; }
                             Geometry geom = HexShapeFactory.CreateInsetGeometry(innerSize, inset, cellSize, offset, width, height, GridRowCount, GridColumnCount, row, column, Shape);
 
                             TransformGroup transformGroup = new TransformGroup();
@@ -501,7 +501,7 @@ namespace Collage
             if (SelectedImagePos >= 0 && !isExport) //Render Selected Point
             {
                 HexShapeFactory hexPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (IsPanning && CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10 && !hexPoint.IsBlackHole())
+                if (IsPanning && CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10 && !hexPoint.IsEmpty())
                 {
                     // The dragged copy follows the pointer by the offset from the press point, and
                     // uses r2 from the draw loop.
@@ -1091,7 +1091,7 @@ namespace Collage
                     SelectedImagePos = point;
 
                     // A black-hole cell can be selected but gets no redraw or hand cursor.
-                    if (!mosaicContentPoint.IsBlackHole())
+                    if (!mosaicContentPoint.IsEmpty())
                     {
                         OnSizeChanged(width, height); //Redraw Selected Border 
                         renderHost.Cursor = Cursors.Hand;
@@ -1117,7 +1117,7 @@ namespace Collage
                     if (target >= 0 && SelectedImagePos != target)
                     {
                         HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                        if (!mosaicContentPoint.IsBlackHole())
+                        if (!mosaicContentPoint.IsEmpty())
                         {
                             HexShapeFactory mosaicContentPoint2 = (HexShapeFactory)Cells[target];
                             // Only the contents of the two cells swap. The selection follows the
@@ -1140,7 +1140,7 @@ namespace Collage
             if (SelectedImagePos >= 0)
             {
                 HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (!mosaicContentPoint.IsBlackHole())
+                if (!mosaicContentPoint.IsEmpty())
                 {
                     CropDialog cropDialog = new CropDialog();
                     cropDialog.Owner = (Window)OwnerHost;
@@ -1163,7 +1163,7 @@ namespace Collage
             if (SelectedImagePos >= 0)
             {
                 HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (!mosaicContentPoint.IsBlackHole())
+                if (!mosaicContentPoint.IsEmpty())
                 {
                     // Placement is keyed by picture name, so every cell showing that picture takes
                     // the same crop.
