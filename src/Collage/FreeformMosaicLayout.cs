@@ -475,7 +475,7 @@ namespace Collage
                 availableFilepaths.Add(origFilepath);
             }
 
-            List<string> filepathsPerRandomOrder = AppUtilities.PutIntoRandomOrder<string>(availableFilepaths);
+            List<string> filepathsPerRandomOrder = AppUtilities.Shuffle<string>(availableFilepaths);
             
             int fpsIndex = 0;
             int count = 0;
@@ -517,7 +517,7 @@ namespace Collage
 
             // Stacking order is a fresh random permutation of the spots, so which picture overlaps
             // which is independent of placement order.
-            List<int> sortedPlacingOrder = AppUtilities.PutIntoRandomOrder<int>(OverlayOrder);
+            List<int> sortedPlacingOrder = AppUtilities.Shuffle<int>(OverlayOrder);
             foreach (int itemIndex in sortedPlacingOrder)
             {
                 CellBase cell = this.Cells[itemIndex];
@@ -680,8 +680,8 @@ namespace Collage
                 {
                     Point posCenter = new Point(cell.Position.X * width, cell.Position.Y * height);
 
-                    double d1 = AppUtilities.Distance(posCenter, this.PreviousPoint);
-                    double d2 = AppUtilities.Distance(posCenter, this.LastPoint);
+                    double d1 = AppUtilities.GetDistance(posCenter, this.PreviousPoint);
+                    double d2 = AppUtilities.GetDistance(posCenter, this.LastPoint);
 
                     // Scaling is incremental. The ratio of distances from the center over this
                     // move step multiplies the current Scale, which is then clamped to the tile's

@@ -194,7 +194,7 @@ namespace Collage
         /// </summary>
         public void ExportImageFile(string fileName)
         {
-            BitmapImage bitmapImage = AppUtilities.GetBitmapImageFrom(fileName, false, 1000);
+            BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(fileName, false, 1000);
             RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
@@ -314,7 +314,7 @@ namespace Collage
             bool flag = true;
             // Proceeds only on OK with a file chosen.
             if (nullable.GetValueOrDefault() == flag && nullable.HasValue && openFileDialog.FileNames.Length != 0) {
-                BitmapImage bitmapImage = AppUtilities.GetBitmapImageFrom(openFileDialog.FileName, false, 1000);
+                BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(openFileDialog.FileName, false, 1000);
                 if (bitmapImage != null) {
                     RenderTargetBitmap bmp = this.document.CreateThumbnailBitmap();
                     DrawingVisual visual = new DrawingVisual();

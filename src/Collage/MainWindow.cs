@@ -512,7 +512,7 @@ namespace Collage
 
         public System.Windows.Media.Imaging.BitmapEncoder EncodeCollage(string format, double quality, int width, int height, bool includeMetadata)
         {
-            AppUtilities.CollectGarbage();
+            AppUtilities.ReleaseMemory();
             System.Windows.Media.Imaging.RenderTargetBitmap bitmap = this.RenderFullImage(width, height, null);
             return this.BuildEncoder(bitmap, quality, format, includeMetadata);
         }
@@ -572,7 +572,7 @@ namespace Collage
             }
             System.Windows.Media.Imaging.BitmapFrame item2 = System.Windows.Media.Imaging.BitmapFrame.Create(bitmap, null, bitmapMetadata, new System.Collections.ObjectModel.ReadOnlyCollection<System.Windows.Media.ColorContext>(items3));
             bitmapEncoder.Frames.Add(item2);
-            AppUtilities.CollectGarbage();
+            AppUtilities.ReleaseMemory();
             return bitmapEncoder;
         }
 
@@ -641,7 +641,7 @@ namespace Collage
                 this.CollageView.InvalidateVisual();
                 this.UpdateControlsFromCollage();
                 this.NotifyEditFinished();
-                AppUtilities.CollectGarbage();
+                AppUtilities.ReleaseMemory();
                 this.HideBusy("Added Pictures");
             };
             job.Worker.RunWorkerAsync();
@@ -654,7 +654,7 @@ namespace Collage
 
         public void RemovePictures(System.Collections.ArrayList pictures)
         {
-            AppUtilities.CollectGarbage();
+            AppUtilities.ReleaseMemory();
             this.MarkDocumentDirty(true, false, "removePictures");
             this.document.RemoveImages(pictures);
             this.RefreshOverlayCanvas();
@@ -662,7 +662,7 @@ namespace Collage
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
-            AppUtilities.CollectGarbage();
+            AppUtilities.ReleaseMemory();
         }
 
         public void ShowCorruptFileError()

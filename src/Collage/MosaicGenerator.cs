@@ -713,7 +713,7 @@ namespace Collage
             // The cell size is taken from the bitmap's own pixel size, so the vertices line up
             // with the sampled pixels whatever size is returned.
             RenderTargetBitmap renderTargetBitmap = RenderPreviewBitmap(1 * 1024);
-            byte[] pixelBuffer1 = AppUtilities.GetPixelBuffer(renderTargetBitmap);
+            byte[] pixelBuffer1 = AppUtilities.GetPixelBytes(renderTargetBitmap);
 
             double cellSize = GetCellSize(renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight);
             for (int row = -2; row <= (GridRowCount + 1); row++)
