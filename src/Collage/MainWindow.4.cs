@@ -33,7 +33,7 @@ namespace Collage
                 this.ExportButton.Visibility = Visibility.Collapsed;
             }
             LicenseCheck.CheckPiracy();
-            if (!PreferenceStore.ReadBool(""))
+            if (!PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey))
             {
                 GettingStartedWindow gettingStartedWindow = new GettingStartedWindow();
                 gettingStartedWindow.Owner = this;

@@ -8,14 +8,14 @@ namespace Collage
 		public PreferencesWindow()
 		{
 			this.InitializeComponent();
-			bool flag = PreferenceStore.GetBool("");
+			bool flag = PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey);
 			this.gettingStartedCheckBox.IsChecked = new bool?(!flag);
 			this.customSizesStatusText.Visibility = Visibility.Hidden;
 		}
 		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
 		{
 			bool showContent = !(this.gettingStartedCheckBox.IsChecked == true);
-			PreferenceStore.SetBool("", showContent);
+			PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, showContent);
 		}
 		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
 		{

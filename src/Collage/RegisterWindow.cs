@@ -48,7 +48,7 @@ namespace Collage
 				return;
 			}
 			string registrationCode = LicenseCheck.LoadStoredRegCode();
-			Dictionary<string, string> statusByCode = PreferenceStore.GetStringDictionary("");
+			Dictionary<string, string> statusByCode = PreferenceStore.getValueMap(LicenseCheck.ResultCacheName);
 			string text = null;
 			if (statusByCode != null && registrationCode != null && statusByCode.ContainsKey(registrationCode))
 			{

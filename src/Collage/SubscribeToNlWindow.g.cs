@@ -100,7 +100,7 @@ namespace Collage {
         private void InitializeControls() {
             this.EmailErrorLabel.Visibility = System.Windows.Visibility.Hidden;  
             this.SubmittingLabel.Visibility = System.Windows.Visibility.Hidden; 
-            int count = PreferenceStore.GetInt("");
+            int count = PreferenceStore.GetInt(AppConstants.SubscribePromptCountKey);
             if (count > 2) {
                 this.DontShowAgainCheckBox.Visibility = System.Windows.Visibility.Visible;
             }
