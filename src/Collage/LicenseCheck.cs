@@ -104,15 +104,35 @@ namespace Collage
 
         public static PercentageChoice GetLicenseRecord()
         {
-            return (PercentageChoice)CreateLicenseDictionary("text")[StoreKeyTwo];
+            Dictionary<string, object> record = CreateLicenseDictionary(LoadStoredRegCode());
+            return record == null ? PercentageChoice.Choice25 : (PercentageChoice)record[StoreKeyTwo];
         }
 
         public static Dictionary<string, object> CreateLicenseDictionary(string clm)
         {
+            string code = getRegCode(clm);
+            string text = code == null ? null : decryptAndVerify(code.Substring(BEGIN_MARKER.Length, code.Length - BEGIN_MARKER.Length - END_MARKER.Length));
+            PercentageChoice edition;
+            if (text != null && text.StartsWith(PREFIX_01, StringComparison.Ordinal))
+            {
+                edition = PercentageChoice.Choice30;
+            }
+            else if (text != null && text.StartsWith(PREFIX_02, StringComparison.Ordinal))
+            {
+                edition = PercentageChoice.Choice28;
+            }
+            else if (text != null && text.StartsWith(PREFIX_03, StringComparison.Ordinal))
+            {
+                edition = PercentageChoice.Choice20;
+            }
+            else
+            {
+                return null;
+            }
             return new Dictionary<string, object>
             {
-                [StoreKeyOne] = "UZ1",
-                [StoreKeyTwo] = PercentageChoice.Choice28
+                [StoreKeyOne] = code,
+                [StoreKeyTwo] = edition
             };
         }
 
@@ -167,7 +187,7 @@ namespace Collage
         {
             if (!doesLicFileExist())
             {
-                return 0;
+                createLicFile();
             }
             string licFile = getLicFile();
             DateTime lptime = File.GetCreationTime(licFile);
