@@ -14,7 +14,7 @@ namespace Collage
     /// </summary>
     public static class PreferenceStore
     {
-        private static string GetFilePath()
+        internal static string GetFilePath()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FigrCollage");
             return Path.Combine(folder, "preferences.json");
