@@ -22,7 +22,7 @@ namespace Collage
 			{
 				string text = Directory.GetParent(location).FullName;
 				AppUtilities.Log("overallAppContainerDirectory:" + text);
-				string path = System.IO.Path.Combine(text, "standard_shapes");
+				string path = System.IO.Path.Combine(text, AppConstants.ShapesFolder);
 				string[] files = Directory.GetFiles(path);
 				string[] array = files;
 				for (int i = 0; i < array.Length; i++)
