@@ -364,7 +364,7 @@ namespace Collage
             this.OpenButton = new Button { Content = "Add Pictures" };
             this.OpenButton.Click += new RoutedEventHandler(this.addImagesButtonClicked);
             pictureButtons.Children.Add(this.OpenButton);
-            this.PageSizeBox = new ComboBox { MinWidth = 100.0 };
+            this.PageSizeBox = new ComboBox { MinWidth = 100.0, ItemsSource = new string[] { "Sample Pictures", "200 Sample Pictures", "Flower Pictures", "Dog Pictures" }, SelectedIndex = 0 };
             this.PageSizeBox.SelectionChanged += new SelectionChangedEventHandler(this.addSampleTilePictures);
             pictureButtons.Children.Add(this.PageSizeBox);
             this.SaveButton = new Button { Content = "Remove" };
@@ -401,13 +401,13 @@ namespace Collage
             layoutPanel.Children.Add(this.VerticalRadio);
 
             layoutPanel.Children.Add(new Label { Content = "Collage Type" });
-            this.ColumnsBox = new ComboBox();
+            this.ColumnsBox = new ComboBox { ItemsSource = new string[] { "Freeform", "Grid", "Circles", "Hexagons (Flat)", "Hexagons (Pointy)", "Diamonds" } };
             this.ColumnsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageType);
             layoutPanel.Children.Add(this.ColumnsBox);
 
             this.ColumnsPanel = new StackPanel();
             this.ColumnsPanel.Children.Add(new Label { Content = "Placement" });
-            this.RowsBox = new ComboBox();
+            this.RowsBox = new ComboBox { ItemsSource = new string[] { "Fill Shape", "Outline Shape", "Fill All Shades" } };
             this.RowsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellPlacement);
             this.ColumnsPanel.Children.Add(this.RowsBox);
             layoutPanel.Children.Add(this.ColumnsPanel);
@@ -429,28 +429,28 @@ namespace Collage
 
             this.GridOptionsPanel = new StackPanel();
             this.GridOptionsPanel.Children.Add(new Label { Content = "Cell Size" });
-            this.GridStyleBox = new ComboBox();
+            this.GridStyleBox = new ComboBox { ItemsSource = new string[] { "1:1", "4:3", "3:4", "3:2", "2:3", "16:9", "9:16", "2:1", "1:2" } };
             this.GridStyleBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellSize);
             this.GridOptionsPanel.Children.Add(this.GridStyleBox);
             layoutPanel.Children.Add(this.GridOptionsPanel);
 
             this.SpacingPanel = new StackPanel();
             this.SpacingPanel.Children.Add(new Label { Content = "Photo Size" });
-            this.SpacingSlider = new Slider();
+            this.SpacingSlider = new Slider { Minimum = 0.5, Maximum = 1.5 };
             this.SpacingSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoSize);
             this.SpacingPanel.Children.Add(this.SpacingSlider);
             layoutPanel.Children.Add(this.SpacingPanel);
 
             this.MarginPanel = new StackPanel();
             this.MarginPanel.Children.Add(new Label { Content = "Photo Rotation" });
-            this.MarginSlider = new Slider();
+            this.MarginSlider = new Slider { Minimum = 0.0, Maximum = 70.0 };
             this.MarginSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoRotation);
             this.MarginPanel.Children.Add(this.MarginSlider);
             Button invertButton = new Button { Content = "Invert Shape" };
             invertButton.Click += new RoutedEventHandler(this.invertShape);
-            this.MarginPanel.Children.Add(invertButton);
+            layoutPanel.Children.Add(invertButton);
             this.backgroundOptions = new OverlayRenderHost();
-            this.MarginPanel.Children.Add(this.backgroundOptions);
+            layoutPanel.Children.Add(this.backgroundOptions);
             StackPanel shapeButtons = new StackPanel { Orientation = Orientation.Horizontal };
             Button standardShapeButton = new Button { Content = "Shape" };
             standardShapeButton.Click += new RoutedEventHandler(this.selectStandardShapeStart);
@@ -464,7 +464,7 @@ namespace Collage
             Button drawShapeButton = new Button { Content = "Draw" };
             drawShapeButton.Click += new RoutedEventHandler(this.drawEditShapeStart);
             shapeButtons.Children.Add(drawShapeButton);
-            this.MarginPanel.Children.Add(shapeButtons);
+            layoutPanel.Children.Add(shapeButtons);
             layoutPanel.Children.Add(this.MarginPanel);
 
             this.BackgroundLabel = new Label();
@@ -472,14 +472,14 @@ namespace Collage
 
             this.BackgroundPanel = new StackPanel();
             this.BackgroundPanel.Children.Add(new Label { Content = "Spacing" });
-            this.BorderWidthSlider = new Slider();
+            this.BorderWidthSlider = new Slider { Minimum = 0.0, Maximum = 0.2 };
             this.BorderWidthSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeCellSpacing);
             this.BackgroundPanel.Children.Add(this.BorderWidthSlider);
             layoutPanel.Children.Add(this.BackgroundPanel);
 
             this.BorderPanel = new StackPanel { Orientation = Orientation.Horizontal };
             this.BorderPanel.Children.Add(new Label { Content = "Background" });
-            this.BorderColorBox = new ComboBox { MinWidth = 80.0 };
+            this.BorderColorBox = new ComboBox { MinWidth = 80.0, ItemsSource = new string[] { "Color", "Transparent" } };
             this.BorderColorBox.SelectionChanged += new SelectionChangedEventHandler(this.changeBackgroundIs);
             this.BorderPanel.Children.Add(this.BorderColorBox);
             this.BorderColorButton = new Button { Content = "Color..." };
@@ -491,7 +491,7 @@ namespace Collage
 
             this.BackgroundColorPanel = new StackPanel();
             this.BackgroundColorPanel.Children.Add(new Label { Content = "Border Width" });
-            this.BackgroundOpacitySlider = new Slider();
+            this.BackgroundOpacitySlider = new Slider { Minimum = 0.0, Maximum = 0.15 };
             this.BackgroundOpacitySlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePileBorderWidth);
             this.BackgroundColorPanel.Children.Add(this.BackgroundOpacitySlider);
             StackPanel borderColorRow = new StackPanel { Orientation = Orientation.Horizontal };
@@ -509,15 +509,15 @@ namespace Collage
             this.ShadowCheck.Unchecked += new RoutedEventHandler(this.changeDrawShadow);
             this.ShadowPanel.Children.Add(this.ShadowCheck);
             this.ShadowPanel.Children.Add(new Label { Content = "X Offset" });
-            this.ShadowOffsetSlider = new Slider();
+            this.ShadowOffsetSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
             this.ShadowOffsetSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
             this.ShadowPanel.Children.Add(this.ShadowOffsetSlider);
             this.ShadowPanel.Children.Add(new Label { Content = "Y Offset" });
-            this.ShadowBlurSlider = new Slider();
+            this.ShadowBlurSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
             this.ShadowBlurSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
             this.ShadowPanel.Children.Add(this.ShadowBlurSlider);
             this.ShadowPanel.Children.Add(new Label { Content = "Blur" });
-            this.ShadowBlurSlider2 = new Slider();
+            this.ShadowBlurSlider2 = new Slider { Minimum = 0.0, Maximum = 1.0 };
             this.ShadowBlurSlider2.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
             this.ShadowPanel.Children.Add(this.ShadowBlurSlider2);
             layoutPanel.Children.Add(this.ShadowPanel);
@@ -557,7 +557,13 @@ namespace Collage
 
             this.CanvasBorder = new Border();
             Grid.SetRow(this.CanvasBorder, 1);
-            this.CollageView = new CollageRenderHost();
+            this.CollageView = new CollageRenderHost { AllowDrop = true };
+            this.CollageView.MouseLeftButtonDown += new MouseButtonEventHandler(this.onScreenDrawingView_MouseLeftButtonDown);
+            this.CollageView.MouseMove += new MouseEventHandler(this.onScreenDrawingView_MouseMove);
+            this.CollageView.MouseLeftButtonUp += new MouseButtonEventHandler(this.onScreenDrawingView_MouseLeftButtonUp);
+            this.CollageView.MouseLeave += new MouseEventHandler(this.onScreenDrawingView_MouseLeave);
+            this.CollageView.Drop += new DragEventHandler(this.onScreenDrawingView_Drop);
+            this.CollageView.SizeChanged += new SizeChangedEventHandler(this.myDrawingView_SizeChanged);
             this.CanvasBorder.Child = this.CollageView;
             workArea.Children.Add(this.CanvasBorder);
 
@@ -591,22 +597,22 @@ namespace Collage
             this.StatusBorder.Child = canvasStatus;
             workArea.Children.Add(this.StatusBorder);
 
-            this.ZoomGrid = new Grid { Visibility = Visibility.Collapsed };
+            this.ZoomGrid = new Grid { Visibility = Visibility.Collapsed, Width = 200.0, Height = 180.0, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Bottom };
             this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1.0, GridUnitType.Star) });
             this.ZoomGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            Grid.SetRowSpan(this.ZoomGrid, 3);
+            Grid.SetRow(this.ZoomGrid, 1);
             this.CloseZoomButton = new Button { Content = "Close", HorizontalAlignment = HorizontalAlignment.Right };
             this.CloseZoomButton.Click += new RoutedEventHandler(this.closeZoomView);
             Grid.SetRow(this.CloseZoomButton, 0);
             this.ZoomGrid.Children.Add(this.CloseZoomButton);
             this.overlayCanvas = new GuideRenderHost();
+            this.overlayCanvas.MouseLeftButtonDown += new MouseButtonEventHandler(this.zoomView_MouseLeftButtonDown);
+            this.overlayCanvas.MouseMove += new MouseEventHandler(this.zoomView_MouseMove);
+            this.overlayCanvas.MouseLeftButtonUp += new MouseButtonEventHandler(this.zoomView_MouseLeftButtonUp);
+            this.overlayCanvas.MouseLeave += new MouseEventHandler(this.zoomView_MouseLeave);
             Grid.SetRow(this.overlayCanvas, 1);
             this.ZoomGrid.Children.Add(this.overlayCanvas);
-            this.ZoomSlider = new Slider();
-            this.ZoomSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.zoomerZoomView);
-            Grid.SetRow(this.ZoomSlider, 2);
-            this.ZoomGrid.Children.Add(this.ZoomSlider);
             workArea.Children.Add(this.ZoomGrid);
 
             // Status bar
@@ -617,6 +623,9 @@ namespace Collage
             this.StatusStrip.Items.Add(this.BusyProgress);
             this.BusyLabel = new Label();
             this.StatusStrip.Items.Add(this.BusyLabel);
+            this.ZoomSlider = new Slider { Minimum = 1.0, Maximum = 10.0, Width = 150.0 };
+            this.ZoomSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.zoomerZoomView);
+            this.StatusStrip.Items.Add(this.ZoomSlider);
             this.MainGrid.Children.Add(this.StatusStrip);
         }
 
