@@ -147,12 +147,12 @@ namespace Collage
 
 		public const string TiffFilterLabel = "TIFF (.tiff)";
 
-		public const string DesignFilterLabel = "TeltaNor Collage Design (.teltanor)";
+		public const string DesignFilterLabel = "FigrCollage Collage Design (.figrcollage)";
 
 		/// <summary>
 		/// Extension without the leading dot. DesignFilterLabel shows it with the dot.
 		/// </summary>
-		public const string DesignFileExtension = "teltanor";
+		public const string DesignFileExtension = "figrcollage";
 
 		public const string ApplicationTitle = "TeltaNor";
 

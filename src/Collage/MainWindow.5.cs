@@ -154,7 +154,7 @@ namespace Collage
 				bool flag = false;
 				// Only the design format is written here; any other filter name leaves saveSuccess
 				// false.
-				if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+				if (text.Equals(AppConstants.DesignFilterLabel))
 				{
 					try
 					{
@@ -179,7 +179,7 @@ namespace Collage
 				Dictionary<string, object> dictionary = (Dictionary<string, object>)e.Result;
 				string text = (string)dictionary["saveType"];
 				bool flag = flag = (bool)dictionary["saveSuccess"];
-				if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+				if (text.Equals(AppConstants.DesignFilterLabel))
 				{
 					if (flag)
 					{
@@ -193,7 +193,7 @@ namespace Collage
 				}
 				if (flag)
 				{
-					if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+					if (text.Equals(AppConstants.DesignFilterLabel))
 					{
 						Main.HideBusy("Saved");
 					}
@@ -201,7 +201,7 @@ namespace Collage
 				else
 				{
 					Main.HideBusy(null);
-					if (text.Equals("TeltaNor Collage Design (.teltanor)"))
+					if (text.Equals(AppConstants.DesignFilterLabel))
 					{
 						MessageBox.Show("An error occured while saving this photo collage, please save to a different file location.", "Save to different location", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					}

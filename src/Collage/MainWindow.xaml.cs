@@ -25,7 +25,7 @@ namespace Collage
 
 		public byte[] SerializeCollage()
 		{
-			byte[] teltaNorNonNaturalHeader = AppUtilities.GetFileHeader("");
+			byte[] teltaNorNonNaturalHeader = AppUtilities.GetFileHeader(AppConstants.ApplicationTitle);
 
 			//first serialize to json string
 			byte[] jsonBytes = this.document.ToJsonBytes();
@@ -111,7 +111,7 @@ namespace Collage
 				validFile = false;
 			}
 			if (validFile) {
-				byte[] be2Bytes = AppUtilities.GetFileHeader("");
+				byte[] be2Bytes = AppUtilities.GetFileHeader(AppConstants.ApplicationTitle);
 				if(!AppUtilities.BytesEqual(be2Bytes,0,be2Bytes.Length, fileBytes, 0,8)) {
 					validFile = false;
 				}
@@ -181,7 +181,7 @@ namespace Collage
 			AppUtilities.LogTime();
 
 			string localpath = GetExportFilterName(currentFilePath);
-			if (localpath.Equals("TeltaNor Collage Design (.teltanor)")) {
+			if (localpath.Equals(AppConstants.DesignFilterLabel)) {
 				localpath = "JPEG (.jpg)";
 			}
 			
