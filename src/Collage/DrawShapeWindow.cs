@@ -92,7 +92,11 @@ namespace Collage
 		private void changeBrushSize(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
 			this.BrushSize = this.SizeSlider.Value;
-			this.ShapeCanvas.InvalidateVisual();
+			// The slider's Minimum raises this inside InitializeComponent, before ShapeCanvas exists.
+			if (this.ShapeCanvas != null)
+			{
+				this.ShapeCanvas.InvalidateVisual();
+			}
 		}
 
 		/// <summary>
@@ -134,17 +138,17 @@ namespace Collage
 		/// </summary>
 		private void PaintDot(Point point)
 		{
-			((MainWindow)this.Owner).ComputeFitRect(new Rect(0.0, 0.0, this.ShapeCanvas.ActualWidth, this.ShapeCanvas.ActualHeight));
+			Rect fitRect = ((MainWindow)this.Owner).ComputeFitRect(new Rect(0.0, 0.0, this.ShapeCanvas.ActualWidth, this.ShapeCanvas.ActualHeight));
 			this.LastPointX = point.X;
 			this.LastPointY = point.Y;
 			DrawingVisual drawingVisual = new DrawingVisual();
 			using (DrawingContext drawingContext = drawingVisual.RenderOpen())
 			{
-				// Canvas coordinates are scaled by bitmap width over canvas width only. For
-				// example, a 2000-pixel bitmap on a 500-wide canvas gives scale 4, so a 50 brush
-				// at (100,100) becomes a 200-pixel circle centred at (400,400).
-				double scale = (double)((MainWindow)this.Owner).EditSourceBitmap.PixelWidth / this.ShapeCanvas.ActualWidth;
-				Rect rect = new Rect(this.LastPointX * scale - this.BrushSize * 0.5 * scale, this.LastPointY * scale - this.BrushSize * 0.5 * scale, this.BrushSize * scale, this.BrushSize * scale);
+				// Canvas coordinates are mapped through the rectangle the preview draws the bitmap
+				// into. For example, a 2000-pixel bitmap in a 500-wide rectangle gives scale 4, so a
+				// 50 brush at (100,100) becomes a 200-pixel circle centred at (400,400).
+				double scale = (double)((MainWindow)this.Owner).EditSourceBitmap.PixelWidth / fitRect.Width;
+				Rect rect = new Rect((this.LastPointX - fitRect.X) * scale - this.BrushSize * 0.5 * scale, (this.LastPointY - fitRect.Y) * scale - this.BrushSize * 0.5 * scale, this.BrushSize * scale, this.BrushSize * scale);
 				Geometry geometry = new EllipseGeometry(rect);
 				System.Windows.Media.Color color = this.IsDrawing ? System.Windows.Media.Color.FromArgb(byte.MaxValue, 0, 0, 0) : System.Windows.Media.Color.FromArgb(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
 				drawingContext.DrawGeometry(new SolidColorBrush(color), null, geometry);

@@ -502,7 +502,7 @@ namespace Collage
 			if (this.autoSaveEnabled)
 				return;
 			if (document.BackgroundImage == null) {
-				MessageBox.Show (this, "No Shape", "Please select a Shape.", MessageBoxButton.OK, MessageBoxImage.Information);
+				MessageBox.Show (this, "Please select a Shape.", "No Shape", MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
 			RenderTargetBitmap rendered = document.CreateThumbnailBitmap();
@@ -625,7 +625,7 @@ namespace Collage
 					HideBusy("Collage Generated.");
 				} else {
 					HideBusy(null);
-					MessageBox.Show (this, result["GENERATE_MOSAIC_ERROR_TITLE_KEY"], result["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"], MessageBoxButton.OK, MessageBoxImage.Information);
+					MessageBox.Show (this, result["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"], result["GENERATE_MOSAIC_ERROR_TITLE_KEY"], MessageBoxButton.OK, MessageBoxImage.Information);
 				}
 				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
@@ -676,20 +676,14 @@ namespace Collage
 			double num;
 			double num2;
 			
-			if (document.Width > document.Height)  {
+			if ((double)document.Height / document.Width < bounds.Height / bounds.Width)  {
 				 num = bounds.Width;
 				 num2 = num * ( (this.document.Height*1.00000) / this.document.Width);
 			} else {
 				num2 = bounds.Height;
 				 num = num2 * ( (this.document.Width*1.00000) / this.document.Height);
 			}
-			Rect rect;
-			if (num > num2) {
-				rect = new Rect(0.0, 0.0, num, num2);
-			} else {
-				rect = new Rect(0.0, 0.0, num, num2);
-			}
-			return rect;
+			return new Rect(0.0, 0.0, num, num2);
 		}
 		#endregion
 	}

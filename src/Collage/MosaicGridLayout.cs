@@ -274,7 +274,7 @@ namespace Collage
                                         Rect drawBounds = new Rect();
                                         if (!item.IsEmpty())
                                         {
-                                            if ((SelectedImagePos != (row * GridColumnCount) + column || CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10) || forExport)
+                                            if ((SelectedImagePos != cellIndex || CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10) || forExport)
                                             {
                                                 drawBounds = AppUtilities.InsetRect(cellBounds, inset, inset);
                                                 TransformGroup transformGroup = new TransformGroup();
