@@ -31,6 +31,7 @@ namespace Collage
         private UpdateDownloadWindow downloadWindow;
         private string expectedSetupHash;
         private string setupDownloadUrl;
+        private System.Net.WebClient setupDownloadClient;
         internal System.Windows.Controls.Grid MainGrid;
         internal System.Windows.Controls.Menu MainMenu;
         internal System.Windows.Controls.MenuItem FileMenuItem;
@@ -293,7 +294,7 @@ namespace Collage
         {
             try
             {
-                System.Net.WebClient webClient = new System.Net.WebClient();
+                System.Net.WebClient webClient = this.setupDownloadClient = new System.Net.WebClient();
                 webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(this.DownloadSetupFileCompleted);
                 webClient.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(this.DownloadSetupProgressCallback);
                 string path = this.GetSetupFilePath();
@@ -385,6 +386,7 @@ namespace Collage
 
         public void ReservedHook()
         {
+            this.setupDownloadClient.CancelAsync();
         }
 
         public void InstallUpdate()
