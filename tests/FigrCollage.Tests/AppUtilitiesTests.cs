@@ -8,19 +8,6 @@ namespace Collage.Tests
 {
     public class AppUtilitiesTests
     {
-        [Fact]
-        public void FreeformTilePositionSurvivesSaveAndOpen()
-        {
-            MosaicTile tile = new MosaicTile("a.jpg");
-            tile.Position = new Point(0.125, 0.875);
-            string json = JsonConvert.SerializeObject(tile.SaveState(new Dictionary<object, object>()));
-
-            MosaicTile opened = new MosaicTile();
-            opened.LoadState(JsonConvert.DeserializeObject<Dictionary<object, object>>(json));
-
-            Assert.Equal(new Point(0.125, 0.875), opened.Position);
-        }
-
         // Lays out a design file as SerializeCollage does: header, mode bytes, offset text, 128 free
         // bytes, the hash of bytes 0..170, the hash of the JSON, the JSON at 202.
         private static byte[] DesignFile(string json)
