@@ -685,11 +685,12 @@ namespace Collage
         }
 
         /// <summary>
-        /// Empty bitmap with the document's aspect ratio; its long side is the thumbnail size.
+        /// Empty bitmap with the document's aspect ratio; its long side is the working size that
+        /// generation renders the shape at (RenderPreviewBitmap(1024)).
         /// </summary>
         public RenderTargetBitmap CreateThumbnailBitmap()
         {
-            int longSide = PaperSize.GetThumbnailDimension();
+            int longSide = 1024;
             if (Width > Height)
             {
                 return new RenderTargetBitmap(longSide, (int)(longSide * (Height / (double)Width)), 96, 96, PixelFormats.Pbgra32);

@@ -449,7 +449,7 @@ namespace Collage
             Button invertButton = new Button { Content = "Invert Shape" };
             invertButton.Click += new RoutedEventHandler(this.invertShape);
             layoutPanel.Children.Add(invertButton);
-            this.backgroundOptions = new OverlayRenderHost();
+            this.backgroundOptions = new OverlayRenderHost { Height = 150.0 };
             layoutPanel.Children.Add(this.backgroundOptions);
             StackPanel shapeButtons = new StackPanel { Orientation = Orientation.Horizontal };
             Button standardShapeButton = new Button { Content = "Shape" };
