@@ -579,6 +579,7 @@ namespace Collage
             }
 
             this.SelectedImagePos = this.Tiles.Count - 1;
+            this.OnSizeChanged(width, height);
         }
 
         /// <summary>

@@ -375,6 +375,11 @@ namespace Collage
             DockPanel.SetDock(this.CountLabel, Dock.Bottom);
             picturesPanel.Children.Add(this.CountLabel);
             this.PictureList = new ListBox { AllowDrop = true, SelectionMode = SelectionMode.Extended };
+            // The items are the pictures' thumbnails (BitmapImage): each shows as an image.
+            FrameworkElementFactory thumbnail = new FrameworkElementFactory(typeof(Image));
+            thumbnail.SetBinding(Image.SourceProperty, new System.Windows.Data.Binding());
+            thumbnail.SetValue(FrameworkElement.HeightProperty, 80.0);
+            this.PictureList.ItemTemplate = new DataTemplate { VisualTree = thumbnail };
             this.PictureList.Drop += new DragEventHandler(this.imageBrowser_Drop);
             this.PictureList.KeyDown += new KeyEventHandler(this.imageBrowser_KeyDown);
             this.PictureList.MouseMove += new MouseEventHandler(this.imageBrowser_MouseMove);
