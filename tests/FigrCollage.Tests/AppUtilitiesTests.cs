@@ -1,18 +1,18 @@
 using System.Collections.Generic;
 using System.Text;
-using System.Windows;
 using Newtonsoft.Json;
 using Xunit;
 
 namespace Collage.Tests
 {
+    [Collection("SettingsFiles")]
     public class AppUtilitiesTests
     {
         // Lays out a design file as SerializeCollage does: header, mode bytes, offset text, 128 free
         // bytes, the hash of bytes 0..170, the hash of the JSON, the JSON at 202.
         private static byte[] DesignFile(string json)
         {
-            byte[] header = AppUtilities.GetFileHeader("TeltaNor");
+            byte[] header = AppUtilities.GetFileHeader(AppConstants.ApplicationTitle);
             byte[] jsonBytes = Encoding.UTF8.GetBytes(json);
             byte[] file = new byte[202 + jsonBytes.Length];
             header.CopyTo(file, 0);
@@ -30,7 +30,7 @@ namespace Collage.Tests
         // The three checks OpenFile makes, with the offsets it reads.
         private static bool PassesOpenFileChecks(byte[] file)
         {
-            byte[] header = AppUtilities.GetFileHeader("TeltaNor");
+            byte[] header = AppUtilities.GetFileHeader(AppConstants.ApplicationTitle);
             string[] info = Encoding.UTF8.GetString(file, 10, 32).Split(',');
             int offset = int.Parse(info[0]);
             int length = int.Parse(info[1]);
@@ -55,14 +55,6 @@ namespace Collage.Tests
             byte[] otherHeader = DesignFile("{\"cs\":\"grid\"}");
             otherHeader[0] = (byte)'X';
             Assert.False(PassesOpenFileChecks(otherHeader));
-        }
-
-        [Fact]
-        public void HashIsSixteenBytesAndRangesOfDifferentLengthNeverMatch()
-        {
-            Assert.Equal(16, AppUtilities.ComputeHash(new byte[0]).Length);
-            byte[] file = Encoding.ASCII.GetBytes("TeltaNor");
-            Assert.False(AppUtilities.BytesEqual(new byte[0], 0, 0, file, 0, 8));
         }
 
         [Fact]

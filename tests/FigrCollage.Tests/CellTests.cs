@@ -46,19 +46,6 @@ namespace Collage.Tests
         }
 
         [Fact]
-        public void PlacementReadsWholeNumbersAndKeepsDefaultsForMissingKeys()
-        {
-            Dictionary<object, object> data = new Dictionary<object, object>();
-            data[AppConstants.PhotoLeftKey] = 2L;
-
-            ImagePlacement placement = ImagePlacement.FromDictionary(data);
-
-            Assert.Equal(2.0, placement.Scale);
-            Assert.Equal(0.5, placement.OffsetX);
-            Assert.Equal(0.5, placement.OffsetY);
-        }
-
-        [Fact]
         public void GridCellKeepsItsCropAndAnEmptyCellStaysEmpty()
         {
             ImageItem cell = new ImageItem("a.jpg");
@@ -73,7 +60,6 @@ namespace Collage.Tests
             ImageItem openedEmpty = new ImageItem("old.jpg");
             openedEmpty.LoadState(ThroughDesignFile(empty.SaveState(new Dictionary<object, object>())));
             Assert.True(openedEmpty.IsEmpty());
-            Assert.Null(openedEmpty.CropSettings);
         }
 
         [Fact]

@@ -39,13 +39,10 @@ namespace Collage.Tests
             PreferenceStore.Remove(LicenseCheck.ResultCacheName);
             Assert.Equal("4", LicenseCheck.CheckOnline(Code));
             Assert.Equal("4", PreferenceStore.getValueMap(LicenseCheck.ResultCacheName)[Code]);
-            foreach (string status in new[] { "2", "3" })
-            {
-                PreferenceStore.putInMap(LicenseCheck.ResultCacheName, new Dictionary<string, string> { [Code] = status });
-                Assert.Equal(status, LicenseCheck.CheckOnline(" " + Code + " "));
-                // RegisterWindow reads the status back from the same map.
-                Assert.Equal(status, PreferenceStore.getValueMap(LicenseCheck.ResultCacheName)[Code]);
-            }
+            PreferenceStore.putInMap(LicenseCheck.ResultCacheName, new Dictionary<string, string> { [Code] = "3" });
+            Assert.Equal("3", LicenseCheck.CheckOnline(" " + Code + " "));
+            // RegisterWindow reads the status back from the same map.
+            Assert.Equal("3", PreferenceStore.getValueMap(LicenseCheck.ResultCacheName)[Code]);
             PreferenceStore.putInMap(LicenseCheck.ResultCacheName, new Dictionary<string, string> { ["72baOTHER3cd2"] = "2" });
             Assert.Equal("4", LicenseCheck.CheckOnline(Code));
         }

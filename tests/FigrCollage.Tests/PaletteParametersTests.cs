@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Collage.Tests
@@ -18,7 +19,9 @@ namespace Collage.Tests
         {
             PaletteParameters original = Colour(12, 130, 250);
             original.Ra3 = 77;
-            PaletteParameters copy = PaletteParameters.FromDictionary(original.ToDictionary());
+            // Through JSON, as a design file carries the cell analysis.
+            string json = JsonConvert.SerializeObject(original.ToDictionary());
+            PaletteParameters copy = PaletteParameters.FromDictionary(JsonConvert.DeserializeObject<Dictionary<object, object>>(json));
             Assert.Equal(12, copy.R);
             Assert.Equal(130, copy.G);
             Assert.Equal(250, copy.B);

@@ -46,7 +46,7 @@ namespace Collage.Tests
             Assert.Equal(200, saved.Resolution);
             // 10 cm at 200 dpi is 787.4 pixels, truncated.
             Assert.Equal(787, saved.WidthPixels);
-            Assert.Equal(PaperSize.ToPixels(20.0, TriLevelMode.Value1, 200), saved.HeightPixels);
+            Assert.Equal(1574, saved.HeightPixels);
             Assert.Equal(10.0, PaperSize.FromPixels(saved.WidthPixels, TriLevelMode.Value1, 200), 1);
         }
 
