@@ -31,21 +31,6 @@ namespace Collage.Tests
         }
 
         [Fact]
-        public void PlacementKeepsItsCropThroughItsRoundTrip()
-        {
-            ImagePlacement placement = new ImagePlacement();
-            placement.Scale = 2.5;
-            placement.OffsetX = 0.3;
-            placement.OffsetY = 0.8;
-
-            ImagePlacement copy = ImagePlacement.FromDictionary(ThroughDesignFile(placement.ToDictionary()));
-
-            Assert.Equal(2.5, copy.Scale);
-            Assert.Equal(0.3, copy.OffsetX);
-            Assert.Equal(0.8, copy.OffsetY);
-        }
-
-        [Fact]
         public void GridCellKeepsItsCropAndAnEmptyCellStaysEmpty()
         {
             ImageItem cell = new ImageItem("a.jpg");

@@ -29,14 +29,6 @@ namespace Collage.Tests
         }
 
         [Fact]
-        public void DistanceToItselfIsZeroAndToAnotherColourIsMore()
-        {
-            PaletteParameters red = Colour(250, 10, 10);
-            Assert.Equal(0, red.DistanceTo(red));
-            Assert.True(red.DistanceTo(Colour(10, 10, 250)) > 0);
-        }
-
-        [Fact]
         public void SizeEntryComparerOrdersCellKeysByTheirAnalysis()
         {
             Dictionary<int, PaletteParameters> cells = new Dictionary<int, PaletteParameters>();

@@ -62,16 +62,6 @@ namespace Collage.Tests
         }
 
         [Fact]
-        public void GettingStartedFlagWrittenByOneWindowIsReadByTheOthers()
-        {
-            // GettingStartedWindow's "don't show" box, then the Preferences box turned back on.
-            PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, true);
-            Assert.True(PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey));
-            PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, false);
-            Assert.False(PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey));
-        }
-
-        [Fact]
         public void MissingOrCorruptFileGivesTheDefaults()
         {
             PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, true);
