@@ -685,12 +685,11 @@ namespace Collage
         }
 
         /// <summary>
-        /// Empty bitmap with the document's aspect ratio; its long side is the working size that
-        /// generation renders the shape at (RenderPreviewBitmap(1024)).
+        /// Empty bitmap with the document's aspect ratio and a long side of longSide pixels. The
+        /// default is the working size that generation renders the shape at.
         /// </summary>
-        public RenderTargetBitmap CreateThumbnailBitmap()
+        public RenderTargetBitmap CreateThumbnailBitmap(int longSide = 1024)
         {
-            int longSide = 1024;
             if (Width > Height)
             {
                 return new RenderTargetBitmap(longSide, (int)(longSide * (Height / (double)Width)), 96, 96, PixelFormats.Pbgra32);
@@ -703,19 +702,9 @@ namespace Collage
         /// </summary>
         public RenderTargetBitmap RenderPreviewBitmap(int size)
         {
-            int width = size;
-            int height = size;
-            if (Width > Height)
-            {
-                height = (int)(size * (Height / (double)Width));
-            }
-            else
-            {
-                width = (int)(size * (Width / (double)Height));
-            }
+            RenderTargetBitmap bitmap = CreateThumbnailBitmap(size);
             DrawingVisual visual = new DrawingVisual();
-            DrawMainImage(visual, width, height, 1.0, true);
-            RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+            DrawMainImage(visual, bitmap.PixelWidth, bitmap.PixelHeight, 1.0, true);
             bitmap.Render(visual);
             return bitmap;
         }

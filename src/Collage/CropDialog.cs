@@ -54,9 +54,8 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Fits the picture into the canvas and places the frame. At Scale 1 the frame is the
-		/// largest of aspectRatio that fits in the picture; Scale s shrinks it by s. The centre
-		/// (OffsetX, OffsetY, fractions of the picture) is clamped so the frame stays inside.
+		/// Fits the picture into the canvas and places the frame where a cell of aspectRatio crops
+		/// the picture (CollageBase.GetCropRect). The centre is clamped so the frame stays inside.
 		/// </summary>
 		private void UpdateFrame()
 		{
@@ -64,25 +63,17 @@ namespace Collage
 			double pixelHeight = this.image.PixelHeight;
 			double fit = Math.Min(this.CropCanvas.ActualWidth / pixelWidth, this.CropCanvas.ActualHeight / pixelHeight);
 			this.imageRect = new Rect((this.CropCanvas.ActualWidth - pixelWidth * fit) * 0.5, (this.CropCanvas.ActualHeight - pixelHeight * fit) * 0.5, pixelWidth * fit, pixelHeight * fit);
-			double frameWidth = pixelWidth;
-			double frameHeight = pixelWidth / this.aspectRatio;
-			if (frameHeight > pixelHeight)
-			{
-				frameHeight = pixelHeight;
-				frameWidth = pixelHeight * this.aspectRatio;
-			}
-			frameWidth /= this.placement.Scale;
-			frameHeight /= this.placement.Scale;
-			this.placement.OffsetX = Math.Max(frameWidth * 0.5 / pixelWidth, Math.Min(1.0 - frameWidth * 0.5 / pixelWidth, this.placement.OffsetX));
-			this.placement.OffsetY = Math.Max(frameHeight * 0.5 / pixelHeight, Math.Min(1.0 - frameHeight * 0.5 / pixelHeight, this.placement.OffsetY));
+			Rect frame = CollageBase.GetCropRect(this.image, new Rect(0.0, 0.0, this.aspectRatio, 1.0), this.placement);
+			this.placement.OffsetX = (frame.X + frame.Width * 0.5) / pixelWidth;
+			this.placement.OffsetY = (frame.Y + frame.Height * 0.5) / pixelHeight;
 			Canvas.SetLeft(this.CropImage, this.imageRect.X);
 			Canvas.SetTop(this.CropImage, this.imageRect.Y);
 			this.CropImage.Width = this.imageRect.Width;
 			this.CropImage.Height = this.imageRect.Height;
-			Canvas.SetLeft(this.CropFrame, this.imageRect.X + (this.placement.OffsetX * pixelWidth - frameWidth * 0.5) * fit);
-			Canvas.SetTop(this.CropFrame, this.imageRect.Y + (this.placement.OffsetY * pixelHeight - frameHeight * 0.5) * fit);
-			this.CropFrame.Width = frameWidth * fit;
-			this.CropFrame.Height = frameHeight * fit;
+			Canvas.SetLeft(this.CropFrame, this.imageRect.X + frame.X * fit);
+			Canvas.SetTop(this.CropFrame, this.imageRect.Y + frame.Y * fit);
+			this.CropFrame.Width = frame.Width * fit;
+			this.CropFrame.Height = frame.Height * fit;
 		}
 
 		private void cropCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
