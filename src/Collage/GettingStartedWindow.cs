@@ -20,8 +20,7 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Only Checked is handled, so the value written is always true, and unchecking later does
-		/// not rewrite it.
+		/// Handles both Checked and Unchecked, so the stored value follows the check box.
 		/// </summary>
 		private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
 		{

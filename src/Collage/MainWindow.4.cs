@@ -63,7 +63,7 @@ namespace Collage
             string caption = "Subscribe Error";
             string messageBoxText = "We are currently facing a problem in subscribing you to the email list. Please try again later.";
             MessageBoxButton button = MessageBoxButton.OK;
-            MessageBoxImage icon = MessageBoxImage.Asterisk;
+            MessageBoxImage icon = MessageBoxImage.Hand;
             MessageBox.Show(messageBoxText, caption, button, icon);
         }
 

@@ -140,27 +140,27 @@ namespace Collage {
                 AppUtilities.Log("queryString: " + queryString);
                 bool subscribed = false;
                 try {
-                    System.Net.WebRequest request = System.Net.HttpWebRequest.Create("http://google.us11.list-manage.com/subscribe/post");
+                    System.Net.WebRequest request = System.Net.HttpWebRequest.Create("https://google.us11.list-manage.com/subscribe/post");
                     request.Timeout = 30000;
                     request.Method = "POST";
                     //get a binary representation of the data
                     byte[] data = System.Text.Encoding.UTF8.GetBytes(queryString);
                     request.ContentType = "application/x-www-form-urlencoded";
                     request.ContentLength = data.Length;        
-                    System.IO.Stream stream = request.GetRequestStream();
-                    stream.Write(data, 0, data.Length);
-                    stream.Close();
-                    System.Net.WebResponse response = request.GetResponse();
-                    System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)response;
-                    AppUtilities.Log("Status: " + (response as System.Net.HttpWebResponse).StatusDescription); 
-                    if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK) {
-                        subscribed = true;
-                        PreferenceStore.SetBool("hasSubscribedToNl", true);
+                    using (System.IO.Stream stream = request.GetRequestStream()) {
+                        stream.Write(data, 0, data.Length);
                     }
-                    else {
-                        subscribed = false;
+                    using (System.Net.WebResponse response = request.GetResponse()) {
+                        System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)response;
+                        AppUtilities.Log("Status: " + (response as System.Net.HttpWebResponse).StatusDescription); 
+                        if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK) {
+                            subscribed = true;
+                            PreferenceStore.SetBool("hasSubscribedToNl", true);
+                        }
+                        else {
+                            subscribed = false;
+                        }
                     }
-                    response.Close();
                 }
                 catch (System.Exception ex) {
                     AppUtilities.Log(ex.ToString());
@@ -256,6 +256,7 @@ namespace Collage {
                 
                 #line 143 "..\..\SubscribeToNlWindow.xaml"
                 this.DontShowAgainCheckBox.Checked += new System.Windows.RoutedEventHandler(this.dontShowAgainCheckbox_Checked);
+                this.DontShowAgainCheckBox.Unchecked += new System.Windows.RoutedEventHandler(this.dontShowAgainCheckbox_Checked);
                 
                 #line default
                 #line hidden
