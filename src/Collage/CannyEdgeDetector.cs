@@ -344,62 +344,61 @@ namespace Collage
         }
         /// <summary>
         /// Checks the eight neighbours in a fixed order, starting to the right, and acts only on
-        /// the first weak one found. Reads at ±1 need x and y at least one cell from the border.
+        /// the first weak one not yet visited. Reads at ±1 need x and y at least one cell from the border.
         /// </summary>
         private void FollowEdge(int x, int y)
         {
-            if (visited[x, y] == 1)
-                return;
-            if (edgeLabels[x + 1, y] == 2)
+            visited[x, y] = 1;
+            if (edgeLabels[x + 1, y] == 2 && visited[x + 1, y] == 0)
             {
                 edges[x + 1, y] = 1;
                 visited[x + 1, y] = 1;
                 FollowEdge(x + 1, y);
                 return;
             }
-            if (edgeLabels[x + 1, y - 1] == 2)
+            if (edgeLabels[x + 1, y - 1] == 2 && visited[x + 1, y - 1] == 0)
             {
                 edges[x + 1, y - 1] = 1;
                 visited[x + 1, y - 1] = 1;
                 FollowEdge(x + 1, y - 1);
                 return;
             }
-            if (edgeLabels[x, y - 1] == 2)
+            if (edgeLabels[x, y - 1] == 2 && visited[x, y - 1] == 0)
             {
                 edges[x, y - 1] = 1;
                 visited[x, y - 1] = 1;
                 FollowEdge(x, y - 1);
                 return;
             }
-            if (edgeLabels[x - 1, y - 1] == 2)
+            if (edgeLabels[x - 1, y - 1] == 2 && visited[x - 1, y - 1] == 0)
             {
                 edges[x - 1, y - 1] = 1;
                 visited[x - 1, y - 1] = 1;
                 FollowEdge(x - 1, y - 1);
                 return;
             }
-            if (edgeLabels[x - 1, y] == 2)
+            if (edgeLabels[x - 1, y] == 2 && visited[x - 1, y] == 0)
             {
                 edges[x - 1, y] = 1;
                 visited[x - 1, y] = 1;
                 FollowEdge(x - 1, y);
                 return;
             }
-            if (edgeLabels[x - 1, y + 1] == 2)
+            if (edgeLabels[x - 1, y + 1] == 2 && visited[x - 1, y + 1] == 0)
             {
                 edges[x - 1, y + 1] = 1;
                 visited[x - 1, y + 1] = 1;
                 FollowEdge(x - 1, y + 1);
                 return;
             }
-            if (edgeLabels[x, y + 1] == 2)
+            if (edgeLabels[x, y + 1] == 2 && visited[x, y + 1] == 0)
             {
                 edges[x, y + 1] = 1;
                 visited[x, y + 1] = 1;
                 FollowEdge(x, y + 1);
                 return;
             }
-            if (edgeLabels[x + 1, y + 1] == 2)
+            if (edgeLabels[x + 1, y + 1] == 2 && visited[x + 1, y + 1] == 0)
             {
                 edges[x + 1, y + 1] = 1;
                 visited[x + 1, y + 1] = 1;

@@ -860,7 +860,7 @@ namespace Collage
 
                     // Ten times this value widens the culling margin below, so shadows of tiles
                     // just outside the visible band still get drawn.
-                    shadowMirrorDelta = Math.Max(shadowX, shadowY);
+                    shadowMirrorDelta = Math.Max(Math.Abs(shadowX), Math.Abs(shadowY));
 
                     dropShadowEffect.Direction = Math.Atan2(shadowY, shadowX) * 180 / Math.PI;
                     dropShadowEffect.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);

@@ -1003,7 +1003,7 @@ namespace Collage
                 pictureSamplingInfo.Ga0 = pictureSamplingInfo.Ga0 / surrounding53Count00;
                 pictureSamplingInfo.Ba0 = pictureSamplingInfo.Ba0 / surrounding53Count00;
             }
-            else { pictureSamplingInfo.Ra0 = 0.0; pictureSamplingInfo.Ga0 = 0.0; pictureSamplingInfo.Ba0 = 0.0; }
+            else { pictureSamplingInfo.Ra0 = pictureSamplingInfo.R; pictureSamplingInfo.Ga0 = pictureSamplingInfo.G; pictureSamplingInfo.Ba0 = pictureSamplingInfo.B; }
             if (surrounding53Count10 > 0)
             {
                 pictureSamplingInfo.Ra1 = pictureSamplingInfo.Ra1 / surrounding53Count10;

@@ -209,9 +209,14 @@ namespace Collage
             ArrayList arrayList = new ArrayList();
             double primaryScreenWidth = SystemParameters.PrimaryScreenWidth;
             double primaryScreenHeight = SystemParameters.PrimaryScreenHeight;
-            // SystemParameters gives the primary screen in device-independent units of 1/96 inch,
-            // which differ from physical pixels when display scaling is above 100%. If either side
-            // is 100 or less, no desktop entry is added and the list is empty.
+            // SystemParameters gives the primary screen in device-independent units of 1/96 inch;
+            // the screen's DPI turns them into physical pixels when display scaling is above 100%.
+            // If either side is 100 or less, no desktop entry is added and the list is empty.
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero))
+            {
+                primaryScreenWidth = primaryScreenWidth * graphics.DpiX / 96.0;
+                primaryScreenHeight = primaryScreenHeight * graphics.DpiY / 96.0;
+            }
             if (primaryScreenWidth > 100.0 && primaryScreenHeight > 100.0)
             {
                 PaperSize value = new PaperSize(primaryScreenWidth, primaryScreenHeight, TriLevelMode.Value3, 300, true, "Desktop Background Picture Size");
