@@ -376,13 +376,14 @@ namespace Collage
 					jpegQuality = 100;
 				}
 			}
+			FileStream fileStream = null;
 			try
 			{
 				jpeg_error_mgr errorManager = new jpeg_error_mgr();
 				// One compressor and one output file serve every slice. Image_height is the full
 				// height, so the scanlines written from all slices form a single continuous JPEG.
 				jpeg_compress_struct compressInfo = new jpeg_compress_struct(errorManager);
-				FileStream fileStream = new FileStream(path, FileMode.Create);
+				fileStream = new FileStream(path, FileMode.Create);
 				compressInfo.jpeg_stdio_dest(fileStream);
 				compressInfo.Image_width = width;
 				compressInfo.Image_height = height;
@@ -488,6 +489,10 @@ namespace Collage
 				// The exception text is kept so the export completion handler can include it in
 				// its error message. False tells the caller the file was not written.
 				this.lastErrorDetail = ex.ToString();
+				if (fileStream != null)
+				{
+					fileStream.Dispose();
+				}
 				return false;
 			}
 			return true;

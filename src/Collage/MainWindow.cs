@@ -141,7 +141,7 @@ namespace Collage
                     catch (System.Exception ex)
                     {
                         AppUtilities.Log(ex.ToString());
-                        throw ex;
+                        this.ShowCorruptFileError();
                     }
                 }
             }
