@@ -47,7 +47,7 @@ namespace App.Imaging
 
                         // The weights sum to 1.0, so luminance stays between 0 and 1 and Threshold
                         // is read on that scale.
-                        double luminance = (0.2126 * channel1) + (0.7152 * channel2) + (0.0722 * channel0);
+                        double luminance = (0.2126 * channel2) + (0.7152 * channel1) + (0.0722 * channel0);
                         byte value;
 
                         if (Options.ShowThresholdControls)

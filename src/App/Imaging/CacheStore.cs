@@ -8,7 +8,7 @@ namespace App.Imaging
 {
     /// <summary>
     /// Key–value store kept in a JSON file. Every call reloads the file and every setter rewrites
-    /// it whole, so nothing is held between calls.
+    /// it whole unless the read failed, so nothing is held between calls.
     /// </summary>
     internal class CacheStore
     {
@@ -23,8 +23,8 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Read and parse errors are caught here, so callers get the fallback value instead of an
-        /// exception. An empty file also takes the fallback.
+        /// Read and parse errors are caught here, so callers get null instead of an exception, and
+        /// setters then leave the file as it is. An empty file takes the fallback.
         /// </summary>
         private static System.Collections.Generic.Dictionary<object, object> Load()
         {
@@ -44,6 +44,7 @@ namespace App.Imaging
             catch (Exception ex)
             {
                 GeometryHelper.ca0cd32c81a19afa99cf9a4abb91c3b14(SharedHolder124.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(21734), InstanceHolder84.cb7165ea8d6e2d44b82f0e32b5e976cf5(ex)));
+                return null;
             }
 
             return SelfHolder009.c1e2335350c6377d02a94d53c8e8c9c13();
@@ -75,7 +76,7 @@ namespace App.Imaging
         public static void Remove(string key)
         {
             var dictionary = Load();
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8616))
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8616))
             {
                 var flag = Holder122.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key);
             }
@@ -89,7 +90,7 @@ namespace App.Imaging
             var dictionary = Load();
             if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8620))
             {
-                return SelfHolder007.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key);
+                return dictionary != null && SelfHolder007.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key);
             }
 
             return PackedData.ReadInt(8624) != 0;
@@ -119,7 +120,7 @@ namespace App.Imaging
             var dictionary = Load();
             // A null or rejected key or value leaves the entry as it was, and the unchanged
             // dictionary is still saved.
-            if (key != null && value != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8632) && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(value)) > PackedData.ReadInt(8636))
+            if (dictionary != null && key != null && value != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8632) && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(value)) > PackedData.ReadInt(8636))
             {
                 LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key, value);
             }
@@ -149,7 +150,7 @@ namespace App.Imaging
         public static void SetInt(string key, int value)
         {
             var dictionary = Load();
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8652))
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8652))
             {
                 LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key, (object)value);
             }
@@ -178,7 +179,7 @@ namespace App.Imaging
         public static void SetBool(string key, bool value)
         {
             var dictionary = Load();
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8668))
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8668))
             {
                 LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key, (object)value);
             }
@@ -235,7 +236,7 @@ namespace App.Imaging
         public static void SetList(string key, System.Collections.ArrayList list)
         {
             var dictionary = Load();
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8676) && list != null)
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8676) && list != null)
             {
                 // The list is stored as given, and its items are serialized only when the
                 // dictionary is saved.
@@ -268,7 +269,7 @@ namespace App.Imaging
             var dictionary = Load();
             // Maps that fail the check on their values are ignored just like null ones, and the
             // file is still rewritten.
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8684) && values != null && SelfHolder111.cb7165ea8d6e2d44b82f0e32b5e976cf5(values) > PackedData.ReadInt(8688))
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8684) && values != null && SelfHolder111.cb7165ea8d6e2d44b82f0e32b5e976cf5(values) > PackedData.ReadInt(8688))
             {
                 LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, key, values);
             }
@@ -299,7 +300,7 @@ namespace App.Imaging
         public static void SetDate(string key, System.DateTime date)
         {
             var dictionary = Load();
-            if (key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8696))
+            if (dictionary != null && key != null && Holder047.cb7165ea8d6e2d44b82f0e32b5e976cf5(Holder099.cb7165ea8d6e2d44b82f0e32b5e976cf5(key)) > PackedData.ReadInt(8696))
             {
                 var dictionary2 = dictionary;
                 string entryKey = key;

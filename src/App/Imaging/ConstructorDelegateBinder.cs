@@ -69,7 +69,7 @@ namespace App.Imaging
                     }
                     for (int index = 4; index < argumentCount; index++)
                     {
-                        il.Emit(OpCodes.Ldarg_S, index);
+                        il.Emit(OpCodes.Ldarg_S, (byte)index);
                     }
                     il.Emit(OpCodes.Newobj, constructor);
                     il.Emit(OpCodes.Ret);

@@ -87,9 +87,10 @@ namespace App.Imaging
                 // Must equal the number of bytes written below and be set before the request
                 // stream is opened.
                 webRequestToPost.ContentLength = byteArrayToPost.Length;
-                System.IO.Stream dataStream = webRequestToPost.GetRequestStream();
-                dataStream.Write(byteArrayToPost, 0, byteArrayToPost.Length);
-                dataStream.Close();
+                using (System.IO.Stream dataStream = webRequestToPost.GetRequestStream())
+                {
+                    dataStream.Write(byteArrayToPost, 0, byteArrayToPost.Length);
+                }
                 // GetResponse throws WebException on 4xx and 5xx replies, so those reach the catch
                 // and count as failure.
                 WebResponse response = webRequestToPost.GetResponse();

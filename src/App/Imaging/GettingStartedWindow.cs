@@ -56,6 +56,7 @@ namespace App.Imaging {
             case 1:
                 this.DontShowAgainCheckBox = ((System.Windows.Controls.CheckBox)(target));
                 this.DontShowAgainCheckBox.Checked += new System.Windows.RoutedEventHandler(this.dontShowAgainCheckbox_Checked);
+                this.DontShowAgainCheckBox.Unchecked += new System.Windows.RoutedEventHandler(this.dontShowAgainCheckbox_Checked);
                 return;
             case 2:
                 this.CloseButton = ((System.Windows.Controls.Button)(target));

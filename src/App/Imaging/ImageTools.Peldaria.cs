@@ -123,9 +123,10 @@ namespace App.Imaging
             BitmapEncoder encoder = null;
             BitmapMetadata metadata = null;
 
-            // The extension match is case-sensitive. The first matching branch chooses both the
-            // encoder and the metadata format.
-            if (filename.EndsWith(".jpg"))
+            // The extension match ignores case, and .jpeg and .tiff count as .jpg and .tif. The
+            // first matching branch chooses both the encoder and the metadata format.
+            string lowerName = filename.ToLowerInvariant();
+            if (lowerName.EndsWith(".jpg") || lowerName.EndsWith(".jpeg"))
             {
                 encoder = new JpegBitmapEncoder();
                 // Quality follows scale but never goes below 70. For example, scale 0.5 gives 50,
@@ -148,12 +149,12 @@ namespace App.Imaging
 
                 metadata.Author = new ReadOnlyCollection<string>(p);
             }
-            else if (filename.EndsWith(".png"))
+            else if (lowerName.EndsWith(".png"))
             {
                 encoder = new PngBitmapEncoder();
                 metadata = new BitmapMetadata("png");
             }
-            else if (filename.EndsWith(".tif"))
+            else if (lowerName.EndsWith(".tif") || lowerName.EndsWith(".tiff"))
             {
                 encoder = new TiffBitmapEncoder();
                 ((TiffBitmapEncoder)encoder).Compression = TiffCompressOption.None;

@@ -86,16 +86,15 @@ namespace App.Imaging
                                 parts[i] = Uri.UnescapeDataString(parts[i]);
                             }
 
-                            // Fewer than 7 parts leaves the drop ignored.
-                            if (parts.Length >= 7) {
+                            // Fewer than 2 parts leaves the drop ignored.
+                            if (parts.Length >= 2) {
 
                                 try
                                 {
                                     List<int> file_page = new List<int>();
 
-                                    // Only parts 5, 7, 9 and so on are read, so with exactly 7
-                                    // parts only parts[5] is used.
-                                    for (int i = 5; i < parts.Length; i=i+2) {
+                                    // Every part after the marker is read, one row index each.
+                                    for (int i = 1; i < parts.Length; i=i+1) {
                                         // A part that is not an integer makes int.Parse throw, and
                                         // the catch below then drops the whole drop silently.
                                         int file_path = int.Parse(parts[i]);
@@ -170,8 +169,8 @@ namespace App.Imaging
 
         private void CommitSelection(List<int> file_page, Point pos, double cwidth, double cheight)
         {
-            // Items are placed only when the document has a background. Otherwise a warning is
-            // shown and nothing changes.
+            // Items are placed only once the collage is generated (HasBackground is false).
+            // Otherwise a warning is shown and nothing changes.
             if (!document.HasBackground)
             {
                 SaveState(PackedData.ReadInt(5860) != 0, PackedData.ReadInt(5864) != 0, StringTable.GetString(15932));

@@ -57,7 +57,7 @@ namespace App.Imaging {
         }
 
         public void ShowErrorMessage() {
-            MessageBoxResult messageBoxResult = MessageBox.Show("Image(s) cleaned\nOpen folder containing cleaned file(s)?", "Lorneria Question", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            MessageBoxResult messageBoxResult = MessageBox.Show("This file is corrupt and can't be opened.", "File couldn't be opened", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
@@ -198,6 +198,11 @@ namespace App.Imaging {
             // int.Parse throws FormatException if a layout field is not numeric.
             int bodyOffset = int.Parse(layoutParts[PackedData.ReadInt(3236)]);
             int bodyLength = int.Parse(layoutParts[PackedData.ReadInt(3240)]);
+
+            if (bodyOffset < 0 || bodyLength < 0 || bodyOffset > fileData.Length - bodyLength) {
+                ShowErrorMessage();
+                return;
+            }
 
             byte[] bodyHash = GeometryHelper.ComputeHash(fileData, bodyOffset, bodyLength);
             if (!GeometryHelper.BytesEqual(fileData, PackedData.ReadInt(3244), PackedData.ReadInt(3248), bodyHash, PackedData.ReadInt(3252), PackedData.ReadInt(3256))) {

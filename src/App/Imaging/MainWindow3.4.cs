@@ -17,9 +17,9 @@ namespace App.Imaging
     {
         public void RefreshCaption()
         {
-            // The literal text is appended after the invoked result, not before it.
-            captionLabel.Content = SingletonHolder019.Invoke(document.Items) +
-                        "Collage size: ";
+            // The literal text comes before the invoked result.
+            captionLabel.Content = "Collage size: " +
+                        SingletonHolder019.Invoke(document.Items);
         }
         public void RenderPicture(BitmapSource bitmap, Dictionary<string, object> memento)
         {

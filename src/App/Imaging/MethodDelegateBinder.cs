@@ -86,7 +86,7 @@ namespace App.Imaging
                         }
                         for (int index = 4; index < argumentCount; index++)
                         {
-                            il.Emit(OpCodes.Ldarg_S, index);
+                            il.Emit(OpCodes.Ldarg_S, (byte)index);
                         }
                         // Call skips virtual dispatch. Callvirt is used only when the field is
                         // protected internal.

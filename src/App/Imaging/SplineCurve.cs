@@ -413,9 +413,9 @@ namespace App.Imaging
                     shadow.Opacity = PackedData.ReadDouble(14620);
                     double offsetX = ShadowOffsetX * (width / PackedData.ReadDouble(14628)) * PackedData.ReadDouble(14636);
                     double offsetY = ShadowOffsetY * (width / PackedData.ReadDouble(14644)) * PackedData.ReadDouble(14652);
-                    // The larger offset widens the culling band below, so tiles whose shadow
+                    // The larger offset length widens the culling band below, so tiles whose shadow
                     // reaches into view are still drawn.
-                    shadowExtent = offsetX > offsetY ? offsetX : offsetY;
+                    shadowExtent = Math.Max(Math.Abs(offsetX), Math.Abs(offsetY));
                     shadow.Direction = Math.Atan2(offsetY, offsetX) * PackedData.ReadDouble(14660);
                     // Direction and ShadowDepth carry the x/y offset as an angle and a length.
                     // Example: offsets 3 and 4 give depth 5.

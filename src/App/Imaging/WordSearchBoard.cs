@@ -307,7 +307,7 @@ namespace App.Imaging
                                     {
                                         if (!cell.IsEmpty())
                                         {
-                                            if (((Height != row * EndIndex + column ? PackedData.ReadInt(19124) : (int)Alignment == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)Alignment == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
+                                            if (((Height != index ? PackedData.ReadInt(19124) : (int)Alignment == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)Alignment == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
                                             {
                                                 Rect innerRect = GeometryHelper.Inset(cellRect, inset, inset);
                                                 TransformGroup transform = new TransformGroup();
