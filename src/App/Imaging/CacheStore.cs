@@ -23,8 +23,8 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Read and parse errors are caught here, so callers get null instead of an exception, and
-        /// setters then leave the file as it is. An empty file takes the fallback.
+        /// Read and parse errors are caught here. A file that is there but can't be read gives null,
+        /// and setters then leave it as it is; a missing or empty file takes the fallback.
         /// </summary>
         private static System.Collections.Generic.Dictionary<object, object> Load()
         {
@@ -44,7 +44,10 @@ namespace App.Imaging
             catch (Exception ex)
             {
                 GeometryHelper.ca0cd32c81a19afa99cf9a4abb91c3b14(SharedHolder124.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(21734), InstanceHolder84.cb7165ea8d6e2d44b82f0e32b5e976cf5(ex)));
-                return null;
+                if (System.IO.File.Exists(GetFilePath()))
+                {
+                    return null;
+                }
             }
 
             return SelfHolder009.c1e2335350c6377d02a94d53c8e8c9c13();
