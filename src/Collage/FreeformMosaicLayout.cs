@@ -899,11 +899,11 @@ namespace Collage
                         }
                     }
 
-                    // This is the vertical extent around the tile center: half the maximum picture
-                    // diagonal, plus the border, plus ten times the shadow offset. Tiles lying
-                    // wholly outside imageY..imageY+imageHeight (with 1 px slack) are skipped.
-                    double mirrorTop = height * cell.Position.Y + borderWidth + 1.0 * cellMaxDiagonalLength / 2 + 10 * shadowMirrorDelta;
-                    double mirrorBottom = height * cell.Position.Y - borderWidth - 1.0 * cellMaxDiagonalLength / 2 - 10 * shadowMirrorDelta;
+                    // This is the vertical extent around the tile center: half the picture diagonal
+                    // at the tile's scale, plus the border, plus ten times the shadow offset. Tiles
+                    // lying wholly outside imageY..imageY+imageHeight (with 1 px slack) are skipped.
+                    double mirrorTop = height * cell.Position.Y + borderWidth + 1.0 * cellMaxDiagonalLength * cell.Scale / 2 + 10 * shadowMirrorDelta;
+                    double mirrorBottom = height * cell.Position.Y - borderWidth - 1.0 * cellMaxDiagonalLength * cell.Scale / 2 - 10 * shadowMirrorDelta;
 
                     if (mirrorTop < imageY - 1 || mirrorBottom > imageY + imageHeight + 1)
                     {

@@ -467,7 +467,8 @@ namespace Collage
 			double zoomedWidth = pictureRect.Width * exportQuality;
 			double zoomedHeight = pictureRect.Height * exportQuality;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
-			if (e.LeftButton == MouseButtonState.Pressed)
+			// A drag that the pointer leaving the view ended stays ended until the next press.
+			if (e.LeftButton == MouseButtonState.Pressed && document.IsPreviewing)
 			{
 				MarkDocumentDirty(false, true, "onScreenDrawingView_MouseMove");
 				document.OnMouseMove(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
@@ -475,7 +476,8 @@ namespace Collage
 			}
 			else
 			{
-				// Moving with the left button up goes to HandleCanvasClick, not to OnMouseMove.
+				// Moving with the left button up, or outside a drag, goes to HandleCanvasClick, not
+				// to OnMouseMove.
 				document.HandleCanvasClick(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
 			}
 		}

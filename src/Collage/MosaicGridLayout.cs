@@ -930,9 +930,9 @@ namespace Collage
             }
             else
             {
-                parameters.Ra0 = 0;
-                parameters.Ga0 = 0;
-                parameters.Ba0 = 0;
+                parameters.Ra0 = parameters.R;
+                parameters.Ga0 = parameters.G;
+                parameters.Ba0 = parameters.B;
             }
             if (thirdCount1 > 0)
             {
