@@ -348,7 +348,6 @@ namespace Collage
         /// </summary>
         private void FollowEdge(int x, int y)
         {
-            visited[x, y] = 1;
             if (edgeLabels[x + 1, y] == 2 && visited[x + 1, y] == 0)
             {
                 edges[x + 1, y] = 1;
