@@ -22,7 +22,7 @@ namespace Collage
         /// <summary>
         /// Row stride for packing (row, column) into one cell key; must exceed GridColumnCount + 3.
         /// </summary>
-        public const int MaxPixelCount = 100000;
+        public const int CellKeyRowStride = 100000;
 
         public string StyleName;
         public int Width;
@@ -48,11 +48,11 @@ namespace Collage
         /// <summary>
         /// The unsaved-changes flag. It is never written to the design file.
         /// </summary>
-        public bool IsBackgroundSet;
+        public bool IsModified;
         /// <summary>
         /// True until the collage is generated; ResetAll sets it again.
         /// </summary>
-        public bool UseNameRegistry;
+        public bool NeedsGeneration;
         /// <summary>
         /// Placement mode: Value0 fill, Value1 outline, Value2 fill with the 0.99 threshold.
         /// </summary>
@@ -68,13 +68,13 @@ namespace Collage
         public Point PressPoint;
         public Point LastPoint;
         public Point PreviousPoint;
-        public double OffsetX;
-        public double OffsetY;
+        public double PressRotation;
+        public double PressCropOffsetY;
         public int PickerIndex;
-        public Point ButtonPosA;
-        public Point ButtonPosB;
-        public Point ButtonPosC;
-        public Point ButtonPosD;
+        public Point CropTranslateButtonPos;
+        public Point CropZoomButtonPos;
+        public Point RotateButtonPos;
+        public Point ScaleButtonPos;
         public ImageSource ScaleIcon;
         public ImageSource RotateIcon;
         public ImageSource CropTranslateIcon;
@@ -88,7 +88,7 @@ namespace Collage
             Resolution = 300;
             BackgroundColor = Colors.White;
             CurrentBackgroundMode = AlternatingMode.Value1;
-            UseNameRegistry = true;
+            NeedsGeneration = true;
             ScaleIcon = LoadIcon("ScaleIcon");
             RotateIcon = LoadIcon("RotateIcon");
             CropTranslateIcon = LoadIcon("CropTranslateIcon");
@@ -104,19 +104,19 @@ namespace Collage
         #region Layout hooks
 
         public abstract CellBase CreateCell();
-        public abstract void SwapImageSize(int orientation);
-        public abstract void SetPreview(bool keepCount);
+        public abstract void SetOrientation(int orientation);
+        public abstract void FitGridToCellCount(bool keepCount);
         /// <summary>
         /// Grows the grid by one step.
         /// </summary>
-        public abstract void ResetState();
+        public abstract void GrowGrid();
         /// <summary>
         /// Shrinks the grid by one step.
         /// </summary>
-        public abstract void CommitChanges();
-        public abstract void ArrangeCells(Point point, double width, double height, List<int> imageIndices);
-        public abstract Dictionary<string, string> BuildPreviewData(BackgroundWorker worker);
-        public abstract void DrawPlaceholderLayer(ContainerVisual container, double width, double height, bool forExport);
+        public abstract void ShrinkGrid();
+        public abstract void DropImages(Point point, double width, double height, List<int> imageIndices);
+        public abstract Dictionary<string, string> Generate(BackgroundWorker worker);
+        public abstract void DrawGridGuides(ContainerVisual container, double width, double height, bool forExport);
         public abstract void DrawContent(ContainerVisual container, double width, double height, double visibleTop, double visibleHeight, bool forExport, BackgroundWorker worker, double progressStart, double progressRange);
         public abstract void OnCanvasMouseDown(CollageRenderHost host, Point point, double width, double height, MouseButtonEventArgs e);
         public abstract void OnCanvasMouseMove(CollageRenderHost host, Point point, double width, double height);
@@ -124,24 +124,24 @@ namespace Collage
         /// <summary>
         /// Opens the crop dialog for the selected cell's picture.
         /// </summary>
-        public abstract void ClearOverlays();
+        public abstract void OpenCellCropDialog();
         public abstract void ApplyPlacement(double scale, ImagePlacement placement);
 
         public virtual void DrawCellOverlays(ContainerVisual container, double width, double height, double visibleTop, double visibleHeight, bool forExport)
         {
         }
 
-        public virtual void OnSizeChanged(double width, double height)
+        public virtual void PlaceToolButtons(double width, double height)
         {
         }
 
         /// <summary>
         /// Distinct pictures shown by cells that are not hidden; empty before generation.
         /// </summary>
-        public virtual HashSet<string> GetUnusedImageNames()
+        public virtual HashSet<string> GetUsedImageNames()
         {
             HashSet<string> names = new HashSet<string>();
-            if (!UseNameRegistry)
+            if (!NeedsGeneration)
             {
                 foreach (CellBase cell in Cells.Values)
                 {
@@ -154,9 +154,9 @@ namespace Collage
             return names;
         }
 
-        public virtual int CountUnusedImages()
+        public virtual int CountUsedImages()
         {
-            return GetUnusedImageNames().Count;
+            return GetUsedImageNames().Count;
         }
 
         public virtual int CountCells()
@@ -198,7 +198,7 @@ namespace Collage
         /// </summary>
         public virtual void ResetAll()
         {
-            UseNameRegistry = true;
+            NeedsGeneration = true;
             ClearSelectionIndices();
             Cells.Clear();
             CellOverlays.Clear();
@@ -236,16 +236,16 @@ namespace Collage
         /// <summary>
         /// Removes the selected text item; the document holds none, so there is nothing to remove.
         /// </summary>
-        public void RefreshLayout()
+        public void RemoveSelectedItem()
         {
         }
 
-        public bool IsGridLayout()
+        public bool HasSelectedGridCell()
         {
             return (StyleName.Equals("grid") || StyleName.Equals("hexagon")) && SelectedImagePos >= 0;
         }
 
-        public bool IsFreeformLayout()
+        public bool HasSelectedTile()
         {
             return StyleName.Equals("freeform") && SelectedImagePos >= 0;
         }
@@ -295,7 +295,7 @@ namespace Collage
             {
                 names.Add(ImageNames[index]);
             }
-            foreach (string name in GetUnusedImageNames())
+            foreach (string name in GetUsedImageNames())
             {
                 if (names.Contains(name))
                 {
@@ -330,7 +330,7 @@ namespace Collage
         /// </summary>
         public void CopyFrom(CollageBase other)
         {
-            IsBackgroundSet = other.IsBackgroundSet;
+            IsModified = other.IsModified;
             BackgroundColor = other.BackgroundColor;
             BackgroundImageData = other.BackgroundImageData;
             BackgroundImage = other.BackgroundImage;
@@ -352,11 +352,11 @@ namespace Collage
 
         public string GetUsageText()
         {
-            if (UseNameRegistry)
+            if (NeedsGeneration)
             {
                 return "";
             }
-            int used = CountUnusedImages();
+            int used = CountUsedImages();
             if (used == ImageNames.Count)
             {
                 return "All " + ImageNames.Count + " pictures used in " + CountCells() + " tiles";
@@ -490,7 +490,7 @@ namespace Collage
                 overlays[entry.Key.ToString()] = entry.Value.ToDictionary();
             }
             state[AppConstants.ColorZoneKey] = overlays;
-            state[AppConstants.NamedRegionKey] = UseNameRegistry;
+            state[AppConstants.NamedRegionKey] = NeedsGeneration;
             Dictionary<string, Dictionary<object, object>> placements = new Dictionary<string, Dictionary<object, object>>();
             foreach (KeyValuePair<string, ImagePlacement> entry in ImagePlacements)
             {
@@ -576,7 +576,7 @@ namespace Collage
             }
             if (state.ContainsKey(AppConstants.NamedRegionKey))
             {
-                UseNameRegistry = (bool)state[AppConstants.NamedRegionKey];
+                NeedsGeneration = (bool)state[AppConstants.NamedRegionKey];
             }
             SelectedImagePos = -1;
             if (state.ContainsKey(AppConstants.SelectedImagePosKey))
@@ -726,7 +726,7 @@ namespace Collage
                 }
                 container.Children.Add(background);
             }
-            if (UseNameRegistry && !forExport && BackgroundImage != null)
+            if (NeedsGeneration && !forExport && BackgroundImage != null)
             {
                 DrawMainImage(container, width, height, 1.0, false);
             }
@@ -736,9 +736,9 @@ namespace Collage
                 DrawMainImage(container, width, height, 0.5, false);
             }
             DrawCellOverlays(container, width, height, visibleTop, visibleHeight, forExport);
-            if ((UseNameRegistry || IsPreviewing) && !forExport)
+            if ((NeedsGeneration || IsPreviewing) && !forExport)
             {
-                DrawPlaceholderLayer(container, width, height, forExport);
+                DrawGridGuides(container, width, height, forExport);
             }
             if (forExport && LicenseCheck.GetLicenseRecord() == PercentageChoice.Choice25)
             {
@@ -815,7 +815,7 @@ namespace Collage
         /// Pointer moving with the button up. No layout reacts to hovering, and the drag points
         /// are left as the last drag set them.
         /// </summary>
-        public void HandleCanvasClick(CollageRenderHost host, Point point, double width, double height)
+        public void OnMouseHover(CollageRenderHost host, Point point, double width, double height)
         {
         }
 

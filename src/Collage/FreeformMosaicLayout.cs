@@ -87,7 +87,7 @@ namespace Collage
             return 70;
         }
 
-        public override double GetCellWidth()
+        public override double GetFillThreshold()
         {
             if (FillStyle == TripleState.Value2)
             {
@@ -99,26 +99,26 @@ namespace Collage
             }            
         }
 
-        public override int GetItemCount()
+        public override int GetTargetCellCount()
         {
             return 200;
         }
 
-        public override int CountUnusedImages()
+        public override int CountUsedImages()
         {
-            return GetUnusedImageNames().Count;
+            return GetUsedImageNames().Count;
         }
 
         /// <summary>
         /// Collects the distinct file paths of tiles that are not temporarily hidden, and is empty
-        /// when UseNameRegistry is set. CountUnusedImages counts this set, so a repeated picture
+        /// when NeedsGeneration is set. CountUsedImages counts this set, so a repeated picture
         /// counts once.
         /// </summary>
-        public override HashSet<string> GetUnusedImageNames()
+        public override HashSet<string> GetUsedImageNames()
         {
             HashSet<string> filepaths = new HashSet<string>();
 
-            if (!this.UseNameRegistry)
+            if (!this.NeedsGeneration)
             {
                 foreach (CellBase cell in this.Tiles)
                 {
@@ -189,7 +189,7 @@ namespace Collage
         /// 220 px of the right edge; then they mirror to the left. This must be rerun after resizes
         /// and drags because Position is normalized while the buttons are in pixels.
         /// </summary>
-        public override void OnSizeChanged(double width, double height)
+        public override void PlaceToolButtons(double width, double height)
         {
             if (this.SelectedImagePos < 0)
             {
@@ -201,17 +201,17 @@ namespace Collage
 
             if (center.X < width - 220)
             {
-                this.ButtonPosD = new Point(center.X + 80, center.Y - this.ScaleIcon.Height / 2);
-                this.ButtonPosC = new Point(center.X + 112, center.Y - this.RotateIcon.Height / 2);
-                this.ButtonPosA = new Point(center.X + 144, center.Y - this.CropTranslateIcon.Height / 2);
-                this.ButtonPosB = new Point(center.X + 176, center.Y - this.CropZoomIcon.Height / 2);
+                this.ScaleButtonPos = new Point(center.X + 80, center.Y - this.ScaleIcon.Height / 2);
+                this.RotateButtonPos = new Point(center.X + 112, center.Y - this.RotateIcon.Height / 2);
+                this.CropTranslateButtonPos = new Point(center.X + 144, center.Y - this.CropTranslateIcon.Height / 2);
+                this.CropZoomButtonPos = new Point(center.X + 176, center.Y - this.CropZoomIcon.Height / 2);
             }
             else
             {
-                this.ButtonPosD = new Point(center.X - 80, center.Y - this.ScaleIcon.Height / 2);
-                this.ButtonPosC = new Point(center.X - 112, center.Y - this.RotateIcon.Height / 2);
-                this.ButtonPosA = new Point(center.X - 144, center.Y - this.CropTranslateIcon.Height / 2);
-                this.ButtonPosB = new Point(center.X - 176, center.Y - this.CropZoomIcon.Height / 2);
+                this.ScaleButtonPos = new Point(center.X - 80, center.Y - this.ScaleIcon.Height / 2);
+                this.RotateButtonPos = new Point(center.X - 112, center.Y - this.RotateIcon.Height / 2);
+                this.CropTranslateButtonPos = new Point(center.X - 144, center.Y - this.CropTranslateIcon.Height / 2);
+                this.CropZoomButtonPos = new Point(center.X - 176, center.Y - this.CropZoomIcon.Height / 2);
             }
 
         }
@@ -408,7 +408,7 @@ namespace Collage
         /// success. Progress runs 5 after clearing, 10 after the first fill, up to 80 while
         /// refilling, and 85 to 95 while assigning pictures.
         /// </summary>
-        public override Dictionary<string, string> BuildPreviewData(BackgroundWorker worker)
+        public override Dictionary<string, string> Generate(BackgroundWorker worker)
         {
             if (this.BackgroundImage == null)
             {
@@ -442,7 +442,7 @@ namespace Collage
             if(newRatio != this.AspectRatio)
             {
                 this.AspectRatio = newRatio;
-                this.SetPreview(true);
+                this.FitGridToCellCount(true);
             }
             
             ComputeCellsToFill(worker);
@@ -456,7 +456,7 @@ namespace Collage
 
             while (this.OverlayOrder.Count < this.ImageNames.Count)
             {                
-                this.ResetState();
+                this.GrowGrid();
                 this.ComputeCellsToFill(worker);
 
                 if (this.OverlayOrder.Count < this.ImageNames.Count)
@@ -560,9 +560,9 @@ namespace Collage
         /// Each picture becomes a tile centered at the drop point, converted to canvas fractions.
         /// Several indices stack at the same spot, with the last one on top and selected.
         /// </summary>
-        public override void ArrangeCells(Point pos, double width, double height, List<int> indices)
+        public override void DropImages(Point pos, double width, double height, List<int> indices)
         {
-            if (this.UseNameRegistry)
+            if (this.NeedsGeneration)
             {
                 return;
             }
@@ -579,7 +579,7 @@ namespace Collage
             }
 
             this.SelectedImagePos = this.Tiles.Count - 1;
-            this.OnSizeChanged(width, height);
+            this.PlaceToolButtons(width, height);
         }
 
         /// <summary>
@@ -595,7 +595,7 @@ namespace Collage
             // test if user hit one of tool buttons 
             if (this.SelectedImagePos >= 0)
             {
-                Rect rectangle = new Rect(this.ButtonPosD.X, this.ButtonPosD.Y, this.ScaleIcon.Width, this.ScaleIcon.Height);
+                Rect rectangle = new Rect(this.ScaleButtonPos.X, this.ScaleButtonPos.Y, this.ScaleIcon.Width, this.ScaleIcon.Height);
                 if (rectangle.Contains(this.PressPoint))
                 {                    
                     this.CurrentDragMode = OrdinalPosition.Value12;
@@ -603,14 +603,14 @@ namespace Collage
                 }
                 else
                 {
-                    rectangle = new Rect(this.ButtonPosC.X, this.ButtonPosC.Y, this.RotateIcon.Width, this.RotateIcon.Height);
+                    rectangle = new Rect(this.RotateButtonPos.X, this.RotateButtonPos.Y, this.RotateIcon.Width, this.RotateIcon.Height);
                     if (rectangle.Contains(this.PressPoint))
                     {
                         this.CurrentDragMode = OrdinalPosition.Value11;
                         MosaicTile cell = (MosaicTile)this.Tiles[this.SelectedImagePos];
-                        // The tile's rotation at press time, in radians, is kept in OffsetX as the
+                        // The tile's rotation at press time, in radians, is kept in PressRotation as the
                         // base that OnCanvasMouseMove adds the swept angle to.
-                        this.OffsetX = cell.GetRotationRadians();
+                        this.PressRotation = cell.GetRotationRadians();
                         uiImage.Cursor = Cursors.Hand;
                     }
                 }
@@ -641,7 +641,7 @@ namespace Collage
                             this.ClearSelectedItem();
                             this.SelectedImagePos = hitCell;
 
-                            this.OnSizeChanged(width, height);
+                            this.PlaceToolButtons(width, height);
                             uiImage.Cursor = Cursors.Hand;
                         }
                     }
@@ -653,7 +653,7 @@ namespace Collage
                 CellBase cell = this.Tiles[this.SelectedImagePos];
                 if(cell.CropSettings != null)
                 {
-                    this.OffsetY = cell.CropSettings.OffsetY;
+                    this.PressCropOffsetY = cell.CropSettings.OffsetY;
                 }
             }
         }
@@ -674,7 +674,7 @@ namespace Collage
 
                     // Rotation is rebuilt from the angle at press time plus the total angle swept
                     // since the press. It is not accumulated per move event, so it does not drift.
-                    double a3 = this.OffsetX + (a1 - a2);
+                    double a3 = this.PressRotation + (a1 - a2);
                     cell.Rotation = AppUtilities.NormalizeRotationAngle(a3);
                 }
                 else if (this.CurrentDragMode == OrdinalPosition.Value12)
@@ -725,7 +725,7 @@ namespace Collage
             {                
                 uiImage.Cursor = Cursors.Arrow;
 
-                this.OnSizeChanged(width, height);                
+                this.PlaceToolButtons(width, height);                
             }
 
             this.CurrentDragMode = OrdinalPosition.Value15;
@@ -739,7 +739,7 @@ namespace Collage
         /// </summary>
         public override void DrawCellOverlays(ContainerVisual visual, double width, double height, double imageY, double imageHeight, bool isFinalRender)
         {
-            if (this.Tiles.Count <= 0 || this.UseNameRegistry || this.SelectedImagePos < 0 || isFinalRender)
+            if (this.Tiles.Count <= 0 || this.NeedsGeneration || this.SelectedImagePos < 0 || isFinalRender)
             {
                 return;
             }
@@ -747,7 +747,7 @@ namespace Collage
             MosaicTile cell = (MosaicTile)this.Tiles[this.SelectedImagePos];
             if (!this.IsPanning || this.CurrentDragMode == OrdinalPosition.Value11 || this.CurrentDragMode == OrdinalPosition.Value12)
             {
-                Point rotatePos = this.ButtonPosC;
+                Point rotatePos = this.RotateButtonPos;
                 if (this.IsPanning && this.CurrentDragMode == OrdinalPosition.Value11)
                 {
                     // The dragged icon follows the pointer by its total offset since the press, so
@@ -766,7 +766,7 @@ namespace Collage
                     visual.Children.Add(drawingVisual);
                 }
 
-                Point scalePos = this.ButtonPosD;
+                Point scalePos = this.ScaleButtonPos;
                 if (this.IsPanning && this.CurrentDragMode == OrdinalPosition.Value12)
                 {
                     scalePos.X += this.LastPoint.X - this.PressPoint.X;
@@ -805,7 +805,7 @@ namespace Collage
         /// Preview only. Draws tick marks from -1 to 8 px along the top and left edges at every row
         /// and column boundary, with cell width derived from AspectRatio as in DrawContent.
         /// </summary>
-        public override void DrawPlaceholderLayer(ContainerVisual visual, double width, double height, bool isFinalRender)
+        public override void DrawGridGuides(ContainerVisual visual, double width, double height, bool isFinalRender)
         {
             if (isFinalRender)
             {
@@ -842,7 +842,7 @@ namespace Collage
                 return;
             }
 
-            if (this.Tiles.Count > 0 && !this.UseNameRegistry)
+            if (this.Tiles.Count > 0 && !this.NeedsGeneration)
             {
                 // prepare dropshadow effect
                 DropShadowEffect dropShadowEffect = null;

@@ -13,8 +13,8 @@ namespace Collage
 
         public abstract int HitTestCell(Point point, double width, double height);
 
-        public abstract double GetCellWidth();
-        public abstract int GetItemCount();
+        public abstract double GetFillThreshold();
+        public abstract int GetTargetCellCount();
 
         public double GetMinCellSpacing()
         {
@@ -26,7 +26,7 @@ namespace Collage
             return 0.2;
         }
 
-        public override void SwapImageSize(int orientation)
+        public override void SetOrientation(int orientation)
         {
             ClearSelectionIndices();
             if ((orientation == 0 && Height > Width) || (orientation == 1 && Height < Width))
@@ -34,7 +34,7 @@ namespace Collage
                 int t = Height;
                 Height = Width;
                 Width = t;
-                SetPreview(true);
+                FitGridToCellCount(true);
                 ResetAll();
             }
         }
@@ -43,12 +43,12 @@ namespace Collage
         {
             base.ApplyImageSize(paperSize);
             ResetAll();
-            SetPreview(true);
+            FitGridToCellCount(true);
         }
 
-        public override void ArrangeCells(Point point, double width, double height, List<int> imageIndices)
+        public override void DropImages(Point point, double width, double height, List<int> imageIndices)
         {
-            if (!UseNameRegistry)
+            if (!NeedsGeneration)
             {
                 int grn = HitTestCell(point, width, height);
                 if (grn >= 0)

@@ -75,7 +75,7 @@ namespace Collage
 			if (!autoSaveEnabled)
 			{
 				MarkDocumentDirty(true, false, "removeSelectedPictureOrText");
-				document.RefreshLayout();
+				document.RemoveSelectedItem();
 				RefreshImageList();
 				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
@@ -420,7 +420,7 @@ namespace Collage
 
 		private void HandleImageDrop(List<int> indexes, Point dropPoint, double width, double height)
 		{
-			if (!document.UseNameRegistry)
+			if (!document.NeedsGeneration)
 			{
 				MarkDocumentDirty(true, false, "imageDraggedFromImagesCollectionViewIndexes");
 				Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
@@ -430,7 +430,7 @@ namespace Collage
 				// The drop point is converted to zoomed-canvas coordinates, as the mouse handlers
 				// do.
 				Point canvasPoint = new Point(dropPoint.X + offset.X, dropPoint.Y + offset.Y);
-				document.ArrangeCells(canvasPoint, zoomedWidth, zoomedHeight, indexes);
+				document.DropImages(canvasPoint, zoomedWidth, zoomedHeight, indexes);
 				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
@@ -476,9 +476,9 @@ namespace Collage
 			}
 			else
 			{
-				// Moving with the left button up, or outside a drag, goes to HandleCanvasClick, not
+				// Moving with the left button up, or outside a drag, goes to OnMouseHover, not
 				// to OnMouseMove.
-				document.HandleCanvasClick(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
+				document.OnMouseHover(CollageView, canvasPoint, zoomedWidth, zoomedHeight);
 			}
 		}
 

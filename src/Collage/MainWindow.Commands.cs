@@ -111,7 +111,7 @@ namespace Collage
 			}
 			this.BorderColorButton.IsEnabled = (this.document.CurrentBackgroundMode == AlternatingMode.Value1);
 			this.backgroundSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
-			if (this.document.UseNameRegistry)
+			if (this.document.NeedsGeneration)
 			{
 				this.ZoomBorder.Visibility = Visibility.Visible;
 				this.PageSizeLabel.Content = "";
@@ -126,8 +126,8 @@ namespace Collage
 			this.UpdatePictureCountLabel();
 			// The zoom-in button shows only for grid layouts, and the other zoom and fit buttons
 			// only for freeform. A layout that is neither hides all four.
-			this.ZoomInButton.Visibility = ((!this.document.IsGridLayout()) ? Visibility.Collapsed : Visibility.Visible);
-			if (this.document.IsFreeformLayout())
+			this.ZoomInButton.Visibility = ((!this.document.HasSelectedGridCell()) ? Visibility.Collapsed : Visibility.Visible);
+			if (this.document.HasSelectedTile())
 			{
 				this.ZoomOutButton.Visibility = Visibility.Visible;
 				this.ZoomResetButton.Visibility = Visibility.Visible;
@@ -546,7 +546,7 @@ namespace Collage
 				System.Diagnostics.Process.Start("https://meta.vendor-site.example/pr?app=fcwin");
 				return;
 			}
-			if (this.document.UseNameRegistry)
+			if (this.document.NeedsGeneration)
 			{
 				MessageBox.Show(this, "Please Generate Collage before Export.", "Generate Collage", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
@@ -616,7 +616,7 @@ namespace Collage
 				return;
 			}
 			AppUtilities.ReleaseMemory();
-			if (this.document.UseNameRegistry)
+			if (this.document.NeedsGeneration)
 			{
 				MessageBox.Show(this, "Please Generate Collage before Print.", "Generate Collage", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
@@ -667,9 +667,9 @@ namespace Collage
 				e.Cancel = true;
 				return;
 			}
-			if (this.document.IsBackgroundSet)
+			if (this.document.IsModified)
 			{
-				// The prompt appears only when IsBackgroundSet is true. Answering No lets the
+				// The prompt appears only when IsModified is true. Answering No lets the
 				// window close.
 				switch (this.ConfirmSaveChanges())
 				{
@@ -696,7 +696,7 @@ namespace Collage
 				e.Cancel = true;
 				return;
 			}
-			if (this.document.IsBackgroundSet)
+			if (this.document.IsModified)
 			{
 				switch (this.ConfirmSaveChanges())
 				{

@@ -72,11 +72,11 @@ namespace Collage
             AppUtilities.Log("makeDocumentDirty source:" + source);
             this.selectedPictures.Clear();
             bool flag = false;
-            if (!this.document.IsBackgroundSet)
+            if (!this.document.IsModified)
             {
                 flag = true;
             }
-            this.document.IsBackgroundSet = true;
+            this.document.IsModified = true;
             if (flag)
             {
                 this.UpdateTitle();
@@ -138,7 +138,7 @@ namespace Collage
                 collage.BackgroundImage = previous.Preview;
                 collage.MaskBitmap = previous.Bitmap;
                 this.ApplyCollage(collage);
-                this.document.IsBackgroundSet = true;
+                this.document.IsModified = true;
                 this.UpdateTitle();
                 AppUtilities.Log("undoDone undo current count = " + this.pendingFiles.Count);
                 AppUtilities.Log("undoDone redo current count = " + this.selectedPictures.Count);
@@ -169,7 +169,7 @@ namespace Collage
                 collage.BackgroundImage = next.Preview;
                 collage.MaskBitmap = next.Bitmap;
                 this.ApplyCollage(collage);
-                this.document.IsBackgroundSet = true;
+                this.document.IsModified = true;
                 this.UpdateTitle();
                 AppUtilities.Log("redoDone undo current count = " + this.pendingFiles.Count);
                 AppUtilities.Log("redoDone redo current count = " + this.selectedPictures.Count);

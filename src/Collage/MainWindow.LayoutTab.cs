@@ -392,13 +392,13 @@ namespace Collage
             // Horizontal swaps with 0 and vertical with 1. If neither radio is checked, no swap
             // happens, but the redraw and refresh still run.
             if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
-                this.document.SwapImageSize(0);
+                this.document.SetOrientation(0);
             }
             else {
                 nullable = this.VerticalRadio.IsChecked;
                 flag = true;
                 if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
-                    this.document.SwapImageSize(1);
+                    this.document.SetOrientation(1);
                 }
             }
             // Called with flag false after the size change, so a background image is refitted to
@@ -522,11 +522,11 @@ namespace Collage
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "fastIncreasePositions");
             // Five calls give five single steps, matching increasePositions called five times.
-            this.document.ResetState();
-            this.document.ResetState();
-            this.document.ResetState();
-            this.document.ResetState();
-            this.document.ResetState();
+            this.document.GrowGrid();
+            this.document.GrowGrid();
+            this.document.GrowGrid();
+            this.document.GrowGrid();
+            this.document.GrowGrid();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
@@ -537,7 +537,7 @@ namespace Collage
         {
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "increasePositions");
-            this.document.ResetState();
+            this.document.GrowGrid();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
@@ -549,11 +549,11 @@ namespace Collage
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "fastDecreasePositions");
             // Five calls give five single steps, matching decreasePositions called five times.
-            this.document.CommitChanges();
-            this.document.CommitChanges();
-            this.document.CommitChanges();
-            this.document.CommitChanges();
-            this.document.CommitChanges();
+            this.document.ShrinkGrid();
+            this.document.ShrinkGrid();
+            this.document.ShrinkGrid();
+            this.document.ShrinkGrid();
+            this.document.ShrinkGrid();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
@@ -564,7 +564,7 @@ namespace Collage
         {
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "decreasePositions");
-            this.document.CommitChanges();
+            this.document.ShrinkGrid();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();

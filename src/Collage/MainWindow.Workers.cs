@@ -94,7 +94,7 @@ namespace Collage
 						Host.picturesNotFoundWindow.ShowDialog();
 						Host.collageGenerated = true;
 					}
-					Document.IsBackgroundSet = true;
+					Document.IsModified = true;
 				}
 				// Out-of-range sizes are treated as a corrupt file, and nothing is applied.
 				// Bounds: 64..24000 px per side and a resolution of 36..600. At most 24000 × 24000
@@ -130,7 +130,7 @@ namespace Collage
 			/// </summary>
 			internal void OnAnalysisDoWork(object sender, DoWorkEventArgs e)
 			{
-				Dictionary<string, string> result = Main.document.BuildPreviewData(worker);
+				Dictionary<string, string> result = Main.document.Generate(worker);
 				e.Result = result;
 			}
 		}
@@ -184,11 +184,11 @@ namespace Collage
 					if (flag)
 					{
 						Main.currentFilePath = SavePath;
-						Main.document.IsBackgroundSet = false;
+						Main.document.IsModified = false;
 					}
 					else
 					{
-						Main.document.IsBackgroundSet = true;
+						Main.document.IsModified = true;
 					}
 				}
 				if (flag)

@@ -185,7 +185,7 @@ namespace Collage
         public void CheckForUpdates(bool userInitiated)
         {
             this.isInitialized = userInitiated;
-            if (!this.document.IsBackgroundSet)
+            if (!this.document.IsModified)
             {
                 bool flag = false;
                 if (TrialMarker.GetMarkerAge().CompareTo(new System.TimeSpan(1, 0, 0, 0)) > 0)
@@ -208,7 +208,7 @@ namespace Collage
                     return;
                 }
             }
-            else if (this.document.IsBackgroundSet && this.isInitialized)
+            else if (this.document.IsModified && this.isInitialized)
             {
                 string caption = "Save";
                 string messageBoxText = "Please save your collage and try again.";
@@ -407,7 +407,7 @@ namespace Collage
 
         private void UpdateTitle()
         {
-            base.Title = "TeltaNor - " + this.GetDocumentName() + ((this.document.IsBackgroundSet) ? "*" : "");
+            base.Title = "TeltaNor - " + this.GetDocumentName() + ((this.document.IsModified) ? "*" : "");
         }
 
         private void myDrawingView_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)

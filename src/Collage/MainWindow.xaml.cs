@@ -471,7 +471,7 @@ namespace Collage
 			);
 
 			
-			toAdd.SetPreview(false); 
+			toAdd.FitGridToCellCount(false); 
 			
 			ApplyCollage(toAdd); 
 		}
@@ -555,12 +555,12 @@ namespace Collage
 				return;
 			#region crop
 			if (document.StyleName.Equals("grid")) {
-				document.ClearOverlays();
+				document.OpenCellCropDialog();
 			}
 			#endregion
 			#region crop-applyfilter
 			if (document.StyleName.Equals("hexagon")) {
-				document.ClearOverlays();
+				document.OpenCellCropDialog();
 			}
 			#endregion crop-applyfilter
 		}
@@ -621,7 +621,7 @@ namespace Collage
 			analysisContext.worker.RunWorkerCompleted += delegate(object sender_, RunWorkerCompletedEventArgs e_) {
 				Dictionary<string,string> result = (Dictionary<string, string>) e_.Result;
 				if (result ==null) {
-					document.UseNameRegistry = false;
+					document.NeedsGeneration = false;
 					HideBusy("Collage Generated.");
 				} else {
 					HideBusy(null);

@@ -25,21 +25,21 @@ namespace Collage
 
         public FiveLevelMode Shape;
         /// <summary>
-        /// StyleName and Shape are set before SetPreview because the grid sizing depends on Shape.
+        /// StyleName and Shape are set before FitGridToCellCount because the grid sizing depends on Shape.
         /// </summary>
         public MosaicGenerator() : base() 
         { 
             StyleName = "hexagon";
             Shape = FiveLevelMode.Value0;
-            SetPreview(false);
+            FitGridToCellCount(false);
         }
 
         /// <summary>
         /// This value is used as the red-mean threshold in FindCellsToFill. 0.99 accepts almost any
         /// cell the shape touches.
         /// </summary>
-        public override double GetCellWidth() { if (FillStyle == TripleState.Value2) { return 0.99; } return 0.45; }
-        public override int GetItemCount() { return 500; }
+        public override double GetFillThreshold() { if (FillStyle == TripleState.Value2) { return 0.99; } return 0.45; }
+        public override int GetTargetCellCount() { return 500; }
         public IndexOffset GetPictureOrientation()
         {
             IndexOffset result = IndexOffset.ValueMinus1;
@@ -136,7 +136,7 @@ namespace Collage
         }
 
         /// <summary>
-        /// This is the span that count rows take along the height. ResetState and CommitChanges
+        /// This is the span that count rows take along the height. GrowGrid and ShrinkGrid
         /// compare it with Height, so it must stay consistent with GetSizeForRows.
         /// </summary>
         public static double GetHorizontalSpacing(int count, double cellSize, FiveLevelMode shape)
@@ -168,22 +168,22 @@ namespace Collage
             return 0.0;
         }
 
-        public override void SetPreview(bool reset)
+        public override void FitGridToCellCount(bool reset)
         {
-            int init_count = GetItemCount();
+            int init_count = GetTargetCellCount();
             // The count must be read before the grid is zeroed. The grid is then rebuilt from 8×8
             // until it holds at least as many cells as before.
             if (reset) { init_count = CountFilledCells(); } //If resetting then reinitialize all parts
             GridRowCount = 0;
             GridColumnCount = 0;
             
-            // Without a reset, the target is GetItemCount (500) cells.
+            // Without a reset, the target is GetTargetCellCount (500) cells.
             while (CountFilledCells() < init_count)
             {
-                ResetState(); //Expand
+                GrowGrid(); //Expand
             }
         }
-        public override void ResetState()
+        public override void GrowGrid()
         {
             double shapeWidth;
             // Each call adds one column (narrow aspect) or one row, recomputes the cell size, and
@@ -213,7 +213,7 @@ namespace Collage
             ResetAll();
         }
 
-        public override void CommitChanges()
+        public override void ShrinkGrid()
         {
             // This only shrinks the grid once it has grown past 8×8. The other dimension restarts
             // at DefaultGridSize and is regrown for the reduced count.
@@ -314,7 +314,7 @@ namespace Collage
             double shapeWidth = GetInnerSize(width, height);
             double inset = 0.0; 
             double cellSize = GetCellSize(width, height);
-            if (Cells.Count > 0 && !UseNameRegistry)
+            if (Cells.Count > 0 && !NeedsGeneration)
             {
                 for (int row = -2; row <= (GridRowCount + 1); row++)
                 {
@@ -363,23 +363,23 @@ namespace Collage
 
         /// <summary>
         /// Rows and columns run from -2, so adding 2 keeps every key non-negative. For example,
-        /// (-2, -2) gives key 0, and (0, 3) gives 2*MaxPixelCount + 5. Decoding with / and % only
-        /// round-trips while column + 2 &lt; MaxPixelCount, which requires GridColumnCount + 3 &lt;
-        /// MaxPixelCount.
+        /// (-2, -2) gives key 0, and (0, 3) gives 2*CellKeyRowStride + 5. Decoding with / and % only
+        /// round-trips while column + 2 &lt; CellKeyRowStride, which requires GridColumnCount + 3 &lt;
+        /// CellKeyRowStride.
         /// </summary>
         private static int GetCellKey(int row, int column)
         {
-            return ((row + 2) * MaxPixelCount) + column + 2;
+            return ((row + 2) * CellKeyRowStride) + column + 2;
         }
 
         private static int GetRowFromKey(int key)
         {
-            return (key / MaxPixelCount) - 2;
+            return (key / CellKeyRowStride) - 2;
         }
 
         private static int GetColumnFromKey(int key)
         {
-            return (key % MaxPixelCount) - 2;
+            return (key % CellKeyRowStride) - 2;
         }
 
         #region Outline And Canvas
@@ -387,7 +387,7 @@ namespace Collage
         /// This draws grey outlines of every grid cell, including the margin band, at full cell
         /// size. It is skipped on export.
         /// </summary>
-        public override void DrawPlaceholderLayer(ContainerVisual containerVisual, double width, double height, bool isExport)
+        public override void DrawGridGuides(ContainerVisual containerVisual, double width, double height, bool isExport)
         {
             if (isExport) { return; }
             double shapeWidth = GetCellSize(width, height);
@@ -424,7 +424,7 @@ namespace Collage
                 double inset = 0.0;
                 double scale = 1.0;
                 double cellSize = GetCellSize(width, height);
-                if (Cells.Count > 0 && !UseNameRegistry)
+                if (Cells.Count > 0 && !NeedsGeneration)
                 {
                     // Cells are collected per picture name so that each picture's cells are drawn
                     // together.
@@ -612,7 +612,7 @@ namespace Collage
             return result;
         }
         #region Generate Mosaic
-        public override Dictionary<string, string> BuildPreviewData(BackgroundWorker backgroundWorker)
+        public override Dictionary<string, string> Generate(BackgroundWorker backgroundWorker)
         {
             // A returned dictionary holds error text, and null means success. backgroundWorker
             // must be non-null and report progress, otherwise ReportProgress throws.
@@ -647,7 +647,7 @@ namespace Collage
             // Each pass grows the grid by one row or column and resamples the cells.
             while (OverlayOrder.Count < ImageNames.Count)
             {
-                ResetState();
+                GrowGrid();
                 FindCellsToFill(backgroundWorker);
                 // Progress moves from 10 to 80 as the shortfall closes. With 100 pictures and 60
                 // cells at first, reaching 80 cells reports 10 + 70·20/40 = 45.
@@ -744,7 +744,7 @@ namespace Collage
                     PaletteParameters pictureSamplingInfo = CellOverlays[key];
                     // Means are at most 255/256. A cell with no sampled pixels gets R = 1.0, so it
                     // never passes even the 0.99 threshold.
-                    if (pictureSamplingInfo != null && pictureSamplingInfo.R < GetCellWidth())
+                    if (pictureSamplingInfo != null && pictureSamplingInfo.R < GetFillThreshold())
                     {
                         coveredCells[key] = true;
                         list.Add(key);
@@ -1093,7 +1093,7 @@ namespace Collage
                     // A black-hole cell can be selected but gets no redraw or hand cursor.
                     if (!mosaicContentPoint.IsEmpty())
                     {
-                        OnSizeChanged(width, height); //Redraw Selected Border 
+                        PlaceToolButtons(width, height);
                         renderHost.Cursor = Cursors.Hand;
                     }
                 }
@@ -1128,14 +1128,14 @@ namespace Collage
                         }
                     }
                 }
-                OnSizeChanged(width, height); //Redraw Border 
+                PlaceToolButtons(width, height);
             }
             CurrentDragMode = OrdinalPosition.Value15;
         }
         #endregion
 
         #region Select, Move, Filter Tools
-        public override void ClearOverlays()
+        public override void OpenCellCropDialog()
         {
             if (SelectedImagePos >= 0)
             {

@@ -16,8 +16,8 @@ namespace Collage
     {
         public double AspectRatio;
         /// <summary>
-        /// SetPreview must come after AspectRatio is set, because column counts divide by a width
-        /// derived from it. SetPreview replaces the 2x2 grid at once.
+        /// FitGridToCellCount must come after AspectRatio is set, because column counts divide by a width
+        /// derived from it. FitGridToCellCount replaces the 2x2 grid at once.
         /// </summary>
         public MosaicGridLayout()
         {
@@ -25,13 +25,13 @@ namespace Collage
             GridRowCount = 2;
             GridColumnCount = 2;
             AspectRatio = 1;
-            SetPreview(false);
+            FitGridToCellCount(false);
         }
         /// <summary>
         /// ComputeCellsToFill uses this as the threshold: a cell is filled when its mean red is
         /// below it. With Value2, nearly any cell that is not white qualifies.
         /// </summary>
-        public override double GetCellWidth()
+        public override double GetFillThreshold()
         {
             if (FillStyle == TripleState.Value2)
             {
@@ -40,15 +40,15 @@ namespace Collage
             return 0.45;
         }
         /// <summary>
-        /// This is the target cell count for SetPreview(false).
+        /// This is the target cell count for FitGridToCellCount(false).
         /// </summary>
-        public override int GetItemCount()
+        public override int GetTargetCellCount()
         {
             return 500;
         }
         /// <summary>
         /// Preset numbers must stay in step with GetAspectRatioPresetIndex. An unknown number keeps
-        /// the current ratio but still resets the grid and resizes it to GetItemCount cells.
+        /// the current ratio but still resets the grid and resizes it to GetTargetCellCount cells.
         /// </summary>
         public void SetAspectRatioPreset(int preset)
         {
@@ -89,17 +89,17 @@ namespace Collage
                 AspectRatio = 1.0 / 2;
             }
             ResetAll();
-            SetPreview(false);
+            FitGridToCellCount(false);
         }
         /// <summary>
         /// Returns the packed index of the first non-empty cell that contains the point. Returns -1
-        /// when no cell does, when there are no cells, or when UseNameRegistry is set.
+        /// when no cell does, when there are no cells, or when NeedsGeneration is set.
         /// </summary>
         public override int HitTestCell(System.Windows.Point point, double width, double height)
         {
-            double margin = ComputeCornerRadius(width, height);
+            double margin = ComputeCellMargin(width, height);
             double inset = 0;
-            if (Cells.Count > 0 && !UseNameRegistry)
+            if (Cells.Count > 0 && !NeedsGeneration)
             {
                 for (int row = 0; row < GridRowCount; row++)
                 {
@@ -170,19 +170,19 @@ namespace Collage
         }
         public static int ToCellIndex(int row, int column)
         {
-            // Row and column are packed with MaxPixelCount as the row stride. GetRow and GetColumn
-            // recover them only while both are non-negative and column stays below MaxPixelCount.
-            return (row * MaxPixelCount) + column;
+            // Row and column are packed with CellKeyRowStride as the row stride. GetRow and GetColumn
+            // recover them only while both are non-negative and column stays below CellKeyRowStride.
+            return (row * CellKeyRowStride) + column;
         }
         public static int GetRow(int index)
         {
-            return index / MaxPixelCount;
+            return index / CellKeyRowStride;
         }
         public static int GetColumn(int index)
         {
-            return index % MaxPixelCount;
+            return index % CellKeyRowStride;
         }
-        public override void DrawPlaceholderLayer(System.Windows.Media.ContainerVisual container, double width, double height, bool forExport)
+        public override void DrawGridGuides(System.Windows.Media.ContainerVisual container, double width, double height, bool forExport)
         {
             // Grid lines are never drawn into exports.
             if (!forExport)
@@ -218,10 +218,10 @@ namespace Collage
                 using (DrawingContext drawingContext = visual.RenderOpen())
                 {
                     double cornerRadius = 0;
-                    double margin = ComputeCornerRadius(width, height);
+                    double margin = ComputeCellMargin(width, height);
                     double inset = 0;
                     double opacity = 1;
-                    if (Cells.Count > 0 && !UseNameRegistry)
+                    if (Cells.Count > 0 && !NeedsGeneration)
                     {
                         // Cells are grouped by picture so that every cell showing one picture is
                         // drawn one after another.
@@ -327,12 +327,12 @@ namespace Collage
         }
         /// <summary>
         /// Starts at 3 rows and adds rows until the cell count reaches the target. The target is
-        /// GetItemCount, or the current cell count when keepCount is set. For a square area at
+        /// GetTargetCellCount, or the current cell count when keepCount is set. For a square area at
         /// ratio 1 and a target of 500, this stops at 23 rows, since 22x22 = 484 is too few.
         /// </summary>
-        public override void SetPreview(bool keepCount)
+        public override void FitGridToCellCount(bool keepCount)
         {
-            int targetCount = GetItemCount();
+            int targetCount = GetTargetCellCount();
             if (keepCount)
             {
                 targetCount = GridRowCount * GridColumnCount;
@@ -356,16 +356,16 @@ namespace Collage
             double cellWidth = AspectRatio * cellHeight;
             GridColumnCount = (int)Math.Ceiling(Width / cellWidth);
         }
-        public override void ResetState()
+        public override void GrowGrid()
         {
             SetRowCount(GridRowCount + 1);
         }
-        public override void CommitChanges()
+        public override void ShrinkGrid()
         {
             SetRowCount(GridRowCount - 1);
         }
         /// <summary>
-        /// Counts of zero or less are ignored, so CommitChanges at one row changes nothing. The
+        /// Counts of zero or less are ignored, so ShrinkGrid at one row changes nothing. The
         /// selection is cleared first because the selected cell may leave the grid. Rows are then
         /// added until at least one column results.
         /// </summary>
@@ -389,7 +389,7 @@ namespace Collage
         /// With cellWidth 400, cellHeight 300 and CellSpacing 0.1, the smaller side gives 30, so
         /// this returns 15.
         /// </summary>
-        public double ComputeCornerRadius(double width, double height)
+        public double ComputeCellMargin(double width, double height)
         {
             double cellHeight = 1.0 * height / GridRowCount;
             double cellWidth = AspectRatio * cellHeight;
@@ -467,7 +467,7 @@ namespace Collage
             }
             return radius - 1;
         }
-        public override Dictionary<string, string> BuildPreviewData(BackgroundWorker worker)
+        public override Dictionary<string, string> Generate(BackgroundWorker worker)
         {
             // On failure, returns a title and message under these keys; on success, returns null.
             if (BackgroundImage == null)
@@ -495,12 +495,12 @@ namespace Collage
             ComputeCellsToFill(worker);
             worker.ReportProgress(10);
             double missingAtStart = ImageNames.Count - OverlayOrder.Count;
-            // Each pass adds one row through ResetState and analyses the shape again. It stops
+            // Each pass adds one row through GrowGrid and analyses the shape again. It stops
             // once there are at least as many cells to fill as pictures, so every picture can be
             // placed at least once.
             while (OverlayOrder.Count < ImageNames.Count)
             {
-                ResetState();
+                GrowGrid();
                 ComputeCellsToFill(worker);
                 if (OverlayOrder.Count < ImageNames.Count)
                 {
@@ -565,7 +565,7 @@ namespace Collage
         /// </summary>
         public void ComputeCellsToFill(BackgroundWorker worker)
         {
-            // Fresh containers are made on each call, because BuildPreviewData calls this
+            // Fresh containers are made on each call, because Generate calls this
             // repeatedly and the outline branch appends to OverlayOrder.
             OverlayOrder = new List<int>(GridRowCount * GridColumnCount);
             OverlayFlags = new Dictionary<int, bool>(GridRowCount * GridColumnCount);
@@ -597,11 +597,11 @@ namespace Collage
                     // AnalyzeRegion never returns null, so the loop above stored an entry for
                     // every grid index.
                     PaletteParameters parameters = CellOverlays[index];
-                    // A cell is filled when its mean red is below the threshold from GetCellWidth.
+                    // A cell is filled when its mean red is below the threshold from GetFillThreshold.
                     // At 0.45 the average red byte must be under about 115 (0.45*256), and at 0.99
                     // under about 253. Cells wholly off the bitmap get R = 1 from AnalyzeRegion
                     // and are never filled.
-                    if (parameters != null && parameters.R < GetCellWidth())
+                    if (parameters != null && parameters.R < GetFillThreshold())
                     {
                         candidateFlags[index] = true;
                         candidates.Add(index);
@@ -1110,7 +1110,7 @@ namespace Collage
             // Empty cells can still be selected, but they get no hand cursor.
             if (!cell.IsEmpty())
             {
-                OnSizeChanged(width, height);
+                PlaceToolButtons(width, height);
                 host.Cursor = System.Windows.Input.Cursors.Hand;
             }
         }
@@ -1144,12 +1144,12 @@ namespace Collage
                         }
                     }
                 }
-                OnSizeChanged(width, height);
+                PlaceToolButtons(width, height);
             }
             // The drag mode resets after every release.
             CurrentDragMode = OrdinalPosition.Value15;
         }
-        public override void ClearOverlays()
+        public override void OpenCellCropDialog()
         {
             if (SelectedImagePos >= 0)
             {

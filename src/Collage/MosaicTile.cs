@@ -9,7 +9,7 @@ namespace Collage
     /// <summary>
     /// Position is the center as a fraction of canvas width and height. Scale multiplies the size
     /// the layout derives from the cell diagonal. The parameterless constructor leaves Scale at 0,
-    /// so callers must set it, as ArrangeCells does, or LoadState supplies it.
+    /// so callers must set it, as DropImages does, or LoadState supplies it.
     /// </summary>
     class MosaicTile : ImageItem
     {
