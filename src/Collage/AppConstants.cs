@@ -190,9 +190,9 @@ namespace Collage
 
 		public const string FitTypeKey = "fitype";
 
-		public const string BackgroundImageDataKey = "bidat";
+		public const string ShapeImageDataKey = "bidat";
 
-		public const string BackgroundImagePathKey = "bip";
+		public const string ShapeImagePathKey = "bip";
 
 		public const string MipmapAnzoomKey = "mipanz";
 

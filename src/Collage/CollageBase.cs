@@ -59,9 +59,9 @@ namespace Collage
         public TripleState FillStyle;
         public AlternatingMode CurrentBackgroundMode;
         public Color BackgroundColor;
-        public BitmapImage BackgroundImage;
-        public byte[] BackgroundImageData;
-        public string BackgroundImagePath;
+        public BitmapImage ShapeImage;
+        public byte[] ShapeImageData;
+        public string ShapeImagePath;
         public RenderTargetBitmap MaskBitmap;
         public ImagePlacement MainPlacement;
         public double OffsetLimit = 0.75;
@@ -332,8 +332,8 @@ namespace Collage
         {
             IsModified = other.IsModified;
             BackgroundColor = other.BackgroundColor;
-            BackgroundImageData = other.BackgroundImageData;
-            BackgroundImage = other.BackgroundImage;
+            ShapeImageData = other.ShapeImageData;
+            ShapeImage = other.ShapeImage;
             MaskBitmap = other.MaskBitmap;
             MainPlacement = other.MainPlacement;
             CurrentBackgroundMode = other.CurrentBackgroundMode;
@@ -380,14 +380,14 @@ namespace Collage
         /// Takes encoded picture bytes as the new shape. Undecodable bytes leave the shape as it
         /// was. The bytes now stand for the shape, so a path read from an older file is dropped.
         /// </summary>
-        public void SetBackgroundImage(byte[] imageBytes)
+        public void SetShapeImage(byte[] imageBytes)
         {
             BitmapImage image = AppUtilities.LoadBitmapImage(imageBytes);
             if (image != null)
             {
-                BackgroundImageData = imageBytes;
-                BackgroundImagePath = null;
-                BackgroundImage = image;
+                ShapeImageData = imageBytes;
+                ShapeImagePath = null;
+                ShapeImage = image;
                 UpdateMask();
             }
         }
@@ -398,7 +398,7 @@ namespace Collage
         /// </summary>
         public void UpdateMask()
         {
-            if (BackgroundImage == null)
+            if (ShapeImage == null)
             {
                 MaskBitmap = null;
                 return;
@@ -409,7 +409,7 @@ namespace Collage
             using (DrawingContext dc = visual.RenderOpen())
             {
                 dc.DrawRectangle(Brushes.White, null, rect);
-                dc.DrawImage(BackgroundImage, rect);
+                dc.DrawImage(ShapeImage, rect);
             }
             bitmap.Render(visual);
             byte[] pixels = AppUtilities.GetPixelBytes(bitmap);
@@ -439,7 +439,7 @@ namespace Collage
         {
             Dictionary<string, object> options = new Dictionary<string, object>();
             options.Add(AppConstants.CropMainPhotoKey, AppConstants.CropMainPhotoKey);
-            new CropDialog { Owner = (Window)OwnerHost }.Open(BackgroundImage, Width / (double)Height, MainPlacement, true, IndexOffset.ValueMinus1, options);
+            new CropDialog { Owner = (Window)OwnerHost }.Open(ShapeImage, Width / (double)Height, MainPlacement, true, IndexOffset.ValueMinus1, options);
         }
 
         #endregion
@@ -468,13 +468,13 @@ namespace Collage
                 state[AppConstants.MipmapAnzoomKey] = MainPlacement.ToDictionary();
             }
             state[AppConstants.AcmKey] = (int)CurrentBackgroundMode;
-            if (BackgroundImageData != null && BackgroundImageData.Length > 0)
+            if (ShapeImageData != null && ShapeImageData.Length > 0)
             {
-                state[AppConstants.BackgroundImageDataKey] = Convert.ToBase64String(BackgroundImageData);
+                state[AppConstants.ShapeImageDataKey] = Convert.ToBase64String(ShapeImageData);
             }
-            if (BackgroundImagePath != null)
+            if (ShapeImagePath != null)
             {
-                state[AppConstants.BackgroundImagePathKey] = BackgroundImagePath;
+                state[AppConstants.ShapeImagePathKey] = ShapeImagePath;
             }
             state[AppConstants.BackgroundColorKey] = AppUtilities.GetColorInfo(BackgroundColor);
             Dictionary<string, Dictionary<object, object>> cells = new Dictionary<string, Dictionary<object, object>>();
@@ -540,13 +540,13 @@ namespace Collage
             {
                 CurrentBackgroundMode = (AlternatingMode)(int)(long)state[AppConstants.AcmKey];
             }
-            if (state.ContainsKey(AppConstants.BackgroundImageDataKey))
+            if (state.ContainsKey(AppConstants.ShapeImageDataKey))
             {
-                BackgroundImageData = Convert.FromBase64String((string)state[AppConstants.BackgroundImageDataKey]);
+                ShapeImageData = Convert.FromBase64String((string)state[AppConstants.ShapeImageDataKey]);
             }
-            if (state.ContainsKey(AppConstants.BackgroundImagePathKey))
+            if (state.ContainsKey(AppConstants.ShapeImagePathKey))
             {
-                BackgroundImagePath = (string)state[AppConstants.BackgroundImagePathKey];
+                ShapeImagePath = (string)state[AppConstants.ShapeImagePathKey];
             }
             if (state.ContainsKey(AppConstants.BackgroundColorKey))
             {
@@ -641,13 +641,13 @@ namespace Collage
         }
 
         /// <summary>
-        /// Draws the picture (the shape when useBackground) cropped per placement to fill bounds,
+        /// Draws the picture (the shape when useShape) cropped per placement to fill bounds,
         /// clipped to bounds with cornerRadius. An export decodes the picture again from its file
         /// at the drawn height.
         /// </summary>
-        public void DrawImageOnContext(DrawingContext dc, string imageName, bool forExport, bool useBackground, Rect bounds, ImagePlacement placement, double opacity, double cornerRadius)
+        public void DrawImageOnContext(DrawingContext dc, string imageName, bool forExport, bool useShape, Rect bounds, ImagePlacement placement, double opacity, double cornerRadius)
         {
-            BitmapImage image = useBackground ? BackgroundImage : GetCachedImage(imageName, false, -1);
+            BitmapImage image = useShape ? ShapeImage : GetCachedImage(imageName, false, -1);
             if (image == null)
             {
                 return;
@@ -656,7 +656,7 @@ namespace Collage
             double width = bounds.Width / (crop.Width / image.PixelWidth);
             double height = width * image.PixelHeight / image.PixelWidth;
             Rect target = new Rect(bounds.X - crop.X * width / image.PixelWidth, bounds.Y - crop.Y * height / image.PixelHeight, width, height);
-            if (forExport && !useBackground)
+            if (forExport && !useShape)
             {
                 image = GetCachedImage(imageName, true, (int)height);
             }
@@ -665,12 +665,12 @@ namespace Collage
             dc.Pop();
         }
 
-        public void DrawImageOnVisualTop(ContainerVisual container, string imageName, bool forExport, bool useBackground, Rect bounds, ImagePlacement placement, double opacity)
+        public void DrawImageOnVisualTop(ContainerVisual container, string imageName, bool forExport, bool useShape, Rect bounds, ImagePlacement placement, double opacity)
         {
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext dc = visual.RenderOpen())
             {
-                DrawImageOnContext(dc, imageName, forExport, useBackground, bounds, placement, opacity, 0);
+                DrawImageOnContext(dc, imageName, forExport, useShape, bounds, placement, opacity, 0);
             }
             visual.Opacity = opacity;
             container.Children.Add(visual);
@@ -726,12 +726,12 @@ namespace Collage
                 }
                 container.Children.Add(background);
             }
-            if (NeedsGeneration && !forExport && BackgroundImage != null)
+            if (NeedsGeneration && !forExport && ShapeImage != null)
             {
                 DrawMainImage(container, width, height, 1.0, false);
             }
             DrawContent(container, width, height, visibleTop, visibleHeight, forExport, worker, progressStart, progressRange);
-            if (IsPreviewing && !forExport && BackgroundImage != null)
+            if (IsPreviewing && !forExport && ShapeImage != null)
             {
                 DrawMainImage(container, width, height, 0.5, false);
             }

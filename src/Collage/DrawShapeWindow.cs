@@ -60,11 +60,11 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Painted dots are already in the owner's bitmap; this saves it before closing.
+		/// Painted dots are already in the owner's bitmap; this applies it as the shape before closing.
 		/// </summary>
 		private void Set_Draw_Shape_Click(object sender, RoutedEventArgs e)
 		{
-			((MainWindow)this.Owner).SavePng(((MainWindow)this.Owner).EditSourceBitmap, true);
+			((MainWindow)this.Owner).ApplyShapeBitmap(((MainWindow)this.Owner).EditSourceBitmap, true);
 			this.Close();
 		}
 

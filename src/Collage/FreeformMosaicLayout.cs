@@ -410,7 +410,7 @@ namespace Collage
         /// </summary>
         public override Dictionary<string, string> Generate(BackgroundWorker worker)
         {
-            if (this.BackgroundImage == null)
+            if (this.ShapeImage == null)
             {
                 Dictionary<string, string> errorData = new Dictionary<string, string>();
                 errorData["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Shape";

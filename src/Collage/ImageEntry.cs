@@ -8,12 +8,12 @@ namespace Collage
     /// </summary>
     internal class ImageEntry
     {
-        public string Path;
+        public string Json;
 
         public Dictionary<string, BitmapImage> Thumbnails;
 
-        public BitmapImage Preview;
+        public BitmapImage ShapeImage;
 
-        public RenderTargetBitmap Bitmap;
+        public RenderTargetBitmap MaskBitmap;
     }
 }

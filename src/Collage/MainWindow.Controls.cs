@@ -107,15 +107,15 @@ namespace Collage
             {
                 ImageEntry snapshot = new ImageEntry();
                 string json = this.document.ToJson(false);
-                snapshot.Path = json;
+                snapshot.Json = json;
                 Dictionary<string, BitmapImage> dictionary = new Dictionary<string, BitmapImage>();
                 foreach (KeyValuePair<string, BitmapImage> keyValuePair in this.document.ImageCache)
                 {
                     dictionary.Add(keyValuePair.Key, keyValuePair.Value);
                 }
                 snapshot.Thumbnails = dictionary;
-                snapshot.Preview = this.document.BackgroundImage;
-                snapshot.Bitmap = this.document.MaskBitmap;
+                snapshot.ShapeImage = this.document.ShapeImage;
+                snapshot.MaskBitmap = this.document.MaskBitmap;
                 return snapshot;
             }
             return null;
@@ -129,14 +129,14 @@ namespace Collage
                 this.selectedPictures.Add(current);
                 ImageEntry previous = this.pendingFiles[this.pendingFiles.Count - 1];
                 this.pendingFiles.RemoveAt(this.pendingFiles.Count - 1);
-                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(previous.Path);
+                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(previous.Json);
                 string styleName = (string)state["cs"];
                 CollageBase collage = this.CreateCollage(styleName);
                 collage.OwnerHost = this;
                 collage.LoadStateDictionary(state);
                 collage.ImageCache = previous.Thumbnails;
-                collage.BackgroundImage = previous.Preview;
-                collage.MaskBitmap = previous.Bitmap;
+                collage.ShapeImage = previous.ShapeImage;
+                collage.MaskBitmap = previous.MaskBitmap;
                 this.ApplyCollage(collage);
                 this.document.IsModified = true;
                 this.UpdateTitle();
@@ -160,14 +160,14 @@ namespace Collage
                 this.pendingFiles.Add(current);
                 ImageEntry next = this.selectedPictures[this.selectedPictures.Count - 1];
                 this.selectedPictures.RemoveAt(this.selectedPictures.Count - 1);
-                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(next.Path);
+                Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(next.Json);
                 string styleName = (string)state["cs"];
                 CollageBase collage = this.CreateCollage(styleName);
                 collage.OwnerHost = this;
                 collage.LoadStateDictionary(state);
                 collage.ImageCache = next.Thumbnails;
-                collage.BackgroundImage = next.Preview;
-                collage.MaskBitmap = next.Bitmap;
+                collage.ShapeImage = next.ShapeImage;
+                collage.MaskBitmap = next.MaskBitmap;
                 this.ApplyCollage(collage);
                 this.document.IsModified = true;
                 this.UpdateTitle();

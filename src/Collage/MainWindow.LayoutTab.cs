@@ -143,10 +143,10 @@ namespace Collage
             return this.document.CreateThumbnailBitmap();
         } //region GetCollageBitmap
         /// <summary>
-        /// Encodes the bitmap as PNG in memory and passes the bytes and flag to
-        /// ApplyBackgroundImage.
+        /// Encodes the bitmap as PNG in memory and passes the bytes and markDirty to
+        /// ApplyShapeImage.
         /// </summary>
-        public void SavePng(RenderTargetBitmap bitmap, bool flag)
+        public void ApplyShapeBitmap(RenderTargetBitmap bitmap, bool markDirty)
         {
             BitmapEncoder bitmapEncoder = new PngBitmapEncoder();
             BitmapMetadata metadata = new BitmapMetadata("png");
@@ -156,7 +156,7 @@ namespace Collage
 
             BitmapFrame item = BitmapFrame.Create(bitmap, null, metadata, new ReadOnlyCollection<ColorContext>(list));
             bitmapEncoder.Frames.Add(item);
-            // Any exception from encoding or from ApplyBackgroundImage stops here and never
+            // Any exception from encoding or from ApplyShapeImage stops here and never
             // reaches the caller.
             try {
                 System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
@@ -164,11 +164,11 @@ namespace Collage
                 memoryStream.Seek(0L, System.IO.SeekOrigin.Begin);
                 byte[] bitmapData = memoryStream.ToArray();
                 memoryStream.Close();
-                this.ApplyBackgroundImage(bitmapData, flag);
+                this.ApplyShapeImage(bitmapData, markDirty);
             }
             catch (Exception) {
             }
-        } //region SavePng
+        } //region ApplyShapeBitmap
 
         /// <summary>
         /// Switches to tab index 1 before showing the same dialog the tab's own button opens.
@@ -190,9 +190,9 @@ namespace Collage
         } //region selectStandardShapeStart
         /// <summary>
         /// Draws the file's image on white at its own pixel size, then letterboxes it into the
-        /// canvas and applies it as background with flag true.
+        /// canvas and applies it as the shape with markDirty true.
         /// </summary>
-        public void ExportImageFile(string fileName)
+        public void ApplyShapeFile(string fileName)
         {
             BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(fileName, false, 1000);
             RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
@@ -203,8 +203,8 @@ namespace Collage
             }
             bitmapRep.Render(visual);
             RenderTargetBitmap bitmap = this.FitBitmapToCanvas(bitmapRep);
-            this.SavePng(bitmap, true);
-        } //region ExportImageFile
+            this.ApplyShapeBitmap(bitmap, true);
+        } //region ApplyShapeFile
         private void selectTextShapeStart(object obj, RoutedEventArgs ea)
         {
             if (this.autoSaveEnabled) {
@@ -218,18 +218,18 @@ namespace Collage
         /// With no text, returns the blank thumbnail bitmap as created. Otherwise draws the text in
         /// black on white, scaled to nearly fill the canvas, then crops and refits it.
         /// </summary>
-        public RenderTargetBitmap RenderTextOverlay()
+        public RenderTargetBitmap RenderTextShape()
         {
             RenderTargetBitmap tempBitmapRep = this.document.CreateThumbnailBitmap();
-            if (this.DefaultFontFamily != null && this.DefaultFontFamily.Trim().Length > 0) {
+            if (this.ShapeText != null && this.ShapeText.Trim().Length > 0) {
                 tempBitmapRep = this.document.CreateThumbnailBitmap();
                 DrawingVisual visual = new DrawingVisual();
                 using (DrawingContext drawingContext = visual.RenderOpen()) {
                     drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)tempBitmapRep.PixelWidth, (double)tempBitmapRep.PixelHeight)));
 
-                    // The string in DefaultFontFamily is the text drawn, FontFamilyName picks the
+                    // The string in ShapeText is the text drawn, FontFamilyName picks the
                     // face, and Verdana is the fallback face.
-                    FormattedText formattedText = new FormattedText(this.DefaultFontFamily, CultureInfo.InstalledUICulture, FlowDirection.LeftToRight, new Typeface(new FontFamily(this.FontFamilyName), this.TextFontStyle, this.TextFontWeight, this.TextFontStretch, new FontFamily("Verdana")), this.TextFontSize, new SolidColorBrush(Color.FromArgb(255, 0, 0, 0)));
+                    FormattedText formattedText = new FormattedText(this.ShapeText, CultureInfo.InstalledUICulture, FlowDirection.LeftToRight, new Typeface(new FontFamily(this.FontFamilyName), this.TextFontStyle, this.TextFontWeight, this.TextFontStretch, new FontFamily("Verdana")), this.TextFontSize, new SolidColorBrush(Color.FromArgb(255, 0, 0, 0)));
                     formattedText.TextAlignment = this.TextAlign;
                     AppUtilities.Log("p formattedText.Width:" + formattedText.Width + " formattedText.Height: " + formattedText.Height);
                     // Shrinks by 1% steps until both dimensions fit, or grows by 1% steps until
@@ -274,19 +274,19 @@ namespace Collage
                 tempBitmapRep = this.FitBitmapToCanvas(tempBitmapRep);
             }
             return tempBitmapRep;
-        } //region RenderTextOverlay
+        } //region RenderTextShape
         private void drawEditShapeStart(object obj, RoutedEventArgs ea)
         {
             if (this.autoSaveEnabled) { return; }
-            // EditSourceBitmap is filled before the dialog opens. The background image is
+            // EditSourceBitmap is filled before the dialog opens. The shape image is
             // stretched to the full canvas, not aspect-fitted.
             this.EditSourceBitmap = this.document.CreateThumbnailBitmap();
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
                 Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
                 drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
-                if (this.document.BackgroundImage != null) {
-                    drawingContext.DrawImage(this.document.BackgroundImage, new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
+                if (this.document.ShapeImage != null) {
+                    drawingContext.DrawImage(this.document.ShapeImage, new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
                 }
             }
             this.EditSourceBitmap.Render(visual);
@@ -401,9 +401,9 @@ namespace Collage
                     this.document.SetOrientation(1);
                 }
             }
-            // Called with flag false after the size change, so a background image is refitted to
+            // Called with markDirty false after the size change, so the shape image is refitted to
             // the reoriented canvas.
-            this.RedrawBackground(false);
+            this.RedrawShape(false);
             this.RefreshTopCanvas();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
@@ -453,7 +453,7 @@ namespace Collage
             // then refitted against the resized document.
             this.MarkDocumentDirty(true, false, "changeCollageSizeTo");
             this.document.ApplyImageSize(paperSize);
-            this.RedrawBackground(false);
+            this.RedrawShape(false);
             this.RefreshTopCanvas();
             this.CollageView.InvalidateVisual();
             this.RefreshOverlayCanvas();
@@ -462,16 +462,16 @@ namespace Collage
         } //region ApplyCollageLayout
 
         /// <summary>
-        /// Does nothing without a background image. Otherwise it refits that image to the current
-        /// canvas and reapplies it through SavePng with the given flag.
+        /// Does nothing without a shape image. Otherwise it refits that image to the current
+        /// canvas and reapplies it through ApplyShapeBitmap with the given markDirty.
         /// </summary>
-        private void RedrawBackground(bool flag)
+        private void RedrawShape(bool markDirty)
         {
-            if (this.document.BackgroundImage != null) {
-                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.GetTargetHeightRenderTargetBitmap(this.document.BackgroundImage));
-                this.SavePng(rgbBitmap, flag);
+            if (this.document.ShapeImage != null) {
+                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.GetTargetHeightRenderTargetBitmap(this.document.ShapeImage));
+                this.ApplyShapeBitmap(rgbBitmap, markDirty);
             }
-        } //region RedrawBackground
+        } //region RedrawShape
 
         private void changeCellSize(object obj, SelectionChangedEventArgs ea)
         {

@@ -29,14 +29,14 @@ namespace Collage
 				}
 				// The background is read again from disk. A missing or unreadable file clears the
 				// path, the image and the mask together so they stay consistent.
-				if (Document.BackgroundImagePath != null)
+				if (Document.ShapeImagePath != null)
 				{
 					bool flag2 = false;
-					if (File.Exists(Document.BackgroundImagePath))
+					if (File.Exists(Document.ShapeImagePath))
 					{
 						try
 						{
-							Document.BackgroundImageData = File.ReadAllBytes(Document.BackgroundImagePath);
+							Document.ShapeImageData = File.ReadAllBytes(Document.ShapeImagePath);
 						}
 						catch (Exception)
 						{
@@ -51,25 +51,25 @@ namespace Collage
 					{
 						flag = true;
 						Host.MarkDocumentDirty(false, false, "a2");
-						Document.BackgroundImagePath = null;
-						Document.BackgroundImage = null;
+						Document.ShapeImagePath = null;
+						Document.ShapeImage = null;
 						Document.MaskBitmap = null;
 					}
 				}
 				// Runs whether or not the path was cleared above, so background bytes already held
 				// by the document are still decoded.
-				if (Document.BackgroundImageData != null && Document.BackgroundImageData.Length > 0)
+				if (Document.ShapeImageData != null && Document.ShapeImageData.Length > 0)
 				{
-					BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(Document.BackgroundImageData);
+					BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(Document.ShapeImageData);
 					if (bitmapImage != null)
 					{
-						Document.BackgroundImage = bitmapImage;
+						Document.ShapeImage = bitmapImage;
 						Document.UpdateMask();
 						Host.RefreshTopCanvas();
 					}
 					else
 					{
-						Document.BackgroundImage = null;
+						Document.ShapeImage = null;
 						Document.MaskBitmap = null;
 					}
 				}

@@ -13,7 +13,7 @@ namespace Collage
         private System.Windows.Point dragEnd;
         private System.Windows.Point dragOrigin;
         private System.Windows.Rect pictureBounds;
-        public string DefaultFontFamily;
+        public string ShapeText;
         public string FontFamilyName;
         public System.Windows.FontStyle TextFontStyle;
         public System.Windows.FontWeight TextFontWeight;
@@ -121,7 +121,7 @@ namespace Collage
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
             this.UpdateTitle();
-            this.DefaultFontFamily = "1";
+            this.ShapeText = "1";
             this.FontFamilyName = "Verdana";
             this.TextFontStyle = System.Windows.FontStyles.Normal;
             this.TextFontWeight = System.Windows.FontWeights.Normal;

@@ -501,7 +501,7 @@ namespace Collage
 		private void invertShape (object sender, RoutedEventArgs e) {
 			if (this.autoSaveEnabled)
 				return;
-			if (document.BackgroundImage == null) {
+			if (document.ShapeImage == null) {
 				MessageBox.Show (this, "Please select a Shape.", "No Shape", MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
@@ -511,8 +511,8 @@ namespace Collage
 			using (DrawingContext context2 = drawingVisual.RenderOpen()) {
 				Geometry geometry = new RectangleGeometry (new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
 				context2.DrawGeometry (new SolidColorBrush (Color.FromArgb(255, 255, 255, 255)), null, geometry);
-				if (document.BackgroundImage != null) {
-					context2.DrawImage (document.BackgroundImage, new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
+				if (document.ShapeImage != null) {
+					context2.DrawImage (document.ShapeImage, new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
 				}
 			}
 			rendered.Render (drawingVisual);
@@ -547,7 +547,7 @@ namespace Collage
 			}
 			rtc.Render(inverted);
 
-			SavePng(rtc, true);
+			ApplyShapeBitmap(rtc, true);
 		}
 
 		private void cropSelectedImage (object sender, RoutedEventArgs e) {
@@ -642,11 +642,11 @@ namespace Collage
 		#endregion
 
 		#region change-background
-		private void ApplyBackgroundImage(byte[] imageBytes, bool markDirty) {
+		private void ApplyShapeImage(byte[] imageBytes, bool markDirty) {
 			if (markDirty) {
 				MarkDocumentDirty(true, false, "changeBackgroundImage");
 			}
-			document.SetBackgroundImage(imageBytes);
+			document.SetShapeImage(imageBytes);
 			document.MainPlacement = null;
 			document.ResetAll();
 			

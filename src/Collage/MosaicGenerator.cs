@@ -616,7 +616,7 @@ namespace Collage
         {
             // A returned dictionary holds error text, and null means success. backgroundWorker
             // must be non-null and report progress, otherwise ReportProgress throws.
-            if (BackgroundImage == null)
+            if (ShapeImage == null)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
                 errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Shape";

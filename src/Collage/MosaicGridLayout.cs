@@ -470,7 +470,7 @@ namespace Collage
         public override Dictionary<string, string> Generate(BackgroundWorker worker)
         {
             // On failure, returns a title and message under these keys; on success, returns null.
-            if (BackgroundImage == null)
+            if (ShapeImage == null)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
                 errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = ("No Shape");

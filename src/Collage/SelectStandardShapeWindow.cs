@@ -41,7 +41,7 @@ namespace Collage
 		{
 			if (this.shapeListBox.SelectedIndex != -1)
 			{
-				((MainWindow)this.Owner).ExportImageFile((string)this.shapeListBox.SelectedItem);
+				((MainWindow)this.Owner).ApplyShapeFile((string)this.shapeListBox.SelectedItem);
 			}
 			base.Close();
 		}

@@ -24,7 +24,7 @@ namespace Collage {
                 System.Windows.Media.DrawingVisual visual = new System.Windows.Media.DrawingVisual();
                 System.Windows.Media.DrawingContext context = visual.RenderOpen();
                 context.DrawRectangle(System.Windows.Media.Brushes.White, null, fitRect);
-                context.DrawImage(((MainWindow)this.ShapeWindow.Owner).RenderTextOverlay(), fitRect);
+                context.DrawImage(((MainWindow)this.ShapeWindow.Owner).RenderTextShape(), fitRect);
                 context.Close();
                 this.visuals.Add(visual);
             }

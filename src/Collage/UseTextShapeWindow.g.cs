@@ -65,8 +65,8 @@ namespace Collage {
         }
         
         private void UpdateControls() {
-            if (!this.ShapeTextBox.Text.Equals(((MainWindow)this.Owner).DefaultFontFamily)) {
-                this.ShapeTextBox.Text = ((MainWindow)this.Owner).DefaultFontFamily;
+            if (!this.ShapeTextBox.Text.Equals(((MainWindow)this.Owner).ShapeText)) {
+                this.ShapeTextBox.Text = ((MainWindow)this.Owner).ShapeText;
             }
             this.SelectFontButton.Content = ((MainWindow)this.Owner).FontFamilyName;
             this.SelectFontButton.FontFamily = new System.Windows.Media.FontFamily(((MainWindow)this.Owner).FontFamilyName);
@@ -125,15 +125,15 @@ namespace Collage {
         }
         
         private void Set_Text_Shape_Click(object sender, System.Windows.RoutedEventArgs e) {
-            if ((((MainWindow)this.Owner).DefaultFontFamily != null) && (((MainWindow)this.Owner).DefaultFontFamily.Trim().Length > 0)) {
-                System.Windows.Media.Imaging.RenderTargetBitmap bitmap = ((MainWindow)this.Owner).RenderTextOverlay(); 
-                ((MainWindow)this.Owner).SavePng(bitmap, true);
+            if ((((MainWindow)this.Owner).ShapeText != null) && (((MainWindow)this.Owner).ShapeText.Trim().Length > 0)) {
+                System.Windows.Media.Imaging.RenderTargetBitmap bitmap = ((MainWindow)this.Owner).RenderTextShape(); 
+                ((MainWindow)this.Owner).ApplyShapeBitmap(bitmap, true);
             }
             this.Close();
         }
         
         private void contentTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
-            ((MainWindow)this.Owner).DefaultFontFamily = this.ShapeTextBox.Text;
+            ((MainWindow)this.Owner).ShapeText = this.ShapeTextBox.Text;
             this.Preview.InvalidateVisual();
         }
         
