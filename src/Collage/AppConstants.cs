@@ -178,9 +178,9 @@ namespace Collage
 		/// Design-file field keys are matched exactly. Renaming one leaves that field unread in
 		/// files saved before the change.
 		/// </summary>
-		public const string CustomSizeCodeKey = "cs";
+		public const string StyleNameKey = "cs";
 
-		public const string ImageSizeCodeKey = "is";
+		public const string ImageNamesKey = "is";
 
 		public const string HeightKey = "h";
 
@@ -194,7 +194,7 @@ namespace Collage
 
 		public const string ShapeImagePathKey = "bip";
 
-		public const string MipmapAnzoomKey = "mipanz";
+		public const string MainPlacementKey = "mipanz";
 
 		public const string BackgroundColorKey = "bc";
 
@@ -212,19 +212,19 @@ namespace Collage
 
 		public const string MiolKey = "miol";
 
-		public const string NamedRegionKey = "nmreg";
+		public const string NeedsGenerationKey = "nmreg";
 
-		public const string ImageZoomDictKey = "impanzoodict";
+		public const string ImagePlacementsKey = "impanzoodict";
 
-		public const string PhotoPlacementDictKey = "ppdict";
+		public const string CellsKey = "ppdict";
 
 		public const string CellWidthBorderKey = "cwbh";
 
-		public const string AcmKey = "acm";
+		public const string BackgroundModeKey = "acm";
 
 		public const string DuplicateSpacingKey = "dupsp";
 
-		public const string ColorZoneKey = "colzl";
+		public const string CellColorsKey = "colzl";
 
 		public const string PscPpoKey = "pscppo";
 
@@ -320,7 +320,7 @@ namespace Collage
 
 		public const string PhotoPathKey = "pppath";
 
-		public const string PhotoCountKey = "panz";
+		public const string CropSettingsKey = "panz";
 
 		/// <summary>
 		/// Colour components are stored under separate single-letter keys, one per channel.
@@ -349,7 +349,7 @@ namespace Collage
 
 		public const string PhotoCenterYKey = "panzcy";
 
-		public const string PhotoLeftKey = "panzl";
+		public const string PhotoScaleKey = "panzl";
 
 		public const string VersionKey = "version";
 

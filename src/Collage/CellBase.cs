@@ -43,7 +43,7 @@ namespace Collage
         {
             data.Add(AppConstants.PhotoPathKey, this.ImageName);
             if (this.CropSettings != null)
-                data.Add(AppConstants.PhotoCountKey, this.CropSettings.ToDictionary());
+                data.Add(AppConstants.CropSettingsKey, this.CropSettings.ToDictionary());
             return data;
         }
 
@@ -54,8 +54,8 @@ namespace Collage
         {
             if (data.ContainsKey(AppConstants.PhotoPathKey))
                 this.ImageName = (string)data[AppConstants.PhotoPathKey];
-            if (data.ContainsKey(AppConstants.PhotoCountKey))
-                this.CropSettings = ImagePlacement.FromDictionary(((JObject)data[AppConstants.PhotoCountKey]).ToObject<Dictionary<object, object>>());
+            if (data.ContainsKey(AppConstants.CropSettingsKey))
+                this.CropSettings = ImagePlacement.FromDictionary(((JObject)data[AppConstants.CropSettingsKey]).ToObject<Dictionary<object, object>>());
         }
 
         #endregion

@@ -33,9 +33,9 @@ namespace Collage
         public Dictionary<string, BitmapImage> ImageCache = new Dictionary<string, BitmapImage>();
         public Dictionary<string, ImagePlacement> ImagePlacements = new Dictionary<string, ImagePlacement>();
         public Dictionary<int, CellBase> Cells = new Dictionary<int, CellBase>();
-        public Dictionary<int, PaletteParameters> CellOverlays = new Dictionary<int, PaletteParameters>();
-        public List<int> OverlayOrder = new List<int>();
-        public Dictionary<int, bool> OverlayFlags = new Dictionary<int, bool>();
+        public Dictionary<int, PaletteParameters> CellColors = new Dictionary<int, PaletteParameters>();
+        public List<int> CellsToFill = new List<int>();
+        public Dictionary<int, bool> CellsToFillSet = new Dictionary<int, bool>();
         public int SelectedImagePos = -1;
         public int DuplicateSpacing;
         public OrdinalPosition CurrentDragMode;
@@ -69,7 +69,7 @@ namespace Collage
         public Point LastPoint;
         public Point PreviousPoint;
         public double PressRotation;
-        public double PressCropOffsetY;
+        public double PressCropCenterY;
         public int PickerIndex;
         public Point CropTranslateButtonPos;
         public Point CropZoomButtonPos;
@@ -201,7 +201,7 @@ namespace Collage
             NeedsGeneration = true;
             ClearSelectionIndices();
             Cells.Clear();
-            CellOverlays.Clear();
+            CellColors.Clear();
         }
 
         #endregion
@@ -343,11 +343,11 @@ namespace Collage
             ((GridLayoutBase)this).CellSpacing = ((GridLayoutBase)other).CellSpacing;
         }
 
-        public void SortOverlays()
+        public void SortCellsToFill()
         {
             SizeEntryComparer comparer = new SizeEntryComparer();
-            comparer.SetEntries(CellOverlays);
-            OverlayOrder.Sort(comparer);
+            comparer.SetEntries(CellColors);
+            CellsToFill.Sort(comparer);
         }
 
         public string GetUsageText()
@@ -457,17 +457,17 @@ namespace Collage
             {
                 state[AppConstants.SelectedImagePosKey] = SelectedImagePos;
             }
-            state[AppConstants.CustomSizeCodeKey] = StyleName;
-            state[AppConstants.ImageSizeCodeKey] = ImageNames;
+            state[AppConstants.StyleNameKey] = StyleName;
+            state[AppConstants.ImageNamesKey] = ImageNames;
             state[AppConstants.HeightKey] = Height;
             state[AppConstants.WidthKey] = Width;
             state[AppConstants.ResolutionKey] = Resolution;
             state[AppConstants.FitTypeKey] = (int)FillStyle;
             if (MainPlacement != null)
             {
-                state[AppConstants.MipmapAnzoomKey] = MainPlacement.ToDictionary();
+                state[AppConstants.MainPlacementKey] = MainPlacement.ToDictionary();
             }
-            state[AppConstants.AcmKey] = (int)CurrentBackgroundMode;
+            state[AppConstants.BackgroundModeKey] = (int)CurrentBackgroundMode;
             if (ShapeImageData != null && ShapeImageData.Length > 0)
             {
                 state[AppConstants.ShapeImageDataKey] = Convert.ToBase64String(ShapeImageData);
@@ -482,21 +482,21 @@ namespace Collage
             {
                 cells[entry.Key.ToString()] = entry.Value.SaveState(new Dictionary<object, object>());
             }
-            state[AppConstants.PhotoPlacementDictKey] = cells;
+            state[AppConstants.CellsKey] = cells;
             state[AppConstants.DuplicateSpacingKey] = DuplicateSpacing;
             Dictionary<string, Dictionary<object, object>> overlays = new Dictionary<string, Dictionary<object, object>>();
-            foreach (KeyValuePair<int, PaletteParameters> entry in CellOverlays)
+            foreach (KeyValuePair<int, PaletteParameters> entry in CellColors)
             {
                 overlays[entry.Key.ToString()] = entry.Value.ToDictionary();
             }
-            state[AppConstants.ColorZoneKey] = overlays;
-            state[AppConstants.NamedRegionKey] = NeedsGeneration;
+            state[AppConstants.CellColorsKey] = overlays;
+            state[AppConstants.NeedsGenerationKey] = NeedsGeneration;
             Dictionary<string, Dictionary<object, object>> placements = new Dictionary<string, Dictionary<object, object>>();
             foreach (KeyValuePair<string, ImagePlacement> entry in ImagePlacements)
             {
                 placements[entry.Key] = entry.Value.ToDictionary();
             }
-            state[AppConstants.ImageZoomDictKey] = placements;
+            state[AppConstants.ImagePlacementsKey] = placements;
             return state;
         }
 
@@ -507,7 +507,7 @@ namespace Collage
         public virtual void LoadStateDictionary(Dictionary<object, object> state)
         {
             ImageNames.Clear();
-            JArray names = (JArray)state[AppConstants.ImageSizeCodeKey];
+            JArray names = (JArray)state[AppConstants.ImageNamesKey];
             if (names != null)
             {
                 foreach (JToken name in names)
@@ -532,13 +532,13 @@ namespace Collage
                 FillStyle = (TripleState)(int)(long)state[AppConstants.FitTypeKey];
             }
             MainPlacement = null;
-            if (state.ContainsKey(AppConstants.MipmapAnzoomKey))
+            if (state.ContainsKey(AppConstants.MainPlacementKey))
             {
-                MainPlacement = ImagePlacement.FromDictionary(((JObject)state[AppConstants.MipmapAnzoomKey]).ToObject<Dictionary<object, object>>());
+                MainPlacement = ImagePlacement.FromDictionary(((JObject)state[AppConstants.MainPlacementKey]).ToObject<Dictionary<object, object>>());
             }
-            if (state.ContainsKey(AppConstants.AcmKey))
+            if (state.ContainsKey(AppConstants.BackgroundModeKey))
             {
-                CurrentBackgroundMode = (AlternatingMode)(int)(long)state[AppConstants.AcmKey];
+                CurrentBackgroundMode = (AlternatingMode)(int)(long)state[AppConstants.BackgroundModeKey];
             }
             if (state.ContainsKey(AppConstants.ShapeImageDataKey))
             {
@@ -553,9 +553,9 @@ namespace Collage
                 BackgroundColor = AppUtilities.GetAsColor(((JObject)state[AppConstants.BackgroundColorKey]).ToObject<Dictionary<object, object>>());
             }
             Cells.Clear();
-            if (state.ContainsKey(AppConstants.PhotoPlacementDictKey))
+            if (state.ContainsKey(AppConstants.CellsKey))
             {
-                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.PhotoPlacementDictKey])
+                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.CellsKey])
                 {
                     CellBase cell = CreateCell();
                     cell.LoadState(((JObject)entry.Value).ToObject<Dictionary<object, object>>());
@@ -566,17 +566,17 @@ namespace Collage
             {
                 DuplicateSpacing = (int)(long)state[AppConstants.DuplicateSpacingKey];
             }
-            CellOverlays.Clear();
-            if (state.ContainsKey(AppConstants.ColorZoneKey))
+            CellColors.Clear();
+            if (state.ContainsKey(AppConstants.CellColorsKey))
             {
-                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.ColorZoneKey])
+                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.CellColorsKey])
                 {
-                    CellOverlays[int.Parse(entry.Key)] = PaletteParameters.FromDictionary(((JObject)entry.Value).ToObject<Dictionary<object, object>>());
+                    CellColors[int.Parse(entry.Key)] = PaletteParameters.FromDictionary(((JObject)entry.Value).ToObject<Dictionary<object, object>>());
                 }
             }
-            if (state.ContainsKey(AppConstants.NamedRegionKey))
+            if (state.ContainsKey(AppConstants.NeedsGenerationKey))
             {
-                NeedsGeneration = (bool)state[AppConstants.NamedRegionKey];
+                NeedsGeneration = (bool)state[AppConstants.NeedsGenerationKey];
             }
             SelectedImagePos = -1;
             if (state.ContainsKey(AppConstants.SelectedImagePosKey))
@@ -584,9 +584,9 @@ namespace Collage
                 SelectedImagePos = (int)(long)state[AppConstants.SelectedImagePosKey];
             }
             ImagePlacements.Clear();
-            if (state.ContainsKey(AppConstants.ImageZoomDictKey))
+            if (state.ContainsKey(AppConstants.ImagePlacementsKey))
             {
-                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.ImageZoomDictKey])
+                foreach (KeyValuePair<string, JToken> entry in (JObject)state[AppConstants.ImagePlacementsKey])
                 {
                     ImagePlacements[entry.Key] = ImagePlacement.FromDictionary(((JObject)entry.Value).ToObject<Dictionary<object, object>>());
                 }
@@ -612,7 +612,7 @@ namespace Collage
 
         /// <summary>
         /// Source-pixel rectangle, inside the source, with the aspect ratio of bounds: the largest
-        /// such crop divided by placement.Scale and centred on (OffsetX, OffsetY) as far as the
+        /// such crop divided by placement.Scale and centred on (CenterX, CenterY) as far as the
         /// source allows. A null placement gives the centred largest crop.
         /// </summary>
         public static Rect GetCropRect(BitmapSource source, Rect bounds, ImagePlacement placement)
@@ -632,8 +632,8 @@ namespace Collage
             {
                 width = width / placement.Scale;
                 height = height / placement.Scale;
-                centerX = placement.OffsetX;
-                centerY = placement.OffsetY;
+                centerX = placement.CenterX;
+                centerY = placement.CenterY;
             }
             double x = Math.Min(Math.Max(sourceWidth * centerX - width / 2, 0), sourceWidth - width);
             double y = Math.Min(Math.Max(sourceHeight * centerY - height / 2, 0), sourceHeight - height);

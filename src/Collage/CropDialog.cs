@@ -41,8 +41,8 @@ namespace Collage
 			if (placement != null)
 			{
 				this.placement.Scale = placement.Scale;
-				this.placement.OffsetX = placement.OffsetX;
-				this.placement.OffsetY = placement.OffsetY;
+				this.placement.CenterX = placement.CenterX;
+				this.placement.CenterY = placement.CenterY;
 			}
 			this.CropImage.Source = image;
 			this.ZoomSlider.Value = this.placement.Scale;
@@ -64,8 +64,8 @@ namespace Collage
 			double fit = Math.Min(this.CropCanvas.ActualWidth / pixelWidth, this.CropCanvas.ActualHeight / pixelHeight);
 			this.imageRect = new Rect((this.CropCanvas.ActualWidth - pixelWidth * fit) * 0.5, (this.CropCanvas.ActualHeight - pixelHeight * fit) * 0.5, pixelWidth * fit, pixelHeight * fit);
 			Rect frame = CollageBase.GetCropRect(this.image, new Rect(0.0, 0.0, this.aspectRatio, 1.0), this.placement);
-			this.placement.OffsetX = (frame.X + frame.Width * 0.5) / pixelWidth;
-			this.placement.OffsetY = (frame.Y + frame.Height * 0.5) / pixelHeight;
+			this.placement.CenterX = (frame.X + frame.Width * 0.5) / pixelWidth;
+			this.placement.CenterY = (frame.Y + frame.Height * 0.5) / pixelHeight;
 			Canvas.SetLeft(this.CropImage, this.imageRect.X);
 			Canvas.SetTop(this.CropImage, this.imageRect.Y);
 			this.CropImage.Width = this.imageRect.Width;
@@ -109,8 +109,8 @@ namespace Collage
 			if (this.CropCanvas.IsMouseCaptured)
 			{
 				Point point = e.GetPosition(this.CropCanvas);
-				this.placement.OffsetX += (point.X - this.lastPoint.X) / this.imageRect.Width;
-				this.placement.OffsetY += (point.Y - this.lastPoint.Y) / this.imageRect.Height;
+				this.placement.CenterX += (point.X - this.lastPoint.X) / this.imageRect.Width;
+				this.placement.CenterY += (point.Y - this.lastPoint.Y) / this.imageRect.Height;
 				this.lastPoint = point;
 				this.UpdateFrame();
 			}

@@ -1,18 +1,18 @@
 namespace Collage
 {
     /// <summary>
-    /// Plain width and height pair; the constructor stores values without any range check.
+    /// Plain row and column pair; the constructor stores values without any range check.
     /// </summary>
     internal class Dimensions
     {
-        public int Width;
+        public int Row;
 
-        public int Height;
+        public int Column;
 
-        public Dimensions(int width, int height)
+        public Dimensions(int row, int column)
         {
-            Width = width;
-            Height = height;
+            Row = row;
+            Column = column;
         }
     }
 }

@@ -452,16 +452,16 @@ namespace Collage
             // This is the shortfall after the first fill. The loop is entered only while it is
             // positive, so it is never zero in the division. Example: 50 pictures and 20 spots
             // give 30; a pass reaching 35 spots reports 10 + 70 × 15 / 30 = 45.
-            double progressStepSizeTotal = this.ImageNames.Count - this.OverlayOrder.Count;
+            double progressStepSizeTotal = this.ImageNames.Count - this.CellsToFill.Count;
 
-            while (this.OverlayOrder.Count < this.ImageNames.Count)
+            while (this.CellsToFill.Count < this.ImageNames.Count)
             {                
                 this.GrowGrid();
                 this.ComputeCellsToFill(worker);
 
-                if (this.OverlayOrder.Count < this.ImageNames.Count)
+                if (this.CellsToFill.Count < this.ImageNames.Count)
                 {
-                    worker.ReportProgress((int)(10 + 70.0 * (progressStepSizeTotal - (this.ImageNames.Count - this.OverlayOrder.Count)) / progressStepSizeTotal));
+                    worker.ReportProgress((int)(10 + 70.0 * (progressStepSizeTotal - (this.ImageNames.Count - this.CellsToFill.Count)) / progressStepSizeTotal));
                 }                
             }
 
@@ -480,12 +480,12 @@ namespace Collage
             int fpsIndex = 0;
             int count = 0;
 
-            foreach (int itemIndex in OverlayOrder)
+            foreach (int itemIndex in CellsToFill)
             {
                 int row = GetRow(itemIndex);
                 int col = GetColumn(itemIndex);
 
-                PaletteParameters itemInfo = this.CellOverlays[itemIndex];
+                PaletteParameters itemInfo = this.CellColors[itemIndex];
 
                 // The shuffled paths are walked cyclically, skipping any path already used within
                 // maxItemRadius of this spot. The walk then advances past the chosen path, so
@@ -511,13 +511,13 @@ namespace Collage
                 count++;
                 if(count % 10 == 0)
                 {
-                    worker.ReportProgress((int)(85 + 10.0 * ((double)count / (double)OverlayOrder.Count)));
+                    worker.ReportProgress((int)(85 + 10.0 * ((double)count / (double)CellsToFill.Count)));
                 }
             }
 
             // Stacking order is a fresh random permutation of the spots, so which picture overlaps
             // which is independent of placement order.
-            List<int> sortedPlacingOrder = AppUtilities.Shuffle<int>(OverlayOrder);
+            List<int> sortedPlacingOrder = AppUtilities.Shuffle<int>(CellsToFill);
             foreach (int itemIndex in sortedPlacingOrder)
             {
                 CellBase cell = this.Cells[itemIndex];
@@ -653,7 +653,7 @@ namespace Collage
                 CellBase cell = this.Tiles[this.SelectedImagePos];
                 if(cell.CropSettings != null)
                 {
-                    this.PressCropOffsetY = cell.CropSettings.OffsetY;
+                    this.PressCropCenterY = cell.CropSettings.CenterY;
                 }
             }
         }

@@ -5,21 +5,21 @@ namespace Collage
 {
     /// <summary>
     /// How a picture is cropped into its cell. Scale 1 is the largest crop of the cell's aspect
-    /// ratio that fits in the picture, and larger values zoom in. OffsetX and OffsetY are the
+    /// ratio that fits in the picture, and larger values zoom in. CenterX and CenterY are the
     /// centre of the crop as a fraction of the picture's width and height.
     /// </summary>
     public class ImagePlacement
     {
         public double Scale = 1.0;
-        public double OffsetX = 0.5;
-        public double OffsetY = 0.5;
+        public double CenterX = 0.5;
+        public double CenterY = 0.5;
 
         public Dictionary<object, object> ToDictionary()
         {
             Dictionary<object, object> data = new Dictionary<object, object>();
-            data.Add(AppConstants.PhotoCenterXKey, this.OffsetX);
-            data.Add(AppConstants.PhotoCenterYKey, this.OffsetY);
-            data.Add(AppConstants.PhotoLeftKey, this.Scale);
+            data.Add(AppConstants.PhotoCenterXKey, this.CenterX);
+            data.Add(AppConstants.PhotoCenterYKey, this.CenterY);
+            data.Add(AppConstants.PhotoScaleKey, this.Scale);
             return data;
         }
 
@@ -31,11 +31,11 @@ namespace Collage
         {
             ImagePlacement placement = new ImagePlacement();
             if (data.ContainsKey(AppConstants.PhotoCenterXKey))
-                placement.OffsetX = Convert.ToDouble(data[AppConstants.PhotoCenterXKey]);
+                placement.CenterX = Convert.ToDouble(data[AppConstants.PhotoCenterXKey]);
             if (data.ContainsKey(AppConstants.PhotoCenterYKey))
-                placement.OffsetY = Convert.ToDouble(data[AppConstants.PhotoCenterYKey]);
-            if (data.ContainsKey(AppConstants.PhotoLeftKey))
-                placement.Scale = Convert.ToDouble(data[AppConstants.PhotoLeftKey]);
+                placement.CenterY = Convert.ToDouble(data[AppConstants.PhotoCenterYKey]);
+            if (data.ContainsKey(AppConstants.PhotoScaleKey))
+                placement.Scale = Convert.ToDouble(data[AppConstants.PhotoScaleKey]);
             return placement;
         }
     }

@@ -643,15 +643,15 @@ namespace Collage
 
             FindCellsToFill(backgroundWorker);
             backgroundWorker.ReportProgress(10);
-            double initialMissing = ImageNames.Count - OverlayOrder.Count;
+            double initialMissing = ImageNames.Count - CellsToFill.Count;
             // Each pass grows the grid by one row or column and resamples the cells.
-            while (OverlayOrder.Count < ImageNames.Count)
+            while (CellsToFill.Count < ImageNames.Count)
             {
                 GrowGrid();
                 FindCellsToFill(backgroundWorker);
                 // Progress moves from 10 to 80 as the shortfall closes. With 100 pictures and 60
                 // cells at first, reaching 80 cells reports 10 + 70·20/40 = 45.
-                if (OverlayOrder.Count < ImageNames.Count) { backgroundWorker.ReportProgress((int)((10) + (70.0 * (initialMissing - (ImageNames.Count - OverlayOrder.Count))) / initialMissing)); }
+                if (CellsToFill.Count < ImageNames.Count) { backgroundWorker.ReportProgress((int)((10) + (70.0 * (initialMissing - (ImageNames.Count - CellsToFill.Count))) / initialMissing)); }
             }
 
             backgroundWorker.ReportProgress(85);
@@ -665,7 +665,7 @@ namespace Collage
             List<string> list3 = AppUtilities.Shuffle<string>(list2);
             int totalFilled = 0;
             int index = 0;
-            foreach (int key in OverlayOrder)
+            foreach (int key in CellsToFill)
             {
                 int row = GetRowFromKey(key);
                 int column = GetColumnFromKey(key);
@@ -691,13 +691,13 @@ namespace Collage
                 totalFilled++;
                 if (totalFilled % (1 * 10) == 0)
                 {
-                    backgroundWorker.ReportProgress((int) (85 + ((1.0 * totalFilled / OverlayOrder.Count) * 10)));
+                    backgroundWorker.ReportProgress((int) (85 + ((1.0 * totalFilled / CellsToFill.Count) * 10)));
                 }
             }
 
             // The distinct names actually placed feed the log line.
             HashSet<string> hashSet = new HashSet<string>();
-            foreach (int key in OverlayOrder)
+            foreach (int key in CellsToFill)
             {
                 hashSet.Add(placedImages[key]);
             }
@@ -707,8 +707,8 @@ namespace Collage
         }
         private void FindCellsToFill(BackgroundWorker backgroundWorker)
         {
-            OverlayOrder = new List<int>(GridRowCount * GridColumnCount); //intialize once
-            OverlayFlags = new Dictionary<int, bool>(GridRowCount * GridColumnCount); //intialize once
+            CellsToFill = new List<int>(GridRowCount * GridColumnCount); //intialize once
+            CellsToFillSet = new Dictionary<int, bool>(GridRowCount * GridColumnCount); //intialize once
 
             // The cell size is taken from the bitmap's own pixel size, so the vertices line up
             // with the sampled pixels whatever size is returned.
@@ -727,7 +727,7 @@ namespace Collage
                         ArrayList arrayList = HexShapeFactory.BuildVertices(cellSize, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight, GridRowCount, GridColumnCount, row, column, Shape);
                         PaletteParameters pictureSamplingInfo = SampleCell(pixelBuffer1, arrayList, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight);
                         if (pictureSamplingInfo == null) { continue; }
-                        CellOverlays[key] = pictureSamplingInfo;
+                        CellColors[key] = pictureSamplingInfo;
                     }
                 }
             }
@@ -741,7 +741,7 @@ namespace Collage
                     if (!IsGridCell(row, column)) { continue; }
                     int key = GetCellKey(row, column);
 
-                    PaletteParameters pictureSamplingInfo = CellOverlays[key];
+                    PaletteParameters pictureSamplingInfo = CellColors[key];
                     // Means are at most 255/256. A cell with no sampled pixels gets R = 1.0, so it
                     // never passes even the 0.99 threshold.
                     if (pictureSamplingInfo != null && pictureSamplingInfo.R < GetFillThreshold())
@@ -756,7 +756,7 @@ namespace Collage
             // covered cells with at least one neighbour that is uncovered or off the grid.
             if (FillStyle == TripleState.Value0 || FillStyle == TripleState.Value2)
             {
-                OverlayOrder = list; OverlayFlags = coveredCells;
+                CellsToFill = list; CellsToFillSet = coveredCells;
             }
             else if (FillStyle == TripleState.Value1)
             {
@@ -817,10 +817,9 @@ namespace Collage
 
                         foreach(Dimensions point in collectionColRow)
                         {
-                            // Dimensions carries the row in Width and the column in Height.
-                            if (IsGridCell(point.Width, point.Height))
+                            if (IsGridCell(point.Row, point.Column))
                             {
-                                int neighbourKey = GetCellKey(point.Width, point.Height);
+                                int neighbourKey = GetCellKey(point.Row, point.Column);
                                 if (!coveredCells.ContainsKey(neighbourKey)){allPresent = false; }
                             }
                             else{allPresent = false;}
@@ -828,15 +827,15 @@ namespace Collage
                         
                         if (!allPresent)
                         {
-                            OverlayFlags[key] = true;
-                            OverlayOrder.Add(key);
+                            CellsToFillSet[key] = true;
+                            CellsToFill.Add(key);
                         } //Add Black Hole Point
                     }
                 }
             }
 
-            SortOverlays();
-            AppUtilities.Log("Total Cells To Be Filled: " + OverlayOrder.Count);
+            SortCellsToFill();
+            AppUtilities.Log("Total Cells To Be Filled: " + CellsToFill.Count);
 
         }
         #region Convert Image to Mosaic

@@ -494,20 +494,20 @@ namespace Collage
             worker.ReportProgress(5);
             ComputeCellsToFill(worker);
             worker.ReportProgress(10);
-            double missingAtStart = ImageNames.Count - OverlayOrder.Count;
+            double missingAtStart = ImageNames.Count - CellsToFill.Count;
             // Each pass adds one row through GrowGrid and analyses the shape again. It stops
             // once there are at least as many cells to fill as pictures, so every picture can be
             // placed at least once.
-            while (OverlayOrder.Count < ImageNames.Count)
+            while (CellsToFill.Count < ImageNames.Count)
             {
                 GrowGrid();
                 ComputeCellsToFill(worker);
-                if (OverlayOrder.Count < ImageNames.Count)
+                if (CellsToFill.Count < ImageNames.Count)
                 {
                     // Maps the closed gap onto 10..80. With 40 missing at the start and 10 still
                     // missing, this gives 10+70*30/40 = 62. The loop body runs only when
                     // missingAtStart > 0, so the division is never by zero.
-                    worker.ReportProgress((int)(10 + 70.0 * (missingAtStart - (ImageNames.Count - OverlayOrder.Count)) / missingAtStart));
+                    worker.ReportProgress((int)(10 + 70.0 * (missingAtStart - (ImageNames.Count - CellsToFill.Count)) / missingAtStart));
                 }
             }
             worker.ReportProgress(85);
@@ -521,7 +521,7 @@ namespace Collage
             {
                 int cnt = 0;
                 int count = 0;
-                foreach (int index in OverlayOrder)
+                foreach (int index in CellsToFill)
                 {
                     int row = GetRow(index);
                     int column = GetColumn(index);
@@ -546,11 +546,11 @@ namespace Collage
                     cnt++;
                     if (cnt % 10 == 0)
                     {
-                        worker.ReportProgress(((int)(85 + 10.0 * ((1.0 * cnt) / OverlayOrder.Count))));
+                        worker.ReportProgress(((int)(85 + 10.0 * ((1.0 * cnt) / CellsToFill.Count))));
                     }
                 }
                 HashSet<string> usedNames = new HashSet<string>();
-                foreach (int index in OverlayOrder)
+                foreach (int index in CellsToFill)
                 {
                     usedNames.Add(assigned[index]);
                 }
@@ -560,17 +560,17 @@ namespace Collage
             }
         }
         /// <summary>
-        /// Analyses the rendered preview bitmap cell by cell. It fills OverlayOrder and
-        /// OverlayFlags with the cells to fill, according to FillStyle.
+        /// Analyses the rendered preview bitmap cell by cell. It fills CellsToFill and
+        /// CellsToFillSet with the cells to fill, according to FillStyle.
         /// </summary>
         public void ComputeCellsToFill(BackgroundWorker worker)
         {
             // Fresh containers are made on each call, because Generate calls this
-            // repeatedly and the outline branch appends to OverlayOrder.
-            OverlayOrder = new List<int>(GridRowCount * GridColumnCount);
-            OverlayFlags = new Dictionary<int, bool>(GridRowCount * GridColumnCount);
+            // repeatedly and the outline branch appends to CellsToFill.
+            CellsToFill = new List<int>(GridRowCount * GridColumnCount);
+            CellsToFillSet = new Dictionary<int, bool>(GridRowCount * GridColumnCount);
             System.Windows.Media.Imaging.RenderTargetBitmap bitmap = RenderPreviewBitmap(1024);
-            CellOverlays.Clear();
+            CellColors.Clear();
             byte[] pixels = AppUtilities.GetPixelBytes(bitmap);
             // Cell size follows the bitmap height and AspectRatio, matching the grid geometry.
             // Columns beyond the bitmap's right edge find no pixels.
@@ -583,7 +583,7 @@ namespace Collage
                     PaletteParameters parameters = AnalyzeRegion(pixels, ((int)(column * cellWidth)), ((int)(row * cellHeight)), ((int)cellWidth), ((int)cellHeight), AspectRatio, false, bitmap.PixelWidth, bitmap.PixelHeight);
                     if (parameters != null)
                     {
-                        CellOverlays[ToCellIndex(row, column)] = parameters;
+                        CellColors[ToCellIndex(row, column)] = parameters;
                     }
                 }
             }
@@ -596,7 +596,7 @@ namespace Collage
                     int index = ToCellIndex(row, column);
                     // AnalyzeRegion never returns null, so the loop above stored an entry for
                     // every grid index.
-                    PaletteParameters parameters = CellOverlays[index];
+                    PaletteParameters parameters = CellColors[index];
                     // A cell is filled when its mean red is below the threshold from GetFillThreshold.
                     // At 0.45 the average red byte must be under about 115 (0.45*256), and at 0.99
                     // under about 253. Cells wholly off the bitmap get R = 1 from AnalyzeRegion
@@ -611,8 +611,8 @@ namespace Collage
             switch (FillStyle)
             {
                 case TripleState.Value0:
-                    OverlayOrder = candidates;
-                    OverlayFlags = candidateFlags;
+                    CellsToFill = candidates;
+                    CellsToFillSet = candidateFlags;
                     break;
                 case TripleState.Value1:
                     // Outline mode keeps a candidate only if one of its eight neighbours is not a
@@ -649,20 +649,20 @@ namespace Collage
                                 }
                                 if (!isInterior)
                                 {
-                                    OverlayFlags[index] = true;
-                                    OverlayOrder.Add(index);
+                                    CellsToFillSet[index] = true;
+                                    CellsToFill.Add(index);
                                 }
                             }
                         }
                     }
                     break;
                 case TripleState.Value2:
-                    OverlayOrder = candidates;
-                    OverlayFlags = candidateFlags;
+                    CellsToFill = candidates;
+                    CellsToFillSet = candidateFlags;
                     break;
             }
-            SortOverlays();
-            AppUtilities.Log("Total Cells To Be Filled: " + OverlayOrder.Count);
+            SortCellsToFill();
+            AppUtilities.Log("Total Cells To Be Filled: " + CellsToFill.Count);
         }
         /// <summary>
         /// Averages colour over the region, its quadrants and its thirds, and finds a centre

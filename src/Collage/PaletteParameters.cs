@@ -12,7 +12,7 @@ namespace Collage
     {
         public PaletteParameters()
         {
-            // FromDictionary and Rotated never set Center, so their results always keep this (0.5,
+            // FromDictionary and Mirrored never set Center, so their results always keep this (0.5,
             // 0.5).
             Center = new System.Windows.Point(0.5, 0.5);
         }
@@ -74,7 +74,7 @@ namespace Collage
         /// Every change is a swap: 0↔1, 2↔3, a0↔a2, a3↔a5 and a6↔a8, while a1, a4 and a7 stay put.
         /// Applying it twice therefore restores the original. Center is not copied.
         /// </summary>
-        public PaletteParameters Rotated()
+        public PaletteParameters Mirrored()
         {
             return new PaletteParameters
             {

@@ -35,11 +35,11 @@ namespace Collage.Tests
         {
             ImageItem cell = new ImageItem("a.jpg");
             cell.CropSettings = new ImagePlacement();
-            cell.CropSettings.OffsetY = 0.2;
+            cell.CropSettings.CenterY = 0.2;
             ImageItem opened = new ImageItem();
             opened.LoadState(ThroughDesignFile(cell.SaveState(new Dictionary<object, object>())));
             Assert.False(opened.IsEmpty());
-            Assert.Equal(0.2, opened.CropSettings.OffsetY);
+            Assert.Equal(0.2, opened.CropSettings.CenterY);
 
             ImageItem empty = new ImageItem();
             ImageItem openedEmpty = new ImageItem("old.jpg");
