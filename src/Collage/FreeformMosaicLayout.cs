@@ -23,17 +23,17 @@ namespace Collage
         /// </summary>
         public List<CellBase> Tiles = new List<CellBase>();
 
-        public Color GlowColor = Color.FromArgb(255, 255, 255, 255);
+        public Color BorderColor = Color.FromArgb(255, 255, 255, 255);
 
         /// <summary>
         /// Border width as a fraction of the cell diagonal; loading clamps it to 0..0.15.
         /// </summary>
-        public double ColorBlendAmount = 0.05;
+        public double BorderWidthFactor = 0.05;
         /// <summary>
         /// Multiplier on the cell diagonal that sets each picture's diagonal; loading clamps it to
         /// 0.5..1.5.
         /// </summary>
-        public double SizeVariation = 1;
+        public double PictureSizeFactor = 1;
 
         /// <summary>
         /// Largest random tilt in degrees, either way; loading clamps it to 0..70.
@@ -57,22 +57,22 @@ namespace Collage
             this.StyleName = "freeform";
         }
 
-        public double GetMinColorBlend()
+        public double GetMinBorderWidthFactor()
         {
             return 0;
         }
 
-        public double GetMaxColorBlend()
+        public double GetMaxBorderWidthFactor()
         {
             return 0.15;
         }
 
-        public double GetMinSizeVariation()
+        public double GetMinPictureSizeFactor()
         {
             return 0.5;
         }
 
-        public double GetMaxSizeVariation()
+        public double GetMaxPictureSizeFactor()
         {
             return 1.5;
         }
@@ -141,7 +141,7 @@ namespace Collage
             double rowHeight = height / this.GridRowCount;
             double colWidth = this.AspectRatio * rowHeight;
             double cellDiagonalLength = Math.Sqrt(rowHeight * rowHeight + colWidth * colWidth);
-            double cellMaxDiagonalLength = cellDiagonalLength * this.SizeVariation;
+            double cellMaxDiagonalLength = cellDiagonalLength * this.PictureSizeFactor;
 
             // Scans from the end because later tiles are drawn on top, so the topmost tile under
             // the point wins.
@@ -162,7 +162,7 @@ namespace Collage
 
                 // This factor gives every picture the same diagonal, cellMaxDiagonalLength,
                 // whatever its aspect ratio, because sqrt(D² / (w² + h²)) = D / picture diagonal.
-                // Example: row height 100, AspectRatio 1.5 and SizeVariation 1 give D ≈ 180.3. A
+                // Example: row height 100, AspectRatio 1.5 and PictureSizeFactor 1 give D ≈ 180.3. A
                 // 4000×3000 picture (diagonal 5000) then gets 0.0361 and is 144.2×108.2 at Scale
                 // 1.
                 double imgDiagonalLength = Math.Sqrt(cellMaxDiagonalLength * cellMaxDiagonalLength / (image.Width * image.Width + image.Height * image.Height));
@@ -218,13 +218,13 @@ namespace Collage
 
         #region "serialization functions"
 
-        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> mosaicInfo, bool saveUndo)
+        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> mosaicInfo, bool excludeSelection)
         {
-            base.FillStateDictionary(mosaicInfo, saveUndo);
+            base.FillStateDictionary(mosaicInfo, excludeSelection);
            
             // Dictionary.Add throws on an existing key. The dictionary passed in must not already
             // hold any of these keys, including any written by base.FillStateDictionary.
-            mosaicInfo.Add("pscbc", AppUtilities.GetColorInfo(this.GlowColor));
+            mosaicInfo.Add("pscbc", AppUtilities.GetColorInfo(this.BorderColor));
             
             System.Collections.ArrayList cellInfos = new System.Collections.ArrayList();
             // Tiles are saved in list order, which is also their stacking order.
@@ -234,8 +234,8 @@ namespace Collage
             }
             mosaicInfo.Add("pscppo", cellInfos);
 
-            mosaicInfo.Add("psbwf", this.ColorBlendAmount);
-            mosaicInfo.Add("pspsf", this.SizeVariation);
+            mosaicInfo.Add("psbwf", this.BorderWidthFactor);
+            mosaicInfo.Add("pspsf", this.PictureSizeFactor);
             mosaicInfo.Add("psmra", this.RotationRange);
             mosaicInfo.Add("ids", this.ShadowEnabled);
             mosaicInfo.Add("sx", this.ShadowOffsetX);
@@ -251,7 +251,7 @@ namespace Collage
             base.LoadStateDictionary(mosaicInfo);           
 
             if (mosaicInfo.ContainsKey("pscbc"))
-                this.GlowColor = AppUtilities.GetAsColor(((JObject)mosaicInfo["pscbc"]).ToObject<Dictionary<object, object>>());
+                this.BorderColor = AppUtilities.GetAsColor(((JObject)mosaicInfo["pscbc"]).ToObject<Dictionary<object, object>>());
 
             // Tiles are cleared before either branch, so a load always replaces the current
             // arrangement rather than adding to it.
@@ -295,18 +295,18 @@ namespace Collage
             // The clamps below run even when a key is absent, so current values are also forced
             // into range.
             if (mosaicInfo.ContainsKey("psbwf"))
-                this.ColorBlendAmount = (double)Convert.ToDouble(mosaicInfo["psbwf"]);
-            if (this.ColorBlendAmount < GetMinColorBlend())
-                this.ColorBlendAmount = GetMinColorBlend();
-            if (this.ColorBlendAmount > GetMaxColorBlend())
-                this.ColorBlendAmount = GetMaxColorBlend();
+                this.BorderWidthFactor = (double)Convert.ToDouble(mosaicInfo["psbwf"]);
+            if (this.BorderWidthFactor < GetMinBorderWidthFactor())
+                this.BorderWidthFactor = GetMinBorderWidthFactor();
+            if (this.BorderWidthFactor > GetMaxBorderWidthFactor())
+                this.BorderWidthFactor = GetMaxBorderWidthFactor();
 
             if (mosaicInfo.ContainsKey("pspsf"))
-                this.SizeVariation = (double)Convert.ToDouble(mosaicInfo["pspsf"]);
-            if (this.SizeVariation < GetMinSizeVariation())
-                this.SizeVariation = GetMinSizeVariation();
-            if (this.SizeVariation > GetMaxSizeVariation())
-                this.SizeVariation = GetMaxSizeVariation();
+                this.PictureSizeFactor = (double)Convert.ToDouble(mosaicInfo["pspsf"]);
+            if (this.PictureSizeFactor < GetMinPictureSizeFactor())
+                this.PictureSizeFactor = GetMinPictureSizeFactor();
+            if (this.PictureSizeFactor > GetMaxPictureSizeFactor())
+                this.PictureSizeFactor = GetMaxPictureSizeFactor();
 
             if (mosaicInfo.ContainsKey("psmra"))
                 this.RotationRange = (int)(long)mosaicInfo["psmra"];
@@ -878,10 +878,10 @@ namespace Collage
                 double cellHeight = height / this.GridRowCount;
                 double cellWidth = this.AspectRatio * cellHeight;
                 double cellDiagonalLength = Math.Sqrt(cellHeight * cellHeight + cellWidth * cellWidth);
-                // Example: cell diagonal 180.3 with ColorBlendAmount 0.05 gives a 9.0 px border on
+                // Example: cell diagonal 180.3 with BorderWidthFactor 0.05 gives a 9.0 px border on
                 // each side.
-                double borderWidth = cellDiagonalLength * this.ColorBlendAmount;
-                double cellMaxDiagonalLength = cellDiagonalLength * this.SizeVariation;
+                double borderWidth = cellDiagonalLength * this.BorderWidthFactor;
+                double cellMaxDiagonalLength = cellDiagonalLength * this.PictureSizeFactor;
 
                 int controlPoints = 0;
                 for (int i = 0; i < this.Tiles.Count; i++)
@@ -928,7 +928,7 @@ namespace Collage
                         double imgHeight = image.Height * maxImgRelativeScale;
 
                         Rect imgRectangle = new Rect(-0.5 * imgWidth, -0.5 * imgHeight, imgWidth, imgHeight);
-                        // The border rectangle is drawn first in GlowColor and the picture over
+                        // The border rectangle is drawn first in BorderColor and the picture over
                         // it, leaving a frame borderWidth wide.
                         Rect imgRectangleShadow = new Rect(imgRectangle.X - borderWidth, imgRectangle.Y - borderWidth, imgRectangle.Width + 2 * borderWidth, imgRectangle.Height + 2 * borderWidth);
 
@@ -936,7 +936,7 @@ namespace Collage
                         {
                             //draw background
                             Geometry shadowBackgtoundShape = new RectangleGeometry(imgRectangleShadow);
-                            drawingContext.DrawGeometry(new SolidColorBrush(this.GlowColor), null, shadowBackgtoundShape);
+                            drawingContext.DrawGeometry(new SolidColorBrush(this.BorderColor), null, shadowBackgtoundShape);
                         }
 
                         this.DrawImageOnContext(drawingContext, cell.ImageName, isFinalRender, false, imgRectangle, null, 1.0, 0);

@@ -62,9 +62,9 @@ namespace Collage
             }
         }
 
-        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool flag)
+        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool excludeSelection)
         {
-            base.FillStateDictionary(state, flag);
+            base.FillStateDictionary(state, excludeSelection);
             state.Add("grc", GridRowCount);
             state.Add("gcc", GridColumnCount);
             state.Add("cllspa", CellSpacing);

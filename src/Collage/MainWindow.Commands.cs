@@ -79,19 +79,19 @@ namespace Collage
 			if (this.document.StyleName.Equals("freeform"))
 			{
 				FreeformMosaicLayout freeform = (FreeformMosaicLayout)this.document;
-				if (this.SpacingSlider.Value != freeform.SizeVariation)
+				if (this.SpacingSlider.Value != freeform.PictureSizeFactor)
 				{
-					this.SpacingSlider.Value = freeform.SizeVariation;
+					this.SpacingSlider.Value = freeform.PictureSizeFactor;
 				}
 				if (this.MarginSlider.Value != (double)freeform.RotationRange)
 				{
 					this.MarginSlider.Value = (double)freeform.RotationRange;
 				}
-				if (this.BackgroundOpacitySlider.Value != freeform.ColorBlendAmount)
+				if (this.BackgroundOpacitySlider.Value != freeform.BorderWidthFactor)
 				{
-					this.BackgroundOpacitySlider.Value = freeform.ColorBlendAmount;
+					this.BackgroundOpacitySlider.Value = freeform.BorderWidthFactor;
 				}
-				this.BackgroundSwatch.Fill = new SolidColorBrush(freeform.GlowColor);
+				this.BackgroundSwatch.Fill = new SolidColorBrush(freeform.BorderColor);
 				this.ShadowCheck.IsChecked = new bool?(freeform.ShadowEnabled);
 				this.ShadowOffsetSlider.Value = freeform.ShadowOffsetX;
 				this.ShadowBlurSlider.Value = freeform.ShadowOffsetY;

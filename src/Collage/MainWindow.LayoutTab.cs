@@ -577,7 +577,7 @@ namespace Collage
             // Slider handlers pass true as MarkDocumentDirty's second argument and only
             // invalidate. They call neither UpdateControlsFromCollage nor NotifyEditFinished.
             this.MarkDocumentDirty(true, true, "changePilePhotoSize");
-            ((FreeformMosaicLayout)this.document).SizeVariation = this.SpacingSlider.Value;
+            ((FreeformMosaicLayout)this.document).PictureSizeFactor = this.SpacingSlider.Value;
             this.CollageView.InvalidateVisual();
         } //region changePilePhotoSize
 
@@ -596,7 +596,7 @@ namespace Collage
         {
             if (this.autoSaveEnabled) { return; }
             this.MarkDocumentDirty(true, true, "changePileBorderWidth");
-            ((FreeformMosaicLayout)this.document).ColorBlendAmount = this.BackgroundOpacitySlider.Value;
+            ((FreeformMosaicLayout)this.document).BorderWidthFactor = this.BackgroundOpacitySlider.Value;
             this.CollageView.InvalidateVisual();
         } //region changePileBorderWidth
 
@@ -609,15 +609,15 @@ namespace Collage
             this.MarkDocumentDirty(true, false, "changeBackgroundColor");
 
             ColorPickerControl.ColorPickerDialog colorPicker = new ColorPickerControl.ColorPickerDialog();
-            colorPicker.StartingColor = ((FreeformMosaicLayout)this.document).GlowColor;
+            colorPicker.StartingColor = ((FreeformMosaicLayout)this.document).BorderColor;
             colorPicker.Owner = this;
 
             bool? nullable = colorPicker.ShowDialog();
             bool flag = true;
             if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
-                ((FreeformMosaicLayout)this.document).GlowColor = colorPicker.SelectedColor;
+                ((FreeformMosaicLayout)this.document).BorderColor = colorPicker.SelectedColor;
                 this.CollageView.InvalidateVisual();
-                this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).GlowColor);
+                this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).BorderColor);
             }
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();

@@ -53,7 +53,7 @@ namespace Collage
         /// For Value0 this is 2/√3 ≈ 1.155, for Value1 √3/2 ≈ 0.866, and for Value2 and Value3 it
         /// is 1. Value4 throws.
         /// </summary>
-        public double GetScaleFactor()
+        public double GetCellAspectRatio()
         {
             double result = 1.0;
             if (Shape == FiveLevelMode.Value0)
@@ -91,7 +91,7 @@ namespace Collage
             return GetSizeForRows(height, GridRowCount); //Rectangle Height
         }
         /// <summary>
-        /// This is the inverse of GetVerticalSpacing: GetVerticalSpacing(columns, size, Shape)
+        /// This is the inverse of GetWidthForColumns: GetWidthForColumns(columns, size, Shape)
         /// equals width for the returned size. For Value0 with width 1000 and 8 columns, the size
         /// is 1000/12.5 = 80.
         /// </summary>
@@ -108,7 +108,7 @@ namespace Collage
             return 0.0;
         }
         /// <summary>
-        /// This is the inverse of GetHorizontalSpacing: GetHorizontalSpacing(rows, size, Shape)
+        /// This is the inverse of GetHeightForRows: GetHeightForRows(rows, size, Shape)
         /// equals height for the returned size. For Value0 with height 1000 and 8 rows, the size is
         /// 2000/(√3·9) ≈ 128.3.
         /// </summary>
@@ -126,20 +126,20 @@ namespace Collage
         }
 
         /// <summary>
-        /// Value4 shapes are drawn at 70% of the spaced size.
+        /// For Value4 the inset is 70% of the normal one.
         /// </summary>
-        public double GetInnerSize(double width, double height)
+        public double GetInset(double width, double height)
         {
-            double shapeWidth = GetCellSize(width, height) * CellSpacing;
-            if (Shape == FiveLevelMode.Value4) { shapeWidth = 0.7 * shapeWidth; }
-            return shapeWidth;
+            double inset = GetCellSize(width, height) * CellSpacing;
+            if (Shape == FiveLevelMode.Value4) { inset = 0.7 * inset; }
+            return inset;
         }
 
         /// <summary>
         /// This is the span that count rows take along the height. GrowGrid and ShrinkGrid
         /// compare it with Height, so it must stay consistent with GetSizeForRows.
         /// </summary>
-        public static double GetHorizontalSpacing(int count, double cellSize, FiveLevelMode shape)
+        public static double GetHeightForRows(int count, double cellSize, FiveLevelMode shape)
         {
             if (shape == FiveLevelMode.Value0 || shape == FiveLevelMode.Value2)
             { return cellSize * 0.5 * Math.Sqrt(3.0) * (1 + count); }
@@ -155,7 +155,7 @@ namespace Collage
         /// This is the span that count columns take along the width. It is compared with Width and
         /// must stay consistent with GetSizeForColumns.
         /// </summary>
-        public static double GetVerticalSpacing(int count, double cellSize, FiveLevelMode shape)
+        public static double GetWidthForColumns(int count, double cellSize, FiveLevelMode shape)
         {
             if (shape == FiveLevelMode.Value0 || shape == FiveLevelMode.Value2)
             { return cellSize * (0.5 + 1.5 * count); }
@@ -168,17 +168,17 @@ namespace Collage
             return 0.0;
         }
 
-        public override void FitGridToCellCount(bool reset)
+        public override void FitGridToCellCount(bool keepCount)
         {
-            int init_count = GetTargetCellCount();
+            int targetCount = GetTargetCellCount();
             // The count must be read before the grid is zeroed. The grid is then rebuilt from 8×8
             // until it holds at least as many cells as before.
-            if (reset) { init_count = CountFilledCells(); } //If resetting then reinitialize all parts
+            if (keepCount) { targetCount = CountActiveCells(); }
             GridRowCount = 0;
             GridColumnCount = 0;
             
-            // Without a reset, the target is GetTargetCellCount (500) cells.
-            while (CountFilledCells() < init_count)
+            // Without keepCount, the target is GetTargetCellCount (500) cells.
+            while (CountActiveCells() < targetCount)
             {
                 GrowGrid(); //Expand
             }
@@ -197,7 +197,7 @@ namespace Collage
                 }
                 else { GridColumnCount++; } 
                 shapeWidth = GetCellSize(Width, Height);
-                while (GetHorizontalSpacing(GridRowCount + 1, shapeWidth, Shape) < Height) { GridRowCount++; } 
+                while (GetHeightForRows(GridRowCount + 1, shapeWidth, Shape) < Height) { GridRowCount++; } 
             }
             else 
             { 
@@ -208,7 +208,7 @@ namespace Collage
                 }
                 else { GridRowCount++; }
                 shapeWidth = GetCellSize(Width, Height);
-                while (GetVerticalSpacing(GridColumnCount + 1, shapeWidth, Shape) < Width) { GridColumnCount++; } 
+                while (GetWidthForColumns(GridColumnCount + 1, shapeWidth, Shape) < Width) { GridColumnCount++; } 
             }
             ResetAll();
         }
@@ -226,14 +226,14 @@ namespace Collage
                     columns = GridColumnCount;
                     columns--; //one less column is also included in the displayed count since we compared using < and not <=
                     double shapeWidth = GetSizeForColumns(Width, columns);
-                    while (GetHorizontalSpacing(rows + 1, shapeWidth, Shape) < Height) { rows++; }
+                    while (GetHeightForRows(rows + 1, shapeWidth, Shape) < Height) { rows++; }
                 }
                 else
                 { 
                     rows = GridRowCount;
                     rows--; //one less row is also included in the displayed count since we compared using < and not <=
                     double shapeWidth = GetSizeForRows(Height, rows);
-                    while (GetVerticalSpacing(columns + 1, shapeWidth, Shape) < Width) { columns++; }
+                    while (GetWidthForColumns(columns + 1, shapeWidth, Shape) < Width) { columns++; }
                 }
 
                 GridRowCount = rows;
@@ -245,7 +245,7 @@ namespace Collage
         /// This counts only cells inside the nominal grid. An 8×8 grid gives 32 cells with matching
         /// parity, or 64 for Value4.
         /// </summary>
-        public int CountFilledCells()
+        public int CountActiveCells()
         {
             return CountCells(GridRowCount, GridColumnCount);
         }
@@ -311,7 +311,7 @@ namespace Collage
         public override int HitTestCell(Point point, double width, double height)
         {
             double offset = 0.0;
-            double shapeWidth = GetInnerSize(width, height);
+            double shapeWidth = GetInset(width, height);
             double inset = 0.0; 
             double cellSize = GetCellSize(width, height);
             if (Cells.Count > 0 && !NeedsGeneration)
@@ -335,9 +335,9 @@ namespace Collage
         #endregion
 
         #region Load and Cache
-        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool forExport)
+        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool excludeSelection)
         {
-            base.FillStateDictionary(state, forExport);
+            base.FillStateDictionary(state, excludeSelection);
             // This key must match the one LoadStateDictionary reads. Dictionary.Add throws if the
             // base already added it.
             state.Add("hxexsh", (int)Shape);
@@ -420,7 +420,7 @@ namespace Collage
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
             {
                 double offset = 0.0;
-                double innerSize = GetInnerSize(width, height);
+                double innerSize = GetInset(width, height);
                 double inset = 0.0;
                 double scale = 1.0;
                 double cellSize = GetCellSize(width, height);
@@ -1152,7 +1152,7 @@ namespace Collage
                     // is unavailable.
                     BitmapImage bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, true, 1 * 1024);
                     if (bitmapImage == null) { bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, false, -1); }
-                    cropDialog.Open(bitmapImage, GetScaleFactor(), value, true, GetPictureOrientation(), null);
+                    cropDialog.Open(bitmapImage, GetCellAspectRatio(), value, true, GetPictureOrientation(), null);
                 }
             }
         }

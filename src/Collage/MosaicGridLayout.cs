@@ -127,9 +127,9 @@ namespace Collage
             }
             return -1;
         }
-        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool includeAll)
+        public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool excludeSelection)
         {
-            base.FillStateDictionary(state, includeAll);
+            base.FillStateDictionary(state, excludeSelection);
             // The key "cwbh" must match the one read in LoadStateDictionary. Dictionary.Add throws
             // if state already holds it.
             state.Add("cwbh", AspectRatio);
