@@ -337,7 +337,7 @@ namespace Collage
         /// <summary>
         /// The image drawn on white at its own pixel size, 96 dpi.
         /// </summary>
-        public static RenderTargetBitmap GetTargetHeightRenderTargetBitmap(BitmapSource image)
+        public static RenderTargetBitmap RenderOnWhiteBackground(BitmapSource image)
         {
             Rect rect = new Rect(0.0, 0.0, (double)image.PixelWidth, (double)image.PixelHeight);
             RenderTargetBitmap bitmap = new RenderTargetBitmap(image.PixelWidth, image.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);

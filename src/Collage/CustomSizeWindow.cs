@@ -301,8 +301,8 @@ namespace Collage
 			// The owner must be a MainWindow. Pictures are loaded, then the layout is applied,
 			// both with the same size.
 			PaperSize paperSize = new PaperSize(widthValue, heightValue, unit, dpi, true, text);
-			((MainWindow)this.Owner).LoadPictures(paperSize);
-			((MainWindow)this.Owner).ApplyCollageLayout(paperSize);
+			((MainWindow)this.Owner).SaveCustomPaperSize(paperSize);
+			((MainWindow)this.Owner).ApplyPaperSize(paperSize);
 			base.DialogResult = new bool?(true);
 			base.Close();
 		}

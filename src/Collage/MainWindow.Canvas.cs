@@ -18,9 +18,9 @@ namespace Collage
 		void IComponentConnector.Connect(int connectionId, object target) { }
 		private void changeDrawShadow(object sender, RoutedEventArgs e)
 		{
-			// While autoSaveEnabled is set, this handler and the others guarded the same way
+			// While isUpdatingControls is set, this handler and the others guarded the same way
 			// change nothing.
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -39,7 +39,7 @@ namespace Collage
 
 		private void changeShadowXOffset(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -50,7 +50,7 @@ namespace Collage
 
 		private void changeShadowYOffset(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -61,7 +61,7 @@ namespace Collage
 
 		private void changeShadowBlur(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -72,7 +72,7 @@ namespace Collage
 
 		private void removeSelectedPictureOrText(object sender, RoutedEventArgs e)
 		{
-			if (!autoSaveEnabled)
+			if (!isUpdatingControls)
 			{
 				MarkDocumentDirty(true, false, "removeSelectedPictureOrText");
 				document.RemoveSelectedItem();
@@ -104,8 +104,8 @@ namespace Collage
 					drawingContext.DrawImage(sourceImage, new Rect(0.0, 0.0, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight));
 				}
 				renderTargetBitmap.Render(drawingVisual);
-				RenderedBitmap = renderTargetBitmap;
-				OpenOptionsDialog();
+				ThresholdSourceBitmap = renderTargetBitmap;
+				OpenThresholdDialog();
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace Collage
 			{
 				MarkDocumentDirty(true, false, "cropSelectedTo");
 				document.SetMainPlacement(placement);
-				RefreshTopCanvas();
+				RefreshShapePreview();
 				RefreshOverlayCanvas();
 				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();
@@ -138,8 +138,8 @@ namespace Collage
 					drawingContext.DrawImage(croppedImage, new Rect(0.0, 0.0, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight));
 				}
 				renderTargetBitmap.Render(drawingVisual);
-				RenderedBitmap = renderTargetBitmap;
-				OpenOptionsDialog();
+				ThresholdSourceBitmap = renderTargetBitmap;
+				OpenThresholdDialog();
 			}
 			else if (document.SelectedImagePos >= 0)
 			{
@@ -153,7 +153,7 @@ namespace Collage
 
 		private void increaseRowCount(object sender, RoutedEventArgs e)
 		{
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -173,7 +173,7 @@ namespace Collage
 
 		private void decreaseRowCount(object sender, RoutedEventArgs e)
 		{
-			if (autoSaveEnabled)
+			if (isUpdatingControls)
 			{
 				return;
 			}
@@ -191,7 +191,7 @@ namespace Collage
 
 		private void selectFontButton_Click(object sender, RoutedEventArgs e)
 		{
-			if (!autoSaveEnabled)
+			if (!isUpdatingControls)
 			{
 				CollageItem item = document.GetSelectedItem();
 				if (item != null)
@@ -250,14 +250,14 @@ namespace Collage
 		private Point GetPictureOffset(Rect bounds)
 		{
 			Rect pictureRect = GetPictureRect(bounds);
-			double scaledWidth = pictureRect.Width * exportQuality;
-			double scaledHeight = pictureRect.Height * exportQuality;
+			double scaledWidth = pictureRect.Width * zoomFactor;
+			double scaledHeight = pictureRect.Height * zoomFactor;
 			double halfWidth = pictureRect.Width / 2.0;
 			double halfHeight = pictureRect.Height / 2.0;
 			Point point = new Point(scaledWidth * panOffset.X, scaledHeight * panOffset.Y);
 			// Maps view coordinates to zoomed-canvas coordinates: adding the result to a view
 			// point gives the canvas point. panOffset is the fraction of the zoomed picture that
-			// sits at the view centre. Example: pictureRect 800x400 at (0,100), exportQuality 2,
+			// sits at the view centre. Example: pictureRect 800x400 at (0,100), zoomFactor 2,
 			// panOffset (0.5,0.5) gives (400,100), so the view centre (400,300) maps to (800,400),
 			// the middle of the 1600x800 canvas.
 			Point result = new Point(0.0 - (halfWidth - point.X) - pictureRect.X, 0.0 - (halfHeight - point.Y) - pictureRect.Y);
@@ -279,8 +279,8 @@ namespace Collage
 			Point point = GetPictureOffset(new Rect(0.0, 0.0, width, height));
 			Rect rect = new Rect(point.X, point.Y, width, height);
 			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, width, height));
-			double zoomedWidth = pictureRect.Width * exportQuality;
-			double zoomedHeight = pictureRect.Height * exportQuality;
+			double zoomedWidth = pictureRect.Width * zoomFactor;
+			double zoomedHeight = pictureRect.Height * zoomFactor;
 			Rect rect2 = new Rect(0.0, 0.0, zoomedWidth, zoomedHeight);
 			Rect rect3 = new Rect(rect.X, rect.Y, rect.Width, rect.Height);
 			rect3.Intersect(rect2);
@@ -425,8 +425,8 @@ namespace Collage
 				MarkDocumentDirty(true, false, "imageDraggedFromImagesCollectionViewIndexes");
 				Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 				Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
-				double zoomedWidth = pictureRect.Width * exportQuality;
-				double zoomedHeight = pictureRect.Height * exportQuality;
+				double zoomedWidth = pictureRect.Width * zoomFactor;
+				double zoomedHeight = pictureRect.Height * zoomFactor;
 				// The drop point is converted to zoomed-canvas coordinates, as the mouse handlers
 				// do.
 				Point canvasPoint = new Point(dropPoint.X + offset.X, dropPoint.Y + offset.Y);
@@ -450,8 +450,8 @@ namespace Collage
 			Point position = e.GetPosition(CollageView);
 			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
-			double zoomedWidth = pictureRect.Width * exportQuality;
-			double zoomedHeight = pictureRect.Height * exportQuality;
+			double zoomedWidth = pictureRect.Width * zoomFactor;
+			double zoomedHeight = pictureRect.Height * zoomFactor;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
 			document.OnMouseDown(CollageView, canvasPoint, zoomedWidth, zoomedHeight, e);
 			CollageView.InvalidateVisual();
@@ -464,8 +464,8 @@ namespace Collage
 			Point position = e.GetPosition(CollageView);
 			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
-			double zoomedWidth = pictureRect.Width * exportQuality;
-			double zoomedHeight = pictureRect.Height * exportQuality;
+			double zoomedWidth = pictureRect.Width * zoomFactor;
+			double zoomedHeight = pictureRect.Height * zoomFactor;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
 			// A drag that the pointer leaving the view ended stays ended until the next press.
 			if (e.LeftButton == MouseButtonState.Pressed && document.IsPreviewing)
@@ -488,8 +488,8 @@ namespace Collage
 			Point position = e.GetPosition(CollageView);
 			Point offset = GetPictureOffset(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
 			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
-			double zoomedWidth = pictureRect.Width * exportQuality;
-			double zoomedHeight = pictureRect.Height * exportQuality;
+			double zoomedWidth = pictureRect.Width * zoomFactor;
+			double zoomedHeight = pictureRect.Height * zoomFactor;
 			Point canvasPoint = new Point(position.X + offset.X, position.Y + offset.Y);
 			document.OnMouseUp(CollageView, canvasPoint, zoomedWidth, zoomedHeight, e);
 			CollageView.InvalidateVisual();
@@ -501,8 +501,8 @@ namespace Collage
 		{
 			document.IsPreviewing = false;
 			Rect pictureRect = GetPictureRect(new Rect(0.0, 0.0, CollageView.ActualWidth, CollageView.ActualHeight));
-			double zoomedWidth = pictureRect.Width * exportQuality;
-			double zoomedHeight = pictureRect.Height * exportQuality;
+			double zoomedWidth = pictureRect.Width * zoomFactor;
+			double zoomedHeight = pictureRect.Height * zoomFactor;
 			// A point far outside any item ends a drag without a release landing on something. The
 			// event args are null here, unlike the button-up path.
 			document.OnMouseUp(CollageView, new Point(-1000000.0, -1000000.0), zoomedWidth, zoomedHeight, null);
@@ -512,10 +512,10 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Grid needs 1 cell and hexagon depends on its shape. Any other style or unknown shape
-		/// gives 0.
+		/// The Collage Type combo index of the layout: grid 1, hexagon 2 to 6 by its shape. Any other
+		/// style or unknown shape gives 0.
 		/// </summary>
-		public int GetRequiredCellCount()
+		public int GetCollageTypeIndex()
 		{
 			if (document.StyleName.Equals("grid"))
 			{
@@ -548,11 +548,11 @@ namespace Collage
 			return 0;
 		}
 
-		public int FindCellPairIndex()
+		public int FindPaperSizeIndex()
 		{
-			for (int i = 0; i < cellPairs.Count; i++)
+			for (int i = 0; i < paperSizes.Count; i++)
 			{
-				PaperSize paperSize = (PaperSize)cellPairs[i];
+				PaperSize paperSize = (PaperSize)paperSizes[i];
 				// A size matches in either orientation, but the resolution must be equal. Every
 				// entry must be a PaperSize or the cast throws.
 				if (((paperSize.HeightPixels == document.Height && paperSize.WidthPixels == document.Width) || (paperSize.HeightPixels == document.Width && paperSize.WidthPixels == document.Height)) && paperSize.Resolution == document.Resolution)

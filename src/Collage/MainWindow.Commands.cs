@@ -20,14 +20,14 @@ namespace Collage
 			// This flag is set for the whole sync and cleared on the last line, so any control
 			// handler fired by the writes below sees it set. Each write is guarded by an
 			// inequality check, so a control that already matches raises no change event.
-			this.autoSaveEnabled = true;
-			if (this.ColumnsBox.SelectedIndex != this.GetRequiredCellCount())
+			this.isUpdatingControls = true;
+			if (this.ColumnsBox.SelectedIndex != this.GetCollageTypeIndex())
 			{
-				this.ColumnsBox.SelectedIndex = this.GetRequiredCellCount();
+				this.ColumnsBox.SelectedIndex = this.GetCollageTypeIndex();
 			}
-			if (this.LayoutTypeBox.SelectedIndex != this.FindCellPairIndex())
+			if (this.LayoutTypeBox.SelectedIndex != this.FindPaperSizeIndex())
 			{
-				this.LayoutTypeBox.SelectedIndex = this.FindCellPairIndex();
+				this.LayoutTypeBox.SelectedIndex = this.FindPaperSizeIndex();
 			}
 			if (this.RowsBox.SelectedIndex != (int)this.document.FillStyle)
 			{
@@ -124,8 +124,8 @@ namespace Collage
 				this.StatusBorder.Visibility = Visibility.Visible;
 			}
 			this.UpdatePictureCountLabel();
-			// The zoom-in button shows only for grid layouts, and the other zoom and fit buttons
-			// only for freeform. A layout that is neither hides all four.
+			// The crop button (ZoomInButton) shows only for a selected grid or hexagon cell, and
+			// the delete and move buttons only for a selected freeform tile.
 			this.ZoomInButton.Visibility = ((!this.document.HasSelectedGridCell()) ? Visibility.Collapsed : Visibility.Visible);
 			if (this.document.HasSelectedTile())
 			{
@@ -139,7 +139,7 @@ namespace Collage
 				this.ZoomResetButton.Visibility = Visibility.Collapsed;
 				this.FitButton.Visibility = Visibility.Collapsed;
 			}
-			this.autoSaveEnabled = false;
+			this.isUpdatingControls = false;
 		}
 
 		private MessageBoxResult ConfirmSaveChanges()
@@ -267,16 +267,16 @@ namespace Collage
 			// here, and so does any path whose extension maps to JPEG.
 			if ((!filterName.Equals("PNG (.png)") && !filterName.Equals("TIFF (.tiff)")) || (this.document.Width <= 12000 && this.document.Height <= 12000))
 			{
-				// Dpi carries the quality chosen in the JPEG dialog. For PNG and TIFF, which show
+				// The quality is the one chosen in the JPEG dialog. For PNG and TIFF, which show
 				// no dialog, it stays 1.0.
-				context.Dpi = 1.0;
+				context.Quality = 1.0;
 				if (filterName.Equals("JPEG (.jpg)"))
 				{
 					JpegQualityDialog qualityDialog = new JpegQualityDialog();
 					qualityDialog.Owner = this;
 					if (qualityDialog.ShowDialog().GetValueOrDefault() == true)
 					{
-						context.Dpi = qualityDialog.Quality;
+						context.Quality = qualityDialog.Quality;
 					}
 					else
 					{

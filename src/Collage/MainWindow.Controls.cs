@@ -39,12 +39,12 @@ namespace Collage
                 gettingStartedWindow.Owner = this;
                 gettingStartedWindow.ShowDialog();
             }
-            if (this.picturesNotFoundWindow != null && !this.collageGenerated)
+            if (this.picturesNotFoundWindow != null && !this.picturesNotFoundShown)
             {
                 AppUtilities.Log("show from Window_Loaded");
                 this.picturesNotFoundWindow.Owner = this;
                 this.picturesNotFoundWindow.ShowDialog();
-                this.collageGenerated = true;
+                this.picturesNotFoundShown = true;
             }
             this.CheckForUpdates(false);
         }
@@ -70,7 +70,7 @@ namespace Collage
         public void MarkDocumentDirty(bool recordUndo, bool throttle, string source)
         {
             AppUtilities.Log("makeDocumentDirty source:" + source);
-            this.selectedPictures.Clear();
+            this.redoStack.Clear();
             bool flag = false;
             if (!this.document.IsModified)
             {
@@ -83,21 +83,21 @@ namespace Collage
             }
             if (recordUndo && this.document != null)
             {
-                TimeSpan timeSpan = DateTime.Now.Subtract(this.startTime);
+                TimeSpan timeSpan = DateTime.Now.Subtract(this.lastSnapshotTime);
                 if (!throttle || timeSpan.TotalMilliseconds > 2000.0)
                 {
-                    this.startTime = DateTime.Now;
+                    this.lastSnapshotTime = DateTime.Now;
                     ImageEntry item = this.CaptureSnapshot();
                     int num = 25;
-                    if (this.pendingFiles.Count == num)
+                    if (this.undoStack.Count == num)
                     {
-                        this.pendingFiles.RemoveAt(0);
+                        this.undoStack.RemoveAt(0);
                     }
-                    this.pendingFiles.Add(item);
+                    this.undoStack.Add(item);
                 }
             }
-            AppUtilities.Log("mdd Done undo current count = " + this.pendingFiles.Count);
-            AppUtilities.Log("mdd Done redo current count = " + this.selectedPictures.Count);
+            AppUtilities.Log("mdd Done undo current count = " + this.undoStack.Count);
+            AppUtilities.Log("mdd Done redo current count = " + this.redoStack.Count);
             this.UpdateUndoRedoMenus();
         }
 
@@ -123,12 +123,12 @@ namespace Collage
 
         public void Undo()
         {
-            if (this.pendingFiles.Count > 0)
+            if (this.undoStack.Count > 0)
             {
                 ImageEntry current = this.CaptureSnapshot();
-                this.selectedPictures.Add(current);
-                ImageEntry previous = this.pendingFiles[this.pendingFiles.Count - 1];
-                this.pendingFiles.RemoveAt(this.pendingFiles.Count - 1);
+                this.redoStack.Add(current);
+                ImageEntry previous = this.undoStack[this.undoStack.Count - 1];
+                this.undoStack.RemoveAt(this.undoStack.Count - 1);
                 Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(previous.Json);
                 string styleName = (string)state["cs"];
                 CollageBase collage = this.CreateCollage(styleName);
@@ -140,8 +140,8 @@ namespace Collage
                 this.ApplyCollage(collage);
                 this.document.IsModified = true;
                 this.UpdateTitle();
-                AppUtilities.Log("undoDone undo current count = " + this.pendingFiles.Count);
-                AppUtilities.Log("undoDone redo current count = " + this.selectedPictures.Count);
+                AppUtilities.Log("undoDone undo current count = " + this.undoStack.Count);
+                AppUtilities.Log("undoDone redo current count = " + this.redoStack.Count);
             }
             else
             {
@@ -154,12 +154,12 @@ namespace Collage
 
         public void Redo()
         {
-            if (this.selectedPictures.Count > 0)
+            if (this.redoStack.Count > 0)
             {
                 ImageEntry current = this.CaptureSnapshot();
-                this.pendingFiles.Add(current);
-                ImageEntry next = this.selectedPictures[this.selectedPictures.Count - 1];
-                this.selectedPictures.RemoveAt(this.selectedPictures.Count - 1);
+                this.undoStack.Add(current);
+                ImageEntry next = this.redoStack[this.redoStack.Count - 1];
+                this.redoStack.RemoveAt(this.redoStack.Count - 1);
                 Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(next.Json);
                 string styleName = (string)state["cs"];
                 CollageBase collage = this.CreateCollage(styleName);
@@ -171,8 +171,8 @@ namespace Collage
                 this.ApplyCollage(collage);
                 this.document.IsModified = true;
                 this.UpdateTitle();
-                AppUtilities.Log("redoDone undo current count = " + this.pendingFiles.Count);
-                AppUtilities.Log("redoDone redo current count = " + this.selectedPictures.Count);
+                AppUtilities.Log("redoDone undo current count = " + this.undoStack.Count);
+                AppUtilities.Log("redoDone redo current count = " + this.redoStack.Count);
             }
             else
             {
@@ -184,8 +184,8 @@ namespace Collage
 
         public void UpdateUndoRedoMenus()
         {
-            this.FileMenuItem.IsEnabled = (this.pendingFiles.Count > 0);
-            this.HelpMenuItem.IsEnabled = (this.selectedPictures.Count > 0);
+            this.FileMenuItem.IsEnabled = (this.undoStack.Count > 0);
+            this.HelpMenuItem.IsEnabled = (this.redoStack.Count > 0);
         }
 
         private void zoomView_MouseMove(object sender, MouseEventArgs e)
@@ -205,7 +205,7 @@ namespace Collage
             this.dragEnd = point;
             double num = this.dragEnd.X - this.dragOrigin.X;
             double num2 = this.dragEnd.Y - this.dragOrigin.Y;
-            if (this.layoutCache == BinaryOption.Enabled)
+            if (this.viewportDrag == BinaryOption.Enabled)
             {
                 this.panOffset = new Point(this.panOffset.X + num / this.pictureBounds.Width, this.panOffset.Y + num2 / this.pictureBounds.Height);
                 if (this.panOffset.X < this.normalizedViewport.Width / 2.0)
@@ -242,7 +242,7 @@ namespace Collage
 
         private void zoomView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            this.layoutCache = BinaryOption.Disabled;
+            this.viewportDrag = BinaryOption.Disabled;
             Point currentMousePosition = this.GetZoomViewPoint(e);
             this.dragStart = currentMousePosition;
             this.dragOrigin = currentMousePosition;
@@ -250,12 +250,12 @@ namespace Collage
             Rect rectangle = new Rect(this.pictureBounds.Width * this.normalizedViewport.X, this.pictureBounds.Height * this.normalizedViewport.Y, this.pictureBounds.Width * this.normalizedViewport.Width, this.pictureBounds.Height * this.normalizedViewport.Height);
             if (AppUtilities.Inflate(rectangle, 4.0, 4.0).Contains(currentMousePosition))
             {
-                this.layoutCache = BinaryOption.Enabled;
+                this.viewportDrag = BinaryOption.Enabled;
                 this.overlayCanvas.Cursor = Cursors.Hand;
             }
             else
             {
-                this.layoutCache = BinaryOption.Disabled;
+                this.viewportDrag = BinaryOption.Disabled;
             }
             e.Handled = true;
         }
@@ -265,11 +265,11 @@ namespace Collage
             Point point = this.GetZoomViewPoint(e);
             this.dragOrigin = this.dragEnd;
             this.dragEnd = point;
-            if (this.layoutCache != BinaryOption.Disabled)
+            if (this.viewportDrag != BinaryOption.Disabled)
             {
                 this.overlayCanvas.Cursor = Cursors.Arrow;
             }
-            this.layoutCache = BinaryOption.Disabled;
+            this.viewportDrag = BinaryOption.Disabled;
             e.Handled = true;
         }
 
@@ -664,7 +664,7 @@ namespace Collage
                             string[] files = Directory.GetFiles(fileOrDirOrUrl);
                             foreach (string text in files)
                             {
-                                BitmapImage bitmapImage = this.Host.GetThumbnail(text);
+                                BitmapImage bitmapImage = this.Host.LoadThumbnailIfNew(text);
                                 if (bitmapImage != null && !arrayList.Contains(text))
                                 {
                                     arrayList.Add(text);
@@ -678,7 +678,7 @@ namespace Collage
                         }
                         else if (File.Exists(fileOrDirOrUrl))
                         {
-                            BitmapImage bitmapImage2 = this.Host.GetThumbnail(fileOrDirOrUrl);
+                            BitmapImage bitmapImage2 = this.Host.LoadThumbnailIfNew(fileOrDirOrUrl);
                             if (bitmapImage2 != null && !arrayList.Contains(fileOrDirOrUrl))
                             {
                                 arrayList.Add(fileOrDirOrUrl);
@@ -712,7 +712,7 @@ namespace Collage
                 for (int i = 0; i < this.Items.Count; i++)
                 {
                     string text = (string)this.Items[i];
-                    BitmapImage bitmapImage = this.Host.GetThumbnail(text);
+                    BitmapImage bitmapImage = this.Host.LoadThumbnailIfNew(text);
                     if (bitmapImage != null)
                     {
                         num++;

@@ -138,10 +138,10 @@ namespace Collage
             renderTargetBitmap2.Render(visual);
             return renderTargetBitmap2;
         } //region FitBitmapToCanvas
-        public RenderTargetBitmap GetCollageBitmap()
+        public RenderTargetBitmap CreateWorkingBitmap()
         {
             return this.document.CreateThumbnailBitmap();
-        } //region GetCollageBitmap
+        } //region CreateWorkingBitmap
         /// <summary>
         /// Encodes the bitmap as PNG in memory and passes the bytes and markDirty to
         /// ApplyShapeImage.
@@ -181,9 +181,9 @@ namespace Collage
 
         private void selectStandardShapeStart(object obj, RoutedEventArgs ea)
         {
-            // Every handler in this window returns at once while autoSaveEnabled is true, so
+            // Every handler in this window returns at once while isUpdatingControls is true, so
             // controls do nothing during that time.
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             SelectStandardShapeWindow editSelectShape = new SelectStandardShapeWindow();
             editSelectShape.Owner = this;
             editSelectShape.ShowDialog();
@@ -207,7 +207,7 @@ namespace Collage
         } //region ApplyShapeFile
         private void selectTextShapeStart(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) {
+            if (this.isUpdatingControls) {
                 return;
             }
 
@@ -277,7 +277,7 @@ namespace Collage
         } //region RenderTextShape
         private void drawEditShapeStart(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             // EditSourceBitmap is filled before the dialog opens. The shape image is
             // stretched to the full canvas, not aspect-fitted.
             this.EditSourceBitmap = this.document.CreateThumbnailBitmap();
@@ -296,7 +296,7 @@ namespace Collage
         } //region drawEditShapeStart
         private void selectPictureAsShapeStart(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) {
+            if (this.isUpdatingControls) {
                 return;
             }
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
@@ -345,16 +345,16 @@ namespace Collage
                 }
             }
         } //region selectPictureAsShapeStart
-        public void OpenOptionsDialog()
+        public void OpenThresholdDialog()
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             ThresholdWindow borderAndColor = new ThresholdWindow(this);
             borderAndColor.ShowDialog();
-        } //region OpenOptionsDialog
+        } //region OpenThresholdDialog
 
         private void increaseDuplicateSpacing(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, false, "increaseDuplicateSpacing");
             // There is no upper bound here. The decrease handler below stops at zero.
             this.document.DuplicateSpacing = this.document.DuplicateSpacing + 1;
@@ -369,7 +369,7 @@ namespace Collage
 
         private void decreaseDuplicateSpacing(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, false, "decreaseDuplicateSpacing");
             int newValue = this.document.DuplicateSpacing - 1;
             if (newValue < 0) {
@@ -385,7 +385,7 @@ namespace Collage
 
         private void changeOrientation(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, false, "changeOrientation");
             bool? nullable = this.HorizontalRadio.IsChecked;
             bool flag = true;
@@ -404,7 +404,7 @@ namespace Collage
             // Called with markDirty false after the size change, so the shape image is refitted to
             // the reoriented canvas.
             this.RedrawShape(false);
-            this.RefreshTopCanvas();
+            this.RefreshShapePreview();
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
             this.UpdateControlsFromCollage();
@@ -413,22 +413,22 @@ namespace Collage
 
         private void changeCollageSize(object obj, SelectionChangedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             if (this.LayoutTypeBox.SelectedIndex < 0) { return; }
-            // cellPairs is indexed by the combo box selection, so its order must match the box's
+            // paperSizes is indexed by the combo box selection, so its order must match the box's
             // items.
-            PaperSize collageProfile = (PaperSize)this.cellPairs[this.LayoutTypeBox.SelectedIndex];
+            PaperSize collageProfile = (PaperSize)this.paperSizes[this.LayoutTypeBox.SelectedIndex];
             if (collageProfile.IsCustomSize) {
                 this.OpenCustomSizeDialog();
             }
             else {
-                this.ApplyCollageLayout(collageProfile);
+                this.ApplyPaperSize(collageProfile);
             }
         } //region changeCollageSize
 
         private void setCustomSize(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.OpenCustomSizeDialog();
         } //region setCustomSize
 
@@ -447,19 +447,19 @@ namespace Collage
             }
         } //region OpenCustomSizeDialog
 
-        public void ApplyCollageLayout(PaperSize paperSize)
+        public void ApplyPaperSize(PaperSize paperSize)
         {
             // The document is marked dirty before ApplyImageSize changes it. The background is
             // then refitted against the resized document.
             this.MarkDocumentDirty(true, false, "changeCollageSizeTo");
             this.document.ApplyImageSize(paperSize);
             this.RedrawShape(false);
-            this.RefreshTopCanvas();
+            this.RefreshShapePreview();
             this.CollageView.InvalidateVisual();
             this.RefreshOverlayCanvas();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
-        } //region ApplyCollageLayout
+        } //region ApplyPaperSize
 
         /// <summary>
         /// Does nothing without a shape image. Otherwise it refits that image to the current
@@ -468,14 +468,14 @@ namespace Collage
         private void RedrawShape(bool markDirty)
         {
             if (this.document.ShapeImage != null) {
-                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.GetTargetHeightRenderTargetBitmap(this.document.ShapeImage));
+                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.RenderOnWhiteBackground(this.document.ShapeImage));
                 this.ApplyShapeBitmap(rgbBitmap, markDirty);
             }
         } //region RedrawShape
 
         private void changeCellSize(object obj, SelectionChangedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             if (this.GridStyleBox.SelectedIndex < 0) { return; }
             this.MarkDocumentDirty(true, false, "changeCellSize");
             ((MosaicGridLayout)this.document).SetAspectRatioPreset(this.GridStyleBox.SelectedIndex);
@@ -488,7 +488,7 @@ namespace Collage
 
         private void changeCellPlacement(object obj, SelectionChangedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             if (this.RowsBox.SelectedIndex < 0) { return; }
             // Choosing the placement already in effect returns before the document is marked
             // dirty. This compares the index with the enum's integer value.
@@ -519,7 +519,7 @@ namespace Collage
 
         private void fastIncreasePositions(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "fastIncreasePositions");
             // Five calls give five single steps, matching increasePositions called five times.
             this.document.GrowGrid();
@@ -535,7 +535,7 @@ namespace Collage
 
         private void increasePositions(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "increasePositions");
             this.document.GrowGrid();
             this.RefreshOverlayCanvas();
@@ -546,7 +546,7 @@ namespace Collage
 
         private void fastDecreasePositions(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "fastDecreasePositions");
             // Five calls give five single steps, matching decreasePositions called five times.
             this.document.ShrinkGrid();
@@ -562,7 +562,7 @@ namespace Collage
 
         private void decreasePositions(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "decreasePositions");
             this.document.ShrinkGrid();
             this.RefreshOverlayCanvas();
@@ -573,7 +573,7 @@ namespace Collage
 
         private void changePilePhotoSize(object obj, RoutedPropertyChangedEventArgs<double> ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             // Slider handlers pass true as MarkDocumentDirty's second argument and only
             // invalidate. They call neither UpdateControlsFromCollage nor NotifyEditFinished.
             this.MarkDocumentDirty(true, true, "changePilePhotoSize");
@@ -583,7 +583,7 @@ namespace Collage
 
         private void changePilePhotoRotation(object obj, RoutedPropertyChangedEventArgs<double> ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changePilePhotoRotation");
             ((FreeformMosaicLayout)this.document).RotationRange = (int)this.MarginSlider.Value;
             ((FreeformMosaicLayout)this.document).RandomizeRotations();
@@ -594,7 +594,7 @@ namespace Collage
 
         private void changePileBorderWidth(object obj, RoutedPropertyChangedEventArgs<double> ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changePileBorderWidth");
             ((FreeformMosaicLayout)this.document).BorderWidthFactor = this.BackgroundOpacitySlider.Value;
             this.CollageView.InvalidateVisual();
@@ -602,7 +602,7 @@ namespace Collage
 
         private void changeBorderColor(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
 
             // MarkDocumentDirty runs before the picker opens, so it runs whether or not a colour
             // is chosen.
@@ -625,7 +625,7 @@ namespace Collage
 
         private void changeCellSpacing(object obj, RoutedPropertyChangedEventArgs<double> ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changeCellSpacing");
             ((GridLayoutBase)this.document).CellSpacing = this.BorderWidthSlider.Value;
             this.CollageView.InvalidateVisual();
@@ -633,7 +633,7 @@ namespace Collage
 
         private void changeBackgroundIs(object obj, SelectionChangedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
             if (this.BorderColorBox.SelectedIndex < 0) { return; }
             this.MarkDocumentDirty(true, false, "changeBackgroundIs");
             // Index 0 maps to Value1 and index 1 to Value3. Any other index marks the document
@@ -653,7 +653,7 @@ namespace Collage
 
         private void changeBackgroundColor(object obj, RoutedEventArgs ea)
         {
-            if (this.autoSaveEnabled) { return; }
+            if (this.isUpdatingControls) { return; }
 
             // The document is marked dirty before the picker opens, so cancelling still leaves it
             // marked. Controls are refreshed and the edit finished either way.

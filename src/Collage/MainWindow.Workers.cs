@@ -65,7 +65,7 @@ namespace Collage
 					{
 						Document.ShapeImage = bitmapImage;
 						Document.UpdateMask();
-						Host.RefreshTopCanvas();
+						Host.RefreshShapePreview();
 					}
 					else
 					{
@@ -85,14 +85,14 @@ namespace Collage
 					}
 					Host.picturesNotFoundWindow = new PicturesNotFoundWindow();
 					Host.picturesNotFoundWindow.pathTextBox.Text = stringBuilder.ToString();
-					// Shown only once per load: only while the window is loaded and before a
-					// collage has been generated.
-					if (Host.IsLoaded && !Host.collageGenerated)
+					// Shown only while the window is loaded, and only once: Window_Loaded shows it
+					// otherwise.
+					if (Host.IsLoaded && !Host.picturesNotFoundShown)
 					{
 						AppUtilities.Log("show from setupWithJsonDataFromDocument");
 						Host.picturesNotFoundWindow.Owner = Host;
 						Host.picturesNotFoundWindow.ShowDialog();
-						Host.collageGenerated = true;
+						Host.picturesNotFoundShown = true;
 					}
 					Document.IsModified = true;
 				}
@@ -102,7 +102,7 @@ namespace Collage
 				if (Document.Width >= 64 && Document.Width <= 24000 && Document.Height >= 64 && Document.Height <= 24000 && Document.Resolution >= 36 && Document.Resolution <= 600)
 				{
 					PaperSize paperSize = new PaperSize(Document.Width, Document.Height, TriLevelMode.Value3, Document.Resolution, true, null);
-					Host.LoadPictures(paperSize);
+					Host.SaveCustomPaperSize(paperSize);
 					Host.ApplyCollage(Document);
 					Host.currentFilePath = FilePath;
 					Host.UpdateTitle();
@@ -128,7 +128,7 @@ namespace Collage
 			/// <summary>
 			/// The dictionary reaches the completion handler through e.Result.
 			/// </summary>
-			internal void OnAnalysisDoWork(object sender, DoWorkEventArgs e)
+			internal void OnGenerateDoWork(object sender, DoWorkEventArgs e)
 			{
 				Dictionary<string, string> result = Main.document.Generate(worker);
 				e.Result = result;
@@ -217,7 +217,7 @@ namespace Collage
 
 			public bool ToPrint;
 
-			public double Dpi;
+			public double Quality;
 
 			public BackgroundWorker worker;
 
@@ -252,7 +252,7 @@ namespace Collage
 					// example, 10240 × 10240 is exactly that limit and still renders in one piece.
 					if (Main.document.Width * Main.document.Height > 104857600 && text.Equals("JPEG (.jpg)"))
 					{
-						flag = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Dpi, worker);
+						flag = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Quality, worker);
 					}
 					else
 					{
@@ -260,7 +260,7 @@ namespace Collage
 						// Freezing lets the bitmap be read outside the thread that created it,
 						// such as by the encoder.
 						renderTargetBitmap.Freeze();
-						BitmapEncoder bitmapEncoder = Main.BuildEncoder(renderTargetBitmap, Dpi, text, true);
+						BitmapEncoder bitmapEncoder = Main.BuildEncoder(renderTargetBitmap, Quality, text, true);
 						// FileMode.Create overwrites any existing file at the path.
 						using (FileStream stream = new FileStream(ExportPath, FileMode.Create))
 						{

@@ -4,11 +4,11 @@ namespace Collage
     {
         private string currentFilePath;
         private CollageBase document;
-        private System.Collections.ArrayList cellPairs;
-        private double exportQuality;
+        private System.Collections.ArrayList paperSizes;
+        private double zoomFactor;
         private System.Windows.Point panOffset;
         private System.Windows.Rect normalizedViewport;
-        private BinaryOption layoutCache;
+        private BinaryOption viewportDrag;
         private System.Windows.Point dragStart;
         private System.Windows.Point dragEnd;
         private System.Windows.Point dragOrigin;
@@ -21,13 +21,13 @@ namespace Collage
         public double TextFontSize;
         public System.Windows.TextAlignment TextAlign;
         public System.Windows.Media.Imaging.RenderTargetBitmap EditSourceBitmap;
-        public System.Windows.Media.Imaging.RenderTargetBitmap ExportBitmap;
-        public System.Windows.Media.Imaging.RenderTargetBitmap RenderedBitmap;
+        public System.Windows.Media.Imaging.RenderTargetBitmap ThresholdedBitmap;
+        public System.Windows.Media.Imaging.RenderTargetBitmap ThresholdSourceBitmap;
         private bool isBusy;
         private string lastErrorDetail;
         private PicturesNotFoundWindow picturesNotFoundWindow;
-        private bool collageGenerated;
-        private bool isInitialized;
+        private bool picturesNotFoundShown;
+        private bool updateCheckUserInitiated;
         private UpdateDownloadWindow downloadWindow;
         private string expectedSetupHash;
         private string setupDownloadUrl;
@@ -97,26 +97,26 @@ namespace Collage
         internal System.Windows.Controls.ProgressBar BusyProgress;
         internal System.Windows.Controls.Label BusyLabel;
         private bool isClosing;
-        private bool autoSaveEnabled = true;
-        private System.Collections.Generic.List<ImageEntry> pendingFiles = new System.Collections.Generic.List<ImageEntry>();
-        private System.Collections.Generic.List<ImageEntry> selectedPictures = new System.Collections.Generic.List<ImageEntry>();
-        private System.DateTime startTime = System.DateTime.Now;
+        private bool isUpdatingControls = true;
+        private System.Collections.Generic.List<ImageEntry> undoStack = new System.Collections.Generic.List<ImageEntry>();
+        private System.Collections.Generic.List<ImageEntry> redoStack = new System.Collections.Generic.List<ImageEntry>();
+        private System.DateTime lastSnapshotTime = System.DateTime.Now;
 
         public MainWindow()
         {
-            this.cellPairs = new System.Collections.ArrayList();
+            this.paperSizes = new System.Collections.ArrayList();
             this.document = new FreeformMosaicLayout();
             this.document.OwnerHost = this;
-            this.exportQuality = 1.0;
+            this.zoomFactor = 1.0;
             this.panOffset = new System.Windows.Point(0.5, 0.5);
             AppUtilities.Initialize();
             this.InitializeComponent();
-            this.LoadImageFiles();
+            this.LoadPaperSizes();
             this.RefreshImageList();
             this.CollageView.Main = this;
             this.backgroundOptions.Main = this;
             this.overlayCanvas.Main = this;
-            this.RefreshImageItems();
+            this.FillPaperSizeBox();
             this.RefreshLayoutOptions();
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
@@ -149,7 +149,7 @@ namespace Collage
 
         public void ResetZoom()
         {
-            this.exportQuality = 1.0;
+            this.zoomFactor = 1.0;
             this.ZoomSlider.Value = 1.0;
             this.panOffset = new System.Windows.Point(0.5, 0.5);
             this.ZoomGrid.Visibility = System.Windows.Visibility.Collapsed;
@@ -158,8 +158,8 @@ namespace Collage
 
         private void zoomerZoomView(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            this.exportQuality = this.ZoomSlider.Value;
-            if (this.exportQuality == 1.0)
+            this.zoomFactor = this.ZoomSlider.Value;
+            if (this.zoomFactor == 1.0)
             {
                 this.ResetZoom();
             }
@@ -184,7 +184,7 @@ namespace Collage
 
         public void CheckForUpdates(bool userInitiated)
         {
-            this.isInitialized = userInitiated;
+            this.updateCheckUserInitiated = userInitiated;
             if (!this.document.IsModified)
             {
                 bool flag = false;
@@ -192,7 +192,7 @@ namespace Collage
                 {
                     flag = true;
                 }
-                if (this.isInitialized || flag)
+                if (this.updateCheckUserInitiated || flag)
                 {
                     try
                     {
@@ -208,7 +208,7 @@ namespace Collage
                     return;
                 }
             }
-            else if (this.document.IsModified && this.isInitialized)
+            else if (this.document.IsModified && this.updateCheckUserInitiated)
             {
                 string caption = "Save";
                 string messageBoxText = "Please save your collage and try again.";
@@ -256,7 +256,7 @@ namespace Collage
                     else if (version2.CompareTo(version) == 0)
                     {
                         AppUtilities.Log("=================== Up to Date =============");
-                        if (this.isInitialized)
+                        if (this.updateCheckUserInitiated)
                         {
                             string caption = "You're up-to-date!";
                             string messageBoxText = "TeltaNor " + version2.ToString() + " is currently the newest version available.";
@@ -265,7 +265,7 @@ namespace Collage
                             System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
                         }
                     }
-                    else if (this.isInitialized)
+                    else if (this.updateCheckUserInitiated)
                     {
                         string caption2 = "You're running a newer version!";
                         string messageBoxText2 = "TeltaNor " + version2.ToString() + " is newer than the version available online:" + value;
@@ -274,7 +274,7 @@ namespace Collage
                         System.Windows.MessageBox.Show(messageBoxText2, caption2, button2, icon2);
                     }
                 }
-                else if (this.isInitialized)
+                else if (this.updateCheckUserInitiated)
                 {
                     string caption3 = "Update Error!";
                     string messageBoxText3 = "An error occured in retrieving update information. Please try again later.";
@@ -384,7 +384,7 @@ namespace Collage
             }
         }
 
-        public void ReservedHook()
+        public void CancelUpdateDownload()
         {
             this.setupDownloadClient.CancelAsync();
         }
@@ -458,13 +458,13 @@ namespace Collage
             backgroundWorker.RunWorkerAsync();
         }
 
-        public void LoadPictures(PaperSize paperSize)
+        public void SaveCustomPaperSize(PaperSize paperSize)
         {
             PaperSize.SaveCustomSize(paperSize);
-            this.LoadImageFiles();
+            this.LoadPaperSizes();
         }
 
-        private System.Windows.Media.Imaging.RenderTargetBitmap RenderTile(int width, int height, int top, int tileHeight, System.ComponentModel.BackgroundWorker worker, double shadowDepth, double shadowDirection)
+        private System.Windows.Media.Imaging.RenderTargetBitmap RenderTile(int width, int height, int top, int tileHeight, System.ComponentModel.BackgroundWorker worker, double progressStart, double progressRange)
         {
             int num = tileHeight;
             if (top + tileHeight > height)
@@ -477,7 +477,7 @@ namespace Collage
                 X = 0.0,
                 Y = (double)(-(double)top)
             };
-            this.document.DrawCollage(drawingVisual, width, height, (double)top, (double)num, true, worker, shadowDepth, shadowDirection);
+            this.document.DrawCollage(drawingVisual, width, height, (double)top, (double)num, true, worker, progressStart, progressRange);
             System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap.Render(drawingVisual);
             return renderTargetBitmap;
@@ -614,7 +614,7 @@ namespace Collage
             }
         }
 
-        private System.Windows.Media.Imaging.BitmapImage GetThumbnail(string path)
+        private System.Windows.Media.Imaging.BitmapImage LoadThumbnailIfNew(string path)
         {
             foreach (string objA in this.document.ImageNames)
             {

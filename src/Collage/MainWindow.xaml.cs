@@ -81,17 +81,17 @@ namespace Collage
 		#endregion
 		#region Change-Tile-Shape
 
-		public void LoadImageFiles()
+		public void LoadPaperSizes()
 		{
-			this.cellPairs.Clear(); 
-			this.cellPairs.AddRange(PaperSize.GetAllSizes()); 
-			this.RefreshImageItems(); 
+			this.paperSizes.Clear(); 
+			this.paperSizes.AddRange(PaperSize.GetAllSizes()); 
+			this.FillPaperSizeBox(); 
 			
 		}
-		private void RefreshImageItems() 
+		private void FillPaperSizeBox() 
 		{
 			this.LayoutTypeBox.Items.Clear();
-			foreach (PaperSize info in this.cellPairs)
+			foreach (PaperSize info in this.paperSizes)
 			{
 				var comboBoxItem = new System.Windows.Controls.ComboBoxItem();
 				comboBoxItem.Content = info.DisplayText;
@@ -223,7 +223,7 @@ namespace Collage
 		}
 		#endregion
 		
-		public void RefreshTopCanvas() {
+		public void RefreshShapePreview() {
 			backgroundOptions.InvalidateVisual();
 		}
 		#region add image files
@@ -279,7 +279,7 @@ namespace Collage
 		#region Sample Tiles
 		private void addSampleTilePictures(object sender, SelectionChangedEventArgs e) {
 			
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			string exeAssemblyPath = Assembly.GetExecutingAssembly().Location;
 			AppUtilities.Log("exepath:"+exeAssemblyPath);
@@ -354,7 +354,7 @@ namespace Collage
 		#endregion
 
 		private void removeImageButtonClicked (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled) {
+			if (this.isUpdatingControls) {
 				return;
 			}
 			ArrayList arrayListIntersection = new ArrayList();
@@ -370,7 +370,7 @@ namespace Collage
 
 
 		private void imageBrowser_KeyDown (object sender, KeyEventArgs e) {
-			if (this.autoSaveEnabled) {
+			if (this.isUpdatingControls) {
 				return;
 			}
 			if (e.Key == Key.Delete) {
@@ -381,7 +381,7 @@ namespace Collage
 		#endregion
 		#region change-bitmap-update
 		private void changeCollageType (object sender, SelectionChangedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			CollageBase toAdd = null;
 
@@ -490,7 +490,7 @@ namespace Collage
 			RefreshOverlayCanvas();
 			CollageView.InvalidateVisual();
 			
-			RefreshTopCanvas();
+			RefreshShapePreview();
 		} 
 		#endregion
 		#region Tile-A-Single-Shape
@@ -499,7 +499,7 @@ namespace Collage
 		}
 
 		private void invertShape (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			if (document.ShapeImage == null) {
 				MessageBox.Show (this, "Please select a Shape.", "No Shape", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -551,7 +551,7 @@ namespace Collage
 		}
 
 		private void cropSelectedImage (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			#region crop
 			if (document.StyleName.Equals("grid")) {
@@ -570,7 +570,7 @@ namespace Collage
 		
 		#region Update-Sample-Shape-Demo
 		private void deleteSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
@@ -582,7 +582,7 @@ namespace Collage
 		}
 		
 		private void moveUpSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
@@ -594,7 +594,7 @@ namespace Collage
 		}
 		
 		private void moveDownSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			if (document.StyleName.Equals("freeform")) {
 				this.MarkDocumentDirty(true, false, null);
@@ -610,13 +610,13 @@ namespace Collage
 		{
 			var analysisContext = new AnalysisWorkContext();
 			analysisContext.Main = this;
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			MarkDocumentDirty(true, false, "generateMosaicLayout");
 			ShowBusy("Generating Collage. This will take a few minutes...");
 			analysisContext.worker = new BackgroundWorker();
 			analysisContext.worker.WorkerReportsProgress = true;
-			analysisContext.worker.DoWork += analysisContext.OnAnalysisDoWork;
+			analysisContext.worker.DoWork += analysisContext.OnGenerateDoWork;
 			analysisContext.worker.ProgressChanged += GenerateMosaicWorker_ProgressChanged;
 			analysisContext.worker.RunWorkerCompleted += delegate(object sender_, RunWorkerCompletedEventArgs e_) {
 				Dictionary<string,string> result = (Dictionary<string, string>) e_.Result;
@@ -651,7 +651,7 @@ namespace Collage
 			document.ResetAll();
 			
 			RefreshOverlayCanvas();
-			RefreshTopCanvas();
+			RefreshShapePreview();
 			CollageView.InvalidateVisual();
 			
 			UpdateControlsFromCollage();
@@ -662,7 +662,7 @@ namespace Collage
 		#region crop-main-photo 
 
 		private void cropMainPhoto (object sender, RoutedEventArgs e) {
-			if (this.autoSaveEnabled)
+			if (this.isUpdatingControls)
 				return;
 			
 			document.OpenCropDialog();

@@ -19,11 +19,11 @@ namespace Collage
             {
                 this.visuals.Clear();
                 Rect rect = ((MainWindow)this.ParentWindow.Owner).ComputeFitRect(new Rect(0.0, 0.0, base.ActualWidth, base.ActualHeight));
-                byte[] array = AppUtilities.GetPixelBytes(((MainWindow)this.ParentWindow.Owner).RenderedBitmap);
-                int num = ((MainWindow)this.ParentWindow.Owner).RenderedBitmap.PixelWidth * 4;
-                for (int i = 0; i < ((MainWindow)this.ParentWindow.Owner).RenderedBitmap.PixelWidth; i++)
+                byte[] array = AppUtilities.GetPixelBytes(((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap);
+                int num = ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelWidth * 4;
+                for (int i = 0; i < ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelWidth; i++)
                 {
-                    for (int j = 0; j < ((MainWindow)this.ParentWindow.Owner).RenderedBitmap.PixelHeight; j++)
+                    for (int j = 0; j < ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelHeight; j++)
                     {
                         int num2 = j * num + 4 * i;
                         double num3 = (double)array[num2 + 2] / 256.0;
@@ -45,21 +45,21 @@ namespace Collage
                         array[num2 + 3] = 255;
                     }
                 }
-                System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapSource.Create(((MainWindow)this.ParentWindow.Owner).RenderedBitmap.PixelWidth, ((MainWindow)this.ParentWindow.Owner).RenderedBitmap.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32, null, array, num);
-                ((MainWindow)this.ParentWindow.Owner).ExportBitmap = ((MainWindow)this.ParentWindow.Owner).GetCollageBitmap();
+                System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapSource.Create(((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelWidth, ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32, null, array, num);
+                ((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap = ((MainWindow)this.ParentWindow.Owner).CreateWorkingBitmap();
                 DrawingVisual drawingVisual = new DrawingVisual();
                 using (DrawingContext drawingContext2 = drawingVisual.RenderOpen())
                 {
-                    Rect rect2 = new Rect(0.0, 0.0, (double)((MainWindow)this.ParentWindow.Owner).ExportBitmap.PixelWidth, (double)((MainWindow)this.ParentWindow.Owner).ExportBitmap.PixelHeight);
+                    Rect rect2 = new Rect(0.0, 0.0, (double)((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelWidth, (double)((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelHeight);
                     Geometry geometry = new RectangleGeometry(rect2);
                     drawingContext2.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
                     drawingContext2.DrawImage(source, rect2);
                 }
-                ((MainWindow)this.ParentWindow.Owner).ExportBitmap.Render(drawingVisual);
+                ((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.Render(drawingVisual);
                 DrawingVisual value = new DrawingVisual();
                 using (DrawingContext drawingContext3 = value.RenderOpen())
                 {
-                    drawingContext3.DrawImage(((MainWindow)this.ParentWindow.Owner).ExportBitmap, rect);
+                    drawingContext3.DrawImage(((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap, rect);
                 }
                 this.visuals.Add(value);
             }

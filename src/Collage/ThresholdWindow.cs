@@ -27,7 +27,7 @@ namespace Collage
 		}
 		private void Set_Image_Shape_Click(object sender, RoutedEventArgs e)
 		{
-			((MainWindow)this.Owner).ApplyShapeBitmap(((MainWindow)this.Owner).ExportBitmap, true);
+			((MainWindow)this.Owner).ApplyShapeBitmap(((MainWindow)this.Owner).ThresholdedBitmap, true);
 			base.Close();
 		}
 		private void changeThreshholdLevel(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -15,7 +15,7 @@ namespace Collage
 		/// </summary>
 		private void CancelDownload(object sender, RoutedEventArgs e)
 		{
-			((MainWindow)this.Owner).ReservedHook();
+			((MainWindow)this.Owner).CancelUpdateDownload();
 			this.Close();
 		}
 
