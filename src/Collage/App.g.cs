@@ -31,13 +31,13 @@ namespace Collage {
         }
         
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {          
-            string exceptionDetails = "Error details have been copied to your clipboard, please share with support@vendor.example\n";
-            string text = "FigrCollage Software Version: " + AppUtilities.GetVersion() + "\n";
+            string message = "Error details have been copied to your clipboard, please share with support@vendor.example\n";
+            string details = "FigrCollage Software Version: " + AppUtilities.GetVersion() + "\n";
             if ((e != null) && (e.Exception != null)) {
-                text = text + e.Exception.ToString();
+                details = details + e.Exception.ToString();
             }
-            System.Windows.Clipboard.SetText(text);
-            System.Windows.MessageBox.Show(exceptionDetails, "An error occured", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);    
+            System.Windows.Clipboard.SetText(details);
+            System.Windows.MessageBox.Show(message, "An error occured", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);    
         }
         
         protected override void OnStartup(System.Windows.StartupEventArgs e) {

@@ -52,16 +52,16 @@ namespace Collage
             int x, y;
             // Assumes 4 bytes per pixel in blue, green, red, alpha order with rows packed at
             // PixelWidth × 4 bytes and no padding.
-            byte[] finalOutputByteData = AppUtilities.GetPixelBytes(source);
+            byte[] pixels = AppUtilities.GetPixelBytes(source);
             int stridePerRow = source.PixelWidth * 4;
             for (x = 0; x < source.PixelWidth; x++)
             {
                 for (y = 0; y < source.PixelHeight; y++)
                 {
                     int i = y * stridePerRow + 4 * x;
-                    double fR = finalOutputByteData[i + 2];
-                    double fG = finalOutputByteData[i + 1];
-                    double fB = finalOutputByteData[i + 0];
+                    double fR = pixels[i + 2];
+                    double fG = pixels[i + 1];
+                    double fB = pixels[i + 0];
                     // Unweighted mean of the three channels, so the result stays in 0..255; for
                     // example R 200, G 100, B 0 gives 100.
                     grayscale[x, y] = (int)((fR + fB + fG) / 3);
@@ -74,7 +74,7 @@ namespace Collage
         private void BuildGaussianKernel(int kernelDimension, float deviation, out int coefficientSum)
         {
             float sigma = deviation;
-            float phi = 3.1415927f;
+            float pi = 3.1415927f;
             int size = kernelDimension;
 
             float[,] kernel = new float[kernelDimension, kernelDimension];
@@ -82,7 +82,7 @@ namespace Collage
 
             // Each entry works out to 2πσ² · exp(-(i² + j²) / 2σ²), so the centre is 2πσ² and
             // values fall off towards the corners.
-            float sum = 1 / (2 * phi * sigma * sigma);
+            float gaussianPeak = 1 / (2 * pi * sigma * sigma);
             float den = 2 * sigma * sigma;
             // Starts above any expected entry so the first value always replaces it; it ends as
             // the smallest entry, which is a corner.
@@ -92,7 +92,7 @@ namespace Collage
             {
                 for (int j = -size / 2; j <= size / 2; j++)
                 {
-                    kernel[size / 2 + i, size / 2 + j] = (1 / sum) * (float)Math.Exp(-(i * i + j * j) / (den));
+                    kernel[size / 2 + i, size / 2 + j] = (1 / gaussianPeak) * (float)Math.Exp(-(i * i + j * j) / (den));
                     if (kernel[size / 2 + i, size / 2 + j] < min_num)
                     {
                         min_num = kernel[size / 2 + i, size / 2 + j];

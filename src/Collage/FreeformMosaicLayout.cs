@@ -165,8 +165,8 @@ namespace Collage
                 // Example: row height 100, AspectRatio 1.5 and PictureSizeFactor 1 give D ≈ 180.3. A
                 // 4000×3000 picture (diagonal 5000) then gets 0.0361 and is 144.2×108.2 at Scale
                 // 1.
-                double imgDiagonalLength = Math.Sqrt(cellMaxDiagonalLength * cellMaxDiagonalLength / (image.Width * image.Width + image.Height * image.Height));
-                double maxImgRelativeScale = imgDiagonalLength * cell.Scale;
+                double fitScale = Math.Sqrt(cellMaxDiagonalLength * cellMaxDiagonalLength / (image.Width * image.Width + image.Height * image.Height));
+                double maxImgRelativeScale = fitScale * cell.Scale;
                 double imgWidth = image.Width * maxImgRelativeScale;
                 double imgHeight = image.Height * maxImgRelativeScale;
 
@@ -491,20 +491,20 @@ namespace Collage
                 // maxItemRadius of this spot. The walk then advances past the chosen path, so
                 // consecutive spots rotate through all pictures.
                 fpsIndex = fpsIndex % filepathsPerRandomOrder.Count;
-                string filepatchForItem = filepathsPerRandomOrder[fpsIndex];
+                string filepathForItem = filepathsPerRandomOrder[fpsIndex];
 
-                while (!IsNeighborhoodFree(filepatchForItem, row, col, cellItemIndexToFilepath, maxItemRadius))
+                while (!IsNeighborhoodFree(filepathForItem, row, col, cellItemIndexToFilepath, maxItemRadius))
                 {
                     fpsIndex = (fpsIndex + 1) % filepathsPerRandomOrder.Count;
-                    filepatchForItem = filepathsPerRandomOrder[fpsIndex];
+                    filepathForItem = filepathsPerRandomOrder[fpsIndex];
                 }
 
-                MosaicTile cell = new MosaicTile(filepatchForItem);
+                MosaicTile cell = new MosaicTile(filepathForItem);
                 cell.Position = itemInfo.Center;
                 cell.Rotation = GetRandomRotation(this.RotationRange);
                 this.Cells[itemIndex] = cell;
 
-                cellItemIndexToFilepath[itemIndex] = filepatchForItem;
+                cellItemIndexToFilepath[itemIndex] = filepathForItem;
                 
                 fpsIndex = (fpsIndex + 1) % filepathsPerRandomOrder.Count;
 
@@ -517,8 +517,8 @@ namespace Collage
 
             // Stacking order is a fresh random permutation of the spots, so which picture overlaps
             // which is independent of placement order.
-            List<int> sortedPlacingOrder = AppUtilities.Shuffle<int>(CellsToFill);
-            foreach (int itemIndex in sortedPlacingOrder)
+            List<int> stackingOrder = AppUtilities.Shuffle<int>(CellsToFill);
+            foreach (int itemIndex in stackingOrder)
             {
                 CellBase cell = this.Cells[itemIndex];
                 if(cell != null)
@@ -704,11 +704,11 @@ namespace Collage
                 {
                     // Dividing the pixel delta by canvas size keeps Position normalized. No
                     // clamping is applied, so a tile can be dragged past the canvas edge.
-                    double cellCenterX = (this.LastPoint.X - this.PreviousPoint.X) / width;
-                    double cellCenterY = (this.LastPoint.Y - this.PreviousPoint.Y) / height;
+                    double deltaX = (this.LastPoint.X - this.PreviousPoint.X) / width;
+                    double deltaY = (this.LastPoint.Y - this.PreviousPoint.Y) / height;
 
                     // move by delta
-                    cell.Position = new Point(cell.Position.X + cellCenterX, cell.Position.Y + cellCenterY);
+                    cell.Position = new Point(cell.Position.X + deltaX, cell.Position.Y + deltaY);
                 }
             }
         }
@@ -846,7 +846,7 @@ namespace Collage
             {
                 // prepare dropshadow effect
                 DropShadowEffect dropShadowEffect = null;
-                double shadowMirrorDelta = 0;
+                double shadowOffset = 0;
                 if (this.ShadowEnabled)
                 {
                     dropShadowEffect = new DropShadowEffect();
@@ -860,7 +860,7 @@ namespace Collage
 
                     // Ten times this value widens the culling margin below, so shadows of tiles
                     // just outside the visible band still get drawn.
-                    shadowMirrorDelta = Math.Max(Math.Abs(shadowX), Math.Abs(shadowY));
+                    shadowOffset = Math.Max(Math.Abs(shadowX), Math.Abs(shadowY));
 
                     dropShadowEffect.Direction = Math.Atan2(shadowY, shadowX) * 180 / Math.PI;
                     dropShadowEffect.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
@@ -883,29 +883,29 @@ namespace Collage
                 double borderWidth = cellDiagonalLength * this.BorderWidthFactor;
                 double cellMaxDiagonalLength = cellDiagonalLength * this.PictureSizeFactor;
 
-                int controlPoints = 0;
+                int drawnCount = 0;
                 for (int i = 0; i < this.Tiles.Count; i++)
                 {
                     MosaicTile cell = (MosaicTile)this.Tiles[i];
-                    controlPoints++;
+                    drawnCount++;
 
                     if (worker != null)
                     {
                         // Progress is reported about a hundred times whatever the tile count:
                         // every (1 + count / 100)th tile, e.g. every 3rd of 250.
-                        if (isFinalRender && (controlPoints % (1 + this.Tiles.Count / 100)) == 0)
+                        if (isFinalRender && (drawnCount % (1 + this.Tiles.Count / 100)) == 0)
                         {
-                            worker.ReportProgress((int)(workerTotalPercent + workerStepPercent * (1.0 * controlPoints / this.Tiles.Count)));
+                            worker.ReportProgress((int)(workerTotalPercent + workerStepPercent * (1.0 * drawnCount / this.Tiles.Count)));
                         }
                     }
 
                     // This is the vertical extent around the tile center: half the picture diagonal
                     // at the tile's scale, plus the border, plus ten times the shadow offset. Tiles
                     // lying wholly outside imageY..imageY+imageHeight (with 1 px slack) are skipped.
-                    double mirrorTop = height * cell.Position.Y + borderWidth + 1.0 * cellMaxDiagonalLength * cell.Scale / 2 + 10 * shadowMirrorDelta;
-                    double mirrorBottom = height * cell.Position.Y - borderWidth - 1.0 * cellMaxDiagonalLength * cell.Scale / 2 - 10 * shadowMirrorDelta;
+                    double tileBottom = height * cell.Position.Y + borderWidth + 1.0 * cellMaxDiagonalLength * cell.Scale / 2 + 10 * shadowOffset;
+                    double tileTop = height * cell.Position.Y - borderWidth - 1.0 * cellMaxDiagonalLength * cell.Scale / 2 - 10 * shadowOffset;
 
-                    if (mirrorTop < imageY - 1 || mirrorBottom > imageY + imageHeight + 1)
+                    if (tileBottom < imageY - 1 || tileTop > imageY + imageHeight + 1)
                     {
                         //if this cell is not within current photomosaic display bounds -> skip it                        
                         continue;
@@ -922,21 +922,21 @@ namespace Collage
 
                         // Keep this sizing identical to HitTestCell, or clicks will not land on
                         // what is drawn.
-                        double imgDiagonalLength = Math.Sqrt(cellMaxDiagonalLength * cellMaxDiagonalLength / (image.Width * image.Width + image.Height * image.Height));
-                        double maxImgRelativeScale = imgDiagonalLength * cell.Scale;
+                        double fitScale = Math.Sqrt(cellMaxDiagonalLength * cellMaxDiagonalLength / (image.Width * image.Width + image.Height * image.Height));
+                        double maxImgRelativeScale = fitScale * cell.Scale;
                         double imgWidth = image.Width * maxImgRelativeScale;
                         double imgHeight = image.Height * maxImgRelativeScale;
 
                         Rect imgRectangle = new Rect(-0.5 * imgWidth, -0.5 * imgHeight, imgWidth, imgHeight);
                         // The border rectangle is drawn first in BorderColor and the picture over
                         // it, leaving a frame borderWidth wide.
-                        Rect imgRectangleShadow = new Rect(imgRectangle.X - borderWidth, imgRectangle.Y - borderWidth, imgRectangle.Width + 2 * borderWidth, imgRectangle.Height + 2 * borderWidth);
+                        Rect borderRect = new Rect(imgRectangle.X - borderWidth, imgRectangle.Y - borderWidth, imgRectangle.Width + 2 * borderWidth, imgRectangle.Height + 2 * borderWidth);
 
                         if (borderWidth > 0)
                         {
                             //draw background
-                            Geometry shadowBackgtoundShape = new RectangleGeometry(imgRectangleShadow);
-                            drawingContext.DrawGeometry(new SolidColorBrush(this.BorderColor), null, shadowBackgtoundShape);
+                            Geometry borderShape = new RectangleGeometry(borderRect);
+                            drawingContext.DrawGeometry(new SolidColorBrush(this.BorderColor), null, borderShape);
                         }
 
                         this.DrawImageOnContext(drawingContext, cell.ImageName, isFinalRender, false, imgRectangle, null, 1.0, 0);
@@ -946,7 +946,7 @@ namespace Collage
                         if (!isFinalRender && this.SelectedImagePos == i)
                         {
                             //rectangle around selected                            
-                            Geometry selected = new RectangleGeometry(imgRectangleShadow);
+                            Geometry selected = new RectangleGeometry(borderRect);
                             drawingContext.DrawGeometry(null, new Pen(System.Windows.Media.Brushes.White, 2.5), selected);
                             drawingContext.DrawGeometry(null, new Pen(System.Windows.Media.Brushes.Blue, 1.5), selected);
                         }

@@ -50,14 +50,14 @@ namespace Collage
         {
             if (!NeedsGeneration)
             {
-                int grn = HitTestCell(point, width, height);
-                if (grn >= 0)
+                int cellIndex = HitTestCell(point, width, height);
+                if (cellIndex >= 0)
                 {
                     ClearSelectedImage();
-                    CellBase cla = CreateCell();
-                    cla.ImageName = (string)ImageNames[imageIndices[0]];
-                    Cells[grn] = cla;
-                    SelectedImagePos = grn;
+                    CellBase cell = CreateCell();
+                    cell.ImageName = (string)ImageNames[imageIndices[0]];
+                    Cells[cellIndex] = cell;
+                    SelectedImagePos = cellIndex;
                 }
             }
         }

@@ -71,13 +71,13 @@ namespace Collage
         {
             AppUtilities.Log("makeDocumentDirty source:" + source);
             this.redoStack.Clear();
-            bool flag = false;
+            bool wasClean = false;
             if (!this.document.IsModified)
             {
-                flag = true;
+                wasClean = true;
             }
             this.document.IsModified = true;
-            if (flag)
+            if (wasClean)
             {
                 this.UpdateTitle();
             }

@@ -35,8 +35,8 @@ namespace Collage
                     // Reads byte offset 2 of each 4-byte pixel. Divided by 256, a byte of 230
                     // gives 0.898 and counts as content, while 231 gives 0.902 and counts as
                     // background.
-                    double blue = (double)colourBytesBgra[xByteIndex + 2] / 256.0;
-                    if (blue < 0.9) {
+                    double red = (double)colourBytesBgra[xByteIndex + 2] / 256.0;
+                    if (red < 0.9) {
                         if (x < minx) { minx = x; }
                         if (x > maxx) { maxx = x; }
                         if (y < miny) { miny = y; }
@@ -211,8 +211,8 @@ namespace Collage
                 return;
             }
 
-            TextShapeWindow theShapingRequest = new TextShapeWindow(this);
-            theShapingRequest.ShowDialog();
+            TextShapeWindow textShapeWindow = new TextShapeWindow(this);
+            textShapeWindow.ShowDialog();
         } //region selectTextShapeStart
         /// <summary>
         /// With no text, returns the blank thumbnail bitmap as created. Otherwise draws the text in
@@ -348,8 +348,8 @@ namespace Collage
         public void OpenThresholdDialog()
         {
             if (this.isUpdatingControls) { return; }
-            ThresholdWindow borderAndColor = new ThresholdWindow(this);
-            borderAndColor.ShowDialog();
+            ThresholdWindow thresholdWindow = new ThresholdWindow(this);
+            thresholdWindow.ShowDialog();
         } //region OpenThresholdDialog
 
         private void increaseDuplicateSpacing(object obj, RoutedEventArgs ea)

@@ -18,20 +18,20 @@ namespace Collage
 				// and redraw work below.
 				AppUtilities.ReleaseMemory();
 				Host.HideBusy("Opened Collage");
-				bool flag = false;
+				bool filesMissing = false;
 				// Pictures that failed to load are dropped from the document, and the document is
 				// marked as changed so the loss can be saved.
 				if (FailedIndexes.Count > 0)
 				{
-					flag = true;
+					filesMissing = true;
 					Host.MarkDocumentDirty(false, false, "a1");
 					Document.RemoveImages(FailedIndexes);
 				}
-				// The background is read again from disk. A missing or unreadable file clears the
+				// The shape picture is read again from disk. A missing or unreadable file clears the
 				// path, the image and the mask together so they stay consistent.
 				if (Document.ShapeImagePath != null)
 				{
-					bool flag2 = false;
+					bool shapeFileMissing = false;
 					if (File.Exists(Document.ShapeImagePath))
 					{
 						try
@@ -40,23 +40,23 @@ namespace Collage
 						}
 						catch (Exception)
 						{
-							flag2 = true;
+							shapeFileMissing = true;
 						}
 					}
 					else
 					{
-						flag2 = true;
+						shapeFileMissing = true;
 					}
-					if (flag2)
+					if (shapeFileMissing)
 					{
-						flag = true;
+						filesMissing = true;
 						Host.MarkDocumentDirty(false, false, "a2");
 						Document.ShapeImagePath = null;
 						Document.ShapeImage = null;
 						Document.MaskBitmap = null;
 					}
 				}
-				// Runs whether or not the path was cleared above, so background bytes already held
+				// Runs whether or not the path was cleared above, so shape bytes already held
 				// by the document are still decoded.
 				if (Document.ShapeImageData != null && Document.ShapeImageData.Length > 0)
 				{
@@ -73,7 +73,7 @@ namespace Collage
 						Document.MaskBitmap = null;
 					}
 				}
-				if (flag)
+				if (filesMissing)
 				{
 					// Missing paths are sorted and listed one per line in the dialog text.
 					FailedPaths.Sort();
@@ -177,11 +177,11 @@ namespace Collage
 			{
 				AppUtilities.ReleaseMemory();
 				Dictionary<string, object> dictionary = (Dictionary<string, object>)e.Result;
-				string text = (string)dictionary["saveType"];
-				bool flag = flag = (bool)dictionary["saveSuccess"];
-				if (text.Equals(AppConstants.DesignFilterLabel))
+				string saveType = (string)dictionary["saveType"];
+				bool saveSuccess = (bool)dictionary["saveSuccess"];
+				if (saveType.Equals(AppConstants.DesignFilterLabel))
 				{
-					if (flag)
+					if (saveSuccess)
 					{
 						Main.currentFilePath = SavePath;
 						Main.document.IsModified = false;
@@ -191,9 +191,9 @@ namespace Collage
 						Main.document.IsModified = true;
 					}
 				}
-				if (flag)
+				if (saveSuccess)
 				{
-					if (text.Equals(AppConstants.DesignFilterLabel))
+					if (saveType.Equals(AppConstants.DesignFilterLabel))
 					{
 						Main.HideBusy("Saved");
 					}
@@ -201,7 +201,7 @@ namespace Collage
 				else
 				{
 					Main.HideBusy(null);
-					if (text.Equals(AppConstants.DesignFilterLabel))
+					if (saveType.Equals(AppConstants.DesignFilterLabel))
 					{
 						MessageBox.Show("An error occured while saving this photo collage, please save to a different file location.", "Save to different location", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					}

@@ -46,11 +46,11 @@ namespace Collage
 			Array.Copy(infoJsonBytesOfLength32, 0, wholeBytes, current, infoJsonBytesOfLength32.Length);
 			current = current + infoJsonBytesOfLength32.Length;
 			current = current + 128;
-			byte[] infoJsonSha = new byte[170];
-			Array.Copy(wholeBytes, 0, infoJsonSha, 0, 170);
-			byte[] infoJsonShaSha = AppUtilities.ComputeHash(infoJsonSha);
-			Array.Copy(infoJsonShaSha, 0, wholeBytes, current, infoJsonShaSha.Length);
-			current = current + infoJsonShaSha.Length;
+			byte[] headerBytes = new byte[170];
+			Array.Copy(wholeBytes, 0, headerBytes, 0, 170);
+			byte[] headerHash = AppUtilities.ComputeHash(headerBytes);
+			Array.Copy(headerHash, 0, wholeBytes, current, headerHash.Length);
+			current = current + headerHash.Length;
 			Array.Copy(jsonSha, 0, wholeBytes, current, jsonSha.Length);
 			current = current + jsonSha.Length;
 			Array.Copy(jsonBytes, 0, wholeBytes, current, jsonBytes.Length);
@@ -133,14 +133,14 @@ namespace Collage
 				//the next 32 bytes (10th to 42th (exclusive)) hold the offset and the length of the json bytes
 				string infolength32Str = Encoding.UTF8.GetString(fileBytes, 10,32);
 				string[] infolength32Arr = infolength32Str.Split(',');
-				int jsonBytesLength = Convert.ToInt32(infolength32Arr[0]);
-				int jsonBytesShaLength = Convert.ToInt32(infolength32Arr[1]);
-				byte[] jsonBytes = AppUtilities.ComputeHashRange(fileBytes,jsonBytesLength,jsonBytesShaLength);
-				if(!AppUtilities.BytesEqual(fileBytes, 186, 16, jsonBytes, 0,16)) {
+				int jsonOffset = Convert.ToInt32(infolength32Arr[0]);
+				int jsonLength = Convert.ToInt32(infolength32Arr[1]);
+				byte[] jsonHash = AppUtilities.ComputeHashRange(fileBytes,jsonOffset,jsonLength);
+				if(!AppUtilities.BytesEqual(fileBytes, 186, 16, jsonHash, 0,16)) {
 					validFile = false;
 				}
 				if(validFile) {
-					string json = Encoding.UTF8.GetString(fileBytes,jsonBytesLength,jsonBytesShaLength);
+					string json = Encoding.UTF8.GetString(fileBytes,jsonOffset,jsonLength);
 					Dictionary<object, object> openedJson = JsonConvert.DeserializeObject<Dictionary<object, object>>(json);
 					string csString = (string) openedJson["cs"];
 					loadContext.Document = this.CreateCollage(csString);
@@ -180,9 +180,9 @@ namespace Collage
 		public string ExportToTempFile(int width, int height) {
 			AppUtilities.LogTime();
 
-			string localpath = GetExportFilterName(currentFilePath);
-			if (localpath.Equals(AppConstants.DesignFilterLabel)) {
-				localpath = "JPEG (.jpg)";
+			string filterName = GetExportFilterName(currentFilePath);
+			if (filterName.Equals(AppConstants.DesignFilterLabel)) {
+				filterName = "JPEG (.jpg)";
 			}
 			
 			string filenamePrefix = System.IO.Path.GetTempPath();
@@ -190,11 +190,11 @@ namespace Collage
 			var myuuid = System.Guid.NewGuid();
 			filenamePrefix = filenamePrefix + body + myuuid.ToString();
 			string suffix = null;
-			if (localpath.Equals("JPEG (.jpg)")) {
+			if (filterName.Equals("JPEG (.jpg)")) {
 				suffix = ".jpg";
-			} else if (localpath.Equals("PNG (.png)")) {
+			} else if (filterName.Equals("PNG (.png)")) {
 				suffix = ".png";
-			} else if (localpath.Equals("TIFF (.tiff)")) {
+			} else if (filterName.Equals("TIFF (.tiff)")) {
 				suffix = ".tiff";
 			}
 
@@ -204,7 +204,7 @@ namespace Collage
 			FileStream fs = null;
 			bool success = false;
 			try {
-				encoder = EncodeCollage(localpath, 1, width, height, false);
+				encoder = EncodeCollage(filterName, 1, width, height, false);
 				fs = new FileStream(filenamePrefix, FileMode.Create);
 				encoder.Save(fs);
 				success = true;
@@ -305,36 +305,36 @@ namespace Collage
 				if (zipPath != null && zipPath.Length >0) {
 					string picturesFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 
-					string vncFolderInPictures = System.IO.Path.Combine(picturesFolder, "TeltaNor-Sample-Pictures-Dont-Modify-Or-Delete");
+					string samplePicturesFolder = System.IO.Path.Combine(picturesFolder, "TeltaNor-Sample-Pictures-Dont-Modify-Or-Delete");
 					string repoUnzippedLocation = null;
 					if (sampleTilesIndexSelected == 1) {
-						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+						repoUnzippedLocation = System.IO.Path.Combine(samplePicturesFolder,
 							"TeltaNor-Sample-200-Images");
 					}
 					else if (sampleTilesIndexSelected == 2) {
-						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+						repoUnzippedLocation = System.IO.Path.Combine(samplePicturesFolder,
 							"TeltaNor-Sample-Flower-Images");
 					}
 					else if (sampleTilesIndexSelected == 3) {
-						repoUnzippedLocation = System.IO.Path.Combine(vncFolderInPictures,
+						repoUnzippedLocation = System.IO.Path.Combine(samplePicturesFolder,
 							"TeltaNor-Sample-Dog-Images");
 					}
 					if (repoUnzippedLocation != null && repoUnzippedLocation.Length >0) {
 						
 						
 						bool showDownloadSampleTilesWebsite = true;
-						bool logExtractToDirectoryException = false;
+						bool extractFailed = false;
 
 						if (!System.IO.Directory.Exists(repoUnzippedLocation)) {
 							
 							try {
-								System.IO.Compression.ZipFile.ExtractToDirectory (zipPath, vncFolderInPictures);
+								System.IO.Compression.ZipFile.ExtractToDirectory (zipPath, samplePicturesFolder);
 							}
 							catch (Exception) {
-								logExtractToDirectoryException = true;
+								extractFailed = true;
 							}
 						}
-						if (!logExtractToDirectoryException) {
+						if (!extractFailed) {
 							//clicking again will load the new pictures
 							if (System.IO.Directory.Exists(repoUnzippedLocation)) {
 								AddPictures(new String[]{repoUnzippedLocation});

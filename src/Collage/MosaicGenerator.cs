@@ -310,9 +310,9 @@ namespace Collage
         /// </summary>
         public override int HitTestCell(Point point, double width, double height)
         {
-            double offset = 0.0;
-            double shapeWidth = GetInset(width, height);
-            double inset = 0.0; 
+            double cornerRadius = 0.0;
+            double inset = GetInset(width, height);
+            double secondInset = 0.0; 
             double cellSize = GetCellSize(width, height);
             if (Cells.Count > 0 && !NeedsGeneration)
             {
@@ -325,7 +325,7 @@ namespace Collage
                         if (!Cells.ContainsKey(key)) { continue; }
                         HexShapeFactory contentPoint = (HexShapeFactory)Cells[key];
                         if (contentPoint == null || contentPoint.IsEmpty()) { continue; }
-                        Geometry geomFill = HexShapeFactory.CreateInsetGeometry(shapeWidth, inset, cellSize, offset, width, height, GridRowCount, GridColumnCount, row, column, Shape);
+                        Geometry geomFill = HexShapeFactory.CreateInsetGeometry(inset, secondInset, cellSize, cornerRadius, width, height, GridRowCount, GridColumnCount, row, column, Shape);
                         if (geomFill.FillContains(point)) { return key; };
                     }
                 }
@@ -415,14 +415,14 @@ namespace Collage
         public override void DrawContent(ContainerVisual containerVisual, double width, double height, double visibleTop, double visibleHeight, bool isExport, BackgroundWorker backgroundWorker, double progressStart, double progressRange)
         {
             if (Cells.Count == 0) { return; }
-            Rect r2 = new Rect();
+            Rect selectedRect = new Rect();
             DrawingVisual drawingVisual = new DrawingVisual();
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
             {
-                double offset = 0.0;
-                double innerSize = GetInset(width, height);
-                double inset = 0.0;
-                double scale = 1.0;
+                double cornerRadius = 0.0;
+                double inset = GetInset(width, height);
+                double secondInset = 0.0;
+                double opacity = 1.0;
                 double cellSize = GetCellSize(width, height);
                 if (Cells.Count > 0 && !NeedsGeneration)
                 {
@@ -436,10 +436,10 @@ namespace Collage
                             if (!IsGridCell(row, column)) { continue; }
                             int key = GetCellKey(row, column);
                             if (!Cells.ContainsKey(key)) { continue; }
-                            CellBase point = Cells[key];
-                            if (point == null || point.IsEmpty()) { continue; }
-                            if (!keysByImage.ContainsKey(point.ImageName)) { keysByImage[point.ImageName] = new List<int>(); }
-                            keysByImage[point.ImageName].Add(key);
+                            CellBase cell = Cells[key];
+                            if (cell == null || cell.IsEmpty()) { continue; }
+                            if (!keysByImage.ContainsKey(cell.ImageName)) { keysByImage[cell.ImageName] = new List<int>(); }
+                            keysByImage[cell.ImageName].Add(key);
                         }
                     }
 
@@ -458,29 +458,29 @@ namespace Collage
                             }
                             int row = GetRowFromKey(key);
                             int column = GetColumnFromKey(key);
-                            HexShapeFactory point = (HexShapeFactory)Cells[key];
-                            Rect rect = HexShapeFactory.GetInsetBounds(innerSize, inset, cellSize, width, height, GridRowCount, GridColumnCount, row, column, Shape);
+                            HexShapeFactory cell = (HexShapeFactory)Cells[key];
+                            Rect rect = HexShapeFactory.GetInsetBounds(inset, secondInset, cellSize, width, height, GridRowCount, GridColumnCount, row, column, Shape);
                             // Cells fully outside the visible band are skipped, with a 1-pixel
                             // margin.
                             if (rect.Y + rect.Height < (visibleTop - 1.0) || rect.Y > (visibleTop + visibleHeight + 1.0)) { continue; }
-                            if (point.IsEmpty()) { continue; }
-                            Geometry geom = HexShapeFactory.CreateInsetGeometry(innerSize, inset, cellSize, offset, width, height, GridRowCount, GridColumnCount, row, column, Shape);
+                            if (cell.IsEmpty()) { continue; }
+                            Geometry geom = HexShapeFactory.CreateInsetGeometry(inset, secondInset, cellSize, cornerRadius, width, height, GridRowCount, GridColumnCount, row, column, Shape);
 
                             TransformGroup transformGroup = new TransformGroup();
                             // This maps local x to rect.X + rect.Width - x, so the picture is
                             // flipped within its own bounds.
-                            if (point.IsMirrored) { transformGroup.Children.Add(new MatrixTransform(-1.0, 0.0, 0.0, 1.0, rect.X + rect.Width, rect.Y)); }
+                            if (cell.IsMirrored) { transformGroup.Children.Add(new MatrixTransform(-1.0, 0.0, 0.0, 1.0, rect.X + rect.Width, rect.Y)); }
                             else { transformGroup.Children.Add(new TranslateTransform(rect.X, rect.Y)); }
                             // The clip is pushed before the transform because geom is in canvas
                             // coordinates. The two Pops must undo these pushes in reverse order.
                             drawingContext.PushClip(geom);
                             drawingContext.PushTransform(transformGroup);
                             ImagePlacement placement = null;
-                            if (ImagePlacements.ContainsKey(point.ImageName))
+                            if (ImagePlacements.ContainsKey(cell.ImageName))
                             {
-                                placement = ImagePlacements[point.ImageName];
+                                placement = ImagePlacements[cell.ImageName];
                             }
-                            DrawImageOnContext(drawingContext, point.ImageName, isExport, false, new Rect(0.0, 0.0, rect.Width, rect.Height), placement, scale, offset - inset);
+                            DrawImageOnContext(drawingContext, cell.ImageName, isExport, false, new Rect(0.0, 0.0, rect.Width, rect.Height), placement, opacity, cornerRadius - secondInset);
                             drawingContext.Pop();
                             drawingContext.Pop();
 
@@ -488,7 +488,7 @@ namespace Collage
                             // around the selection.
                             if (!isExport && SelectedImagePos == key)
                             {
-                                r2 = rect;
+                                selectedRect = rect;
                                 drawingContext.DrawGeometry(null, new Pen(System.Windows.Media.Brushes.White, 2.5), geom);
                                 drawingContext.DrawGeometry(null, new Pen(System.Windows.Media.Brushes.Blue, 1.5), geom);
                             }
@@ -505,13 +505,13 @@ namespace Collage
                 {
                     // The dragged copy follows the pointer by the offset from the press point, and
                     // uses r2 from the draw loop.
-                    Rect rect2 = new Rect(r2.X + (LastPoint.X - PressPoint.X), r2.Y + (LastPoint.Y - PressPoint.Y), r2.Width, r2.Height);
+                    Rect dragRect = new Rect(selectedRect.X + (LastPoint.X - PressPoint.X), selectedRect.Y + (LastPoint.Y - PressPoint.Y), selectedRect.Width, selectedRect.Height);
                     ImagePlacement placement = null;
                     if (ImagePlacements.ContainsKey(hexPoint.ImageName))
                     {
                         placement = ImagePlacements[hexPoint.ImageName];
                     }
-                    DrawImageOnVisualTop(containerVisual, hexPoint.ImageName, isExport, false, rect2, placement, 0.7);
+                    DrawImageOnVisualTop(containerVisual, hexPoint.ImageName, isExport, false, dragRect, placement, 0.7);
                 }
             }
         }
@@ -1071,12 +1071,12 @@ namespace Collage
             
             if (CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10)
             {
-                int point = HitTestCell(position, width, height);
-                if (point < 0) { ClearSelectedImage(); return; }
+                int hitKey = HitTestCell(position, width, height);
+                if (hitKey < 0) { ClearSelectedImage(); return; }
                 if (e.ClickCount == 1) 
                 {
                     // A Ctrl-click on the already selected cell clears the selection.
-                    if (SelectedImagePos == point)
+                    if (SelectedImagePos == hitKey)
                     {
                         if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         {
@@ -1085,9 +1085,9 @@ namespace Collage
                         }
                     }
 
-                    CellBase mosaicContentPoint = Cells[point];
+                    CellBase mosaicContentPoint = Cells[hitKey];
                     ClearSelectedItem();
-                    SelectedImagePos = point;
+                    SelectedImagePos = hitKey;
 
                     // A black-hole cell can be selected but gets no redraw or hand cursor.
                     if (!mosaicContentPoint.IsEmpty())

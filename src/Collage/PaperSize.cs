@@ -284,7 +284,7 @@ namespace Collage
         }
         public static void SaveCustomSize(PaperSize size)
         {
-            bool flag = false;
+            bool alreadyListed = false;
             ArrayList arrayList = PaperSize.GetAllSizes();
             foreach (PaperSize current in arrayList)
             {
@@ -296,11 +296,11 @@ namespace Collage
                 {
                     if (current.Resolution == size.Resolution)
                     {
-                        flag = true;
+                        alreadyListed = true;
                     }
                 }
             }
-            if (!flag)
+            if (!alreadyListed)
             {
                 // This method only appends: it reads the whole stored list, adds one entry and
                 // writes the list back.

@@ -14,8 +14,8 @@ namespace Collage
 		}
 		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
 		{
-			bool showContent = !(this.gettingStartedCheckBox.IsChecked == true);
-			PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, showContent);
+			bool hidden = !(this.gettingStartedCheckBox.IsChecked == true);
+			PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, hidden);
 		}
 		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
 		{
