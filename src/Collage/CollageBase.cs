@@ -242,12 +242,12 @@ namespace Collage
 
         public bool HasSelectedGridCell()
         {
-            return (StyleName.Equals("grid") || StyleName.Equals("hexagon")) && SelectedImagePos >= 0;
+            return (StyleName.Equals(AppConstants.GridLayoutName) || StyleName.Equals(AppConstants.HexagonLayoutName)) && SelectedImagePos >= 0;
         }
 
         public bool HasSelectedTile()
         {
-            return StyleName.Equals("freeform") && SelectedImagePos >= 0;
+            return StyleName.Equals(AppConstants.FreeformLayoutName) && SelectedImagePos >= 0;
         }
 
         #endregion

@@ -54,7 +54,7 @@ namespace Collage
 
         public FreeformMosaicLayout()
         {
-            this.StyleName = "freeform";
+            this.StyleName = AppConstants.FreeformLayoutName;
         }
 
         public double GetMinBorderWidthFactor()
@@ -413,16 +413,16 @@ namespace Collage
             if (this.ShapeImage == null)
             {
                 Dictionary<string, string> errorData = new Dictionary<string, string>();
-                errorData["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Shape";
-                errorData["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please select a Shape.";
+                errorData[AppConstants.MosaicErrorTitleKey] = "No Shape";
+                errorData[AppConstants.MosaicErrorMessageKey] = "Please select a Shape.";
                 return errorData;
             }
 
             if (this.ImageNames.Count <= 0)
             {
                 Dictionary<string, string> errorData = new Dictionary<string, string>();
-                errorData["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Pictures";
-                errorData["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please add atleast one picture";
+                errorData[AppConstants.MosaicErrorTitleKey] = "No Pictures";
+                errorData[AppConstants.MosaicErrorMessageKey] = "Please add atleast one picture";
                 return errorData;
             }
   

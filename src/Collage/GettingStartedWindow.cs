@@ -24,7 +24,7 @@ namespace Collage
 		/// </summary>
 		private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
 		{
-			PreferenceStore.SetBool("dontShowGettingStarted-2FF7B523-1CFA-4D86-B94F-32B419F2348D", this.DontShowCheckBox.IsChecked.Value);
+			PreferenceStore.SetBool(AppConstants.GettingStartedHiddenKey, this.DontShowCheckBox.IsChecked.Value);
 		}
 	}
 }

@@ -65,26 +65,26 @@ namespace Collage
         public override Dictionary<object, object> FillStateDictionary(Dictionary<object, object> state, bool excludeSelection)
         {
             base.FillStateDictionary(state, excludeSelection);
-            state.Add("grc", GridRowCount);
-            state.Add("gcc", GridColumnCount);
-            state.Add("cllspa", CellSpacing);
+            state.Add(AppConstants.GridRowCountKey, GridRowCount);
+            state.Add(AppConstants.GridColumnCountKey, GridColumnCount);
+            state.Add(AppConstants.CollageSpacingKey, CellSpacing);
             return state;
         }
 
         public override void LoadStateDictionary(Dictionary<object, object> state)
         {
             base.LoadStateDictionary(state);
-            if (state.ContainsKey("grc"))
+            if (state.ContainsKey(AppConstants.GridRowCountKey))
             {
-                GridRowCount = (int)(long)state["grc"];
+                GridRowCount = (int)(long)state[AppConstants.GridRowCountKey];
             }
-            if (state.ContainsKey("gcc"))
+            if (state.ContainsKey(AppConstants.GridColumnCountKey))
             {
-                GridColumnCount = (int)(long)state["gcc"];
+                GridColumnCount = (int)(long)state[AppConstants.GridColumnCountKey];
             }
-            if (state.ContainsKey("cllspa"))
+            if (state.ContainsKey(AppConstants.CollageSpacingKey))
             {
-                CellSpacing = Convert.ToDouble(state["cllspa"]);
+                CellSpacing = Convert.ToDouble(state[AppConstants.CollageSpacingKey]);
             }
             if (CellSpacing > GetMaxCellSpacing())
             {

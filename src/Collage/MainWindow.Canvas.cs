@@ -90,7 +90,7 @@ namespace Collage
 
 		public void RenderShapeCropImage(BitmapSource sourceImage, Dictionary<string, object> options)
 		{
-			if (options != null && options.ContainsKey("TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY"))
+			if (options != null && options.ContainsKey(AppConstants.CropNewShapeImageKey))
 			{
 				RenderTargetBitmap renderTargetBitmap = document.CreateThumbnailBitmap();
 				System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
@@ -113,7 +113,7 @@ namespace Collage
 		{
 			// The branch order matters: the main-photo key wins over the shape key. Without either
 			// key, the crop applies only when an image is selected.
-			if (options != null && options.ContainsKey("TC_CROP_MAIN_PHOTO_KEY"))
+			if (options != null && options.ContainsKey(AppConstants.CropMainPhotoKey))
 			{
 				MarkDocumentDirty(true, false, "cropSelectedTo");
 				document.SetMainPlacement(placement);
@@ -123,7 +123,7 @@ namespace Collage
 				UpdateControlsFromCollage();
 				NotifyEditFinished();
 			}
-			else if (options != null && options.ContainsKey("TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY"))
+			else if (options != null && options.ContainsKey(AppConstants.CropNewShapeImageKey))
 			{
 				RenderTargetBitmap renderTargetBitmap = document.CreateThumbnailBitmap();
 				Rect cropRect = CollageBase.GetCropRect(sourceImage, new Rect(0.0, 0.0, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight), placement);
@@ -159,7 +159,7 @@ namespace Collage
 			}
 			// Rows exist only in the grid style. The controls are still refreshed for other
 			// styles.
-			if (document.StyleName.Equals("grid"))
+			if (document.StyleName.Equals(AppConstants.GridLayoutName))
 			{
 				MarkDocumentDirty(true, true, "increaseRowCount");
 				int rowCount = ((MosaicGridLayout)document).GridRowCount + 1;
@@ -177,7 +177,7 @@ namespace Collage
 			{
 				return;
 			}
-			if (document.StyleName.Equals("grid"))
+			if (document.StyleName.Equals(AppConstants.GridLayoutName))
 			{
 				MarkDocumentDirty(true, true, "decreaseRowCount");
 				int rowCount = ((MosaicGridLayout)document).GridRowCount - 1;
@@ -517,11 +517,11 @@ namespace Collage
 		/// </summary>
 		public int GetCollageTypeIndex()
 		{
-			if (document.StyleName.Equals("grid"))
+			if (document.StyleName.Equals(AppConstants.GridLayoutName))
 			{
 				return 1;
 			}
-			if (document.StyleName.Equals("hexagon"))
+			if (document.StyleName.Equals(AppConstants.HexagonLayoutName))
 			{
 				if (((MosaicGenerator)document).Shape == FiveLevelMode.Value0)
 				{

@@ -72,11 +72,11 @@ namespace Collage
 				}
 			}
 			// The && stops the cast to MosaicGridLayout from running unless the style is "grid".
-			if (this.document.StyleName.Equals("grid") && this.GridStyleBox.SelectedIndex != ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex())
+			if (this.document.StyleName.Equals(AppConstants.GridLayoutName) && this.GridStyleBox.SelectedIndex != ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex())
 			{
 				this.GridStyleBox.SelectedIndex = ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex();
 			}
-			if (this.document.StyleName.Equals("freeform"))
+			if (this.document.StyleName.Equals(AppConstants.FreeformLayoutName))
 			{
 				FreeformMosaicLayout freeform = (FreeformMosaicLayout)this.document;
 				if (this.SpacingSlider.Value != freeform.PictureSizeFactor)
@@ -209,29 +209,29 @@ namespace Collage
 			// exports through the JPEG quality dialog.
 			if (path == null)
 			{
-				return "JPEG (.jpg)";
+				return AppConstants.JpegFilterLabel;
 			}
 			string text = System.IO.Path.GetExtension(path).ToLower();
 			string result;
 			if (".jpg".Equals(text) || ".jpeg".Equals(text))
 			{
-				result = "JPEG (.jpg)";
+				result = AppConstants.JpegFilterLabel;
 			}
 			else
 			{
 				if (".png".Equals(text))
 				{
-					result = "PNG (.png)";
+					result = AppConstants.PngFilterLabel;
 				}
 				else
 				{
 					if (".tiff".Equals(text) || ".tif".Equals(text))
 					{
-						result = "TIFF (.tiff)";
+						result = AppConstants.TiffFilterLabel;
 					}
 					else
 					{
-						result = ((".figrcollage".Equals(text)) ? "FigrCollage Collage Design (.figrcollage)" : "JPEG (.jpg)");
+						result = ((".figrcollage".Equals(text)) ? AppConstants.DesignFilterLabel : AppConstants.JpegFilterLabel);
 					}
 				}
 			}
@@ -265,12 +265,12 @@ namespace Collage
 			string filterName = this.GetExportFilterName(context.ExportPath);
 			// The 12000 × 12000 pixel limit applies only to PNG and TIFF. JPEG has no size limit
 			// here, and so does any path whose extension maps to JPEG.
-			if ((!filterName.Equals("PNG (.png)") && !filterName.Equals("TIFF (.tiff)")) || (this.document.Width <= 12000 && this.document.Height <= 12000))
+			if ((!filterName.Equals(AppConstants.PngFilterLabel) && !filterName.Equals(AppConstants.TiffFilterLabel)) || (this.document.Width <= 12000 && this.document.Height <= 12000))
 			{
 				// The quality is the one chosen in the JPEG dialog. For PNG and TIFF, which show
 				// no dialog, it stays 1.0.
 				context.Quality = 1.0;
-				if (filterName.Equals("JPEG (.jpg)"))
+				if (filterName.Equals(AppConstants.JpegFilterLabel))
 				{
 					JpegQualityDialog qualityDialog = new JpegQualityDialog();
 					qualityDialog.Owner = this;

@@ -130,7 +130,7 @@ namespace Collage
                 ImageEntry previous = this.undoStack[this.undoStack.Count - 1];
                 this.undoStack.RemoveAt(this.undoStack.Count - 1);
                 Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(previous.Json);
-                string styleName = (string)state["cs"];
+                string styleName = (string)state[AppConstants.StyleNameKey];
                 CollageBase collage = this.CreateCollage(styleName);
                 collage.OwnerHost = this;
                 collage.LoadStateDictionary(state);
@@ -161,7 +161,7 @@ namespace Collage
                 ImageEntry next = this.redoStack[this.redoStack.Count - 1];
                 this.redoStack.RemoveAt(this.redoStack.Count - 1);
                 Dictionary<object, object> state = JsonConvert.DeserializeObject<Dictionary<object, object>>(next.Json);
-                string styleName = (string)state["cs"];
+                string styleName = (string)state[AppConstants.StyleNameKey];
                 CollageBase collage = this.CreateCollage(styleName);
                 collage.OwnerHost = this;
                 collage.LoadStateDictionary(state);

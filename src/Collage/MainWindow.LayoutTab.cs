@@ -339,7 +339,7 @@ namespace Collage
                     CropDialog cropWindow = new CropDialog();
                     cropWindow.Owner = this;
                     Dictionary<string, object> Parameters = new Dictionary<string, object>();
-                    Parameters.Add("TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY", "TC_CROP_NEW_IMAGE_TO_USE_AS_SHAPE_KEY");
+                    Parameters.Add(AppConstants.CropNewShapeImageKey, AppConstants.CropNewShapeImageKey);
                     // The crop dialog gets the document's width-to-height ratio.
                     cropWindow.Open(bmp, ((double)this.document.Width / (double)this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
                 }

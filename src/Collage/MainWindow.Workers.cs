@@ -234,7 +234,7 @@ namespace Collage
 				string text = Main.GetExportFilterName(ExportPath);
 				// With no extension the path is left unchanged, and only the local extension value
 				// is set to ".jpg".
-				if (text.Equals("JPEG (.jpg)") && !extension.Equals(".jpg"))
+				if (text.Equals(AppConstants.JpegFilterLabel) && !extension.Equals(".jpg"))
 				{
 					if (extension != null && extension.Length > 0)
 					{
@@ -250,7 +250,7 @@ namespace Collage
 				{
 					// Above 104,857,600 pixels (100 × 1024 × 1024), JPEG is encoded in pieces. For
 					// example, 10240 × 10240 is exactly that limit and still renders in one piece.
-					if (Main.document.Width * Main.document.Height > 104857600 && text.Equals("JPEG (.jpg)"))
+					if (Main.document.Width * Main.document.Height > 104857600 && text.Equals(AppConstants.JpegFilterLabel))
 					{
 						flag = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Quality, worker);
 					}

@@ -523,7 +523,7 @@ namespace Collage
         {
             System.Windows.Media.Imaging.BitmapEncoder bitmapEncoder = null;
             System.Windows.Media.Imaging.BitmapMetadata bitmapMetadata = null;
-            if (format.Equals("JPEG (.jpg)"))
+            if (format.Equals(AppConstants.JpegFilterLabel))
             {
                 bitmapEncoder = new System.Windows.Media.Imaging.JpegBitmapEncoder();
                 int num = (int)(100.0 * quality);
@@ -543,12 +543,12 @@ namespace Collage
                 };
                 bitmapMetadata.Keywords = new System.Collections.ObjectModel.ReadOnlyCollection<string>(items);
             }
-            else if (format.Equals("PNG (.png)"))
+            else if (format.Equals(AppConstants.PngFilterLabel))
             {
                 bitmapEncoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
                 bitmapMetadata = new System.Windows.Media.Imaging.BitmapMetadata("png");
             }
-            else if (format.Equals("TIFF (.tiff)"))
+            else if (format.Equals(AppConstants.TiffFilterLabel))
             {
                 bitmapEncoder = new System.Windows.Media.Imaging.TiffBitmapEncoder();
                 (bitmapEncoder as System.Windows.Media.Imaging.TiffBitmapEncoder).Compression = System.Windows.Media.Imaging.TiffCompressOption.Default;
@@ -580,7 +580,7 @@ namespace Collage
 
         public void RefreshLayoutOptions()
         {
-            if (this.document.StyleName.Equals("grid"))
+            if (this.document.StyleName.Equals(AppConstants.GridLayoutName))
             {
                 this.GridOptionsPanel.Visibility = System.Windows.Visibility.Visible;
                 this.SpacingPanel.Visibility = System.Windows.Visibility.Collapsed;
@@ -591,7 +591,7 @@ namespace Collage
                 this.ShadowPanel.Visibility = System.Windows.Visibility.Collapsed;
                 return;
             }
-            if (this.document.StyleName.Equals("hexagon"))
+            if (this.document.StyleName.Equals(AppConstants.HexagonLayoutName))
             {
                 this.GridOptionsPanel.Visibility = System.Windows.Visibility.Collapsed;
                 this.SpacingPanel.Visibility = System.Windows.Visibility.Collapsed;
@@ -602,7 +602,7 @@ namespace Collage
                 this.ShadowPanel.Visibility = System.Windows.Visibility.Collapsed;
                 return;
             }
-            if (this.document.StyleName.Equals("freeform"))
+            if (this.document.StyleName.Equals(AppConstants.FreeformLayoutName))
             {
                 this.GridOptionsPanel.Visibility = System.Windows.Visibility.Collapsed;
                 this.SpacingPanel.Visibility = System.Windows.Visibility.Visible;

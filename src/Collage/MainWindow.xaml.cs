@@ -64,13 +64,13 @@ namespace Collage
 
 		private CollageBase CreateCollage(string styleName) {
 			CollageBase collageInfoToSet = null;
-			if (styleName.Equals("grid")) {
+			if (styleName.Equals(AppConstants.GridLayoutName)) {
 				collageInfoToSet = new MosaicGridLayout();
 				
-			} else if (styleName.Equals("hexagon")) {
+			} else if (styleName.Equals(AppConstants.HexagonLayoutName)) {
 				collageInfoToSet = new MosaicGenerator();
 				
-			} else if (styleName.Equals("freeform")) {
+			} else if (styleName.Equals(AppConstants.FreeformLayoutName)) {
 				collageInfoToSet = new FreeformMosaicLayout();
 				
 			} else {
@@ -142,7 +142,7 @@ namespace Collage
 				if(validFile) {
 					string json = Encoding.UTF8.GetString(fileBytes,jsonOffset,jsonLength);
 					Dictionary<object, object> openedJson = JsonConvert.DeserializeObject<Dictionary<object, object>>(json);
-					string csString = (string) openedJson["cs"];
+					string csString = (string) openedJson[AppConstants.StyleNameKey];
 					loadContext.Document = this.CreateCollage(csString);
 					if (loadContext.Document == null) {
 						validFile = false;
@@ -182,7 +182,7 @@ namespace Collage
 
 			string filterName = GetExportFilterName(currentFilePath);
 			if (filterName.Equals(AppConstants.DesignFilterLabel)) {
-				filterName = "JPEG (.jpg)";
+				filterName = AppConstants.JpegFilterLabel;
 			}
 			
 			string filenamePrefix = System.IO.Path.GetTempPath();
@@ -190,11 +190,11 @@ namespace Collage
 			var myuuid = System.Guid.NewGuid();
 			filenamePrefix = filenamePrefix + body + myuuid.ToString();
 			string suffix = null;
-			if (filterName.Equals("JPEG (.jpg)")) {
+			if (filterName.Equals(AppConstants.JpegFilterLabel)) {
 				suffix = ".jpg";
-			} else if (filterName.Equals("PNG (.png)")) {
+			} else if (filterName.Equals(AppConstants.PngFilterLabel)) {
 				suffix = ".png";
-			} else if (filterName.Equals("TIFF (.tiff)")) {
+			} else if (filterName.Equals(AppConstants.TiffFilterLabel)) {
 				suffix = ".tiff";
 			}
 
@@ -305,7 +305,7 @@ namespace Collage
 				if (zipPath != null && zipPath.Length >0) {
 					string picturesFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 
-					string samplePicturesFolder = System.IO.Path.Combine(picturesFolder, "TeltaNor-Sample-Pictures-Dont-Modify-Or-Delete");
+					string samplePicturesFolder = System.IO.Path.Combine(picturesFolder, AppConstants.SamplePicturesFolder);
 					string repoUnzippedLocation = null;
 					if (sampleTilesIndexSelected == 1) {
 						repoUnzippedLocation = System.IO.Path.Combine(samplePicturesFolder,
@@ -386,14 +386,14 @@ namespace Collage
 			CollageBase toAdd = null;
 
 			if (ColumnsBox.SelectedIndex == 1) {
-				if (!document.StyleName.Equals("grid")) {
+				if (!document.StyleName.Equals(AppConstants.GridLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGridLayout();
 				} else {
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 3) {
-				if (!document.StyleName.Equals("hexagon")) {
+				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
 					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value0;
@@ -405,7 +405,7 @@ namespace Collage
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 4) {
-				if (!document.StyleName.Equals("hexagon")) {
+				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
 					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value1;
@@ -417,7 +417,7 @@ namespace Collage
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 2) {
-				if (!document.StyleName.Equals("hexagon")) {
+				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
 					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value2;
@@ -429,7 +429,7 @@ namespace Collage
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 5) {
-				if (!document.StyleName.Equals("hexagon")) {
+				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
 					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value3;
@@ -441,7 +441,7 @@ namespace Collage
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 6) {
-				if (!document.StyleName.Equals("hexagon")) {
+				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
 					((MosaicGenerator)toAdd).Shape = FiveLevelMode.Value4;
@@ -453,7 +453,7 @@ namespace Collage
 					return;
 				}
 			} else if (ColumnsBox.SelectedIndex == 0) {
-				if (document.StyleName.Equals("freeform")) {
+				if (document.StyleName.Equals(AppConstants.FreeformLayoutName)) {
 					return;
 				} else {
 					MarkDocumentDirty(true, false, "changeCollageType");
@@ -554,12 +554,12 @@ namespace Collage
 			if (this.isUpdatingControls)
 				return;
 			#region crop
-			if (document.StyleName.Equals("grid")) {
+			if (document.StyleName.Equals(AppConstants.GridLayoutName)) {
 				document.OpenCellCropDialog();
 			}
 			#endregion
 			#region crop-applyfilter
-			if (document.StyleName.Equals("hexagon")) {
+			if (document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 				document.OpenCellCropDialog();
 			}
 			#endregion crop-applyfilter
@@ -572,7 +572,7 @@ namespace Collage
 		private void deleteSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
 			if (this.isUpdatingControls)
 				return;
-			if (document.StyleName.Equals("freeform")) {
+			if (document.StyleName.Equals(AppConstants.FreeformLayoutName)) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).DeleteSelected();
 				this.CollageView.InvalidateVisual();
@@ -584,7 +584,7 @@ namespace Collage
 		private void moveUpSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
 			if (this.isUpdatingControls)
 				return;
-			if (document.StyleName.Equals("freeform")) {
+			if (document.StyleName.Equals(AppConstants.FreeformLayoutName)) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).MoveSelectedToEnd();
 				this.CollageView.InvalidateVisual();
@@ -596,7 +596,7 @@ namespace Collage
 		private void moveDownSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
 			if (this.isUpdatingControls)
 				return;
-			if (document.StyleName.Equals("freeform")) {
+			if (document.StyleName.Equals(AppConstants.FreeformLayoutName)) {
 				this.MarkDocumentDirty(true, false, null);
 				((FreeformMosaicLayout) document).MoveSelectedToStart();
 				this.CollageView.InvalidateVisual();
@@ -625,7 +625,7 @@ namespace Collage
 					HideBusy("Collage Generated.");
 				} else {
 					HideBusy(null);
-					MessageBox.Show (this, result["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"], result["GENERATE_MOSAIC_ERROR_TITLE_KEY"], MessageBoxButton.OK, MessageBoxImage.Information);
+					MessageBox.Show (this, result[AppConstants.MosaicErrorMessageKey], result[AppConstants.MosaicErrorTitleKey], MessageBoxButton.OK, MessageBoxImage.Information);
 				}
 				CollageView.InvalidateVisual();
 				UpdateControlsFromCollage();

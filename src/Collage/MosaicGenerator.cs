@@ -29,7 +29,7 @@ namespace Collage
         /// </summary>
         public MosaicGenerator() : base() 
         { 
-            StyleName = "hexagon";
+            StyleName = AppConstants.HexagonLayoutName;
             Shape = FiveLevelMode.Value0;
             FitGridToCellCount(false);
         }
@@ -619,16 +619,16 @@ namespace Collage
             if (ShapeImage == null)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
-                errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Shape";
-                errors["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please select a Shape.";
+                errors[AppConstants.MosaicErrorTitleKey] = "No Shape";
+                errors[AppConstants.MosaicErrorMessageKey] = "Please select a Shape.";
                 return errors;
             }
 
             if (ImageNames.Count <= 0)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
-                errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Pictures";
-                errors["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please add atleast one picture";
+                errors[AppConstants.MosaicErrorTitleKey] = "No Pictures";
+                errors[AppConstants.MosaicErrorMessageKey] = "Please add atleast one picture";
                 return errors;
             }
 

@@ -21,7 +21,7 @@ namespace Collage
         /// </summary>
         public MosaicGridLayout()
         {
-            StyleName = "grid";
+            StyleName = AppConstants.GridLayoutName;
             GridRowCount = 2;
             GridColumnCount = 2;
             AspectRatio = 1;
@@ -473,15 +473,15 @@ namespace Collage
             if (ShapeImage == null)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
-                errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = ("No Shape");
-                errors["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = ("Please select a Shape.");
+                errors[AppConstants.MosaicErrorTitleKey] = "No Shape";
+                errors[AppConstants.MosaicErrorMessageKey] = "Please select a Shape.";
                 return errors;
             }
             if (ImageNames.Count <= 0)
             {
                 Dictionary<string, string> errors = new Dictionary<string, string>();
-                errors["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = ("No Pictures");
-                errors["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = ("Please add atleast one picture");
+                errors[AppConstants.MosaicErrorTitleKey] = "No Pictures";
+                errors[AppConstants.MosaicErrorMessageKey] = "Please add atleast one picture";
                 return errors;
             }
             // With 30 pictures this is 2, so no picture repeats inside the 5x5 window centred on

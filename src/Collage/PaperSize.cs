@@ -227,7 +227,7 @@ namespace Collage
         public static ArrayList GetCustomSizes()
         {
             ArrayList arrayList = new ArrayList();
-            ArrayList arrayList2 = PreferenceStore.GetArrayList("com.TeltaNor.custom_sizes");
+            ArrayList arrayList2 = PreferenceStore.GetArrayList(AppConstants.CustomSizesSettingKey);
             if (arrayList2 != null)
             {
                 for (int i = 0; i < arrayList2.Count; i++)
@@ -304,14 +304,14 @@ namespace Collage
             {
                 // This method only appends: it reads the whole stored list, adds one entry and
                 // writes the list back.
-                ArrayList arrayList2 = PreferenceStore.GetArrayList("com.TeltaNor.custom_sizes");
+                ArrayList arrayList2 = PreferenceStore.GetArrayList(AppConstants.CustomSizesSettingKey);
                 if (arrayList2 == null)
                 {
                     arrayList2 = new ArrayList();
                 }
                 Dictionary<object, object> value = size.ToDictionary();
                 arrayList2.Add(value);
-                PreferenceStore.SetArrayList("com.TeltaNor.custom_sizes", arrayList2);
+                PreferenceStore.SetArrayList(AppConstants.CustomSizesSettingKey, arrayList2);
                 return;
             }
         }

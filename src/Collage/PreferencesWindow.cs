@@ -19,7 +19,7 @@ namespace Collage
 		}
 		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
 		{
-			PreferenceStore.Remove("com.TeltaNor.custom_sizes");
+			PreferenceStore.Remove(AppConstants.CustomSizesSettingKey);
 			this.customSizesStatusText.Visibility = Visibility.Visible;
 		}
 	}

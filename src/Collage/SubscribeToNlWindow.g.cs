@@ -155,7 +155,7 @@ namespace Collage {
                         AppUtilities.Log("Status: " + (response as System.Net.HttpWebResponse).StatusDescription); 
                         if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK) {
                             subscribed = true;
-                            PreferenceStore.SetBool("hasSubscribedToNl", true);
+                            PreferenceStore.SetBool(AppConstants.HasSubscribedKey, true);
                         }
                         else {
                             subscribed = false;
@@ -183,7 +183,7 @@ namespace Collage {
         }
         
         private void dontShowAgainCheckbox_Checked(object sender, System.Windows.RoutedEventArgs e) {
-            PreferenceStore.SetBool("dontShowSubscribeToNl-6CE4DA4D-6F4F-4537-A892-4A876412E940", this.DontShowAgainCheckBox.IsChecked.Value);
+            PreferenceStore.SetBool(AppConstants.SubscribePromptHiddenKey, this.DontShowAgainCheckBox.IsChecked.Value);
         }
         
         /// <summary>
