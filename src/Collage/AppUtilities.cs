@@ -339,7 +339,7 @@ namespace Collage
         /// </summary>
         public static RenderTargetBitmap RenderOnWhiteBackground(BitmapSource image)
         {
-            Rect rect = new Rect(0.0, 0.0, (double)image.PixelWidth, (double)image.PixelHeight);
+            Rect rect = new Rect(0.0, 0.0, image.PixelWidth, image.PixelHeight);
             RenderTargetBitmap bitmap = new RenderTargetBitmap(image.PixelWidth, image.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen())

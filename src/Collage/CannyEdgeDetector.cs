@@ -243,7 +243,7 @@ namespace Collage
                     if (gradientX[_i, _j] == 0)
                         theta = 90;
                     else
-                        theta = (float)(Math.Atan((float)gradientY[_i, _j] / gradientX[_i, _j]) * 180 / Math.PI);
+                        theta = (float)(Math.Atan(gradientY[_i, _j] / gradientX[_i, _j]) * 180 / Math.PI);
 
                     if (-22.5 < theta && theta <= 22.5 || 157.5 < theta && theta <= -157.5)
                     {

@@ -147,7 +147,7 @@ namespace Collage
 				// Canvas coordinates are mapped through the rectangle the preview draws the bitmap
 				// into. For example, a 2000-pixel bitmap in a 500-wide rectangle gives scale 4, so a
 				// 50 brush at (100,100) becomes a 200-pixel circle centred at (400,400).
-				double scale = (double)((MainWindow)this.Owner).EditSourceBitmap.PixelWidth / fitRect.Width;
+				double scale = ((MainWindow)this.Owner).EditSourceBitmap.PixelWidth / fitRect.Width;
 				Rect rect = new Rect((this.LastPointX - fitRect.X) * scale - this.BrushSize * 0.5 * scale, (this.LastPointY - fitRect.Y) * scale - this.BrushSize * 0.5 * scale, this.BrushSize * scale, this.BrushSize * scale);
 				Geometry geometry = new EllipseGeometry(rect);
 				System.Windows.Media.Color color = this.IsDrawing ? System.Windows.Media.Color.FromArgb(byte.MaxValue, 0, 0, 0) : System.Windows.Media.Color.FromArgb(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);

@@ -295,14 +295,14 @@ namespace Collage
             // The clamps below run even when a key is absent, so current values are also forced
             // into range.
             if (mosaicInfo.ContainsKey("psbwf"))
-                this.BorderWidthFactor = (double)Convert.ToDouble(mosaicInfo["psbwf"]);
+                this.BorderWidthFactor = Convert.ToDouble(mosaicInfo["psbwf"]);
             if (this.BorderWidthFactor < GetMinBorderWidthFactor())
                 this.BorderWidthFactor = GetMinBorderWidthFactor();
             if (this.BorderWidthFactor > GetMaxBorderWidthFactor())
                 this.BorderWidthFactor = GetMaxBorderWidthFactor();
 
             if (mosaicInfo.ContainsKey("pspsf"))
-                this.PictureSizeFactor = (double)Convert.ToDouble(mosaicInfo["pspsf"]);
+                this.PictureSizeFactor = Convert.ToDouble(mosaicInfo["pspsf"]);
             if (this.PictureSizeFactor < GetMinPictureSizeFactor())
                 this.PictureSizeFactor = GetMinPictureSizeFactor();
             if (this.PictureSizeFactor > GetMaxPictureSizeFactor())
@@ -320,13 +320,13 @@ namespace Collage
                 this.ShadowEnabled = (bool)mosaicInfo["ids"];
 
             if (mosaicInfo.ContainsKey("sx"))
-                this.ShadowOffsetX = (double)Convert.ToDouble(mosaicInfo["sx"]);
+                this.ShadowOffsetX = Convert.ToDouble(mosaicInfo["sx"]);
 
             if (mosaicInfo.ContainsKey("sy"))
-                this.ShadowOffsetY = (double)Convert.ToDouble(mosaicInfo["sy"]);
+                this.ShadowOffsetY = Convert.ToDouble(mosaicInfo["sy"]);
 
             if (mosaicInfo.ContainsKey("sbl"))
-                this.ShadowBlurScale = (double)Convert.ToDouble(mosaicInfo["sbl"]);            
+                this.ShadowBlurScale = Convert.ToDouble(mosaicInfo["sbl"]);            
         }
 
         #endregion
@@ -511,7 +511,7 @@ namespace Collage
                 count++;
                 if(count % 10 == 0)
                 {
-                    worker.ReportProgress((int)(85 + 10.0 * ((double)count / (double)CellsToFill.Count)));
+                    worker.ReportProgress((int)(85 + 10.0 * ((double)count / CellsToFill.Count)));
                 }
             }
 
@@ -902,8 +902,8 @@ namespace Collage
                     // This is the vertical extent around the tile center: half the picture diagonal
                     // at the tile's scale, plus the border, plus ten times the shadow offset. Tiles
                     // lying wholly outside imageY..imageY+imageHeight (with 1 px slack) are skipped.
-                    double tileBottom = height * cell.Position.Y + borderWidth + 1.0 * cellMaxDiagonalLength * cell.Scale / 2 + 10 * shadowOffset;
-                    double tileTop = height * cell.Position.Y - borderWidth - 1.0 * cellMaxDiagonalLength * cell.Scale / 2 - 10 * shadowOffset;
+                    double tileBottom = height * cell.Position.Y + borderWidth + cellMaxDiagonalLength * cell.Scale / 2 + 10 * shadowOffset;
+                    double tileTop = height * cell.Position.Y - borderWidth - cellMaxDiagonalLength * cell.Scale / 2 - 10 * shadowOffset;
 
                     if (tileBottom < imageY - 1 || tileTop > imageY + imageHeight + 1)
                     {

@@ -44,9 +44,9 @@ namespace Collage
             // offset, and the left corner sits at 30.
             if (shape == default(FiveLevelMode))
             {
-                double columnFactor = 0.5 + 1.5 * (double)column;
+                double columnFactor = 0.5 + 1.5 * column;
                 double x = size * columnFactor + (width - columnsWidth) / 2.0;
-                double y = Math.Sqrt(3.0) * (double)row * size * 0.5 + (height - rowsHeight) / 2.0;
+                double y = Math.Sqrt(3.0) * row * size * 0.5 + (height - rowsHeight) / 2.0;
                 Point topLeft = new Point(x, y);
                 Point topRight = new Point(x + size, y);
                 Point right = new Point(x + 1.5 * size, y + 0.5 * Math.Sqrt(3.0) * size);
@@ -64,9 +64,9 @@ namespace Collage
             {
                 // Pointy-topped hexagon, sqrt(3)*size wide and 2*size tall. Columns step half a
                 // width and rows 1.5*size, so the same one-row-one-column pairing applies.
-                double columnFactor = 0.5 * (double)column + 0.5;
+                double columnFactor = 0.5 * column + 0.5;
                 double x = columnFactor * Math.Sqrt(3.0) * size + (width - columnsWidth) / 2.0;
-                double y = (double)row * size * 1.5 + (height - rowsHeight) / 2.0;
+                double y = row * size * 1.5 + (height - rowsHeight) / 2.0;
                 Point top = new Point(x, y);
                 Point upperRight = new Point(x + size * Math.Sqrt(3.0) * 0.5, y + 0.5 * size);
                 Point lowerRight = new Point(x + size * Math.Sqrt(3.0) * 0.5, y + 1.5 * size);
@@ -84,9 +84,9 @@ namespace Collage
             {
                 // Square with the same height and horizontal centre as the flat-topped hexagon in
                 // the same cell.
-                double columnFactor = 0.5 + 1.5 * (double)column;
+                double columnFactor = 0.5 + 1.5 * column;
                 double x = size * columnFactor + (width - columnsWidth) / 2.0;
-                double y = Math.Sqrt(3.0) * (double)row * size * 0.5 + (height - rowsHeight) / 2.0;
+                double y = Math.Sqrt(3.0) * row * size * 0.5 + (height - rowsHeight) / 2.0;
                 double side = Math.Sqrt(3.0) * size;
                 // Centres the square on x + size/2, the hexagon's centre. Example: size 10 gives
                 // side 17.32, and x moves left by 3.66.
@@ -104,9 +104,9 @@ namespace Collage
             {
                 // Diamond with edge length size and diagonals sqrt(2)*size. Both rows and columns
                 // step half a diagonal.
-                double columnFactor = 0.5 * (double)column + 0.5;
+                double columnFactor = 0.5 * column + 0.5;
                 double x = columnFactor * Math.Sqrt(2.0) * size + (width - columnsWidth) / 2.0;
-                double y = (double)row * size * (1.0 / Math.Sqrt(2.0)) + (height - rowsHeight) / 2.0;
+                double y = row * size * (1.0 / Math.Sqrt(2.0)) + (height - rowsHeight) / 2.0;
                 Point top = new Point(x, y);
                 Point right = new Point(x + size * Math.Sqrt(2.0) * 0.5, y + size * Math.Sqrt(2.0) * 0.5);
                 Point bottom = new Point(x, y + size * Math.Sqrt(2.0));
@@ -123,8 +123,8 @@ namespace Collage
                 // point-up one.
                 if (Math.Abs(column % 2) == 0 && Math.Abs(row % 2) == 0 || (Math.Abs(column % 2) == 1 && Math.Abs(row % 2) == 1))
                 {
-                    double x = 0.5 * (double)column * size + (width - columnsWidth) / 2.0;
-                    double y = Math.Sqrt(3.0) * 0.5 * (double)row * size + (height - rowsHeight) / 2.0;
+                    double x = 0.5 * column * size + (width - columnsWidth) / 2.0;
+                    double y = Math.Sqrt(3.0) * 0.5 * row * size + (height - rowsHeight) / 2.0;
                     Point topLeft = new Point(x, y);
                     Point topRight = new Point(x + size, y);
                     Point bottom = new Point(x + 0.5 * size, y + size * Math.Sqrt(3.0) * 0.5);
@@ -136,8 +136,8 @@ namespace Collage
                 {
                     // The apex lands on the right top corner of the point-down neighbour to its
                     // left, so the two triangles share an edge.
-                    double x = 0.5 * size * (double)(1 + column) + (width - columnsWidth) / 2.0;
-                    double y = Math.Sqrt(3.0) * 0.5 * (double)row * size + (height - rowsHeight) / 2.0;
+                    double x = 0.5 * size * (1 + column) + (width - columnsWidth) / 2.0;
+                    double y = Math.Sqrt(3.0) * 0.5 * row * size + (height - rowsHeight) / 2.0;
                     Point top = new Point(x, y);
                     Point bottomRight = new Point(x + 0.5 * size, y + size * Math.Sqrt(3.0) * 0.5);
                     Point bottomLeft = new Point(x - 0.5 * size, y + size * Math.Sqrt(3.0) * 0.5);

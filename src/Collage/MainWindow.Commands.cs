@@ -83,9 +83,9 @@ namespace Collage
 				{
 					this.SpacingSlider.Value = freeform.PictureSizeFactor;
 				}
-				if (this.MarginSlider.Value != (double)freeform.RotationRange)
+				if (this.MarginSlider.Value != freeform.RotationRange)
 				{
-					this.MarginSlider.Value = (double)freeform.RotationRange;
+					this.MarginSlider.Value = freeform.RotationRange;
 				}
 				if (this.BackgroundOpacitySlider.Value != freeform.BorderWidthFactor)
 				{
@@ -390,12 +390,12 @@ namespace Collage
 				// Slices share the range from 5% to 95% of the progress bar. With 4 slices each
 				// gets 22.5%. Slice 3 starts at 50 and reports 64, 68 and 71 at its 65%, 80% and
 				// 95% points.
-				double progressPerFragment = 90.0 * (1.0 / (double)fragmentCount);
+				double progressPerFragment = 90.0 * (1.0 / fragmentCount);
 				for (int i = 1; i <= fragmentCount; i++)
 				{
 					AppUtilities.ReleaseMemory();
 					AppUtilities.Log("handle fragment:" + i);
-					int progressBase = (int)(5.0 + ((double)i - 1.0) * progressPerFragment);
+					int progressBase = (int)(5.0 + (i - 1.0) * progressPerFragment);
 					RenderTargetBitmap renderTargetBitmap = this.RenderTile(width, height, (i - 1) * fragmentHeight, fragmentHeight, worker, progressBase, progressPerFragment * 0.5);
 					renderTargetBitmap.Freeze();
 					JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
@@ -415,7 +415,7 @@ namespace Collage
 					AppUtilities.ReleaseMemory();
 					if (worker != null)
 					{
-						worker.ReportProgress((int)((double)progressBase + progressPerFragment * 0.65));
+						worker.ReportProgress((int)(progressBase + progressPerFragment * 0.65));
 					}
 					jpeg_error_mgr decompressErrorManager = new jpeg_error_mgr();
 					jpeg_decompress_struct decompressInfo = new jpeg_decompress_struct(decompressErrorManager);
@@ -455,7 +455,7 @@ namespace Collage
 					AppUtilities.ReleaseMemory();
 					if (worker != null)
 					{
-						worker.ReportProgress((int)((double)progressBase + progressPerFragment * 0.8));
+						worker.ReportProgress((int)(progressBase + progressPerFragment * 0.8));
 					}
 					// Rows are copied one at a time through a single-row buffer, so only one
 					// decoded row is held at once. With a width of 20000 and 3 components a row is
@@ -474,7 +474,7 @@ namespace Collage
 					memoryStream = null;
 					if (worker != null)
 					{
-						worker.ReportProgress((int)((double)progressBase + progressPerFragment * 0.95));
+						worker.ReportProgress((int)(progressBase + progressPerFragment * 0.95));
 					}
 					fileStream.Flush();
 				}

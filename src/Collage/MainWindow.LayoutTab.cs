@@ -35,7 +35,7 @@ namespace Collage
                     // Reads byte offset 2 of each 4-byte pixel. Divided by 256, a byte of 230
                     // gives 0.898 and counts as content, while 231 gives 0.902 and counts as
                     // background.
-                    double red = (double)colourBytesBgra[xByteIndex + 2] / 256.0;
+                    double red = colourBytesBgra[xByteIndex + 2] / 256.0;
                     if (red < 0.9) {
                         if (x < minx) { minx = x; }
                         if (x > maxx) { maxx = x; }
@@ -54,33 +54,33 @@ namespace Collage
                 int width1 = (maxx - minx + 1);
                 int height1 = (maxy - miny + 1);
                 //expand othe image to catch more
-                x1 = (int)((double)x1 - 0.01 * width1);
+                x1 = (int)(x1 - 0.01 * width1);
                 if (x1 < 0) {
                     x1 = 0;
                 }
-                width1 = (int)((double)width1 * 1.02);
+                width1 = (int)(width1 * 1.02);
                 // Clamps so the crop never runs past the right edge, because CroppedBitmap rejects
                 // a rect outside its source.
                 if ((width1 + x1) > source.PixelWidth) {
                     width1 = source.PixelWidth - x1;
                 }
                 //--height
-                y1 = (int)((double)y1 - 0.01 * height1);
+                y1 = (int)(y1 - 0.01 * height1);
                 if (y1 < 0) {
                     y1 = 0;
                 }
-                height1 = (int)((double)height1 * 1.02);
+                height1 = (int)(height1 * 1.02);
                 if ((height1 + y1) > source.PixelHeight) {
                     height1 = source.PixelHeight - y1;
                 } //--height
 
-                Rect shape_rect = new Rect((double)x1, (double)y1, (double)width1, (double)height1);
+                Rect shape_rect = new Rect(x1, y1, width1, height1);
 
                 return shape_rect;
             }
 
             AppUtilities.Log("no shape");
-            return new Rect(0.0, 0.0, (double)source.PixelWidth, (double)source.PixelHeight);
+            return new Rect(0.0, 0.0, source.PixelWidth, source.PixelHeight);
         } //region FindContentBounds
         /// <summary>
         /// Crops to the content box, then centres it on a white bitmap 10% larger in each axis.
@@ -99,8 +99,8 @@ namespace Collage
             using (DrawingContext drawingContext = visual.RenderOpen()) {
                 // The white fill is drawn first so the 10% margin reads as background, not
                 // transparent.
-                drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new Rect(0.0, 0.0, (double)renderTargetBitmap.PixelWidth, (double)renderTargetBitmap.PixelHeight));
-                drawingContext.DrawImage(croppedBitmap, new Rect(((double)bitmap_width - rect_shape.Width) * 0.5, ((double)bitmap_height - rect_shape.Height) * 0.5, rect_shape.Width, rect_shape.Height));
+                drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new Rect(0.0, 0.0, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight));
+                drawingContext.DrawImage(croppedBitmap, new Rect((bitmap_width - rect_shape.Width) * 0.5, (bitmap_height - rect_shape.Height) * 0.5, rect_shape.Width, rect_shape.Height));
             }
             renderTargetBitmap.Render(visual);
             return renderTargetBitmap;
@@ -117,21 +117,21 @@ namespace Collage
             // If the content is narrower in aspect than the canvas, the height is fitted;
             // otherwise the width is. Example: 220x110 (2.0) into 300x300 (1.0) takes the else
             // branch, giving width 300, height 150 and y 75.
-            if (((double)renderTargetBitmap.PixelWidth / (double)renderTargetBitmap.PixelHeight) < (((double)renderTargetBitmap2.PixelWidth * 1.0) / (double)renderTargetBitmap2.PixelHeight)) {
+            if (((double)renderTargetBitmap.PixelWidth / renderTargetBitmap.PixelHeight) < ((renderTargetBitmap2.PixelWidth * 1.0) / renderTargetBitmap2.PixelHeight)) {
                 rect.Y = 0.0;
                 rect.Height = renderTargetBitmap2.PixelHeight;
-                rect.Width = renderTargetBitmap2.PixelHeight * ((double)renderTargetBitmap.PixelWidth / (double)renderTargetBitmap.PixelHeight);
-                rect.X = ((double)renderTargetBitmap2.PixelWidth - rect.Width) * 0.5;
+                rect.Width = renderTargetBitmap2.PixelHeight * ((double)renderTargetBitmap.PixelWidth / renderTargetBitmap.PixelHeight);
+                rect.X = (renderTargetBitmap2.PixelWidth - rect.Width) * 0.5;
             }
             else {
                 rect.X = 0.0;
                 rect.Width = renderTargetBitmap2.PixelWidth;
-                rect.Height = renderTargetBitmap2.PixelWidth * ((double)renderTargetBitmap.PixelHeight / (double)renderTargetBitmap.PixelWidth);
-                rect.Y = ((double)renderTargetBitmap2.PixelHeight - rect.Height) * 0.5;
+                rect.Height = renderTargetBitmap2.PixelWidth * ((double)renderTargetBitmap.PixelHeight / renderTargetBitmap.PixelWidth);
+                rect.Y = (renderTargetBitmap2.PixelHeight - rect.Height) * 0.5;
             }
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
-                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, (double)renderTargetBitmap2.PixelWidth, (double)renderTargetBitmap2.PixelHeight));
+                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, renderTargetBitmap2.PixelWidth, renderTargetBitmap2.PixelHeight));
                 drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
                 drawingContext.DrawImage(renderTargetBitmap, rect);
             }
@@ -198,8 +198,8 @@ namespace Collage
             RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
-                drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)bitmapImage.PixelWidth, (double)bitmapImage.PixelHeight)));
-                drawingContext.DrawImage(bitmapImage, new Rect(0.0, 0.0, (double)bitmapImage.PixelWidth, (double)bitmapImage.PixelHeight));
+                drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, bitmapImage.PixelWidth, bitmapImage.PixelHeight)));
+                drawingContext.DrawImage(bitmapImage, new Rect(0.0, 0.0, bitmapImage.PixelWidth, bitmapImage.PixelHeight));
             }
             bitmapRep.Render(visual);
             RenderTargetBitmap bitmap = this.FitBitmapToCanvas(bitmapRep);
@@ -225,7 +225,7 @@ namespace Collage
                 tempBitmapRep = this.document.CreateThumbnailBitmap();
                 DrawingVisual visual = new DrawingVisual();
                 using (DrawingContext drawingContext = visual.RenderOpen()) {
-                    drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)tempBitmapRep.PixelWidth, (double)tempBitmapRep.PixelHeight)));
+                    drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, tempBitmapRep.PixelWidth, tempBitmapRep.PixelHeight)));
 
                     // The string in ShapeText is the text drawn, FontFamilyName picks the
                     // face, and Verdana is the fallback face.
@@ -235,8 +235,8 @@ namespace Collage
                     // Shrinks by 1% steps until both dimensions fit, or grows by 1% steps until
                     // either reaches 95% of the canvas. Example: text 1000 wide on an 800-wide
                     // canvas takes about 23 shrink steps, since 0.99^23 is about 0.79.
-                    if (formattedText.Width > (double)tempBitmapRep.PixelWidth || formattedText.Height > (double)tempBitmapRep.PixelHeight) {
-                        while (formattedText.Width > (double)tempBitmapRep.PixelWidth || formattedText.Height > (double)tempBitmapRep.PixelHeight) {
+                    if (formattedText.Width > tempBitmapRep.PixelWidth || formattedText.Height > tempBitmapRep.PixelHeight) {
+                        while (formattedText.Width > tempBitmapRep.PixelWidth || formattedText.Height > tempBitmapRep.PixelHeight) {
                             // The fitted size is written back to TextFontSize, so the next call
                             // starts from it.
                             this.TextFontSize = 0.99 * this.TextFontSize;
@@ -244,7 +244,7 @@ namespace Collage
                         }
                     }
                     else {
-                        while (formattedText.Width < 0.95 * (double)tempBitmapRep.PixelWidth && formattedText.Height < 0.95 * (double)tempBitmapRep.PixelHeight) {
+                        while (formattedText.Width < 0.95 * tempBitmapRep.PixelWidth && formattedText.Height < 0.95 * tempBitmapRep.PixelHeight) {
                             this.TextFontSize = 1.01 * this.TextFontSize;
                             formattedText.SetFontSize(this.TextFontSize);
                         }
@@ -257,13 +257,13 @@ namespace Collage
                     // MaxTextWidth places centred text around the origin and right-aligned text
                     // ending at it. Example: canvas 800 and text 600 give x 100 for left, 400 for
                     // centre and 700 for right.
-                    Point origin = new Point(((double)tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                    Point origin = new Point((tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, (tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
                     if (this.TextAlign == TextAlignment.Center) {
-                        origin = new Point((double)tempBitmapRep.PixelWidth / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                        origin = new Point(tempBitmapRep.PixelWidth / 2.0, (tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
                     }
                     else {
                         if (this.TextAlign == TextAlignment.Right) {
-                            origin = new Point((double)tempBitmapRep.PixelWidth - ((double)tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, ((double)tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
+                            origin = new Point(tempBitmapRep.PixelWidth - (tempBitmapRep.PixelWidth - formattedText.Width) / 2.0, (tempBitmapRep.PixelHeight - formattedText.Height) / 2.0);
                         }
                     }
                     drawingContext.DrawText(formattedText, origin);
@@ -283,10 +283,10 @@ namespace Collage
             this.EditSourceBitmap = this.document.CreateThumbnailBitmap();
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
-                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
+                Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, this.EditSourceBitmap.PixelWidth, this.EditSourceBitmap.PixelHeight));
                 drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
                 if (this.document.ShapeImage != null) {
-                    drawingContext.DrawImage(this.document.ShapeImage, new Rect(0.0, 0.0, (double)this.EditSourceBitmap.PixelWidth, (double)this.EditSourceBitmap.PixelHeight));
+                    drawingContext.DrawImage(this.document.ShapeImage, new Rect(0.0, 0.0, this.EditSourceBitmap.PixelWidth, this.EditSourceBitmap.PixelHeight));
                 }
             }
             this.EditSourceBitmap.Render(visual);
@@ -319,20 +319,20 @@ namespace Collage
                     RenderTargetBitmap bmp = this.document.CreateThumbnailBitmap();
                     DrawingVisual visual = new DrawingVisual();
                     using (DrawingContext drawingContext = visual.RenderOpen()) {
-                        drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, (double)bmp.PixelWidth, (double)bmp.PixelHeight)));
+                        drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, bmp.PixelWidth, bmp.PixelHeight)));
                         double width;
                         double height;
                         // Aspect-fits the picture inside the canvas. Example: a 4:3 picture on a
                         // square canvas is wider, so it takes the full width at 0.75 of the
                         // height, centred vertically.
-                        if (bitmapImage.Width / bitmapImage.Height > (1.0 * (double)bmp.PixelWidth / (double)bmp.PixelHeight)) {
-                            width = (double)bmp.PixelWidth;
+                        if (bitmapImage.Width / bitmapImage.Height > (1.0 * bmp.PixelWidth / bmp.PixelHeight)) {
+                            width = bmp.PixelWidth;
                             height = width * (bitmapImage.Height / bitmapImage.Width);
                         } else {
                             height = bmp.PixelHeight;
                             width = height * (bitmapImage.Width / bitmapImage.Height);
                         }
-                        drawingContext.DrawImage(bitmapImage, new Rect(((double)bmp.PixelWidth - width) * 0.5, ((double)bmp.PixelHeight - height) * 0.5, width, height));
+                        drawingContext.DrawImage(bitmapImage, new Rect((bmp.PixelWidth - width) * 0.5, (bmp.PixelHeight - height) * 0.5, width, height));
                     }
                     bmp.Render(visual);
 
@@ -341,7 +341,7 @@ namespace Collage
                     Dictionary<string, object> Parameters = new Dictionary<string, object>();
                     Parameters.Add(AppConstants.CropNewShapeImageKey, AppConstants.CropNewShapeImageKey);
                     // The crop dialog gets the document's width-to-height ratio.
-                    cropWindow.Open(bmp, ((double)this.document.Width / (double)this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
+                    cropWindow.Open(bmp, ((double)this.document.Width / this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
                 }
             }
         } //region selectPictureAsShapeStart

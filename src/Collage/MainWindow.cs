@@ -319,7 +319,7 @@ namespace Collage
                 "MB",
                 "GB"
             };
-            double num = (double)e.BytesReceived;
+            double num = e.BytesReceived;
             int num2 = 0;
             while (num >= 1024.0)
             {
@@ -475,9 +475,9 @@ namespace Collage
             drawingVisual.Transform = new System.Windows.Media.TranslateTransform
             {
                 X = 0.0,
-                Y = (double)(-(double)top)
+                Y = -(double)top
             };
-            this.document.DrawCollage(drawingVisual, width, height, (double)top, (double)num, true, worker, progressStart, progressRange);
+            this.document.DrawCollage(drawingVisual, width, height, top, num, true, worker, progressStart, progressRange);
             System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap.Render(drawingVisual);
             return renderTargetBitmap;
@@ -487,26 +487,26 @@ namespace Collage
         {
             if (this.document.Resolution < 96)
             {
-                System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, (double)this.document.Resolution, (double)this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
+                System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, this.document.Resolution, this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
                 System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
-                this.document.DrawCollage(drawingVisual, (double)width * (96.0 / (double)this.document.Resolution), (double)height * (96.0 / (double)this.document.Resolution), 0.0, (double)height * (96.0 / (double)this.document.Resolution), true, worker, 5.0, 90.0);
+                this.document.DrawCollage(drawingVisual, width * (96.0 / this.document.Resolution), height * (96.0 / this.document.Resolution), 0.0, height * (96.0 / this.document.Resolution), true, worker, 5.0, 90.0);
                 renderTargetBitmap.Render(drawingVisual);
                 return renderTargetBitmap;
             }
             System.Windows.Media.DrawingVisual drawingVisual2 = new System.Windows.Media.DrawingVisual();
-            this.document.DrawCollage(drawingVisual2, (double)width, (double)height, 0.0, (double)height, true, worker, 5.0, 90.0);
+            this.document.DrawCollage(drawingVisual2, width, height, 0.0, height, true, worker, 5.0, 90.0);
             System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap2 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap2.Render(drawingVisual2);
             if (this.document.Resolution == 96)
             {
                 return renderTargetBitmap2;
             }
-            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap3 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, (double)this.document.Resolution, (double)this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap3 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, this.document.Resolution, this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
             System.Windows.Media.DrawingVisual drawingVisual3 = new System.Windows.Media.DrawingVisual();
             using (System.Windows.Media.DrawingContext drawingContext = drawingVisual3.RenderOpen())
             {
-                drawingContext.PushTransform(new System.Windows.Media.ScaleTransform((double)(96.0 / (double)this.document.Resolution), (double)(96.0 / (double)this.document.Resolution)));
-                drawingContext.DrawImage(renderTargetBitmap2, new System.Windows.Rect(0.0, 0.0, (double)width, (double)height));
+                drawingContext.PushTransform(new System.Windows.Media.ScaleTransform(96.0 / this.document.Resolution, 96.0 / this.document.Resolution));
+                drawingContext.DrawImage(renderTargetBitmap2, new System.Windows.Rect(0.0, 0.0, width, height));
             }
             renderTargetBitmap3.Render(drawingVisual3);
             return renderTargetBitmap3;

@@ -39,9 +39,9 @@ namespace Collage
 
 			Array.Copy(teltaNorNonNaturalHeader, 0, wholeBytes, current, teltaNorNonNaturalHeader.Length);
 			current = current + teltaNorNonNaturalHeader.Length;
-			wholeBytes[current] = (byte) 11;
+			wholeBytes[current] = 11;
 			current ++;
-			wholeBytes[current] = (byte) 1;
+			wholeBytes[current] = 1;
 			current ++;
 			Array.Copy(infoJsonBytesOfLength32, 0, wholeBytes, current, infoJsonBytesOfLength32.Length);
 			current = current + infoJsonBytesOfLength32.Length;

@@ -98,7 +98,7 @@ namespace Collage
         public double GetSizeForColumns(double width, int columns) // Rectangle Width
         {
             if (Shape == FiveLevelMode.Value0 || Shape == FiveLevelMode.Value2)
-            { return width * 1.0 / (1.5 * columns + 0.5); }
+            { return width / (1.5 * columns + 0.5); }
             else if (Shape == FiveLevelMode.Value1)
             { return width * 2.0 / (Math.Sqrt(3.0) * (columns + 1.0)); }
             else if (Shape == FiveLevelMode.Value3)
@@ -960,10 +960,10 @@ namespace Collage
             }
             if (pixelCount5050Total > 0)
             {
-                pictureSamplingInfo.Alpha = pictureSamplingInfo.Alpha / (1.0 * pixelCount5050Total);
-                pictureSamplingInfo.R = pictureSamplingInfo.R / (1.0 * pixelCount5050Total);
-                pictureSamplingInfo.G = pictureSamplingInfo.G / (1.0 * pixelCount5050Total);
-                pictureSamplingInfo.B = pictureSamplingInfo.B / (1.0 * pixelCount5050Total);
+                pictureSamplingInfo.Alpha = pictureSamplingInfo.Alpha / pixelCount5050Total;
+                pictureSamplingInfo.R = pictureSamplingInfo.R / pixelCount5050Total;
+                pictureSamplingInfo.G = pictureSamplingInfo.G / pixelCount5050Total;
+                pictureSamplingInfo.B = pictureSamplingInfo.B / pixelCount5050Total;
             }
             else { pictureSamplingInfo.Alpha = 1.0; pictureSamplingInfo.R = 1.0; pictureSamplingInfo.G = 1.0; pictureSamplingInfo.B = 1.0; }
             if (surrounding5050Count00 > 0)

@@ -391,7 +391,7 @@ namespace Collage
         /// </summary>
         public double ComputeCellMargin(double width, double height)
         {
-            double cellHeight = 1.0 * height / GridRowCount;
+            double cellHeight = height / GridRowCount;
             double cellWidth = AspectRatio * cellHeight;
             double spacing = (cellWidth < cellHeight) ? cellWidth * CellSpacing : cellHeight * CellSpacing;
             double margin = 0.5 * spacing;
@@ -399,7 +399,7 @@ namespace Collage
         }
         public Rect GetCellBounds(int row, int column, double margin, double width, double height, bool forExport)
         {
-            double cellHeight = 1.0 * height / GridRowCount;
+            double cellHeight = height / GridRowCount;
             double cellWidth = AspectRatio * cellHeight;
             // On screen each cell grows by 0.1%, so neighbouring pictures overlap slightly at
             // their edges.
@@ -410,7 +410,7 @@ namespace Collage
             }
             // The vertical margin is scaled by 1/AspectRatio. At ratio 4/3, a margin of 15 becomes
             // 11.25 at top and bottom.
-            double verticalMargin = 1.0 * margin / AspectRatio;
+            double verticalMargin = margin / AspectRatio;
             Rect bounds = new Rect((column * cellWidth) + margin, (row * cellHeight) + verticalMargin, ((cellWidth - (2 * margin)) * overlap), ((cellHeight - (2 * verticalMargin)) * overlap));
             if (forExport)
             {
@@ -842,16 +842,16 @@ namespace Collage
             }
             // The centre is normalised to 0..1 of the image. With no weight, the region's top-left
             // corner is used instead.
-            double centerX = (1.0 * left) / (1.0 * imageWidth);
-            double centerY = (1.0 * top) / (1.0 * imageHeight);
+            double centerX = (1.0 * left) / imageWidth;
+            double centerY = (1.0 * top) / imageHeight;
 
             if (weightX > 0)
             {
-                centerX = weightedX / weightX / (1.0 * imageWidth);
+                centerX = weightedX / weightX / imageWidth;
             }
             if (weightY > 0)
             {
-                centerY = weightedY / weightY / (1.0 * imageHeight);
+                centerY = weightedY / weightY / imageHeight;
             }
             parameters.Center = new Point(centerX, centerY);
 
@@ -1138,8 +1138,8 @@ namespace Collage
                         if (!dragged.IsEmpty())
                         {
                             ImageItem target = (ImageItem)Cells[index];
-                            Cells[SelectedImagePos] = (CellBase)target;
-                            Cells[index] = (CellBase)dragged;
+                            Cells[SelectedImagePos] = target;
+                            Cells[index] = dragged;
                             SelectedImagePos = index;
                         }
                     }

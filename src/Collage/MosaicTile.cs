@@ -71,7 +71,7 @@ namespace Collage
             // A missing scale falls back to 1 rather than 0, which would draw the picture with no
             // size.
             if (photoitem.ContainsKey("ppsca"))
-                this.Scale = (double)Convert.ToDouble(photoitem["ppsca"]);
+                this.Scale = Convert.ToDouble(photoitem["ppsca"]);
             else
                 this.Scale = 1;
         }

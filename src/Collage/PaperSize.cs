@@ -82,14 +82,14 @@ namespace Collage
             switch (unit)
             {
                 case TriLevelMode.Value0:
-                    return (int)(value * (double)resolution);
+                    return (int)(value * resolution);
                 case TriLevelMode.Value1:
                     // 0.393700787 is inches per centimetre and 0.0393700787 inches per millimetre.
                     // The cast truncates: A4 at 300 gives 210 mm → 2480.3 → 2480 and 297 mm →
                     // 3507.9 → 3507.
-                    return (int)(value * 0.393700787 * (double)resolution);
+                    return (int)(value * 0.393700787 * resolution);
                 case TriLevelMode.Value2:
-                    return (int)(value * 0.0393700787 * (double)resolution);
+                    return (int)(value * 0.0393700787 * resolution);
                 case TriLevelMode.Value3:
                     // Pixel sizes ignore the resolution and drop any fraction.
                     return (int)value;
@@ -106,11 +106,11 @@ namespace Collage
                     // 2480 pixels at 300 dpi comes back as about 209.97 mm, not 210.
                     return pixels / (double)resolution;
                 case TriLevelMode.Value1:
-                    return pixels / (0.393700787 * (double)resolution);
+                    return pixels / (0.393700787 * resolution);
                 case TriLevelMode.Value2:
-                    return pixels / (0.0393700787 * (double)resolution);
+                    return pixels / (0.0393700787 * resolution);
                 case TriLevelMode.Value3:
-                    return (double)pixels;
+                    return pixels;
             }
             return -1.0;
         }

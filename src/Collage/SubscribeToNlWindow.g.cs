@@ -152,7 +152,7 @@ namespace Collage {
                     }
                     using (System.Net.WebResponse response = request.GetResponse()) {
                         System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)response;
-                        AppUtilities.Log("Status: " + (response as System.Net.HttpWebResponse).StatusDescription); 
+                        AppUtilities.Log("Status: " + httpResponse.StatusDescription); 
                         if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK) {
                             subscribed = true;
                             PreferenceStore.SetBool(AppConstants.HasSubscribedKey, true);

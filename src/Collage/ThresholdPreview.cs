@@ -26,9 +26,9 @@ namespace Collage
                     for (int j = 0; j < ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelHeight; j++)
                     {
                         int num2 = j * num + 4 * i;
-                        double num3 = (double)array[num2 + 2] / 256.0;
-                        double num4 = (double)array[num2 + 1] / 256.0;
-                        double num5 = (double)array[num2] / 256.0;
+                        double num3 = array[num2 + 2] / 256.0;
+                        double num4 = array[num2 + 1] / 256.0;
+                        double num5 = array[num2] / 256.0;
                         double num7 = 0.3 * num3 + 0.59 * num4 + 0.11 * num5;
                         byte b = 255;
                         if (num7 < this.ParentWindow.Threshold)
@@ -50,7 +50,7 @@ namespace Collage
                 DrawingVisual drawingVisual = new DrawingVisual();
                 using (DrawingContext drawingContext2 = drawingVisual.RenderOpen())
                 {
-                    Rect rect2 = new Rect(0.0, 0.0, (double)((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelWidth, (double)((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelHeight);
+                    Rect rect2 = new Rect(0.0, 0.0, ((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelWidth, ((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap.PixelHeight);
                     Geometry geometry = new RectangleGeometry(rect2);
                     drawingContext2.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, geometry);
                     drawingContext2.DrawImage(source, rect2);
