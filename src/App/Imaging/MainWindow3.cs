@@ -1,291 +1,316 @@
 using System;
-using System.ComponentModel;
-using System.Diagnostics;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
-using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Windows;
-using System.Xml;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Media.Imaging;
+using Xceed.Wpf.Toolkit;
+using Microsoft.Win32;
+using System.Windows.Ink;
+using System.Windows.Shapes;
+using BitMiracle.LibJpeg;
+using System.Management;
 
 namespace App.Imaging
 {
-    /// <summary>
-    /// Логика взаимодействия для MainWindow3.xaml
-    /// </summary>
-    public partial class MainWindow3
-    {
+	public partial class MainWindow3 : Window
+	{
+		private string currentFolder;
+		private AnnotationBase document;
+		private ArrayList formatItems;
 
-        #region Update
+		private double scale;					// Zoom factor of the preview
+		private Point rotationOrigin;
+		private Rect lastBounds;
+		private ToggleState currentMode;
+		private Point dragStartPoint;
+		private Point dragPoint;
+		private Point lastPoint;
+		private Rect clipRect;
 
-        private void DownloadAppcastDataCompleted(object sender, System.Net.DownloadDataCompletedEventArgs e)
-        {
-            try
-            {
-                if (!(e.Cancelled) && (e.Error == null) && (e.Result != null))
-                {
-                    string str = System.Text.Encoding.UTF8.GetString(e.Result);
-                    GeometryHelper.WriteLog(StringTable.GetString(8946));
-                    GeometryHelper.WriteLog(str);
-                    GeometryHelper.WriteLog(StringTable.GetString(9021));
-                    XmlDocument appcastXML = new XmlDocument();
-                    appcastXML.XmlResolver = null;
-                    appcastXML.LoadXml(str);
-                    XmlNode channel = appcastXML.SelectSingleNode(StringTable.GetString(9060));
-                    XmlNode item = channel.SelectSingleNode(StringTable.GetString(9093));
-                    string versionText = item.Attributes[StringTable.GetString(9112)].Value;
-                    GeometryHelper.WriteLog(StringTable.GetString(9143) + versionText);
-                    lastError2 = item.Attributes[StringTable.GetString(9174)].Value;
-                    appcastUrl = item.Attributes[StringTable.GetString(9181)].Value;
+		public string AppTitle;
+		public string FontName;
+		public FontStyle LabelFontStyle;
+		public FontWeight LabelFontWeight;
+		public FontStretch LabelFontStretch;
+		public new double FontSize;
+		public TextAlignment LabelAlignment;
+		public RenderTargetBitmap ThumbnailBitmap;
+		public RenderTargetBitmap PreviewBitmap;
+		public RenderTargetBitmap RenderedBitmap;
 
-                    XmlNode releaseNotes = channel.SelectSingleNode(StringTable.GetString(9194));
-                    string releaseNotesString = null;
-                    if (releaseNotes != null)
-                    {
-                        if (releaseNotes.InnerText != null)
-                        {
-                            //Replace@"&gt;" и "&lt;"
-                            releaseNotesString = System.Net.WebUtility.HtmlDecode(releaseNotes.InnerText);
-                        }
-                    }
+		/// <summary>
+		/// Read from PackedData when the field is initialised, which happens before any statement
+		/// in the constructor runs.
+		/// </summary>
+		private bool isUpdating = PackedData.ReadInt(7392) != 0;
+		private bool forceClose;
 
-                    Version appVersion = new Version(versionText);
-                    Version updateVersion = Assembly.GetExecutingAssembly().GetName().Version;
+		private List<ImageCacheData> pageEntries = new List<ImageCacheData>();
+		private List<ImageCacheData> pendingEntries = new List<ImageCacheData>();
 
-                    CacheFileMaintenance.Delete();
-                    if (updateVersion.CompareTo(appVersion) < 0)
-                    {
-                        GeometryHelper.WriteLog(StringTable.GetString(9227));
-                        UpdateDialog window = new UpdateDialog(versionText, updateVersion.ToString(), releaseNotesString);
-                        window.Owner = this;
-                        bool? result = window.ShowDialog();
-                    }
-                    else if (updateVersion.CompareTo(appVersion) == 0)
-                    {
-                        GeometryHelper.WriteLog(StringTable.GetString(9326));
-                        if (checkRequested)
-                        {
-                            string caption1 = StringTable.GetString(9415);
-                            string text1 = string.Concat(StringTable.GetString(7342), updateVersion.ToString(), StringTable.GetString(9452));
-                            MessageBoxButton button1 = MessageBoxButton.OK;
-                            MessageBoxImage icon1 = MessageBoxImage.Information;
-                            MessageBoxResult result1 = MessageBox.Show(text1, caption1, button1, icon1);
-                        }
-                    }
-                    else
-                    {
-                        if (checkRequested)
-                        {
-                            string messageBoxText2 = StringTable.GetString(9539);
-                            string text = string.Concat(StringTable.GetString(7342), updateVersion.ToString(), StringTable.GetString(9602), versionText);
-                            MessageBoxButton button2 = MessageBoxButton.OK;
-                            MessageBoxImage icon2 = MessageBoxImage.Asterisk;
-                            MessageBoxResult result2 = MessageBox.Show(text, messageBoxText2, button2, icon2);
-                        }
-                    }
-                }
-                else
-                {
-                    if (checkRequested)
-                    {
-                        string caption3 = StringTable.GetString(9691);
-                        string messageBoxText3 = StringTable.GetString(9718);
-                        MessageBoxButton button3 = MessageBoxButton.OK;
-                        MessageBoxImage icon3 = MessageBoxImage.Warning;
-                        MessageBoxResult result3 = MessageBox.Show(messageBoxText3, caption3, button3, icon3);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                GeometryHelper.WriteLog(StringTable.GetString(9868));
-                GeometryHelper.WriteLog(ex.ToString());
-            }
-        }
+		private string lastError;
+		private MainWindow2 currentItem;
+		private bool isSessionRestored;
+		private bool checkRequested;
+		private ProgressDialog appSettings;
+		private string appcastUrl;
+		private string lastError2;
 
-        void DownloadSetupProgressCallback(object sender, System.Net.DownloadProgressChangedEventArgs e)
-        {
-            string[] sizes = { StringTable.GetString(10006), StringTable.GetString(10009), StringTable.GetString(10014), StringTable.GetString(10019) };
-            double len = e.TotalBytesToReceive;
-            int order = 0;
-            while (len >= 1024 && order + 1 < sizes.Length)
-            {
-                order++;
-                len = len / 1024;
-            }
+		private DateTime lastAutoSave = DateTime.Now;
 
-            string updateSetupString = string.Format(StringTable.GetString(10024), len, sizes[order]);
-            appSettings.UpdateLoadingText.Content = string.Concat(StringTable.GetString(10049), updateSetupString, StringTable.GetString(10094));
-        }
+		internal Grid rootGrid;
+		internal Menu mainMenu;
+		internal MenuItem fileMenuItem;
+		internal MenuItem helpMenuItem;
+		internal TabControl mainTabs;
+		internal TabItem generalTab;
+		internal Button browseButton;
+		internal ComboBox folderSelector;
+		internal Button applyButton;
+		internal ListBox imageList;
+		internal Label captionLabel;
+		internal TabItem zoomTab;
+		internal ComboBox FormatComboBox;
+		internal RadioButton fitWidthRadio;
+		internal RadioButton fitPageRadio;
+		internal ComboBox collageTypeComboBox;
+		internal StackPanel printerPanel;
+		internal ComboBox paperComboBox;
+		internal StackPanel paperPanel;
+		internal Button printButton;
+		internal Button cancelButton;
+		internal Button okButton;
+		internal Button resetButton;
+		internal StackPanel HeaderPanel;
+		internal ComboBox marginComboBox;
+		internal StackPanel FooterPanel;
+		internal Slider topMarginSlider;
+		internal StackPanel ContentPanel;
+		internal Slider bottomMarginSlider;
+		internal TileVisualHost pageView;
+		internal Label StatusLabel;
+		internal StackPanel SidePanel;
+		internal Slider leftMarginSlider;
+		internal StackPanel rightMarginPanel;
+		internal ComboBox scaleComboBox;
+		internal Button scaleButton;
+		internal Rectangle previewRectangle;
+		internal StackPanel PreviewPanel;
+		internal Slider brightnessSlider;
+		internal Button resetBrightnessButton;
+		internal Rectangle contrastRectangle;
+		internal StackPanel ButtonPanel;
+		internal CheckBox grayscaleCheckBox;
+		internal Slider redSlider;
+		internal Slider greenSlider;
+		internal Slider blueSlider;
+		internal TabItem aboutTab;
+		internal Grid aboutGrid;
+		internal Grid footerGrid;
+		internal Button applyButton2;
+		internal Button resetButton2;
+		internal Button clearButton;
+		internal ScrollViewer contentScroller;
+		internal StackPanel familyPanel;
+		internal TextBox InputBox;
+		internal Label versionLabel;
+		internal StackPanel updatePanel;
+		internal Button checkUpdatesButton;
+		internal ComboBox ScaleComboBox;
+		internal RadioButton alignLeftRadio;
+		internal RadioButton alignCenterRadio;
+		internal RadioButton alignRightRadio;
+		internal RadioButton alignJustifyRadio;
+		internal Button downloadButton;
+		internal Rectangle colorPreview;
+		internal Slider opacitySlider;
+		internal StackPanel opacityPanel;
+		internal CheckBox autoCheckBox;
+		internal Slider intervalSlider;
+		internal Slider delaySlider;
+		internal Slider indentSlider;
+		internal StackPanel intervalPanel;
+		internal StackPanel delayPanel;
+		internal Slider backgroundOpacitySlider;
+		internal Button resetVolumeButton;
+		internal Rectangle backgroundPreview;
+		internal StackPanel stretchPanel;
+		internal Label valueLabel;
+		internal Border headerBorder;
+		internal CheckBox autoFitCheck;
+		internal CheckBox previewCheck;
+		internal Button exitButton;
+		internal Border footerBorder;
+		internal CollageVisualHost BusyOverlay;
+		internal Border zoomBorder;
+		internal Border previewBorder;
+		internal Label zoomLabel;
+		internal Button zoomInButton;
+		internal Button zoomOutButton;
+		internal Button zoomFitButton;
+		internal Button zoomResetButton;
+		internal Button closeZoomButton;
+		internal Grid zoomOverlay;
+		internal Button zoomOpenButton;
+		internal OverlayVisualHost preview;
+		internal Slider zoomSlider;
+		internal StatusBar mainStatusBar;
+		internal ProgressBar progressBar;
+		internal Label StatusLabel2;
 
-        string GetSetupFilePath()
-        {
-            string myDocsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            string updateSetupCachePath = System.IO.Path.Combine(myDocsPath, StringTable.GetString(10119));
-            return updateSetupCachePath;
-        }
+		private bool isDirty;
 
-        void DownloadSetupFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
-        {
-            bool hasError = false;
-            try
-            {
-                if (!(e.Cancelled) && (e.Error == null))
-                {
-                    string updateSetupCachePath = GetSetupFilePath();
-
-                    string hash = null;
-                    using (FileStream fileStream = new FileStream(updateSetupCachePath, FileMode.Open))
-                    {
-                        SHA1Managed sha1 = new SHA1Managed();
-                        byte[] hashBytes = sha1.ComputeHash(fileStream);
-                        hash = BitConverter.ToString(hashBytes)
-                        .Replace(StringTable.GetString(10160), string.Empty);
-                        hash = hash.ToUpper();
-                        GeometryHelper.WriteLog(StringTable.GetString(10163) + hash);
-                    }
-
-                    if (String.Equals(appcastUrl, hash))
-                    {
-                        appSettings.InstallButton.IsEnabled = true;
-                        appSettings.UpdateLoadingText.Content = StringTable.GetString(10178);
-                    }
-                    else
-                    {
-                        hasError = true;
-                    }
-                }
-                else
-                {
-                    hasError = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                hasError = true;
-                GeometryHelper.WriteLog(StringTable.GetString(10261));
-                GeometryHelper.WriteLog(ex.ToString());
-            }
-
-            if (hasError)
-            {
-                appSettings.UpdateLoadingText.Content = StringTable.GetString(10340);
-            }
-        }
-
-        public void DownloadSetup()
-        {
-            try
-            {
-                System.Net.WebClient client = new System.Net.WebClient();
-                client.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(DownloadSetupFileCompleted);
-                client.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(DownloadSetupProgressCallback);
-
-                string updateSetupCachePath = GetSetupFilePath();
-                client.DownloadFileAsync(new Uri(lastError2), updateSetupCachePath);
-
-                appSettings = new ProgressDialog();
-                appSettings.Owner = this;
-                bool? result = appSettings.ShowDialog();
-            }
-            catch (Exception ex)
-            {
-                GeometryHelper.WriteLog(StringTable.GetString(9951));
-                GeometryHelper.WriteLog(ex.ToString());
-            }
-        }
-
-        public void LaunchSetup()
-        {
-            String processPath = GetSetupFilePath();
-
-            Process process = Process.Start(processPath);
-            Application.Current.Shutdown();
-
-        }
-
-        public void ReservedHook()
-        {
-        }
-
-        private string GetCustomPath()
-        {
-            if (currentFolder == null) return StringTable.GetString(10409);
-            return Path.GetFileName(currentFolder);
-        }
-
-        private void ShowCustomMessage()
-        {
-            MainWindow3 window = this;
-            string prefix = StringTable.GetString(10426);
-            string path = GetCustomPath();
-            string dirtyMark;
-            if (!document.IsDirty)
-            {
-                dirtyMark = "";
-            }
-            else
-            {
-                dirtyMark = StringTable.GetString(10455);
-            }
-            window.Title = string.Concat(prefix, path, dirtyMark);
-        }
-
-        private void myDrawingView_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-			GeometryHelper.WriteLog(String.Format(StringTable.GetString(10458), GeometryHelper.GetTimeStamp()));
-        }
-
-		public void SetStatusMessage(String message)
+		public MainWindow3()
 		{
-			forceClose = false;
-			progressBar.Visibility = Visibility.Visible;
-			if (message != null)
+			formatItems = new ArrayList();
+			// The toolbar link is set before InitializeComponent, so the document already points
+			// at this window while the XAML loads.
+			document = new SplineCurve();
+			document.ActiveToolbar = this;
+			scale = PackedData.ReadDouble(7396);
+			rotationOrigin = new Point(PackedData.ReadDouble(7404), PackedData.ReadDouble(7412));
+			GeometryHelper.Initialize();
+			// The named controls are only assigned inside InitializeComponent, so every call below
+			// that touches them, including the Owner assignments, must stay after it.
+			InitializeComponent();
+			PopulateComboBoxes();
+			RebuildImageList();
+			BusyOverlay.Owner = this;
+			pageView.Owner = this;
+			preview.Owner = this;
+			FillFormatComboBox();
+			FillScaleComboBox();
+			UpdatePanelVisibility();
+			UpdateFromSettings();
+			UpdateControlStates();
+			ClearOverlay();
+			ShowCustomMessage();
+			// The calls above run while AppTitle, FontName and FontSize still hold their default
+			// values.
+			AppTitle = StringTable.GetString(6792);
+			FontName = StringTable.GetString(13702);
+			LabelFontStyle = FontStyles.Normal;
+			LabelFontWeight = FontWeights.Normal;
+			LabelFontStretch = FontStretches.Normal;
+			FontSize = PackedData.ReadDouble(7420);
+			LabelAlignment = (TextAlignment)PackedData.ReadInt(7428);
+
+			// Open a file handed over at start-up
+			if (Application.Current.Properties[StringTable.GetString(8611)] != null)
 			{
-				StatusLabel2.Content = message;
-				StatusLabel2.Visibility = Visibility.Visible;
+				string fileName = Application.Current.Properties[StringTable.GetString(8611)].ToString();
+				if (fileName != null)
+				{
+					// A read or open failure is logged in full and then propagates out of the
+					// constructor, so the window is not created.
+					try
+					{
+						byte[] data = File.ReadAllBytes(fileName);
+						OpenFile(data, fileName);
+					}
+					catch (Exception ex)
+					{
+						GeometryHelper.Log(ex.ToString());
+						throw ex;
+					}
+				}
+			}
+		}
+
+		public void ResetZoom()
+		{
+			// Scale, slider, origin and overlay visibility are restored from stored values
+			// together, and then the preview is redrawn.
+			scale = PackedData.ReadDouble(2572);
+			zoomSlider.Value = PackedData.ReadDouble(2580);
+			rotationOrigin = new Point(PackedData.ReadDouble(2588), PackedData.ReadDouble(2596));
+			zoomOverlay.Visibility = (Visibility)PackedData.ReadInt(2604);
+			PlayPreview();
+		}
+
+		private void zoomerZoomView(object sender, RoutedPropertyChangedEventArgs<double> e)
+		{
+			scale = zoomSlider.Value;
+			// This is an exact double comparison, so the full reset runs only when the slider
+			// lands exactly on the stored value.
+			if (scale == PackedData.ReadDouble(2608))
+			{
+				ResetZoom();
 			}
 			else
 			{
-				StatusLabel2.Visibility = Visibility.Collapsed;
+				zoomOverlay.Visibility = (Visibility)PackedData.ReadInt(2616);
 			}
-			rootGrid.IsEnabled = false;
+			PlayPreview();
+			BusyOverlay.InvalidateVisual();
 		}
 
-		public void StartBackgroundWork(String message)
+		private void closeZoomView(object sender, RoutedEventArgs e)
 		{
-			forceClose = false;
-			rootGrid.IsEnabled = true;
-			progressBar.Visibility = Visibility.Collapsed;
-			if (message != null)
-			{
-				StatusLabel2.Content = message;
-				StatusLabel2.Visibility = Visibility.Visible;
-			}
-			else
-			{
-				StatusLabel2.Visibility = Visibility.Collapsed;
-			}
-			BackgroundWorker worker = new BackgroundWorker();
-			worker.DoWork += new DoWorkEventHandler((object doWorkSender, DoWorkEventArgs doWorkArgs) =>
-			{
-				Thread.Sleep(1000);
-			}
-			);
-			worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnPreloadCompleted);
-			worker.RunWorkerAsync();
+			ResetZoom();
+			BusyOverlay.InvalidateVisual();
 		}
 
-        public void ApplyArgs(PlacedItem item)
-        {
-            PlacedItem.SaveItem(item);
-            PopulateComboBoxes();
-        }
+		private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
+		{
+			// The button passes a stored flag as the requested argument, rather than a literal.
+			CheckForUpdates(PackedData.ReadInt(2620) != 0);
+		}
 
-
-        #endregion
-
-    }
+		/// <summary>
+		/// The check runs only when the document is not dirty. With a dirty document, a requested
+		/// check shows a message instead, and an unrequested check does nothing.
+		/// </summary>
+		public void CheckForUpdates(bool requested)
+		{
+			// Kept in a field, so the value outlives this call.
+			checkRequested = requested;
+			if (!document.IsDirty)
+			{
+				bool due = PackedData.ReadInt(2624) != 0;
+				TimeSpan age = CacheFileMaintenance.GetAge();
+				// TimeSpan.CompareTo returns -1, 0 or 1, so the threshold only matters within that
+				// range. The four-argument constructor takes days, hours, minutes and seconds; for
+				// example, (1, 2, 3, 4) is 1 day 2:03:04.
+				if (age.CompareTo(new TimeSpan(PackedData.ReadInt(2628), PackedData.ReadInt(2632), PackedData.ReadInt(2636), PackedData.ReadInt(2640))) > PackedData.ReadInt(2644))
+				{
+					due = PackedData.ReadInt(2648) != 0;
+				}
+				// A requested check always proceeds. Otherwise the check proceeds only when the
+				// age test has set due.
+				if (checkRequested || due)
+				{
+					try
+					{
+						// The try covers only starting the download. Failures that occur after the
+						// request has started reach DownloadAppcastDataCompleted through its event
+						// arguments, not this catch.
+						WebClient client = new WebClient();
+						client.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadAppcastDataCompleted);
+						client.DownloadDataAsync(new Uri(StringTable.GetString(8726)));
+					}
+					catch (Exception ex)
+					{
+						GeometryHelper.Log(StringTable.GetString(8819));
+						GeometryHelper.Log(ex.ToString());
+					}
+				}
+			}
+			else if (document.IsDirty && checkRequested)
+			{
+				string caption = StringTable.GetString(8858);
+				string text = StringTable.GetString(8867);
+				MessageBoxButton buttons = (MessageBoxButton)PackedData.ReadInt(2652);
+				MessageBoxImage icon = (MessageBoxImage)PackedData.ReadInt(2656);
+				MessageBoxResult result = System.Windows.MessageBox.Show(text, caption, buttons, icon);
+			}
+		}
+	}
 }
