@@ -171,11 +171,11 @@ namespace App.Imaging
 
             if (state.ContainsKey(StringTable.GetString(27357)))
             {
-                Height = (int)(long)state[StringTable.GetString(27357)];
+                SelectedImageIndex = (int)(long)state[StringTable.GetString(27357)];
             }
             else
             {
-                Height = PackedData.ReadInt(15916);
+                SelectedImageIndex = PackedData.ReadInt(15916);
             }
 
             if (state.ContainsKey(StringTable.GetString(27390)))

@@ -10,7 +10,7 @@ namespace App.Imaging
         #region Методы для клика
 
         /// <summary>
-        /// Routing depends on IsHidden, IsLocked2, CurrentIndex and Height, and the order of the
+        /// Routing depends on IsHidden, IsLocked2, CurrentIndex and SelectedImageIndex, and the order of the
         /// two calls differs per branch. When both IsHidden and IsLocked2 are set, only the stored
         /// points change.
         /// </summary>
@@ -24,12 +24,12 @@ namespace App.Imaging
 
             if (!IsHidden && !IsLocked2)
             {
-                if (CurrentIndex == 0 && Height != 0)
+                if (CurrentIndex == 0 && SelectedImageIndex != 0)
                 {
                     OnMouseMove(FCC, clickPoint, tempWidth_4, tempHeight_4);
                     // With CurrentIndex 0 the element's own handler runs first, and the snapping
-                    // move follows only when Height is exactly 1.
-                    if (Height != 1)
+                    // move follows only when SelectedImageIndex is exactly 1.
+                    if (SelectedImageIndex != 1)
                         return;
 
                     MoveWithSnapping(FCC, clickPoint, tempWidth_4, tempHeight_4);
@@ -87,10 +87,10 @@ namespace App.Imaging
 
             if (!IsHidden && !IsLocked2)
             {
-                if (CurrentIndex == 0 && Height != 0)
+                if (CurrentIndex == 0 && SelectedImageIndex != 0)
                 {
                     OnMouseUp(FCC, clickPoint, tempWidth_4, tempHeight_4, e);
-                    if (Height != 1)
+                    if (SelectedImageIndex != 1)
                         return;
 
                     ProcessMouseUp(FCC, clickPoint, tempWidth_4, tempHeight_4, e);

@@ -16,7 +16,7 @@ namespace App.Imaging
             if (excludeState == false)
             {
                 values[StringTable.GetString(27326)] = CurrentIndex;
-                values[StringTable.GetString(27357)] = Height;
+                values[StringTable.GetString(27357)] = SelectedImageIndex;
                 values[StringTable.GetString(27390)] = IsHidden;
                 values[StringTable.GetString(27407)] = IsLocked2;
             }

@@ -205,7 +205,7 @@ namespace App.Imaging
 
         public bool IsAtSegmentEnd()
         {
-            if (Height >= PackedData.ReadInt(17308))
+            if (SelectedImageIndex >= PackedData.ReadInt(17308))
             {
                 return PackedData.ReadInt(17320) != 0;
             }
@@ -215,7 +215,7 @@ namespace App.Imaging
 
         public bool IsBeforeStart()
         {
-            return Height < PackedData.ReadInt(17324) == (PackedData.ReadInt(17328) != 0);
+            return SelectedImageIndex < PackedData.ReadInt(17324) == (PackedData.ReadInt(17328) != 0);
         }
 
         public bool IsIndexBeforeStart()
@@ -272,20 +272,20 @@ namespace App.Imaging
 
         public bool IsStackedType()
         {
-            // Only these two series types depend on Height. Every other type returns the fixed
+            // Only these two series types depend on SelectedImageIndex. Every other type returns the fixed
             // flag.
             if (SelfHolder113.Call(SeriesType, StringTable.GetString(10771)) || SelfHolder113.Call(SeriesType, StringTable.GetString(10843)))
             {
-                return Height >= PackedData.ReadInt(17396) == (PackedData.ReadInt(17400) != 0);
+                return SelectedImageIndex >= PackedData.ReadInt(17396) == (PackedData.ReadInt(17400) != 0);
             }
             return PackedData.ReadInt(17404) != 0;
         }
 
         public bool IsOverlapType()
         {
-            // The overlap answer depends on both the series type and Height. Any other combination
+            // The overlap answer depends on both the series type and SelectedImageIndex. Any other combination
             // returns the fixed flag.
-            if (SelfHolder113.Call(SeriesType, StringTable.GetString(10858)) && Height >= PackedData.ReadInt(17408))
+            if (SelfHolder113.Call(SeriesType, StringTable.GetString(10858)) && SelectedImageIndex >= PackedData.ReadInt(17408))
             {
                 return PackedData.ReadInt(17412) != 0;
             }

@@ -44,7 +44,7 @@ namespace App.Imaging
         public Dictionary<int, bool> VisibilityById;
         public bool HasBackground;
         public bool IsDirty;
-        public int Height;
+        public int SelectedImageIndex;
         public int CurrentIndex;
         public bool IsDragging;
         public bool HasHighlight;
@@ -119,7 +119,7 @@ namespace App.Imaging
             VisibilityById = new Dictionary<int, bool>();
             HasBackground = PackedData.ReadInt(17464) != 0;
             IsDirty = PackedData.ReadInt(17468) != 0;
-            Height = PackedData.ReadInt(17472);
+            SelectedImageIndex = PackedData.ReadInt(17472);
             CurrentIndex = PackedData.ReadInt(17476);
             IsDragging = PackedData.ReadInt(17480) != 0;
             HasHighlight = PackedData.ReadInt(17484) != 0;
@@ -249,13 +249,13 @@ namespace App.Imaging
         }
         public void ResetOffsets()
         {
-            Height = PackedData.ReadInt(15332);
+            SelectedImageIndex = PackedData.ReadInt(15332);
             CurrentIndex = PackedData.ReadInt(15336);
             return;
         }
         public void ResetOffsetX()
         {
-            Height = PackedData.ReadInt(15340);
+            SelectedImageIndex = PackedData.ReadInt(15340);
             return;
         }
         public void ResetOffsetY()

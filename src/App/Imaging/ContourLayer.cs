@@ -12,7 +12,7 @@ namespace App.Imaging
     /// <summary>
     /// Lays out cells of a staggered or regular grid. StartIndex is the column count and EndIndex
     /// the row count, and Shading picks the cell shape that every geometry method branches on.
-    /// Cells keep an id from GetCellId, EntriesById maps ids to tiles, and Height holds the id of
+    /// Cells keep an id from GetCellId, EntriesById maps ids to tiles, and SelectedImageIndex holds the id of
     /// the selected tile.
     /// </summary>
     internal class ContourLayer : Shape
@@ -726,7 +726,7 @@ namespace App.Imaging
                                         // The selection outline is drawn after the Pops, so it is
                                         // neither clipped nor transformed. Its bounds are kept for
                                         // the drag image below.
-                                        if (!preview && Height == id)
+                                        if (!preview && SelectedImageIndex == id)
                                         {
                                             selectedBounds = bounds;
                                             context.DrawGeometry(null, new Pen(KestrelHolder.Invoke(), PackedData.ReadDouble(12348)), clip);
@@ -743,11 +743,11 @@ namespace App.Imaging
             // This runs after the tile visual is added, so the drag image sits above all tiles.
             // selectedBounds stays default(Rect) when the selected tile was culled or skipped in
             // this pass.
-            if (Height >= PackedData.ReadInt(12364) && !preview)
+            if (SelectedImageIndex >= PackedData.ReadInt(12364) && !preview)
             {
-                // The indexer throws when Height is not a key. OnMouseUp keeps the selected id
+                // The indexer throws when SelectedImageIndex is not a key. OnMouseUp keeps the selected id
                 // pointing at the moved tile to hold this invariant.
-                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[Height];
+                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[SelectedImageIndex];
                 if (IsDragging && (int)Alignment != PackedData.ReadInt(12368) && (int)Alignment != PackedData.ReadInt(12372))
                 {
                     if (!selected.IsEmpty())
@@ -1455,7 +1455,7 @@ namespace App.Imaging
         /// Resets Alignment, then hit-tests the press. A miss, an unknown id or an empty tile
         /// clears through ResetOffsetX. On the expected click count, pressing the selected tile
         /// again with either of two keys held also clears the selection. Otherwise the press
-        /// selects the tile. ResetOffsetY runs before Height takes the new id, and OnResized then
+        /// selects the tile. ResetOffsetY runs before SelectedImageIndex takes the new id, and OnResized then
         /// redraws.
         /// </summary>
         public override void OnMouseDown(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs e)
@@ -1473,7 +1473,7 @@ namespace App.Imaging
                     }
                     if (e.ClickCount == PackedData.ReadInt(13240))
                     {
-                        if (Height == id)
+                        if (SelectedImageIndex == id)
                         {
                             if (Keyboard.IsKeyDown((Key)PackedData.ReadInt(13244)) || Keyboard.IsKeyDown((Key)PackedData.ReadInt(13248)))
                             {
@@ -1483,7 +1483,7 @@ namespace App.Imaging
                         }
                         Cell cell = EntriesById[id];
                         ResetOffsetY();
-                        Height = id;
+                        SelectedImageIndex = id;
                         if (!cell.IsEmpty())
                         {
                             OnResized(width, height);
@@ -1504,22 +1504,22 @@ namespace App.Imaging
 
         /// <summary>
         /// Drops the selected tile on the cell under the pointer: into an empty cell it moves, onto
-        /// a filled one the two swap. Height then follows the tile, so the selection stays on the
+        /// a filled one the two swap. SelectedImageIndex then follows the tile, so the selection stays on the
         /// moved photo. OnResized redraws whether or not a drop happened, and Alignment is reset
         /// last.
         /// </summary>
         public override void OnMouseUp(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs e)
         {
             IsDragging = PackedData.ReadInt(13260) != 0;
-            if (Height >= PackedData.ReadInt(13264))
+            if (SelectedImageIndex >= PackedData.ReadInt(13264))
             {
                 collagePreview.Cursor = MarshHolder.Invoke();
                 if ((int)Alignment != PackedData.ReadInt(13268) && (int)Alignment != PackedData.ReadInt(13272))
                 {
                     int id = HitTest(point, width, height);
-                    if (id >= PackedData.ReadInt(13276) && Height != id)
+                    if (id >= PackedData.ReadInt(13276) && SelectedImageIndex != id)
                     {
-                        ShapePathBuilder selected = (ShapePathBuilder)EntriesById[Height];
+                        ShapePathBuilder selected = (ShapePathBuilder)EntriesById[SelectedImageIndex];
                         if (!selected.IsEmpty())
                         {
                             if (!EntriesById.ContainsKey(id) || EntriesById[id].IsEmpty())
@@ -1528,16 +1528,16 @@ namespace App.Imaging
                                 // removed. 'selected' holds the reference, so the order of these
                                 // two lines is free, but both are needed to avoid a duplicate.
                                 EntriesById[id] = selected;
-                                EntriesById.Remove(Height);
+                                EntriesById.Remove(SelectedImageIndex);
                             }
                             else
                             {
                                 // 'selected' was read before this overwrite, so the swap keeps
                                 // both tiles.
-                                EntriesById[Height] = EntriesById[id];
+                                EntriesById[SelectedImageIndex] = EntriesById[id];
                                 EntriesById[id] = selected;
                             }
-                            Height = id;
+                            SelectedImageIndex = id;
                         }
                     }
                 }
@@ -1548,9 +1548,9 @@ namespace App.Imaging
 
         public override void Invalidate()
         {
-            if (Height >= PackedData.ReadInt(13284))
+            if (SelectedImageIndex >= PackedData.ReadInt(13284))
             {
-                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[Height];
+                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[SelectedImageIndex];
                 if (!selected.IsEmpty())
                 {
                     ImageRenderer renderer = new ImageRenderer();
@@ -1578,9 +1578,9 @@ namespace App.Imaging
         /// </summary>
         public override void ZoomTo(double scale, ImageAlignment alignment)
         {
-            if (Height >= PackedData.ReadInt(13308))
+            if (SelectedImageIndex >= PackedData.ReadInt(13308))
             {
-                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[Height];
+                ShapePathBuilder selected = (ShapePathBuilder)EntriesById[SelectedImageIndex];
                 if (!selected.IsEmpty())
                 {
                     Attributes[selected.ImagePath] = alignment;

@@ -214,7 +214,7 @@ namespace App.Imaging
             document.HandleMouseDown(BusyOverlay, base2pos, baseWidth, baseHeight, e);
 
             // Both branches switch to tab 1. Only the second also moves focus to InputBox.
-            if (document.Height != PackedData.ReadInt(5952))
+            if (document.SelectedImageIndex != PackedData.ReadInt(5952))
             {
                 mainTabs.SelectedIndex = 1;
             }

@@ -113,7 +113,7 @@ namespace App.Imaging
             }
 
             // Zooming is skipped when the document height is below 1.
-            if (document.Height >= 1)
+            if (document.SelectedImageIndex >= 1)
             {
                 SaveState(true, false, "workspace_drop");
                 document.ZoomTo(zoom, alignment);

@@ -82,9 +82,9 @@ namespace App.Imaging
                     Cell cell = this.GetCurrentPage();
                     cell.Text = (string)SingletonHolder0162.Invoke(Items, SelfHolder132.Invoke(indices, PackedData.ReadInt(11112)));
                     Holder083.Invoke(this.EntriesById, index, cell);
-                    // Height stores the hit entry index, which IsReady later uses as the key into
+                    // SelectedImageIndex stores the hit entry index, which IsReady later uses as the key into
                     // EntriesById.
-                    this.Height = index;
+                    this.SelectedImageIndex = index;
                 }
             }
         }
@@ -133,11 +133,11 @@ namespace App.Imaging
 
         public virtual bool IsReady()
         {
-            if (this.Height >= PackedData.ReadInt(11116))
+            if (this.SelectedImageIndex >= PackedData.ReadInt(11116))
             {
-                if (InstanceHolder109.Invoke(this.EntriesById, Height))
+                if (InstanceHolder109.Invoke(this.EntriesById, SelectedImageIndex))
                 {
-                    bool success = SelfHolder028.Invoke(this.EntriesById, Height);
+                    bool success = SelfHolder028.Invoke(this.EntriesById, SelectedImageIndex);
                     this.ResetOffsetX();
                     if (InstanceHolder126.Invoke(this.EntriesById) <= PackedData.ReadInt(11120))
                     {

@@ -153,9 +153,9 @@ namespace App.Imaging
         /// </summary>
         public override void OnResized(double width, double height)
         {
-            if (Height < PackedData.ReadInt(14344))
+            if (SelectedImageIndex < PackedData.ReadInt(14344))
                 return;
-            ViewState point = (ViewState)Points[Height];
+            ViewState point = (ViewState)Points[SelectedImageIndex];
             Point position = new Point();
             position.X = point.Origin.X * width;
             position.Y = point.Origin.Y * height;
@@ -311,10 +311,10 @@ namespace App.Imaging
         public override bool IsReady()
         {
             // With a tile selected, removes it. RemoveAt shifts later tiles down one index, so
-            // Height then names the following tile or lies past the end.
-            if (Height >= PackedData.ReadInt(14484))
+            // SelectedImageIndex then names the following tile or lies past the end.
+            if (SelectedImageIndex >= PackedData.ReadInt(14484))
             {
-                Points.RemoveAt(Height);
+                Points.RemoveAt(SelectedImageIndex);
                 ResetOffsetX();
                 // ResetState also clears Points.
                 if (Points.Count <= PackedData.ReadInt(14488))
@@ -327,28 +327,28 @@ namespace App.Imaging
         }
         /// <summary>
         /// Moving to the end of Points draws the tile last, over the others, and makes HitTest find
-        /// it first; Height follows so the same tile stays selected.
+        /// it first; SelectedImageIndex follows so the same tile stays selected.
         /// </summary>
         public void MoveSelectedPointToEnd()
         {
-            if (Height >= PackedData.ReadInt(14500))
+            if (SelectedImageIndex >= PackedData.ReadInt(14500))
             {
-                ViewState point = (ViewState)Points[Height];
-                Points.RemoveAt(Height);
+                ViewState point = (ViewState)Points[SelectedImageIndex];
+                Points.RemoveAt(SelectedImageIndex);
                 Points.Add(point);
-                Height = Points.Count - PackedData.ReadInt(14504);
+                SelectedImageIndex = Points.Count - PackedData.ReadInt(14504);
             }
         }
         public void MoveSelectedPointToFront()
         {
-            if (Height >= PackedData.ReadInt(14508))
+            if (SelectedImageIndex >= PackedData.ReadInt(14508))
             {
-                ViewState point = (ViewState)Points[Height];
-                Points.RemoveAt(Height);
-                // The insert position and the new Height must name the same slot, or the selection
+                ViewState point = (ViewState)Points[SelectedImageIndex];
+                Points.RemoveAt(SelectedImageIndex);
+                // The insert position and the new SelectedImageIndex must name the same slot, or the selection
                 // jumps to another tile.
                 Points.Insert(PackedData.ReadInt(14512), point);
-                Height = PackedData.ReadInt(14516);
+                SelectedImageIndex = PackedData.ReadInt(14516);
             }
         }
         /// <summary>
@@ -476,8 +476,8 @@ namespace App.Imaging
                             context.DrawGeometry(new SolidColorBrush(LineColor), null, frameGeometry);
                         }
                         DrawImage(context, point.Source, isExport, PackedData.ReadInt(14816) != 0, imageRect, null, PackedData.ReadDouble(14820), PackedData.ReadDouble(14828));
-                        // Height is the index of the selected tile in Points.
-                        if (!isExport && Height == index)
+                        // SelectedImageIndex is the index of the selected tile in Points.
+                        if (!isExport && SelectedImageIndex == index)
                         {
                             Geometry selectionGeometry = new RectangleGeometry(frameRect);
                             // Two strokes, black then white, on the same outline; drawn in the
@@ -501,9 +501,9 @@ namespace App.Imaging
         {
             if (Points.Count > PackedData.ReadInt(14856))
             {
-                if (!HasBackground && Height >= PackedData.ReadInt(14860) && !isExport)
+                if (!HasBackground && SelectedImageIndex >= PackedData.ReadInt(14860) && !isExport)
                 {
-                    ViewState point = (ViewState)Points[Height];
+                    ViewState point = (ViewState)Points[SelectedImageIndex];
                     if (!IsDragging || (int)Alignment == PackedData.ReadInt(14864) || (int)Alignment == PackedData.ReadInt(14868))
                     {
                         // Point is a struct, so shifting this copy leaves PanEnd as it was.
@@ -714,7 +714,7 @@ namespace App.Imaging
                     Points.Add(point);
                 }
                 // The last added tile becomes the selection, and OnResized places its handles.
-                Height = Points.Count - PackedData.ReadInt(15056);
+                SelectedImageIndex = Points.Count - PackedData.ReadInt(15056);
                 OnResized(width, height);
             }
         }
@@ -723,7 +723,7 @@ namespace App.Imaging
         {
             IsDragging = PackedData.ReadInt(15060) != 0;
             Alignment = (Rank)PackedData.ReadInt(15064);
-            if (Height >= PackedData.ReadInt(15068))
+            if (SelectedImageIndex >= PackedData.ReadInt(15068))
             {
                 // Handle hits are tested against OriginPoint, the drag start, not against
                 // position.
@@ -741,7 +741,7 @@ namespace App.Imaging
                         Alignment = (Rank)PackedData.ReadInt(15076);
                         // The value kept in ScaleX is the base OnMouseMove adds the pointer's turn
                         // to before writing point.Count.
-                        ScaleX = ((ViewState)Points[Height]).ComputeRatio();
+                        ScaleX = ((ViewState)Points[SelectedImageIndex]).ComputeRatio();
                         collagePreview.Cursor = Cursors.SizeAll;
                     }
                 }
@@ -758,22 +758,22 @@ namespace App.Imaging
                 {
                     // Clicking the already selected tile with either key held calls ResetOffsetX
                     // instead of reselecting it.
-                    if (Height == hitIndex && (Keyboard.IsKeyDown((Key)PackedData.ReadInt(15104)) || Keyboard.IsKeyDown((Key)PackedData.ReadInt(15108))))
+                    if (SelectedImageIndex == hitIndex && (Keyboard.IsKeyDown((Key)PackedData.ReadInt(15104)) || Keyboard.IsKeyDown((Key)PackedData.ReadInt(15108))))
                     {
                         ResetOffsetX();
                     }
                     else
                     {
                         ResetOffsetY();
-                        Height = hitIndex;
+                        SelectedImageIndex = hitIndex;
                         OnResized(width, height);
                         collagePreview.Cursor = Cursors.SizeAll;
                     }
                 }
             }
-            if (Height >= PackedData.ReadInt(15116))
+            if (SelectedImageIndex >= PackedData.ReadInt(15116))
             {
-                Cell point = Points[Height];
+                Cell point = Points[SelectedImageIndex];
                 if (point.Layout != null)
                 {
                     ScaleY = point.Layout.ScaleY;
@@ -783,9 +783,9 @@ namespace App.Imaging
         public override void OnMouseMove(CollageVisualHost collagePreview, Point position, double width, double height)
         {
             IsDragging = PackedData.ReadInt(15120) != 0;
-            if (Height >= PackedData.ReadInt(15124))
+            if (SelectedImageIndex >= PackedData.ReadInt(15124))
             {
-                ViewState point = (ViewState)Points[Height];
+                ViewState point = (ViewState)Points[SelectedImageIndex];
                 if ((int)Alignment == PackedData.ReadInt(15128))
                 {
                     Point center = new Point(point.Origin.X * width, point.Origin.Y * height);
@@ -825,7 +825,7 @@ namespace App.Imaging
             //This executes after mouse up
             IsDragging = PackedData.ReadInt(15136) != 0;
             // The tile may have moved during the drag, so the handle anchors are recomputed.
-            if (Height >= PackedData.ReadInt(15140))
+            if (SelectedImageIndex >= PackedData.ReadInt(15140))
             {
                 collagePreview.Cursor = Cursors.Hand;
                 OnResized(width, height);

@@ -307,7 +307,7 @@ namespace App.Imaging
                                     {
                                         if (!cell.IsEmpty())
                                         {
-                                            if (((Height != index ? PackedData.ReadInt(19124) : (int)Alignment == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)Alignment == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
+                                            if (((SelectedImageIndex != index ? PackedData.ReadInt(19124) : (int)Alignment == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)Alignment == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
                                             {
                                                 Rect innerRect = GeometryHelper.Inset(cellRect, inset, inset);
                                                 TransformGroup transform = new TransformGroup();
@@ -327,7 +327,7 @@ namespace App.Imaging
                                                 // outline.
                                                 DrawImage(context, cell.FileName, forExport, PackedData.ReadInt(19128) != 0, new Rect(PackedData.ReadDouble(19132), PackedData.ReadDouble(19140), innerRect.Width, innerRect.Height), alignment, opacity, cornerRadius - inset);
                                                 context.Pop();
-                                                if (!forExport && Height == index)
+                                                if (!forExport && SelectedImageIndex == index)
                                                 {
                                                     selectedRect = cellRect;
                                                     // The selected cell gets two outlines, one drawn
@@ -345,9 +345,9 @@ namespace App.Imaging
                 }
             }
             container.Children.Add(visual);
-            if (Height >= PackedData.ReadInt(19164) && !forExport)
+            if (SelectedImageIndex >= PackedData.ReadInt(19164) && !forExport)
             {
-                WordCell selected = (WordCell)EntriesById[Height];
+                WordCell selected = (WordCell)EntriesById[SelectedImageIndex];
                 // The dragged copy follows the pointer. It is offset from the cell's own rectangle
                 // by the distance moved since the press.
                 if (IsDragging && (int)Alignment != PackedData.ReadInt(19168) && (int)Alignment != PackedData.ReadInt(19172))
@@ -1152,16 +1152,16 @@ namespace App.Imaging
                     {
                         // Pressing the already selected cell while either of two keys is held
                         // deselects it instead.
-                        if (Height == index && (SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20216)) || SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20220))))
+                        if (SelectedImageIndex == index && (SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20216)) || SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20220))))
                         {
                             ResetOffsetX();
                             return;
                         }
                         Cell cell = EntriesById[index];
-                        // Offsets are reset before Height moves to the new cell, so the new
+                        // Offsets are reset before SelectedImageIndex moves to the new cell, so the new
                         // selection does not inherit the old cell's offsets.
                         ResetOffsetY();
-                        Height = index;
+                        SelectedImageIndex = index;
                         if (!cell.IsEmpty())
                         {
                             OnResized(width, height);
@@ -1186,33 +1186,33 @@ namespace App.Imaging
         public override void OnMouseUp(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs args)
         {
             IsDragging = PackedData.ReadInt(20232) != 0;
-            if (Height >= PackedData.ReadInt(20236))
+            if (SelectedImageIndex >= PackedData.ReadInt(20236))
             {
                 HarrowHolder.Call(collagePreview, MarshHolder.Invoke());
                 if ((int)Alignment != PackedData.ReadInt(20240) && (int)Alignment != PackedData.ReadInt(20244))
                 {
                     int index = HitTest(point, width, height);
-                    if (index >= PackedData.ReadInt(20248) && Height != index)
+                    if (index >= PackedData.ReadInt(20248) && SelectedImageIndex != index)
                     {
-                        WordCell dragged = (WordCell)EntriesById[Height];
+                        WordCell dragged = (WordCell)EntriesById[SelectedImageIndex];
                         if (!dragged.IsEmpty())
                         {
                             if (!EntriesById.ContainsKey(index) || EntriesById[index].IsEmpty())
                             {
-                                // The target is written before the old index is removed. Height !=
+                                // The target is written before the old index is removed. SelectedImageIndex !=
                                 // index is checked above, so the removal cannot delete the picture
                                 // just moved.
                                 EntriesById[index] = dragged;
-                                EntriesById.Remove(Height);
+                                EntriesById.Remove(SelectedImageIndex);
                             }
                             else
                             {
                                 // The dragged cell is held in a local, so the target's cell can be
                                 // copied into the old slot first without losing it.
-                                EntriesById[Height] = EntriesById[index];
+                                EntriesById[SelectedImageIndex] = EntriesById[index];
                                 EntriesById[index] = dragged;
                             }
-                            Height = index;
+                            SelectedImageIndex = index;
                         }
                     }
                 }
@@ -1224,9 +1224,9 @@ namespace App.Imaging
 
         public override void Invalidate()
         {
-            if (Height >= PackedData.ReadInt(20256))
+            if (SelectedImageIndex >= PackedData.ReadInt(20256))
             {
-                WordCell cell = (WordCell)EntriesById[Height];
+                WordCell cell = (WordCell)EntriesById[SelectedImageIndex];
                 if (!cell.IsEmpty())
                 {
                     ImageRenderer renderer = new ImageRenderer();
@@ -1254,9 +1254,9 @@ namespace App.Imaging
         /// </summary>
         public override void ZoomTo(double zoom, ImageAlignment alignment)
         {
-            if (Height >= PackedData.ReadInt(20284))
+            if (SelectedImageIndex >= PackedData.ReadInt(20284))
             {
-                WordCell cell = (WordCell)EntriesById[Height];
+                WordCell cell = (WordCell)EntriesById[SelectedImageIndex];
                 if (!cell.IsEmpty())
                 {
                     Attributes[cell.FileName] = alignment;
