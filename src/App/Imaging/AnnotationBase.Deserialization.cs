@@ -33,12 +33,12 @@ namespace App.Imaging
             {
                 // Unboxing needs a boxed long, which is how Json.NET stores JSON integers. A value
                 // stored as a double throws InvalidCastException.
-                BaseWidth = (long)state[StringTable.GetString(27429)];
+                Height = (long)state[StringTable.GetString(27429)];
             }
 
             if (state.ContainsKey(StringTable.GetString(27432)))
             {
-                BaseHeight = (long)state[StringTable.GetString(27432)];
+                Width = (long)state[StringTable.GetString(27432)];
             }
 
             if (state.ContainsKey(StringTable.GetString(27435)))
@@ -95,8 +95,8 @@ namespace App.Imaging
             }
 
 
-            // Children are rebuilt from BaseHeight and BaseWidth, so both must already be read
-            // above. Note the order: height is passed before width.
+            // Children are rebuilt from Width and Height, so both must already be read
+            // above. Note the order: width is passed before height.
             Children.Clear();
             if (state.ContainsKey(StringTable.GetString(27495)))
             {
@@ -106,7 +106,7 @@ namespace App.Imaging
                     foreach (JObject childObject in childArray)
                     {
                         var child = new CanvasItem();
-                        child.ReadState(((JToken)childObject).ToObject<Dictionary<object, object>>(), BaseHeight, BaseWidth);
+                        child.ReadState(((JToken)childObject).ToObject<Dictionary<object, object>>(), Width, Height);
                         Children.Add(child);
                     }
                 }

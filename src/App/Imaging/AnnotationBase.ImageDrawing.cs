@@ -145,9 +145,9 @@ namespace App.Imaging {
 			SingletonHolder074.Invoke(renderer, ActiveToolbar);
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
 			dictionary.Add(StringTable.GetString(14914), StringTable.GetString(14914));
-			// The casts make the page proportion a floating-point ratio, so a zero BaseWidth gives
+			// The casts make the page proportion a floating-point ratio, so a zero Height gives
 			// infinity or NaN rather than throwing.
-			renderer.Render(this.BackgroundImage, (double)this.BaseHeight / (double)this.BaseWidth, this.Alignment2, PackedData.ReadInt(15796) != 0, (Option)PackedData.ReadInt(15800), dictionary);
+			renderer.Render(this.BackgroundImage, (double)this.Width / (double)this.Height, this.Alignment2, PackedData.ReadInt(15796) != 0, (Option)PackedData.ReadInt(15800), dictionary);
 		}
 	}
 }

@@ -16,23 +16,23 @@ namespace App.Imaging
             ResetOffsets();
             if (message.IsVisible)
             {
-                BaseHeight = message.Left;
-                BaseWidth = message.Top;
+                Width = message.Left;
+                Height = message.Top;
             }
             else
             {
                 // For a hidden item the current orientation is kept. With Top 300 and Left 200, a
                 // landscape base becomes 300 wide by 200 high, and a portrait base becomes 200
                 // wide by 300 high.
-                if (BaseWidth > BaseHeight)
+                if (Height > Width)
                 {
-                    BaseWidth = message.Top > message.Left ? message.Top : message.Left;
-                    BaseHeight = message.Top > message.Left ? message.Left : message.Top;
+                    Height = message.Top > message.Left ? message.Top : message.Left;
+                    Width = message.Top > message.Left ? message.Left : message.Top;
                 }
                 else
                 {
-                    BaseWidth = message.Top > message.Left ? message.Left : message.Top;
-                    BaseHeight = message.Top > message.Left ? message.Top : message.Left;
+                    Height = message.Top > message.Left ? message.Left : message.Top;
+                    Width = message.Top > message.Left ? message.Top : message.Left;
                 }
             }
             Elapsed = message.Scale;
@@ -189,7 +189,7 @@ namespace App.Imaging
             }
             else
             {
-                Children.Add(new CanvasItem(BaseHeight, BaseWidth));
+                Children.Add(new CanvasItem(Width, Height));
             }
             // While IsLocked2 is set, selection stays on the current run.
             if (!IsLocked2)

@@ -163,15 +163,15 @@ namespace App.Imaging
         public RenderTargetBitmap RenderScaled(int sizeStory)
         {
             int widthStory, heightStory;
-            if (BaseHeight > BaseWidth)
+            if (Width > Height)
             {
                 widthStory = sizeStory;
-                heightStory = (int)(widthStory * ((double)BaseWidth / (double)BaseHeight));
+                heightStory = (int)(widthStory * ((double)Height / (double)Width));
             }
             else
             {
                 heightStory = sizeStory;
-                widthStory = (int)(heightStory * ((double)BaseHeight / (double)BaseWidth));
+                widthStory = (int)(heightStory * ((double)Width / (double)Height));
             }
 
             DrawingVisual DV = new DrawingVisual();

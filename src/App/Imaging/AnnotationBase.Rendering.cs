@@ -276,21 +276,21 @@ namespace App.Imaging
 
             if (direction == 0)
             {
-                // Direction 0 only swaps a wider-than-tall size. Square sizes are never swapped in
+                // Direction 0 only swaps a taller-than-wide size. Square sizes are never swapped in
                 // either branch.
-                if (BaseWidth > BaseHeight)
+                if (Height > Width)
                 {
-                    long temp = BaseWidth;
-                    BaseWidth = BaseHeight;
-                    BaseHeight = temp;
+                    long temp = Height;
+                    Height = Width;
+                    Width = temp;
                     return;
                 }
             }
-            else if (direction == PackedData.ReadInt(16488) && BaseWidth < BaseHeight)
+            else if (direction == PackedData.ReadInt(16488) && Height < Width)
             {
-                long temp = BaseWidth;
-                BaseWidth = BaseHeight;
-                BaseHeight = temp;
+                long temp = Height;
+                Height = Width;
+                Width = temp;
             }
         }
     }

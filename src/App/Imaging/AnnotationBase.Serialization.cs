@@ -23,8 +23,8 @@ namespace App.Imaging
 
             values[StringTable.GetString(11892)] = SeriesType;
             values[StringTable.GetString(27424)] = Items;
-            values[StringTable.GetString(27429)] = BaseWidth;
-            values[StringTable.GetString(27432)] = BaseHeight;
+            values[StringTable.GetString(27429)] = Height;
+            values[StringTable.GetString(27432)] = Width;
             values[StringTable.GetString(27435)] = Elapsed;
             values[StringTable.GetString(27444)] = (int)Mode;
 

@@ -17,9 +17,9 @@ namespace App.Imaging
                 null)
             {
                 item.Resize(
-                    BaseHeight,
-                    BaseHeight,
-                    BaseWidth
+                    Width,
+                    Width,
+                    Height
                     );
             }
         }
@@ -65,8 +65,8 @@ namespace App.Imaging
                         point,
                         width,
                         height,
-                        BaseHeight,
-                        BaseWidth);
+                        Width,
+                        Height);
                 if ((int)Alignment != 
                     PackedData.ReadInt(
                         16708))

@@ -24,7 +24,7 @@ namespace App.Imaging
             {
                 // Every child must be a CanvasItem, or the cast throws InvalidCastException.
                 CanvasItem item = (CanvasItem)SingletonHolder0162.Call(Children, index);
-                Rect bounds = item.GetBounds(width, BaseHeight, BaseWidth, forExport);
+                Rect bounds = item.GetBounds(width, Width, Height, forExport);
                 TransformGroup transform = item.GetTransform(width, height);
                 // Both axes use the same width-plus-height sum, so the fill margin follows the
                 // overall size of the item rather than each side separately.
@@ -41,7 +41,7 @@ namespace App.Imaging
                         // share one placement.
                         IvoryHolder.Call(textContext, transform);
                         IvoryHolder.Call(fillContext, transform);
-                        FormattedText text = item.GetFormattedText(width, BaseHeight, BaseWidth);
+                        FormattedText text = item.GetFormattedText(width, Width, Height);
                         InstanceHolder42.Call(textContext, text, new Point(SharedHolder17.Invoke(ref bounds), SharedHolder28.Invoke(ref bounds)));
                         Holder036.Invoke(ref textRect, 0.0 - SingletonHolder097.Call(text) / PackedData.ReadDouble(17056), 0.0 - SingletonHolder0042.Call(text) / PackedData.ReadDouble(17064), SingletonHolder097.Call(text), SingletonHolder0042.Call(text));
                         SelfHolder116.Call(fillContext, ReedHolder.Invoke(item.FillColor), null, fillRect);

@@ -248,8 +248,8 @@ namespace App.Imaging
 			CachedBitmap = source.CachedBitmap;
 			Alignment2 = source.Alignment2;
 			Alignment3 = source.Alignment3;
-			BaseWidth = source.BaseWidth;
-			BaseHeight = source.BaseHeight;
+			Height = source.Height;
+			Width = source.Width;
 			Elapsed = source.Elapsed;
 			Children = source.Children;
 			((Shape)(object)this).Speed = ((Shape)(object)source).Speed;

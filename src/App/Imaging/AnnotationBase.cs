@@ -22,8 +22,8 @@ namespace App.Imaging
         public ArrayList Items;
         public Dictionary<string, BitmapImage> ImageCache;
         public Dictionary<string, ImageAlignment> Attributes;
-        public long BaseWidth;
-        public long BaseHeight;
+        public long Height;
+        public long Width;
         public long Elapsed;
         public Phase Mode;
         public byte[] ImageBytes;
@@ -97,8 +97,8 @@ namespace App.Imaging
             Items = new ArrayList();
             ImageCache = new Dictionary<string, BitmapImage>();
             Attributes = new Dictionary<string, ImageAlignment>();
-            BaseWidth = PlacedItem.GetRowCount();
-            BaseHeight = PlacedItem.GetColumnCount();
+            Height = PlacedItem.GetRowCount();
+            Width = PlacedItem.GetColumnCount();
             Elapsed = PackedData.ReadInt(17420);
             Mode = (Phase)PackedData.ReadInt(17424);
             // A negative length read here makes the array allocation throw.
@@ -150,19 +150,19 @@ namespace App.Imaging
         {
             int i5, i4;
 
-            // The sides are scaled by the ratio of BaseWidth to BaseHeight, so the bitmap keeps
+            // The sides are scaled by the ratio of Height to Width, so the bitmap keeps
             // the collage's proportions. The arithmetic runs in double and is truncated to int
             // only once at the end. RenderTargetBitmap rejects sizes below 1, so both bases must
             // be positive. Equal sides take the second branch.
-            if (BaseHeight > BaseWidth)
+            if (Width > Height)
             {
                 i5 = PackedData.ReadInt(15268);
-                i4 = (int)(i5 * (BaseWidth * PackedData.ReadDouble(15272) / BaseHeight));
+                i4 = (int)(i5 * (Height * PackedData.ReadDouble(15272) / Width));
             }
             else
             {
                 i4 = PackedData.ReadInt(15280);
-                i5 = (int)(i4 * (BaseHeight * PackedData.ReadDouble(15284) / BaseWidth));
+                i5 = (int)(i4 * (Width * PackedData.ReadDouble(15284) / Height));
             }
 
             // i5 is passed as the pixel width and i4 as the pixel height.
@@ -270,7 +270,7 @@ namespace App.Imaging
             for (int i = Children.Count - PackedData.ReadInt(15348); i >= PackedData.ReadInt(15356); i -= PackedData.ReadInt(15352))
             {
                 CanvasItem lay = (CanvasItem)Children[i];
-                if (lay.HitTest(point, scaleX, scaleY, BaseHeight, BaseWidth) == true) 
+                if (lay.HitTest(point, scaleX, scaleY, Width, Height) == true) 
                 {
                     return i;
                 }

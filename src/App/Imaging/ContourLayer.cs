@@ -111,7 +111,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Compares the scaled aspect BaseHeight / BaseWidth with a per-shading limit. True means
+        /// Compares the scaled aspect Width / Height with a per-shading limit. True means
         /// the grid grows by rows and the cell size is fitted to the width from EndIndex. False
         /// means it grows by columns and is fitted to the height from StartIndex. Refresh, Reset
         /// and ComputeCellSize must agree on this choice.
@@ -120,19 +120,19 @@ namespace App.Imaging
         {
             if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(11276))
             {
-                return BaseHeight * PackedData.ReadDouble(11280) / BaseWidth < PackedData.ReadDouble(11288) / (PackedData.ReadDouble(11296) * Math.Sqrt(PackedData.ReadDouble(11304)));
+                return Width * PackedData.ReadDouble(11280) / Height < PackedData.ReadDouble(11288) / (PackedData.ReadDouble(11296) * Math.Sqrt(PackedData.ReadDouble(11304)));
             }
             if ((int)Shading == PackedData.ReadInt(11312))
             {
-                return BaseHeight * PackedData.ReadDouble(11316) / BaseWidth < PackedData.ReadDouble(11324) * Math.Sqrt(PackedData.ReadDouble(11332)) / PackedData.ReadDouble(11340);
+                return Width * PackedData.ReadDouble(11316) / Height < PackedData.ReadDouble(11324) * Math.Sqrt(PackedData.ReadDouble(11332)) / PackedData.ReadDouble(11340);
             }
             if ((int)Shading == PackedData.ReadInt(11348))
             {
-                return BaseHeight * PackedData.ReadDouble(11352) / BaseWidth < PackedData.ReadDouble(11360);
+                return Width * PackedData.ReadDouble(11352) / Height < PackedData.ReadDouble(11360);
             }
             if ((int)Shading == PackedData.ReadInt(11368))
             {
-                return BaseHeight * PackedData.ReadDouble(11372) / BaseWidth < PackedData.ReadDouble(11380) / Math.Sqrt(PackedData.ReadDouble(11388));
+                return Width * PackedData.ReadDouble(11372) / Height < PackedData.ReadDouble(11380) / Math.Sqrt(PackedData.ReadDouble(11388));
             }
             return PackedData.ReadInt(11396) != 0;
         }
@@ -222,8 +222,8 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Gives the extent along the width covered by 'columns' cells of cellSize. Refresh and
-        /// Reset keep adding columns while this stays below BaseWidth.
+        /// Gives the extent along the height covered by 'columns' cells of cellSize. Refresh and
+        /// Reset keep adding columns while this stays below Height.
         /// </summary>
         public static double ComputeEdgeStart(int columns, double cellSize, ModeKind shading)
         {
@@ -316,10 +316,10 @@ namespace App.Imaging
                 {
                     EndIndex += PackedData.ReadInt(11832);
                 }
-                cellSize = ComputeCellSize(BaseHeight, BaseWidth);
+                cellSize = ComputeCellSize(Width, Height);
                 // The column count is recomputed by growth only: it rises while a grid with the
-                // extra columns still falls short of BaseWidth, and it never shrinks here.
-                while (ComputeEdgeStart(StartIndex + PackedData.ReadInt(11840), cellSize, Shading) < BaseWidth)
+                // extra columns still falls short of Height, and it never shrinks here.
+                while (ComputeEdgeStart(StartIndex + PackedData.ReadInt(11840), cellSize, Shading) < Height)
                 {
                     StartIndex += PackedData.ReadInt(11836);
                 }
@@ -335,10 +335,10 @@ namespace App.Imaging
                 {
                     StartIndex += PackedData.ReadInt(11852);
                 }
-                cellSize = ComputeCellSize(BaseHeight, BaseWidth);
+                cellSize = ComputeCellSize(Width, Height);
                 // This is the row-axis counterpart of the column loop above. It stops at the first
-                // count whose extended extent reaches BaseHeight.
-                while (ComputeEdgeEnd(EndIndex + PackedData.ReadInt(11860), cellSize, Shading) < BaseHeight)
+                // count whose extended extent reaches Width.
+                while (ComputeEdgeEnd(EndIndex + PackedData.ReadInt(11860), cellSize, Shading) < Width)
                 {
                     EndIndex += PackedData.ReadInt(11856);
                 }
@@ -366,8 +366,8 @@ namespace App.Imaging
                         rows -= PackedData.ReadInt(11880);
                         // The cell size comes from the reduced row count, so the column loop below
                         // fits columns to the smaller grid.
-                        double cellSize = ComputeOffsetX(BaseHeight, rows);
-                        while (ComputeEdgeStart(columns + PackedData.ReadInt(11888), cellSize, Shading) < BaseWidth)
+                        double cellSize = ComputeOffsetX(Width, rows);
+                        while (ComputeEdgeStart(columns + PackedData.ReadInt(11888), cellSize, Shading) < Height)
                         {
                             columns += PackedData.ReadInt(11884);
                         }
@@ -376,8 +376,8 @@ namespace App.Imaging
                     {
                         columns = StartIndex;
                         columns -= PackedData.ReadInt(11892);
-                        double cellSize = ComputeOffsetY(BaseWidth, columns);
-                        while (ComputeEdgeEnd(rows + PackedData.ReadInt(11900), cellSize, Shading) < BaseHeight)
+                        double cellSize = ComputeOffsetY(Height, columns);
+                        while (ComputeEdgeEnd(rows + PackedData.ReadInt(11900), cellSize, Shading) < Width)
                         {
                             rows += PackedData.ReadInt(11896);
                         }
@@ -982,8 +982,8 @@ namespace App.Imaging
             RenderTargetBitmap bitmap = RenderScaled(PackedData.ReadInt(12640));
             byte[] pixels = GeometryHelper.GetPixels(bitmap);
             bool detected = GeometryHelper.AnalyzePixels(pixels, bitmap.PixelWidth, bitmap.PixelHeight);
-            // The cell size comes from the sampled bitmap's pixel size, not from BaseWidth and
-            // BaseHeight, so the cell points line up with the pixels being read.
+            // The cell size comes from the sampled bitmap's pixel size, not from Height and
+            // Width, so the cell points line up with the pixels being read.
             double cellSize = ComputeCellSize(bitmap.PixelWidth, bitmap.PixelHeight);
             for (int column = PackedData.ReadInt(12644); column <= StartIndex + PackedData.ReadInt(12664); column += PackedData.ReadInt(12660))
             {

@@ -93,13 +93,13 @@ private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEve
                 PlacedItem item = (PlacedItem)formatItems[i];
                 // Accepts an item whose Top and Left match the base size in either order, so a
                 // swapped orientation still counts as the same size.
-                if (item.Top != document.BaseWidth || item.Left != document.BaseHeight)
+                if (item.Top != document.Height || item.Left != document.Width)
                 {
-                    if (item.Top != document.BaseHeight)
+                    if (item.Top != document.Width)
                     {
                         continue;
                     }
-                    if (item.Left != document.BaseWidth)
+                    if (item.Left != document.Height)
                     {
                         continue;
                     }

@@ -35,7 +35,7 @@ namespace App.Imaging
             bool expected;
             // Taller, wider and square pages each read their own stored values, so the two radio
             // buttons can differ by orientation. Equal width and height falls to the last branch.
-            if (document.BaseHeight > document.BaseWidth)
+            if (document.Width > document.Height)
             {
                 isChecked = SingletonHolder03.Invoke(fitWidthRadio);
                 expected = PackedData.ReadInt(6344) != 0;
@@ -59,7 +59,7 @@ namespace App.Imaging
                     SelfHolder075.Invoke(fitPageRadio, new bool?(PackedData.ReadInt(6372) != 0));
                 }
             }
-            else if (document.BaseHeight < document.BaseWidth)
+            else if (document.Width < document.Height)
             {
                 isChecked = SingletonHolder03.Invoke(fitWidthRadio);
                 expected = PackedData.ReadInt(6376) != 0;

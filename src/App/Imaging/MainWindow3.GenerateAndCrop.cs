@@ -122,12 +122,12 @@ namespace App.Imaging
             // Both branches below assign the height, so only the width needs an initial value.
             double cropFramePunchHeight, cropFramePunchWidth = 0;
 
-            if (document.BaseHeight > document.BaseWidth)
+            if (document.Width > document.Height)
             {
                 cropFramePunchWidth = cropAreaOnPicture.Width;
                 // The shorter side is derived from the longer one through the base aspect ratio. A
                 // zero base dimension here gives an infinite or NaN size.
-                cropFramePunchHeight = cropFramePunchWidth * ((document.BaseWidth * PackedData.ReadDouble(3864)) / document.BaseHeight);
+                cropFramePunchHeight = cropFramePunchWidth * ((document.Height * PackedData.ReadDouble(3864)) / document.Width);
 
             }
             //Scale based on y
@@ -135,7 +135,7 @@ namespace App.Imaging
             {
 
                 cropFramePunchHeight = cropAreaOnPicture.Height;
-                cropFramePunchWidth = cropFramePunchHeight * ((document.BaseHeight * PackedData.ReadDouble(3872)) / document.BaseWidth);
+                cropFramePunchWidth = cropFramePunchHeight * ((document.Width * PackedData.ReadDouble(3872)) / document.Height);
 
             }
 

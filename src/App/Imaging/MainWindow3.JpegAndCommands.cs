@@ -236,7 +236,7 @@ namespace App.Imaging
         private bool CheckDiskSpace()
         {
             long maxSide = PlacedItem.GetSideMargin();
-            if (document.BaseWidth > maxSide || document.BaseHeight > maxSide)
+            if (document.Height > maxSide || document.Width > maxSide)
             {
                 string hintText = StringTable.GetString(17687);
 

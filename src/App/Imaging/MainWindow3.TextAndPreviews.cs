@@ -171,27 +171,27 @@ namespace App.Imaging
         #region Misc events
 
         /// <summary>
-        /// Fits the page's BaseWidth×BaseHeight into outerRect and returns the fitted size, offset
-        /// by a gap on one axis. For example, base 200×100 in a 300-wide, 900-high area: 200/100 =
+        /// Fits the page's Width×Height into outerRect and returns the fitted size, offset
+        /// by a gap on one axis. For example, base 100×200 in a 300-wide, 900-high area: 200/100 =
         /// 2 is below 900/300 = 3, so the size is 300×600 and the Y gap is (900 − 600) divided by a
         /// stored divisor. A zero base or outer dimension gives Infinity or NaN here, not an
         /// exception.
         /// </summary>
         public Rect ComputeViewBounds(Rect outerRect)
         {
-            double baseHeight = document.BaseHeight;
-            double baseWidth = document.BaseWidth;
+            double pageWidth = document.Width;
+            double pageHeight = document.Height;
 
             Point gap;
             Size neededInnerRectSize;
-            if (baseWidth / baseHeight < outerRect.Height / outerRect.Width)
+            if (pageHeight / pageWidth < outerRect.Height / outerRect.Width)
             {
-                neededInnerRectSize = new Size(outerRect.Width, outerRect.Width / baseHeight * baseWidth);
+                neededInnerRectSize = new Size(outerRect.Width, outerRect.Width / pageWidth * pageHeight);
                 gap = new Point(PackedData.ReadDouble(5464), (outerRect.Height - neededInnerRectSize.Height) / PackedData.ReadDouble(5472));
             }
             else
             {
-                neededInnerRectSize = new Size(outerRect.Height / baseWidth * baseHeight, outerRect.Height);
+                neededInnerRectSize = new Size(outerRect.Height / pageHeight * pageWidth, outerRect.Height);
                 gap = new Point((outerRect.Width - neededInnerRectSize.Width) / PackedData.ReadDouble(5480), PackedData.ReadDouble(5488));
             }
 

@@ -51,13 +51,13 @@ namespace App.Imaging
         {
             this.ResetOffsets();
             // Swaps only when the current orientation disagrees with the mode. For example,
-            // 300x200 with mode 0 becomes 200x300. ResetOffsets runs even when no swap happens.
-            if ((mode == 0 && this.BaseWidth > this.BaseHeight)
-                || (mode == PackedData.ReadInt(11096) && this.BaseWidth < this.BaseHeight))
+            // 200x300 with mode 0 becomes 300x200. ResetOffsets runs even when no swap happens.
+            if ((mode == 0 && this.Height > this.Width)
+                || (mode == PackedData.ReadInt(11096) && this.Height < this.Width))
             {
-                var temp = this.BaseWidth;
-                this.BaseWidth = this.BaseHeight;
-                this.BaseHeight = temp;
+                var temp = this.Height;
+                this.Height = this.Width;
+                this.Width = temp;
                 this.SetBusy(PackedData.ReadInt(11100) != 0);
                 this.ResetState();
             }

@@ -390,15 +390,15 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Column count follows from the row count and the scale. With BaseWidth 1000, 10 rows and
-        /// scale 1.25, each row step is 100, a column is 125, and a BaseHeight of 500 gives 500 /
+        /// Column count follows from the row count and the scale. With Height 1000, 10 rows and
+        /// scale 1.25, each row step is 100, a column is 125, and a Width of 500 gives 500 /
         /// 125 = 4 before SingletonHolder052 is applied.
         /// </summary>
         public void UpdateColumnCount()
         {
-            double rowSize = (double)BaseWidth / (double)StartIndex;
+            double rowSize = (double)Height / (double)StartIndex;
             double columnSize = scale * rowSize;
-            EndIndex = (int)SingletonHolder052.Invoke(BaseHeight / columnSize);
+            EndIndex = (int)SingletonHolder052.Invoke(Width / columnSize);
         }
 
         public override void Refresh()
