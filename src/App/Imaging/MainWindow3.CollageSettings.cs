@@ -220,7 +220,7 @@ namespace App.Imaging {
             // Slider handlers save one undo state for each ValueChanged event, then only
             // invalidate the overlay. They do not call UpdateFromSettings.
             SaveState(PackedData.ReadInt(4892) != 0, PackedData.ReadInt(4896) != 0, StringTable.GetString(14386));
-            ((SplineCurve)document).AspectY = topMarginSlider.Value;
+            ((SplineCurve)document).TileSize = topMarginSlider.Value;
 
             // Update collage image
             BusyOverlay.InvalidateVisual();
@@ -234,9 +234,9 @@ namespace App.Imaging {
             }
 
             // The cast to int truncates the slider value, so 2.7 becomes 2. UpdatePointValues must
-            // run after Resolution is set so the points use the new value.
+            // run after RotationRange is set so the points use the new value.
             SaveState(PackedData.ReadInt(4900) != 0, PackedData.ReadInt(4904) != 0, StringTable.GetString(14425));
-            ((SplineCurve)document).Resolution = (int)bottomMarginSlider.Value;
+            ((SplineCurve)document).RotationRange = (int)bottomMarginSlider.Value;
             ((SplineCurve)document).UpdatePointValues();
 
             // Update collage image
@@ -251,7 +251,7 @@ namespace App.Imaging {
             }
 
             SaveState(PackedData.ReadInt(4908) != 0, PackedData.ReadInt(4912) != 0, StringTable.GetString(14472));
-            ((SplineCurve)document).AspectX = brightnessSlider.Value;
+            ((SplineCurve)document).BorderWidth = brightnessSlider.Value;
 
             // Update collage image
             BusyOverlay.InvalidateVisual();

@@ -116,17 +116,17 @@ namespace App.Imaging
                 // This is guarded the same way; the cast fails if SeriesType matches but the
                 // document is not a SplineCurve.
                 SplineCurve curve = (SplineCurve)document;
-                if (SelfHolder072.Invoke(topMarginSlider) != curve.AspectY)
+                if (SelfHolder072.Invoke(topMarginSlider) != curve.TileSize)
                 {
-                    SingletonHolder0152.Invoke(topMarginSlider, curve.AspectY);
+                    SingletonHolder0152.Invoke(topMarginSlider, curve.TileSize);
                 }
-                if (SelfHolder072.Invoke(bottomMarginSlider) != curve.Resolution)
+                if (SelfHolder072.Invoke(bottomMarginSlider) != curve.RotationRange)
                 {
-                    SingletonHolder0152.Invoke(bottomMarginSlider, curve.Resolution);
+                    SingletonHolder0152.Invoke(bottomMarginSlider, curve.RotationRange);
                 }
-                if (SelfHolder072.Invoke(brightnessSlider) != curve.AspectX)
+                if (SelfHolder072.Invoke(brightnessSlider) != curve.BorderWidth)
                 {
-                    SingletonHolder0152.Invoke(brightnessSlider, curve.AspectX);
+                    SingletonHolder0152.Invoke(brightnessSlider, curve.BorderWidth);
                 }
                 // The colour, checkbox and shadow sliders are written every time, without the
                 // compare-first step used above.

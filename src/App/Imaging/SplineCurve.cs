@@ -19,15 +19,15 @@ namespace App.Imaging
     {
         public List<Cell> Points;
         public Color LineColor;
-        public double AspectX;
-        public double AspectY;
-        public int Resolution;
+        public double BorderWidth;
+        public double TileSize;
+        public int RotationRange;
         public bool ShowShadow;
         public double ShadowOffsetX;
         public double ShadowOffsetY;
         public double ShadowBlurRadius;
         /// <summary>
-        /// Defaults come from PackedData; ReadState later clamps the aspects and Resolution but not
+        /// Defaults come from PackedData; ReadState later clamps BorderWidth, TileSize and RotationRange but not
         /// the shadow values.
         /// </summary>
         public SplineCurve() : base()
@@ -35,35 +35,35 @@ namespace App.Imaging
             SeriesType = StringTable.GetString(10858);
             Points = new List<Cell>();
             LineColor = Color.FromArgb((byte)PackedData.ReadInt(15152), (byte)PackedData.ReadInt(15156), (byte)PackedData.ReadInt(15160), (byte)PackedData.ReadInt(15164));
-            AspectX = PackedData.ReadDouble(15168);
-            AspectY = PackedData.ReadDouble(15176);
-            Resolution = PackedData.ReadInt(15184);
+            BorderWidth = PackedData.ReadDouble(15168);
+            TileSize = PackedData.ReadDouble(15176);
+            RotationRange = PackedData.ReadInt(15184);
             ShowShadow = PackedData.ReadInt(15188) != 0;
             ShadowOffsetX = PackedData.ReadDouble(15192);
             ShadowOffsetY = PackedData.ReadDouble(15200);
             ShadowBlurRadius = PackedData.ReadDouble(15208);
         }
-        public double GetAspectXMin()
+        public double GetBorderWidthMin()
         {
             return PackedData.ReadDouble(14232);
         }
-        public double GetAspectXMax()
+        public double GetBorderWidthMax()
         {
             return PackedData.ReadDouble(14240);
         }
-        public double GetAspectYMin()
+        public double GetTileSizeMin()
         {
             return PackedData.ReadDouble(14248);
         }
-        public double GetAspectYMax()
+        public double GetTileSizeMax()
         {
             return PackedData.ReadDouble(14256);
         }
-        public int GetResolutionMin()
+        public int GetRotationRangeMin()
         {
             return PackedData.ReadInt(14264);
         }
-        public int GetResolutionMax()
+        public int GetRotationRangeMax()
         {
             return PackedData.ReadInt(14268);
         }
@@ -113,7 +113,7 @@ namespace App.Imaging
             double rowHeight = height / StartIndex;
             double columnWidth = scale * rowHeight;
             double diagonal = Math.Sqrt(rowHeight * rowHeight + columnWidth * columnWidth);
-            double tileSize = diagonal * AspectY;
+            double tileSize = diagonal * TileSize;
             int index;
             // Walks Points from the end backwards, the reverse of drawing order, so where tiles
             // overlap the one drawn on top takes the click.
@@ -190,9 +190,9 @@ namespace App.Imaging
                 points.Add(point.ToData());
             }
             data[StringTable.GetString(26623)] = points;
-            data[StringTable.GetString(26636)] = AspectX;
-            data[StringTable.GetString(26647)] = AspectY;
-            data[StringTable.GetString(26658)] = Resolution;
+            data[StringTable.GetString(26636)] = BorderWidth;
+            data[StringTable.GetString(26647)] = TileSize;
+            data[StringTable.GetString(26658)] = RotationRange;
             data[StringTable.GetString(26669)] = ShowShadow;
             data[StringTable.GetString(26676)] = ShadowOffsetX;
             data[StringTable.GetString(26681)] = ShadowOffsetY;
@@ -251,43 +251,43 @@ namespace App.Imaging
             }
             if (data.ContainsKey(StringTable.GetString(26636)))
             {
-                AspectX = Convert.ToDouble(data[StringTable.GetString(26636)]);
+                BorderWidth = Convert.ToDouble(data[StringTable.GetString(26636)]);
             }
             // Clamping runs whether or not the key was present, so constructor defaults are held
             // to the same range.
-            if (AspectX < GetAspectXMin())
+            if (BorderWidth < GetBorderWidthMin())
             {
-                AspectX = GetAspectXMin();
+                BorderWidth = GetBorderWidthMin();
             }
-            if (AspectX > GetAspectXMax())
+            if (BorderWidth > GetBorderWidthMax())
             {
-                AspectX = GetAspectXMax();
+                BorderWidth = GetBorderWidthMax();
             }
             if (data.ContainsKey(StringTable.GetString(26647)))
             {
-                AspectY = Convert.ToDouble(data[StringTable.GetString(26647)]);
+                TileSize = Convert.ToDouble(data[StringTable.GetString(26647)]);
             }
-            if (AspectY < GetAspectYMin())
+            if (TileSize < GetTileSizeMin())
             {
-                AspectY = GetAspectYMin();
+                TileSize = GetTileSizeMin();
             }
-            if (AspectY > GetAspectYMax())
+            if (TileSize > GetTileSizeMax())
             {
-                AspectY = GetAspectYMax();
+                TileSize = GetTileSizeMax();
             }
             if (data.ContainsKey(StringTable.GetString(26658)))
             {
                 // Json.NET hands integers back as Int64, so the value is unboxed as long before
                 // narrowing.
-                Resolution = (int)(long)data[StringTable.GetString(26658)];
+                RotationRange = (int)(long)data[StringTable.GetString(26658)];
             }
-            if (Resolution < GetResolutionMin())
+            if (RotationRange < GetRotationRangeMin())
             {
-                Resolution = GetResolutionMin();
+                RotationRange = GetRotationRangeMin();
             }
-            if (Resolution > GetResolutionMax())
+            if (RotationRange > GetRotationRangeMax())
             {
-                Resolution = GetResolutionMax();
+                RotationRange = GetRotationRangeMax();
             }
             if (data.ContainsKey(StringTable.GetString(26669)))
             {
@@ -427,13 +427,13 @@ namespace App.Imaging
                 }
                 double rowHeight = height / StartIndex;
                 double columnWidth = scale * rowHeight;
-                // Tile and frame sizes are fractions of one grid cell's diagonal: AspectY sets the
-                // image diagonal, AspectX the frame width. Example: height 600, StartIndex 4 and
-                // scale 1.5 give cells 225×150 with a diagonal near 270.4, so AspectY 0.8 gives a
+                // Tile and frame sizes are fractions of one grid cell's diagonal: TileSize sets the
+                // image diagonal, BorderWidth the frame width. Example: height 600, StartIndex 4 and
+                // scale 1.5 give cells 225×150 with a diagonal near 270.4, so TileSize 0.8 gives a
                 // tile diagonal near 216.
                 double diagonal = Math.Sqrt(rowHeight * rowHeight + columnWidth * columnWidth);
-                double borderWidth = diagonal * AspectX;
-                double tileSize = diagonal * AspectY;
+                double borderWidth = diagonal * BorderWidth;
+                double tileSize = diagonal * TileSize;
                 int drawn = PackedData.ReadInt(14676);
 
                 for (int index = PackedData.ReadInt(14680); index < Points.Count; index += PackedData.ReadInt(14852))
@@ -647,7 +647,7 @@ namespace App.Imaging
                 ViewState point = new ViewState(source);
                 // Origin is treated everywhere as a fraction of canvas width and height.
                 point.Origin = frame.Position;
-                point.Count = MapIndexToValue(Resolution);
+                point.Count = MapIndexToValue(RotationRange);
                 EntriesById[key] = point;
 
                 // Dictionary.Add throws if Keys holds the same key twice.
@@ -673,7 +673,7 @@ namespace App.Imaging
             return null;
         }
         /// <summary>
-        /// Redraws every tile's tilt from Resolution; Count is a rotation angle in degrees, as it
+        /// Redraws every tile's tilt from RotationRange; Count is a rotation angle in degrees, as it
         /// feeds RotateTransform.
         /// </summary>
         public void UpdatePointValues()
@@ -682,7 +682,7 @@ namespace App.Imaging
             {
                 if (current != null)
                 {
-                    current.Count = MapIndexToValue(Resolution);
+                    current.Count = MapIndexToValue(RotationRange);
                 }
             }
         }
@@ -706,7 +706,7 @@ namespace App.Imaging
                 {
                     ViewState point = (ViewState)GetCurrentPage();
                     point.Source = (string)Items[index];
-                    point.Count = MapIndexToValue(Resolution);
+                    point.Count = MapIndexToValue(RotationRange);
                     // Stored as a fraction of the canvas so the position holds when the canvas is
                     // resized.
                     point.Origin = new Point(position.X / width, position.Y / height);
