@@ -43,11 +43,11 @@ namespace App.Imaging
 
             if (state.ContainsKey(StringTable.GetString(27435)))
             {
-                Elapsed = (long)state[StringTable.GetString(27435)];
+                Resolution = (long)state[StringTable.GetString(27435)];
             }
             else
             {
-                Elapsed = PackedData.ReadInt(15908);
+                Resolution = PackedData.ReadInt(15908);
             }
 
             if (state.ContainsKey(StringTable.GetString(27444)))

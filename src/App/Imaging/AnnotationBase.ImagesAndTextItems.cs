@@ -35,7 +35,7 @@ namespace App.Imaging
                     Width = message.Top > message.Left ? message.Top : message.Left;
                 }
             }
-            Elapsed = message.Scale;
+            Resolution = message.Scale;
         }
         public void Restore(ArrayList list, Dictionary<string, BitmapImage> images, Dictionary<string, ImageAlignment> foregroundsettings)
         {

@@ -25,7 +25,7 @@ namespace App.Imaging
             values[StringTable.GetString(27424)] = Items;
             values[StringTable.GetString(27429)] = Height;
             values[StringTable.GetString(27432)] = Width;
-            values[StringTable.GetString(27435)] = Elapsed;
+            values[StringTable.GetString(27435)] = Resolution;
             values[StringTable.GetString(27444)] = (int)Mode;
 
             if (Alignment2 != null)

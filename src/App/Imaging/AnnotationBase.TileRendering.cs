@@ -250,7 +250,7 @@ namespace App.Imaging
 			Alignment3 = source.Alignment3;
 			Height = source.Height;
 			Width = source.Width;
-			Elapsed = source.Elapsed;
+			Resolution = source.Resolution;
 			Children = source.Children;
 			((Shape)(object)this).Speed = ((Shape)(object)source).Speed;
 		}

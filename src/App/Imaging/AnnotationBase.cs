@@ -24,7 +24,7 @@ namespace App.Imaging
         public Dictionary<string, ImageAlignment> Attributes;
         public long Height;
         public long Width;
-        public long Elapsed;
+        public long Resolution;
         public Phase Mode;
         public byte[] ImageBytes;
         public string CurrentFileName;
@@ -99,7 +99,7 @@ namespace App.Imaging
             Attributes = new Dictionary<string, ImageAlignment>();
             Height = PlacedItem.GetRowCount();
             Width = PlacedItem.GetColumnCount();
-            Elapsed = PackedData.ReadInt(17420);
+            Resolution = PackedData.ReadInt(17420);
             Mode = (Phase)PackedData.ReadInt(17424);
             // A negative length read here makes the array allocation throw.
             ImageBytes = new byte[PackedData.ReadInt(17428)];

@@ -104,9 +104,9 @@ private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEve
                         continue;
                     }
                 }
-                // A size match is not enough; the scale must also equal Elapsed, and the first
+                // A size match is not enough; the scale must also equal Resolution, and the first
                 // such index wins.
-                if (item.Scale == document.Elapsed)
+                if (item.Scale == document.Resolution)
                 {
                     return i;
                 }

@@ -46,7 +46,7 @@ namespace App.Imaging {
         /// false result leaves everything as it was.
         /// </summary>
         private void setCustomSize() {
-            MainWindow cs = new MainWindow(document.Width, document.Height, document.Elapsed);
+            MainWindow cs = new MainWindow(document.Width, document.Height, document.Resolution);
             cs.Owner = this;
             var res = cs.ShowDialog();
             if ((res.HasValue == true) && (res.Value == true)) {

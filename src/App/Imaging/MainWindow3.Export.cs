@@ -55,14 +55,14 @@ namespace App.Imaging
         /// <returns>The bitmap.</returns>
         private RenderTargetBitmap RenderSinglePage(long width, long height, BackgroundWorker worker)
         {
-            if (this.document.Elapsed < 96)
+            if (this.document.Resolution < 96)
             {
-                RenderTargetBitmap imageAsBitmap2 = new RenderTargetBitmap((int)width, (int)height, this.document.Elapsed, this.document.Elapsed, PixelFormats.Pbgra32);
+                RenderTargetBitmap imageAsBitmap2 = new RenderTargetBitmap((int)width, (int)height, this.document.Resolution, this.document.Resolution, PixelFormats.Pbgra32);
                 DrawingVisual drawingVisual2 = new DrawingVisual();
-                // Below 96, Elapsed is used as the bitmap DPI, so the content is drawn larger by
-                // 96/Elapsed to keep the same pixel size. For example, Elapsed 48 with width 1000
+                // Below 96, Resolution is used as the bitmap DPI, so the content is drawn larger by
+                // 96/Resolution to keep the same pixel size. For example, Resolution 48 with width 1000
                 // draws 2000 units into a 1000-pixel bitmap.
-                this.document.Render(drawingVisual2, width * (96.0 / this.document.Elapsed), height * (96.0 / this.document.Elapsed), 0, height * (96.0 / this.document.Elapsed), true, worker, 0, 0);
+                this.document.Render(drawingVisual2, width * (96.0 / this.document.Resolution), height * (96.0 / this.document.Resolution), 0, height * (96.0 / this.document.Resolution), true, worker, 0, 0);
                 imageAsBitmap2.Render(drawingVisual2);
                 return imageAsBitmap2;
             }
@@ -72,19 +72,19 @@ namespace App.Imaging
             RenderTargetBitmap imageAsBitmap = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Pbgra32);
             imageAsBitmap.Render(drawingVisual);
             // Exactly 96 needs no resampling, so the plain render is returned as it is.
-            if (this.document.Elapsed == 96)
+            if (this.document.Resolution == 96)
             {
                 return imageAsBitmap;
             }
 
-            // Above 96, the 96-DPI render is copied into a bitmap tagged with Elapsed DPI. The
-            // 96/Elapsed scale cancels the DPI change, so the pixel size stays width by height.
-            // For example, Elapsed 192 gives a scale of 0.5.
-            RenderTargetBitmap drawInformationAsRenderTargetBitmap = new RenderTargetBitmap((int)width, (int)height, this.document.Elapsed, this.document.Elapsed, PixelFormats.Pbgra32);
+            // Above 96, the 96-DPI render is copied into a bitmap tagged with Resolution DPI. The
+            // 96/Resolution scale cancels the DPI change, so the pixel size stays width by height.
+            // For example, Resolution 192 gives a scale of 0.5.
+            RenderTargetBitmap drawInformationAsRenderTargetBitmap = new RenderTargetBitmap((int)width, (int)height, this.document.Resolution, this.document.Resolution, PixelFormats.Pbgra32);
             DrawingVisual drawInformationVisual = new DrawingVisual();
             using (DrawingContext dc = drawInformationVisual.RenderOpen())
             {
-                dc.PushTransform(new ScaleTransform(96.0 / this.document.Elapsed, 96.0 / this.document.Elapsed));
+                dc.PushTransform(new ScaleTransform(96.0 / this.document.Resolution, 96.0 / this.document.Resolution));
                 dc.DrawImage(imageAsBitmap, new Rect(0, 0, width, height));
             }
 

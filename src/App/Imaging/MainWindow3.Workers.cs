@@ -325,14 +325,14 @@ namespace App.Imaging
                 // Changes already made to state above remain, and the final Refresh is skipped.
                 if (this.state.Width < PackedData.ReadInt(21648) || this.state.Width > PackedData.ReadInt(21652)
                     || this.state.Height < PackedData.ReadInt(21656) || this.state.Height > PackedData.ReadInt(21660)
-                    || this.state.Elapsed < PackedData.ReadInt(21664) || this.state.Elapsed > PackedData.ReadInt(21668))
+                    || this.state.Resolution < PackedData.ReadInt(21664) || this.state.Resolution > PackedData.ReadInt(21668))
                 {
                     this.owner.ShowErrorMessage();
                     return;
                 }
 
                 PlacedItem item = new PlacedItem(this.state.Width, this.state.Height, (Stage)PackedData.ReadInt(21672),
-                    this.state.Elapsed, PackedData.ReadInt(21676) != 0, null);
+                    this.state.Resolution, PackedData.ReadInt(21676) != 0, null);
                 this.owner.ApplyArgs(item);
                 this.owner.InitializeEditor(this.state);
                 this.owner.currentFolder = this.selectedFolder;
