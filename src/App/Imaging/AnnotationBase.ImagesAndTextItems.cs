@@ -14,28 +14,28 @@ namespace App.Imaging
         public virtual void ApplyRange(PlacedItem message)
         {
             ResetOffsets();
-            if (message.IsVisible)
+            if (message.OrientationMatters)
             {
-                Width = message.Left;
-                Height = message.Top;
+                Width = message.WidthPixels;
+                Height = message.HeightPixels;
             }
             else
             {
-                // For a hidden item the current orientation is kept. With Top 300 and Left 200, a
+                // Where orientation does not matter, the current one is kept. With HeightPixels 300 and WidthPixels 200, a
                 // landscape base becomes 300 wide by 200 high, and a portrait base becomes 200
                 // wide by 300 high.
                 if (Height > Width)
                 {
-                    Height = message.Top > message.Left ? message.Top : message.Left;
-                    Width = message.Top > message.Left ? message.Left : message.Top;
+                    Height = message.HeightPixels > message.WidthPixels ? message.HeightPixels : message.WidthPixels;
+                    Width = message.HeightPixels > message.WidthPixels ? message.WidthPixels : message.HeightPixels;
                 }
                 else
                 {
-                    Height = message.Top > message.Left ? message.Left : message.Top;
-                    Width = message.Top > message.Left ? message.Top : message.Left;
+                    Height = message.HeightPixels > message.WidthPixels ? message.WidthPixels : message.HeightPixels;
+                    Width = message.HeightPixels > message.WidthPixels ? message.HeightPixels : message.WidthPixels;
                 }
             }
-            Resolution = message.Scale;
+            Resolution = message.Resolution;
         }
         public void Restore(ArrayList list, Dictionary<string, BitmapImage> images, Dictionary<string, ImageAlignment> foregroundsettings)
         {

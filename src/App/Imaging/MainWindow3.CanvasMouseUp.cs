@@ -91,22 +91,22 @@ private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEve
             for (int i = PackedData.ReadInt(6148); i < formatItems.Count; i += PackedData.ReadInt(6152))
             {
                 PlacedItem item = (PlacedItem)formatItems[i];
-                // Accepts an item whose Top and Left match the base size in either order, so a
+                // Accepts an item whose HeightPixels and WidthPixels match the base size in either order, so a
                 // swapped orientation still counts as the same size.
-                if (item.Top != document.Height || item.Left != document.Width)
+                if (item.HeightPixels != document.Height || item.WidthPixels != document.Width)
                 {
-                    if (item.Top != document.Width)
+                    if (item.HeightPixels != document.Width)
                     {
                         continue;
                     }
-                    if (item.Left != document.Height)
+                    if (item.WidthPixels != document.Height)
                     {
                         continue;
                     }
                 }
                 // A size match is not enough; the scale must also equal Resolution, and the first
                 // such index wins.
-                if (item.Scale == document.Resolution)
+                if (item.Resolution == document.Resolution)
                 {
                     return i;
                 }

@@ -25,8 +25,8 @@ namespace App.Imaging {
             // stay in the same order.
             PlacedItem data = (PlacedItem)formatItems[FormatComboBox.SelectedIndex];
 
-            // A literal entry opens the custom size dialog instead of applying a preset range.
-            if (data.IsLiteral) {
+            // The custom-size entry opens the custom size dialog instead of applying a preset range.
+            if (data.IsCustomSize) {
                 setCustomSize();
             } else {
                 updatePileCanvasSize(data);

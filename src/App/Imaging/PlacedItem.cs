@@ -6,38 +6,38 @@ namespace App.Imaging
 {
 	public class PlacedItem
 	{
-		public PlacedItem(double left, double top, Stage unit, long scale, bool isVisible, string label)
+		public PlacedItem(double width, double height, Stage unit, long resolution, bool orientationMatters, string label)
 		{
-			this.leftValue = left;
-			this.topValue = top;
+			this.widthValue = width;
+			this.heightValue = height;
 			this.unit = unit;
-			this.Scale = scale;
-			this.IsVisible = isVisible;
+			this.Resolution = resolution;
+			this.OrientationMatters = orientationMatters;
 			this.label = label;
-			this.IsLiteral = PackedData.ReadInt(18748) != 0;
+			this.IsCustomSize = PackedData.ReadInt(18748) != 0;
 			this.showSize = PackedData.ReadInt(18752) != 0;
 		}
 
-		public long Left
+		public long WidthPixels
 		{
 			get
 			{
-				return ToPixels(this.leftValue, unit, this.Scale);
+				return ToPixels(this.widthValue, unit, this.Resolution);
 			}
 		}
-		public long Top
+		public long HeightPixels
 		{
 			get
 			{
-				return ToPixels(this.topValue, unit, this.Scale);
+				return ToPixels(this.heightValue, unit, this.Resolution);
 			}
 		}
 		public string DisplayText
 		{
 			get
 			{
-				// Literal items show fixed text and ignore size and label.
-				if (this.IsLiteral)
+				// The custom-size item shows fixed text and ignores size and label.
+				if (this.IsCustomSize)
 				{
 					return StringTable.GetString(0x7164);
 				}
@@ -45,11 +45,11 @@ namespace App.Imaging
 				// For this unit the text shows pixel values; other units show their own numbers.
 				if ((int)unit == PackedData.ReadInt(17592))
 				{
-					text = SingletonHolder0772.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(0x7183), this.Left, this.Top, PlacedItem.GetUnitSuffix(this.unit));
+					text = SingletonHolder0772.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(0x7183), this.WidthPixels, this.HeightPixels, PlacedItem.GetUnitSuffix(this.unit));
 				}
 				else
 				{
-					text = SingletonHolder0772.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(0x7183), PlacedItem.FormatNumber(this.leftValue), PlacedItem.FormatNumber(this.topValue), PlacedItem.GetUnitSuffix(this.unit));
+					text = SingletonHolder0772.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(0x7183), PlacedItem.FormatNumber(this.widthValue), PlacedItem.FormatNumber(this.heightValue), PlacedItem.GetUnitSuffix(this.unit));
 				}
 				// The label replaces the size text only when its length is above the threshold.
 				// With showSize it is combined with the size text.
@@ -125,8 +125,8 @@ namespace App.Imaging
 			return Holder132.c1e2335350c6377d02a94d53c8e8c9c13(StringTable.GetString(0x5C4A), value);
 		}
 		/// <summary>
-		/// Reads one 28-byte preset record at offset: left as a double at +0, top as a double at
-		/// +8, the unit at +16, the scale at +20 and visibility at +24. This is why the offsets in
+		/// Reads one 28-byte preset record at offset: width as a double at +0, height as a double at
+		/// +8, the unit at +16, the resolution at +20 and the orientation flag at +24. This is why the offsets in
 		/// CreateFrameItems step by 28, e.g. 17676, 17704, 17732.
 		/// </summary>
 		private static void AddPreset(ArrayList list, int offset, int textId)
@@ -269,22 +269,22 @@ namespace App.Imaging
 		public static ArrayList CreateAllItems()
 		{
 			ArrayList arrayList = Holder107.c1e2335350c6377d02a94d53c8e8c9c13();
-			// Order matters: presets first, then saved items, the border item, and the literal
+			// Order matters: presets first, then saved items, the border item, and the custom-size
 			// item last.
 			SingletonHolder068.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList, CreateFrameItems());
 			SingletonHolder068.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList, LoadSavedItems());
 			SingletonHolder068.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList, CreateBorderItems());
-			PlacedItem literal = new PlacedItem(PackedData.ReadDouble(18652), PackedData.ReadDouble(18660), (Stage)PackedData.ReadInt(18668), PackedData.ReadInt(18672), PackedData.ReadInt(18676) != 0, null);
+			PlacedItem customSize = new PlacedItem(PackedData.ReadDouble(18652), PackedData.ReadDouble(18660), (Stage)PackedData.ReadInt(18668), PackedData.ReadInt(18672), PackedData.ReadInt(18676) != 0, null);
 			// Set after construction, replacing the constructor's value, so this entry shows fixed
 			// text.
-			literal.IsLiteral = PackedData.ReadInt(18680) != 0;
-			SelfHolder064.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList, literal);
+			customSize.IsCustomSize = PackedData.ReadInt(18680) != 0;
+			SelfHolder064.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList, customSize);
 			return arrayList;
 		}
 		public static void SaveItem(PlacedItem item)
 		{
 			bool flag = (byte)PackedData.ReadInt(18684) != 0;
-			// Checks against presets, saved items, the border item and the literal item, not just
+			// Checks against presets, saved items, the border item and the custom-size item, not just
 			// the saved list.
 			ArrayList arrayList = PlacedItem.CreateAllItems();
 			IEnumerator enumerator = JuncoHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(arrayList);
@@ -295,7 +295,7 @@ namespace App.Imaging
 					PlacedItem existing = (PlacedItem)SingletonHolder123.cb7165ea8d6e2d44b82f0e32b5e976cf5(enumerator);
 					// Compares pixel sizes, so an item in another unit or in swapped orientation
 					// still counts as a match when its scale is equal.
-					if (((existing.Left == item.Left && existing.Top == item.Top) || (existing.Left == item.Top && existing.Top == item.Left)) && existing.Scale == item.Scale)
+					if (((existing.WidthPixels == item.WidthPixels && existing.HeightPixels == item.HeightPixels) || (existing.WidthPixels == item.HeightPixels && existing.HeightPixels == item.WidthPixels)) && existing.Resolution == item.Resolution)
 					{
 						flag = (byte)PackedData.ReadInt(18688) != 0;
 					}
@@ -326,10 +326,10 @@ namespace App.Imaging
 		private Dictionary<object, object> ToDictionary()
 		{
 			Dictionary<object, object> dictionary = SelfHolder009.c1e2335350c6377d02a94d53c8e8c9c13();
-			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74A5), this.leftValue);
-			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74B0), this.topValue);
-			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74BD), this.Scale);
-			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74E4), this.IsVisible);
+			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74A5), this.widthValue);
+			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74B0), this.heightValue);
+			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74BD), this.Resolution);
+			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74E4), this.OrientationMatters);
 			// Stored as int.
 			LumenHolder.cb7165ea8d6e2d44b82f0e32b5e976cf5(dictionary, StringTable.GetString(0x74DB), (int)this.unit);
 			// Short or null labels are left out of the saved record, and loading then falls back
@@ -373,20 +373,20 @@ namespace App.Imaging
 			}
 			return PackedData.ReadInt(18744);
 		}
-		private double leftValue;
+		private double widthValue;
 
-		private double topValue;
+		private double heightValue;
 
 		private Stage unit;
 
-		public long Scale;
+		public long Resolution;
 
-		public bool IsVisible;
+		public bool OrientationMatters;
 
 		private string label;
 
 		private bool showSize;
 
-		public bool IsLiteral;
+		public bool IsCustomSize;
 	}
 }
