@@ -252,7 +252,7 @@ namespace App.Imaging
 			Width = source.Width;
 			Resolution = source.Resolution;
 			Children = source.Children;
-			((Shape)(object)this).Speed = ((Shape)(object)source).Speed;
+			((Shape)(object)this).CellSpacing = ((Shape)(object)source).CellSpacing;
 		}
 
 		/// <summary>

@@ -10,8 +10,8 @@ using System.Windows.Media.Imaging;
 namespace App.Imaging
 {
     /// <summary>
-    /// Lays out cells of a staggered or regular grid. StartIndex is the column count and EndIndex
-    /// the row count, and Shading picks the cell shape that every geometry method branches on.
+    /// Lays out cells of a staggered or regular grid, RowCount rows by ColumnCount columns,
+    /// and Shading picks the cell shape that every geometry method branches on.
     /// Cells keep an id from GetCellId, EntriesById maps ids to tiles, and SelectedImageIndex holds the id of
     /// the selected tile.
     /// </summary>
@@ -112,8 +112,8 @@ namespace App.Imaging
 
         /// <summary>
         /// Compares the scaled aspect Width / Height with a per-shading limit. True means
-        /// the grid grows by rows and the cell size is fitted to the width from EndIndex. False
-        /// means it grows by columns and is fitted to the height from StartIndex. Refresh, Reset
+        /// the grid grows by rows and the cell size is fitted to the width from ColumnCount. False
+        /// means it grows by columns and is fitted to the height from RowCount. Refresh, Reset
         /// and ComputeCellSize must agree on this choice.
         /// </summary>
         public bool CanFitCells()
@@ -143,15 +143,15 @@ namespace App.Imaging
         /// </summary>
         public double ComputeCellSize(double width, double height)
         {
-            if (StartIndex == 0 || EndIndex == 0)
+            if (RowCount == 0 || ColumnCount == 0)
             {
                 return PackedData.ReadDouble(11400);
             }
             if (CanFitCells())
             {
-                return ComputeOffsetX(width, EndIndex);
+                return ComputeOffsetX(width, ColumnCount);
             }
-            return ComputeOffsetY(height, StartIndex);
+            return ComputeOffsetY(height, RowCount);
         }
 
         /// <summary>
@@ -208,12 +208,12 @@ namespace App.Imaging
 
         /// <summary>
         /// Gives the outer tile size used for clips, bounds and hit testing: the fitted cell size
-        /// times Speed, with one extra factor for one shading. The outline drawing in RenderLayer
+        /// times CellSpacing, with one extra factor for one shading. The outline drawing in RenderLayer
         /// uses the unscaled cell size instead.
         /// </summary>
         public double ComputeScaledSize(double width, double height)
         {
-            double size = ComputeCellSize(width, height) * Speed;
+            double size = ComputeCellSize(width, height) * CellSpacing;
             if ((int)Shading == PackedData.ReadInt(11608))
             {
                 size = PackedData.ReadDouble(11612) * size;
@@ -281,12 +281,12 @@ namespace App.Imaging
             int target = GetCount();
             if (busy)
             {
-                // This must run before StartIndex and EndIndex are overwritten below, or the
+                // This must run before RowCount and ColumnCount are overwritten below, or the
                 // target would be the count of the starting grid.
                 target = GetCellCount();
             }
-            StartIndex = PackedData.ReadInt(11816);
-            EndIndex = PackedData.ReadInt(11820);
+            RowCount = PackedData.ReadInt(11816);
+            ColumnCount = PackedData.ReadInt(11820);
             // The only exit is GetCellCount reaching target, so each Refresh must add cells for
             // this loop to end.
             while (GetCellCount() < target)
@@ -307,40 +307,40 @@ namespace App.Imaging
             {
                 // A grid with no rows yet starts from fixed counts on both axes instead of adding
                 // to zero.
-                if (EndIndex == 0)
+                if (ColumnCount == 0)
                 {
-                    EndIndex = PackedData.ReadInt(11824);
-                    StartIndex = PackedData.ReadInt(11828);
+                    ColumnCount = PackedData.ReadInt(11824);
+                    RowCount = PackedData.ReadInt(11828);
                 }
                 else
                 {
-                    EndIndex += PackedData.ReadInt(11832);
+                    ColumnCount += PackedData.ReadInt(11832);
                 }
                 cellSize = ComputeCellSize(Width, Height);
                 // The column count is recomputed by growth only: it rises while a grid with the
                 // extra columns still falls short of Height, and it never shrinks here.
-                while (ComputeEdgeStart(StartIndex + PackedData.ReadInt(11840), cellSize, Shading) < Height)
+                while (ComputeEdgeStart(RowCount + PackedData.ReadInt(11840), cellSize, Shading) < Height)
                 {
-                    StartIndex += PackedData.ReadInt(11836);
+                    RowCount += PackedData.ReadInt(11836);
                 }
             }
             else
             {
-                if (StartIndex == 0)
+                if (RowCount == 0)
                 {
-                    StartIndex = PackedData.ReadInt(11844);
-                    EndIndex = PackedData.ReadInt(11848);
+                    RowCount = PackedData.ReadInt(11844);
+                    ColumnCount = PackedData.ReadInt(11848);
                 }
                 else
                 {
-                    StartIndex += PackedData.ReadInt(11852);
+                    RowCount += PackedData.ReadInt(11852);
                 }
                 cellSize = ComputeCellSize(Width, Height);
                 // This is the row-axis counterpart of the column loop above. It stops at the first
                 // count whose extended extent reaches Width.
-                while (ComputeEdgeEnd(EndIndex + PackedData.ReadInt(11860), cellSize, Shading) < Width)
+                while (ComputeEdgeEnd(ColumnCount + PackedData.ReadInt(11860), cellSize, Shading) < Width)
                 {
-                    EndIndex += PackedData.ReadInt(11856);
+                    ColumnCount += PackedData.ReadInt(11856);
                 }
             }
             ResetState();
@@ -354,15 +354,15 @@ namespace App.Imaging
         /// </summary>
         public override void Reset()
         {
-            if (StartIndex > PackedData.ReadInt(11864))
+            if (RowCount > PackedData.ReadInt(11864))
             {
-                if (EndIndex > PackedData.ReadInt(11868))
+                if (ColumnCount > PackedData.ReadInt(11868))
                 {
                     int columns = PackedData.ReadInt(11872);
                     int rows = PackedData.ReadInt(11876);
                     if (CanFitCells())
                     {
-                        rows = EndIndex;
+                        rows = ColumnCount;
                         rows -= PackedData.ReadInt(11880);
                         // The cell size comes from the reduced row count, so the column loop below
                         // fits columns to the smaller grid.
@@ -374,7 +374,7 @@ namespace App.Imaging
                     }
                     else
                     {
-                        columns = StartIndex;
+                        columns = RowCount;
                         columns -= PackedData.ReadInt(11892);
                         double cellSize = ComputeOffsetY(Height, columns);
                         while (ComputeEdgeEnd(rows + PackedData.ReadInt(11900), cellSize, Shading) < Width)
@@ -382,8 +382,8 @@ namespace App.Imaging
                             rows += PackedData.ReadInt(11896);
                         }
                     }
-                    StartIndex = columns;
-                    EndIndex = rows;
+                    RowCount = columns;
+                    ColumnCount = rows;
                     ResetState();
                 }
             }
@@ -391,11 +391,11 @@ namespace App.Imaging
 
         public int GetCellCount()
         {
-            return CountCells(StartIndex, EndIndex);
+            return CountCells(RowCount, ColumnCount);
         }
 
         /// <summary>
-        /// The bounds test inside IsCellInGrid uses StartIndex and EndIndex, not these parameters.
+        /// The bounds test inside IsCellInGrid uses RowCount and ColumnCount, not these parameters.
         /// Counts larger than the current grid therefore add no cells. A zero on either axis
         /// returns a fixed value without scanning.
         /// </summary>
@@ -427,7 +427,7 @@ namespace App.Imaging
         /// </summary>
         private bool IsCellInGrid(int column, int row)
         {
-            if (column < PackedData.ReadInt(11932) || column >= StartIndex || row < PackedData.ReadInt(11936) || row >= EndIndex)
+            if (column < PackedData.ReadInt(11932) || column >= RowCount || row < PackedData.ReadInt(11936) || row >= ColumnCount)
             {
                 return PackedData.ReadInt(11940) != 0;
             }
@@ -459,7 +459,7 @@ namespace App.Imaging
         /// </summary>
         private bool IsCellInExtendedGrid(int column, int row)
         {
-            if (column < PackedData.ReadInt(11996) || column >= StartIndex + PackedData.ReadInt(12000) || row < PackedData.ReadInt(12004) || row >= EndIndex + PackedData.ReadInt(12008))
+            if (column < PackedData.ReadInt(11996) || column >= RowCount + PackedData.ReadInt(12000) || row < PackedData.ReadInt(12004) || row >= ColumnCount + PackedData.ReadInt(12008))
             {
                 return PackedData.ReadInt(12012) != 0;
             }
@@ -501,14 +501,14 @@ namespace App.Imaging
                 // The loop bounds use <= with an offset, matching the extended grid scanned by
                 // RenderTiles and DetectCells. Narrowing them here would leave edge tiles
                 // unclickable.
-                for (int column = PackedData.ReadInt(12088); column <= StartIndex + PackedData.ReadInt(12108); column += PackedData.ReadInt(12104))
+                for (int column = PackedData.ReadInt(12088); column <= RowCount + PackedData.ReadInt(12108); column += PackedData.ReadInt(12104))
                 {
-                    for (int row = PackedData.ReadInt(12092); row <= EndIndex + PackedData.ReadInt(12100); row += PackedData.ReadInt(12096))
+                    for (int row = PackedData.ReadInt(12092); row <= ColumnCount + PackedData.ReadInt(12100); row += PackedData.ReadInt(12096))
                     {
                         if (IsCellInExtendedGrid(column, row))
                         {
                             int id = GetCellId(column, row);
-                            Geometry geometry = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, StartIndex, EndIndex, column, row, Shading);
+                            Geometry geometry = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, column, row, Shading);
                             if (geometry.FillContains(point))
                             {
                                 return id;
@@ -598,13 +598,13 @@ namespace App.Imaging
                 {
                     Color color = Color.FromArgb((byte)PackedData.ReadInt(12156), (byte)PackedData.ReadInt(12160), (byte)PackedData.ReadInt(12164), (byte)PackedData.ReadInt(12168));
                     Pen pen = new Pen(new SolidColorBrush(color), PackedData.ReadDouble(12172));
-                    for (int column = PackedData.ReadInt(12180); column <= StartIndex + PackedData.ReadInt(12200); column += PackedData.ReadInt(12196))
+                    for (int column = PackedData.ReadInt(12180); column <= RowCount + PackedData.ReadInt(12200); column += PackedData.ReadInt(12196))
                     {
-                        for (int row = PackedData.ReadInt(12184); row <= EndIndex + PackedData.ReadInt(12192); row += PackedData.ReadInt(12188))
+                        for (int row = PackedData.ReadInt(12184); row <= ColumnCount + PackedData.ReadInt(12192); row += PackedData.ReadInt(12188))
                         {
                             if (IsCellInExtendedGrid(column, row))
                             {
-                                Geometry outline = ShapePathBuilder.CreateOutlineGeometry(cellSize, width, height, StartIndex, EndIndex, column, row, Shading);
+                                Geometry outline = ShapePathBuilder.CreateOutlineGeometry(cellSize, width, height, RowCount, ColumnCount, column, row, Shading);
                                 context.DrawGeometry(null, pen, outline);
                             }
                         }
@@ -638,9 +638,9 @@ namespace App.Imaging
                     // Tile ids are grouped by ImagePath, and each group is drawn in sequence.
                     // Entries that are null or empty are left out of the groups.
                     Dictionary<string, List<int>> idsByImage = new Dictionary<string, List<int>>();
-                    for (int column = PackedData.ReadInt(12232); column <= StartIndex + PackedData.ReadInt(12252); column += PackedData.ReadInt(12248))
+                    for (int column = PackedData.ReadInt(12232); column <= RowCount + PackedData.ReadInt(12252); column += PackedData.ReadInt(12248))
                     {
-                        for (int row = PackedData.ReadInt(12236); row <= EndIndex + PackedData.ReadInt(12244); row += PackedData.ReadInt(12240))
+                        for (int row = PackedData.ReadInt(12236); row <= ColumnCount + PackedData.ReadInt(12244); row += PackedData.ReadInt(12240))
                         {
                             if (IsCellInExtendedGrid(column, row))
                             {
@@ -685,7 +685,7 @@ namespace App.Imaging
                             // The cast requires every drawn entry to be a ShapePathBuilder.
                             // Entries built in ReadMetadata and GetCurrentPage are that type.
                             ShapePathBuilder cell = (ShapePathBuilder)EntriesById[id];
-                            Rect bounds = ShapePathBuilder.ComputeCurveBounds(scaledSize, innerOffset, cellSize, width, height, StartIndex, EndIndex, column, row, Shading);
+                            Rect bounds = ShapePathBuilder.ComputeCurveBounds(scaledSize, innerOffset, cellSize, width, height, RowCount, ColumnCount, column, row, Shading);
                             // Tiles whose bounds lie wholly above viewTop or wholly below the view
                             // bottom, each widened by a margin, are skipped.
                             if (!(bounds.Y + bounds.Height < viewTop - PackedData.ReadDouble(12280)))
@@ -694,7 +694,7 @@ namespace App.Imaging
                                 {
                                     if (!cell.IsEmpty())
                                     {
-                                        Geometry clip = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, StartIndex, EndIndex, column, row, Shading);
+                                        Geometry clip = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, column, row, Shading);
                                         TransformGroup transform = new TransformGroup();
                                         // A flipped tile anchors its transform at the right edge
                                         // of its bounds. A plain tile anchors at the left edge
@@ -915,8 +915,8 @@ namespace App.Imaging
             }
             worker.ReportProgress(PackedData.ReadInt(12568));
             // The capacity is only a size hint for the dictionary. Assigned entries can come from
-            // the extended grid outside StartIndex × EndIndex.
-            Dictionary<int, string> assigned = new Dictionary<int, string>(StartIndex * EndIndex);
+            // the extended grid outside RowCount × ColumnCount.
+            Dictionary<int, string> assigned = new Dictionary<int, string>(RowCount * ColumnCount);
             List<string> paths = new List<string>();
             foreach (string path in Items)
             {
@@ -977,22 +977,22 @@ namespace App.Imaging
         /// </summary>
         private void DetectCells(BackgroundWorker worker)
         {
-            Keys = new List<int>(StartIndex * EndIndex);
-            VisibilityById = new Dictionary<int, bool>(StartIndex * EndIndex);
+            Keys = new List<int>(RowCount * ColumnCount);
+            VisibilityById = new Dictionary<int, bool>(RowCount * ColumnCount);
             RenderTargetBitmap bitmap = RenderScaled(PackedData.ReadInt(12640));
             byte[] pixels = GeometryHelper.GetPixels(bitmap);
             bool detected = GeometryHelper.AnalyzePixels(pixels, bitmap.PixelWidth, bitmap.PixelHeight);
             // The cell size comes from the sampled bitmap's pixel size, not from Height and
             // Width, so the cell points line up with the pixels being read.
             double cellSize = ComputeCellSize(bitmap.PixelWidth, bitmap.PixelHeight);
-            for (int column = PackedData.ReadInt(12644); column <= StartIndex + PackedData.ReadInt(12664); column += PackedData.ReadInt(12660))
+            for (int column = PackedData.ReadInt(12644); column <= RowCount + PackedData.ReadInt(12664); column += PackedData.ReadInt(12660))
             {
-                for (int row = PackedData.ReadInt(12648); row <= EndIndex + PackedData.ReadInt(12656); row += PackedData.ReadInt(12652))
+                for (int row = PackedData.ReadInt(12648); row <= ColumnCount + PackedData.ReadInt(12656); row += PackedData.ReadInt(12652))
                 {
                     if (IsCellInExtendedGrid(column, row))
                     {
                         int id = GetCellId(column, row);
-                        ArrayList points = ShapePathBuilder.BuildPoints(cellSize, bitmap.PixelWidth, bitmap.PixelHeight, StartIndex, EndIndex, column, row, Shading);
+                        ArrayList points = ShapePathBuilder.BuildPoints(cellSize, bitmap.PixelWidth, bitmap.PixelHeight, RowCount, ColumnCount, column, row, Shading);
                         CachedItem stats = ComputeCellStats(pixels, points, bitmap.PixelWidth, bitmap.PixelHeight);
                         if (stats != null)
                         {
@@ -1003,11 +1003,11 @@ namespace App.Imaging
                     }
                 }
             }
-            List<int> filledKeys = new List<int>(StartIndex * EndIndex);
-            Dictionary<int, bool> filledById = new Dictionary<int, bool>(StartIndex * EndIndex);
-            for (int column = PackedData.ReadInt(12668); column <= StartIndex + PackedData.ReadInt(12692); column += PackedData.ReadInt(12688))
+            List<int> filledKeys = new List<int>(RowCount * ColumnCount);
+            Dictionary<int, bool> filledById = new Dictionary<int, bool>(RowCount * ColumnCount);
+            for (int column = PackedData.ReadInt(12668); column <= RowCount + PackedData.ReadInt(12692); column += PackedData.ReadInt(12688))
             {
-                for (int row = PackedData.ReadInt(12672); row <= EndIndex + PackedData.ReadInt(12684); row += PackedData.ReadInt(12680))
+                for (int row = PackedData.ReadInt(12672); row <= ColumnCount + PackedData.ReadInt(12684); row += PackedData.ReadInt(12680))
                 {
                     if (IsCellInExtendedGrid(column, row))
                     {
@@ -1030,9 +1030,9 @@ namespace App.Imaging
             }
             else if ((int)Mode == PackedData.ReadInt(12700))
             {
-                for (int column = PackedData.ReadInt(12704); column <= StartIndex + PackedData.ReadInt(12884); column += PackedData.ReadInt(12880))
+                for (int column = PackedData.ReadInt(12704); column <= RowCount + PackedData.ReadInt(12884); column += PackedData.ReadInt(12880))
                 {
-                    for (int row = PackedData.ReadInt(12708); row <= EndIndex + PackedData.ReadInt(12876); row += PackedData.ReadInt(12872))
+                    for (int row = PackedData.ReadInt(12708); row <= ColumnCount + PackedData.ReadInt(12876); row += PackedData.ReadInt(12872))
                     {
                         if (IsCellInExtendedGrid(column, row))
                         {

@@ -293,7 +293,7 @@ namespace App.Imaging {
             // This cast throws InvalidCastException unless document is a Shape. The other slider
             // handlers cast to SplineCurve instead.
             SaveState(PackedData.ReadInt(4924) != 0, PackedData.ReadInt(4928) != 0, StringTable.GetString(14558));
-            ((Shape)document).Speed = leftMarginSlider.Value;
+            ((Shape)document).CellSpacing = leftMarginSlider.Value;
 
             BusyOverlay.InvalidateVisual();
         }

@@ -146,9 +146,9 @@ namespace App.Imaging
             // type check. Any other type throws InvalidCastException after the earlier controls
             // have already been changed.
             Shape shape = (Shape)document;
-            if (SelfHolder072.Invoke(leftMarginSlider) != shape.Speed)
+            if (SelfHolder072.Invoke(leftMarginSlider) != shape.CellSpacing)
             {
-                SingletonHolder0152.Invoke(leftMarginSlider, shape.Speed);
+                SingletonHolder0152.Invoke(leftMarginSlider, shape.CellSpacing);
             }
 
             if (SelfHolder057.Invoke(scaleComboBox) != document.GetOrientationCode())

@@ -19,30 +19,30 @@ namespace App.Imaging
     }
     abstract class Shape : AnnotationBase
     {
-        public int StartIndex;
-        public int EndIndex;
-        public double Speed;
+        public int RowCount;
+        public int ColumnCount;
+        public double CellSpacing;
 
         public abstract int HitTest(Point point, double scaleX, double scaleY);
         public abstract double Evaluate(bool flag);
         public abstract int GetCount();
 
         /// <summary>
-        /// These defaults are not clamped to the speed range; only ReadState clamps.
+        /// These defaults are not clamped to the cell spacing range; only ReadState clamps.
         /// </summary>
         public Shape()
         {
-            this.StartIndex = PackedData.ReadInt(11132);
-            this.EndIndex = PackedData.ReadInt(11136);
-            this.Speed = PackedData.ReadDouble(11140);
+            this.RowCount = PackedData.ReadInt(11132);
+            this.ColumnCount = PackedData.ReadInt(11136);
+            this.CellSpacing = PackedData.ReadDouble(11140);
         }
 
-        public double GetMinSpeed()
+        public double GetMinCellSpacing()
         {
             return (double)PackedData.ReadDouble(11080);
         }
 
-        public double GetMaxSpeed()
+        public double GetMaxCellSpacing()
         {
             return (double)PackedData.ReadDouble(11088);
         }
@@ -94,9 +94,9 @@ namespace App.Imaging
 
             // These keys are the same ones ReadState looks up, so save and restore must change
             // together.
-            InstanceHolder48.Invoke(data, StringTable.GetString(25984), this.StartIndex);
-            InstanceHolder48.Invoke(data, StringTable.GetString(25991), this.EndIndex);
-            InstanceHolder48.Invoke(data, StringTable.GetString(25998), this.Speed);
+            InstanceHolder48.Invoke(data, StringTable.GetString(25984), this.RowCount);
+            InstanceHolder48.Invoke(data, StringTable.GetString(25991), this.ColumnCount);
+            InstanceHolder48.Invoke(data, StringTable.GetString(25998), this.CellSpacing);
             return data;
         }
 
@@ -108,26 +108,26 @@ namespace App.Imaging
                 // The stored value is unboxed as Int64 first because unboxing must match the boxed
                 // type exactly. The narrowing to Int32 then truncates values outside its range
                 // rather than throwing.
-                this.StartIndex = (Int32)(Int64)SingletonHolder083.Invoke(data, StringTable.GetString(25984));
+                this.RowCount = (Int32)(Int64)SingletonHolder083.Invoke(data, StringTable.GetString(25984));
             }
             if (SelfHolder007.Invoke(data, StringTable.GetString(25991)))
             {
-                this.EndIndex = (Int32)(Int64)SingletonHolder083.Invoke(data, StringTable.GetString(25991));
+                this.ColumnCount = (Int32)(Int64)SingletonHolder083.Invoke(data, StringTable.GetString(25991));
             }
             if (SelfHolder007.Invoke(data, StringTable.GetString(25998)))
             {
-                this.Speed = SelfHolder058.ToDouble(SingletonHolder083.Invoke(data, StringTable.GetString(25998)));
+                this.CellSpacing = SelfHolder058.ToDouble(SingletonHolder083.Invoke(data, StringTable.GetString(25998)));
             }
-            // Clamping runs after every restore, even when the speed key is absent, so a default
-            // speed outside the range is pulled in too. Max is tested before min, so if min
+            // Clamping runs after every restore, even when the spacing key is absent, so a default
+            // spacing outside the range is pulled in too. Max is tested before min, so if min
             // exceeds max, min wins.
-            if (this.Speed > this.GetMaxSpeed())
+            if (this.CellSpacing > this.GetMaxCellSpacing())
             {
-                this.Speed = this.GetMaxSpeed();
+                this.CellSpacing = this.GetMaxCellSpacing();
             }
-            if (this.Speed < this.GetMinSpeed())
+            if (this.CellSpacing < this.GetMinCellSpacing())
             {
-                this.Speed = this.GetMinSpeed();
+                this.CellSpacing = this.GetMinCellSpacing();
             }
         }
 

@@ -110,7 +110,7 @@ namespace App.Imaging
         {
             // Same cell geometry as RenderTiles; scale is the column width as a multiple of row
             // height.
-            double rowHeight = height / StartIndex;
+            double rowHeight = height / RowCount;
             double columnWidth = scale * rowHeight;
             double diagonal = Math.Sqrt(rowHeight * rowHeight + columnWidth * columnWidth);
             double tileSize = diagonal * TileSize;
@@ -372,19 +372,19 @@ namespace App.Imaging
                 DrawingVisual gridVisual = new DrawingVisual();
                 using (DrawingContext context = gridVisual.RenderOpen())
                 {
-                    double rowHeight = height / StartIndex;
+                    double rowHeight = height / RowCount;
                     double columnWidth = scale * rowHeight;
                     Color gridColor = Color.FromArgb((byte)PackedData.ReadInt(14520), (byte)PackedData.ReadInt(14524), (byte)PackedData.ReadInt(14528), (byte)PackedData.ReadInt(14532));
                     Pen gridPen = new Pen(new SolidColorBrush(gridColor), PackedData.ReadDouble(14536));
-                    // The inclusive bound draws a line at rowHeight × StartIndex, which is the
+                    // The inclusive bound draws a line at rowHeight × RowCount, which is the
                     // canvas height.
-                    for (int row = PackedData.ReadInt(14544); row <= StartIndex; row += PackedData.ReadInt(14564))
+                    for (int row = PackedData.ReadInt(14544); row <= RowCount; row += PackedData.ReadInt(14564))
                     {
                         context.DrawLine(gridPen, new Point(PackedData.ReadDouble(14548), rowHeight * row), new Point(PackedData.ReadDouble(14556), rowHeight * row));
                     }
-                    // Column spacing follows scale, so the line at EndIndex need not land on the
+                    // Column spacing follows scale, so the line at ColumnCount need not land on the
                     // right edge.
-                    for (int column = PackedData.ReadInt(14568); column <= EndIndex; column += PackedData.ReadInt(14588))
+                    for (int column = PackedData.ReadInt(14568); column <= ColumnCount; column += PackedData.ReadInt(14588))
                     {
                         context.DrawLine(gridPen, new Point(columnWidth * column, PackedData.ReadDouble(14572)), new Point(columnWidth * column, PackedData.ReadDouble(14580)));
                     }
@@ -395,9 +395,9 @@ namespace App.Imaging
         public override void RenderTiles(ContainerVisual container, double width, double height, double viewTop, double viewHeight, bool isExport,
         BackgroundWorker worker, double progressStart, double progressRange)
         {
-            // rowHeight divides by StartIndex, so an empty grid draws nothing rather than dividing
+            // rowHeight divides by RowCount, so an empty grid draws nothing rather than dividing
             // by zero.
-            if (StartIndex == 0 || EndIndex == 0)
+            if (RowCount == 0 || ColumnCount == 0)
                 return;
             if (Points.Count > PackedData.ReadInt(14592) && !HasBackground)
             {
@@ -425,10 +425,10 @@ namespace App.Imaging
                     else
                         shadow.RenderingBias = (RenderingBias)PackedData.ReadInt(14672);
                 }
-                double rowHeight = height / StartIndex;
+                double rowHeight = height / RowCount;
                 double columnWidth = scale * rowHeight;
                 // Tile and frame sizes are fractions of one grid cell's diagonal: TileSize sets the
-                // image diagonal, BorderWidth the frame width. Example: height 600, StartIndex 4 and
+                // image diagonal, BorderWidth the frame width. Example: height 600, RowCount 4 and
                 // scale 1.5 give cells 225×150 with a diagonal near 270.4, so TileSize 0.8 gives a
                 // tile diagonal near 216.
                 double diagonal = Math.Sqrt(rowHeight * rowHeight + columnWidth * columnWidth);
@@ -620,7 +620,7 @@ namespace App.Imaging
                     worker.ReportProgress((int)(PackedData.ReadDouble(14968) + PackedData.ReadDouble(14976) * (missing - (Items.Count - Keys.Count)) / missing));
             }
             worker.ReportProgress(PackedData.ReadInt(14984));
-            Dictionary<int, string> placed = new Dictionary<int, string>(StartIndex * EndIndex);
+            Dictionary<int, string> placed = new Dictionary<int, string>(RowCount * ColumnCount);
             List<string> sources = new List<string>();
             foreach (string source in Items)
             {

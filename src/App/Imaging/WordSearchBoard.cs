@@ -9,8 +9,8 @@ using System.Windows.Media.Imaging;
 namespace App.Imaging
 {
     /// <summary>
-    /// Grid of picture cells laid over a background image. StartIndex is the row count and EndIndex
-    /// the column count. A cell is `scale` times as wide as it is tall, and cells are chosen from
+    /// Grid of picture cells laid over a background image, RowCount rows by ColumnCount
+    /// columns. A cell is `scale` times as wide as it is tall, and cells are chosen from
     /// the dark parts of the background.
     /// </summary>
     internal class WordSearchBoard : Shape
@@ -24,8 +24,8 @@ namespace App.Imaging
         public WordSearchBoard()
         {
             SeriesType = StringTable.GetString(10771);
-            StartIndex = PackedData.ReadInt(20288);
-            EndIndex = PackedData.ReadInt(20292);
+            RowCount = PackedData.ReadInt(20288);
+            ColumnCount = PackedData.ReadInt(20292);
             scale = PackedData.ReadDouble(20296);
             SetBusy(PackedData.ReadInt(20304) != 0);
         }
@@ -109,9 +109,9 @@ namespace App.Imaging
             double padding = GetCellWidth(width, height);
             if (EntriesById.Count > PackedData.ReadInt(18896) && !HasBackground)
             {
-                for (int row = PackedData.ReadInt(18900); row < StartIndex; row += PackedData.ReadInt(18916))
+                for (int row = PackedData.ReadInt(18900); row < RowCount; row += PackedData.ReadInt(18916))
                 {
-                    for (int column = PackedData.ReadInt(18904); column < EndIndex; column += PackedData.ReadInt(18912))
+                    for (int column = PackedData.ReadInt(18904); column < ColumnCount; column += PackedData.ReadInt(18912))
                     {
                         if (IsInBounds(row, column))
                         {
@@ -156,12 +156,12 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Accepts a row in [lower bound, StartIndex) and a column in [lower bound, EndIndex).
+        /// Accepts a row in [lower bound, RowCount) and a column in [lower bound, ColumnCount).
         /// Anything else is outside the grid.
         /// </summary>
         public bool IsInBounds(int row, int column)
         {
-            if (row < PackedData.ReadInt(18924) || row >= StartIndex || column < PackedData.ReadInt(18928) || column >= EndIndex)
+            if (row < PackedData.ReadInt(18924) || row >= RowCount || column < PackedData.ReadInt(18928) || column >= ColumnCount)
             {
                 return PackedData.ReadInt(18932) != 0;
             }
@@ -169,7 +169,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// index = row * m + column, with m a fixed multiplier rather than EndIndex. The index
+        /// index = row * m + column, with m a fixed multiplier rather than ColumnCount. The index
         /// therefore stays stable when the column count changes, as long as the column stays below
         /// m.
         /// </summary>
@@ -207,20 +207,20 @@ namespace App.Imaging
                 using (DrawingContext context = visual.RenderOpen())
                 {
                     // Row height comes from the height and column width from the scale, not from
-                    // width / EndIndex. With height 600, 10 rows and scale 1.5, rows are 60 high
+                    // width / ColumnCount. With height 600, 10 rows and scale 1.5, rows are 60 high
                     // and columns 90 wide, so the last vertical line can fall short of the full
                     // width.
-                    double rowHeight = height / StartIndex;
+                    double rowHeight = height / RowCount;
                     double columnWidth = scale * rowHeight;
                     Color lineColor = Color.FromArgb((byte)PackedData.ReadInt(18952), (byte)PackedData.ReadInt(18956), (byte)PackedData.ReadInt(18960), (byte)PackedData.ReadInt(18964));
                     Pen pen = new Pen(new SolidColorBrush(lineColor), PackedData.ReadDouble(18968));
-                    // The loop runs up to and including StartIndex, so the line closing the far
+                    // The loop runs up to and including RowCount, so the line closing the far
                     // edge is drawn as well.
-                    for (int row = PackedData.ReadInt(18976); row <= StartIndex; row += PackedData.ReadInt(18996))
+                    for (int row = PackedData.ReadInt(18976); row <= RowCount; row += PackedData.ReadInt(18996))
                     {
                         context.DrawLine(pen, new Point(PackedData.ReadDouble(18980), rowHeight * row), new Point(width + PackedData.ReadDouble(18988), rowHeight * row));
                     }
-                    for (int column = PackedData.ReadInt(19000); column <= EndIndex; column += PackedData.ReadInt(19020))
+                    for (int column = PackedData.ReadInt(19000); column <= ColumnCount; column += PackedData.ReadInt(19020))
                     {
                         context.DrawLine(pen, new Point(columnWidth * column, PackedData.ReadDouble(19004)), new Point(columnWidth * column, height + PackedData.ReadDouble(19012)));
                     }
@@ -235,9 +235,9 @@ namespace App.Imaging
         /// </summary>
         public override void RenderTiles(ContainerVisual container, double width, double height, double viewTop, double viewHeight, bool forExport, BackgroundWorker worker, double progressStart, double progressRange)
         {
-            // An empty grid returns here, before height / StartIndex in GetCellWidth can divide by
+            // An empty grid returns here, before height / RowCount in GetCellWidth can divide by
             // zero.
-            if (StartIndex == 0 || EndIndex == 0)
+            if (RowCount == 0 || ColumnCount == 0)
             {
                 return;
             }
@@ -256,9 +256,9 @@ namespace App.Imaging
                     // Indexes are grouped by file name first, so every cell showing the same
                     // picture is drawn one after another.
                     Dictionary<string, List<int>> indexesByFile = new Dictionary<string, List<int>>();
-                    for (int row = PackedData.ReadInt(19052); row < StartIndex; row += PackedData.ReadInt(19064))
+                    for (int row = PackedData.ReadInt(19052); row < RowCount; row += PackedData.ReadInt(19064))
                     {
-                        for (int column = PackedData.ReadInt(19056); column < EndIndex; column += PackedData.ReadInt(19060))
+                        for (int column = PackedData.ReadInt(19056); column < ColumnCount; column += PackedData.ReadInt(19060))
                         {
                             int index = ToIndex(row, column);
                             if (EntriesById.ContainsKey(index))
@@ -376,15 +376,15 @@ namespace App.Imaging
             int cellCount = GetCount();
             if (keepCellCount)
             {
-                cellCount = StartIndex * EndIndex;
+                cellCount = RowCount * ColumnCount;
             }
             // Rows restart from a base value and grow one step at a time. Columns are recomputed
             // from the scale after every step, so the aspect of the cells is kept.
-            StartIndex = PackedData.ReadInt(19188);
+            RowCount = PackedData.ReadInt(19188);
             UpdateColumnCount();
-            while (StartIndex * EndIndex < cellCount)
+            while (RowCount * ColumnCount < cellCount)
             {
-                StartIndex += PackedData.ReadInt(19192);
+                RowCount += PackedData.ReadInt(19192);
                 UpdateColumnCount();
             }
         }
@@ -396,19 +396,19 @@ namespace App.Imaging
         /// </summary>
         public void UpdateColumnCount()
         {
-            double rowSize = (double)Height / (double)StartIndex;
+            double rowSize = (double)Height / (double)RowCount;
             double columnSize = scale * rowSize;
-            EndIndex = (int)SingletonHolder052.Invoke(Width / columnSize);
+            ColumnCount = (int)SingletonHolder052.Invoke(Width / columnSize);
         }
 
         public override void Refresh()
         {
-            SetRowCount(StartIndex + PackedData.ReadInt(19196));
+            SetRowCount(RowCount + PackedData.ReadInt(19196));
         }
 
         public override void Reset()
         {
-            SetRowCount(StartIndex - PackedData.ReadInt(19200));
+            SetRowCount(RowCount - PackedData.ReadInt(19200));
         }
 
         /// <summary>
@@ -421,13 +421,13 @@ namespace App.Imaging
                 return;
             }
             ResetOffsets();
-            StartIndex = rows;
+            RowCount = rows;
             UpdateColumnCount();
             // Rows keep growing until the column count rises above its minimum, so a large scale
             // cannot leave the grid without enough columns.
-            while (EndIndex <= PackedData.ReadInt(19212))
+            while (ColumnCount <= PackedData.ReadInt(19212))
             {
-                StartIndex += PackedData.ReadInt(19208);
+                RowCount += PackedData.ReadInt(19208);
                 UpdateColumnCount();
             }
             // State is reset after the new size is fixed, because cell indexes from the old size
@@ -437,13 +437,13 @@ namespace App.Imaging
 
         /// <summary>
         /// Returns the padding used around each cell. It scales with the shorter side of a cell:
-        /// rows 60 high and columns 90 wide give 60 × Speed × a fixed factor.
+        /// rows 60 high and columns 90 wide give 60 × CellSpacing × a fixed factor.
         /// </summary>
         public double GetCellWidth(double width, double height)
         {
-            double rowHeight = height / StartIndex;
+            double rowHeight = height / RowCount;
             double columnWidth = scale * rowHeight;
-            double shortSide = columnWidth < rowHeight ? columnWidth * Speed : rowHeight * Speed;
+            double shortSide = columnWidth < rowHeight ? columnWidth * CellSpacing : rowHeight * CellSpacing;
             return shortSide * PackedData.ReadDouble(19216);
         }
 
@@ -454,7 +454,7 @@ namespace App.Imaging
         /// </summary>
         public Rect GetCellRect(int row, int column, double padding, double width, double height, bool forExport)
         {
-            double rowHeight = height / StartIndex;
+            double rowHeight = height / RowCount;
             double columnWidth = scale * rowHeight;
             double factor = PackedData.ReadDouble(19224);
             if (forExport)
@@ -487,7 +487,7 @@ namespace App.Imaging
             {
                 for (int currentColumn = firstColumn; currentColumn < firstColumn + spacing; currentColumn += PackedData.ReadInt(19300))
                 {
-                    if (currentRow >= PackedData.ReadInt(19284) && currentRow < StartIndex && currentColumn >= PackedData.ReadInt(19288) && currentColumn < EndIndex && (currentRow != row || currentColumn != column) && placed.ContainsKey(ToIndex(currentRow, currentColumn)))
+                    if (currentRow >= PackedData.ReadInt(19284) && currentRow < RowCount && currentColumn >= PackedData.ReadInt(19288) && currentColumn < ColumnCount && (currentRow != row || currentColumn != column) && placed.ContainsKey(ToIndex(currentRow, currentColumn)))
                     {
                         string neighbour = placed[ToIndex(currentRow, currentColumn)];
                         if (SelfHolder113.Call(word, neighbour))
@@ -561,7 +561,7 @@ namespace App.Imaging
             worker.ReportProgress(PackedData.ReadInt(19372));
             // Tracks the name given to each index so that CanPlaceWord can look at names already
             // placed nearby.
-            Dictionary<int, string> placed = new Dictionary<int, string>(StartIndex * EndIndex);
+            Dictionary<int, string> placed = new Dictionary<int, string>(RowCount * ColumnCount);
             List<string> names = new List<string>();
             foreach (string item in Items)
             {
@@ -620,8 +620,8 @@ namespace App.Imaging
         /// </summary>
         public void BuildPuzzle(BackgroundWorker worker)
         {
-            Keys = new List<int>(StartIndex * EndIndex);
-            VisibilityById = new Dictionary<int, bool>(StartIndex * EndIndex);
+            Keys = new List<int>(RowCount * ColumnCount);
+            VisibilityById = new Dictionary<int, bool>(RowCount * ColumnCount);
             RenderTargetBitmap bitmap = RenderScaled(PackedData.ReadInt(19436));
             // Frames is cleared before refilling, so that analyses from a previous grid size
             // cannot leak into the new one.
@@ -629,13 +629,13 @@ namespace App.Imaging
             byte[] pixels = GeometryHelper.GetPixels(bitmap);
             // This whole-image darkness decides which threshold Evaluate returns for every cell.
             bool isDark = GeometryHelper.IsDark(pixels, bitmap.PixelWidth, bitmap.PixelHeight);
-            double cellHeight = (double)bitmap.PixelHeight / (double)StartIndex;
+            double cellHeight = (double)bitmap.PixelHeight / (double)RowCount;
             double cellWidth = scale * cellHeight;
             List<int> darkCells;
             Dictionary<int, bool> darkById;
-            for (int row = PackedData.ReadInt(19440); row < StartIndex; row += PackedData.ReadInt(19456))
+            for (int row = PackedData.ReadInt(19440); row < RowCount; row += PackedData.ReadInt(19456))
             {
-                for (int column = PackedData.ReadInt(19444); column < EndIndex; column += PackedData.ReadInt(19452))
+                for (int column = PackedData.ReadInt(19444); column < ColumnCount; column += PackedData.ReadInt(19452))
                 {
                     CachedItem region = AnalyzeRegion(pixels, (int)(column * cellWidth), (int)(row * cellHeight), (int)cellWidth, (int)cellHeight, scale, PackedData.ReadInt(19448) != 0, bitmap.PixelWidth, bitmap.PixelHeight);
                     if (region != null)
@@ -644,11 +644,11 @@ namespace App.Imaging
                     }
                 }
             }
-            darkCells = new List<int>(StartIndex * EndIndex);
-            darkById = new Dictionary<int, bool>(StartIndex * EndIndex);
-            for (int row = PackedData.ReadInt(19460); row < StartIndex; row += PackedData.ReadInt(19476))
+            darkCells = new List<int>(RowCount * ColumnCount);
+            darkById = new Dictionary<int, bool>(RowCount * ColumnCount);
+            for (int row = PackedData.ReadInt(19460); row < RowCount; row += PackedData.ReadInt(19476))
             {
-                for (int column = PackedData.ReadInt(19464); column < EndIndex; column += PackedData.ReadInt(19472))
+                for (int column = PackedData.ReadInt(19464); column < ColumnCount; column += PackedData.ReadInt(19472))
                 {
                     int index = ToIndex(row, column);
                     CachedItem region = Frames[index];
@@ -672,9 +672,9 @@ namespace App.Imaging
             }
             else if ((int)Mode == PackedData.ReadInt(19484))
             {
-                for (int row = PackedData.ReadInt(19488); row < StartIndex; row += PackedData.ReadInt(19556))
+                for (int row = PackedData.ReadInt(19488); row < RowCount; row += PackedData.ReadInt(19556))
                 {
-                    for (int column = PackedData.ReadInt(19492); column < EndIndex; column += PackedData.ReadInt(19552))
+                    for (int column = PackedData.ReadInt(19492); column < ColumnCount; column += PackedData.ReadInt(19552))
                     {
                         int index = ToIndex(row, column);
                         bool touchesEdge = PackedData.ReadInt(19496) != 0;
@@ -689,7 +689,7 @@ namespace App.Imaging
                                         // A neighbour outside the grid counts the same as a light
                                         // one. In this mode, cells on the border of the grid are
                                         // therefore never chosen.
-                                        if (row + rowOffset >= PackedData.ReadInt(19508) && row + rowOffset <= StartIndex - PackedData.ReadInt(19512) && column + columnOffset >= PackedData.ReadInt(19516) && column + columnOffset <= EndIndex - PackedData.ReadInt(19520))
+                                        if (row + rowOffset >= PackedData.ReadInt(19508) && row + rowOffset <= RowCount - PackedData.ReadInt(19512) && column + columnOffset >= PackedData.ReadInt(19516) && column + columnOffset <= ColumnCount - PackedData.ReadInt(19520))
                                         {
                                             int neighbour = ToIndex(row + rowOffset, column + columnOffset);
                                             if (!darkById.ContainsKey(neighbour))
