@@ -8,12 +8,12 @@ namespace App.Imaging
     abstract partial class AnnotationBase
     {
         /// <summary>
-        /// Replaces the base size from the item and also resets offsets, so any earlier offset is
-        /// dropped.
+        /// Replaces the base size from the item and also clears the selection, so any earlier
+        /// selection is dropped.
         /// </summary>
         public virtual void ApplyRange(PlacedItem message)
         {
-            ResetOffsets();
+            ClearSelectionIndices();
             if (message.OrientationMatters)
             {
                 Width = message.WidthPixels;
@@ -72,7 +72,7 @@ namespace App.Imaging
 
             if ((int)layerlist[layerlist.Count - 1] >= Items.Count)
                 return;
-            ResetOffsets();
+            ClearSelectionIndices();
             // Indexes are turned into names before anything is removed, because each removal
             // shifts the indexes that come after it.
             ArrayList checkindexes = new ArrayList();
@@ -179,7 +179,7 @@ namespace App.Imaging
         }
         public void AddRun()
         {
-            ResetOffsets();
+            ClearSelectionIndices();
             if (Children.Count > 0)
             {
                 // The new run clones the last run and inherits its style. A fresh run takes the
@@ -218,7 +218,7 @@ namespace App.Imaging
             if (CurrentIndex >= 0)
             {
                 int index = CurrentIndex;
-                ResetOffsetY();
+                ClearSelectedItem();
                 Children.RemoveAt(index);
             }
         }

@@ -271,8 +271,8 @@ namespace App.Imaging
 
         public virtual void SwapRange(int direction)
         {
-            // Offsets are reset even when no swap happens.
-            ResetOffsets();
+            // The selection is cleared even when no swap happens.
+            ClearSelectionIndices();
 
             if (direction == 0)
             {

@@ -98,7 +98,7 @@ namespace App.Imaging
                     PackedData.ReadInt(
                         16716))
                 {
-                    ResetOffsetY(
+                    ClearSelectedItem(
                         );
                     return;
                 }
@@ -123,16 +123,16 @@ namespace App.Imaging
                                     PackedData.ReadInt(
                                         16728)))
                         {
-                            ResetOffsetY(
+                            ClearSelectedItem(
                                 );
                             return;
                         }
                     }
-                    // Both offsets are reset before CurrentIndex changes, so the new item does not
+                    // Both selections are cleared before CurrentIndex changes, so the new item does not
                     // inherit the old item's drag state.
-                    ResetOffsetY(
+                    ClearSelectedItem(
                         );
-                    ResetOffsetX(
+                    ClearSelectedImage(
                         );
                     CurrentIndex 
                         = hit;

@@ -227,7 +227,7 @@ namespace App.Imaging
         public virtual void ResetState() 
         {
             HasBackground = PackedData.ReadInt(15328) != 0;
-            ResetOffsets();
+            ClearSelectionIndices();
             EntriesById.Clear();
             Frames.Clear();
             // The constructor never creates LayersByName, so it can still be null here.
@@ -247,18 +247,18 @@ namespace App.Imaging
             double num1 = to.Y - from.Y;
             return Math.Sqrt(num2 * num2 + num1 * num1);
         }
-        public void ResetOffsets()
+        public void ClearSelectionIndices()
         {
             SelectedImageIndex = PackedData.ReadInt(15332);
             CurrentIndex = PackedData.ReadInt(15336);
             return;
         }
-        public void ResetOffsetX()
+        public void ClearSelectedImage()
         {
             SelectedImageIndex = PackedData.ReadInt(15340);
             return;
         }
-        public void ResetOffsetY()
+        public void ClearSelectedItem()
         {
             CurrentIndex = PackedData.ReadInt(15344);
             return;

@@ -1453,9 +1453,9 @@ namespace App.Imaging
 
         /// <summary>
         /// Resets Alignment, then hit-tests the press. A miss, an unknown id or an empty tile
-        /// clears through ResetOffsetX. On the expected click count, pressing the selected tile
+        /// clears through ClearSelectedImage. On the expected click count, pressing the selected tile
         /// again with either of two keys held also clears the selection. Otherwise the press
-        /// selects the tile. ResetOffsetY runs before SelectedImageIndex takes the new id, and OnResized then
+        /// selects the tile. ClearSelectedItem runs before SelectedImageIndex takes the new id, and OnResized then
         /// redraws.
         /// </summary>
         public override void OnMouseDown(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs e)
@@ -1468,7 +1468,7 @@ namespace App.Imaging
                     int id = HitTest(point, width, height);
                     if (id < PackedData.ReadInt(13236) || !EntriesById.ContainsKey(id) || EntriesById[id].IsEmpty())
                     {
-                        ResetOffsetX();
+                        ClearSelectedImage();
                         return;
                     }
                     if (e.ClickCount == PackedData.ReadInt(13240))
@@ -1477,12 +1477,12 @@ namespace App.Imaging
                         {
                             if (Keyboard.IsKeyDown((Key)PackedData.ReadInt(13244)) || Keyboard.IsKeyDown((Key)PackedData.ReadInt(13248)))
                             {
-                                ResetOffsetX();
+                                ClearSelectedImage();
                                 return;
                             }
                         }
                         Cell cell = EntriesById[id];
-                        ResetOffsetY();
+                        ClearSelectedItem();
                         SelectedImageIndex = id;
                         if (!cell.IsEmpty())
                         {

@@ -48,10 +48,10 @@ namespace App.Imaging
                 MosaicJob mosaicJob = new MosaicJob();
                 mosaicJob.owner = this;
 
-                // The state is saved before the offsets are reset, so undo returns to the
+                // The state is saved before the selection is cleared, so undo returns to the
                 // pre-mosaic layout.
                 SaveState(PackedData.ReadInt(3844) != 0, PackedData.ReadInt(3848) != 0, StringTable.GetString(13358));
-                document.ResetOffsets();
+                document.ClearSelectionIndices();
                 SetStatusMessage(StringTable.GetString(13399));
 
                 mosaicJob.worker = new BackgroundWorker();

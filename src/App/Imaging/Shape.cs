@@ -49,9 +49,9 @@ namespace App.Imaging
 
         public override void SwapRange(int mode)
         {
-            this.ResetOffsets();
+            this.ClearSelectionIndices();
             // Swaps only when the current orientation disagrees with the mode. For example,
-            // 200x300 with mode 0 becomes 300x200. ResetOffsets runs even when no swap happens.
+            // 200x300 with mode 0 becomes 300x200. ClearSelectionIndices runs even when no swap happens.
             if ((mode == 0 && this.Height > this.Width)
                 || (mode == PackedData.ReadInt(11096) && this.Height < this.Width))
             {
@@ -77,7 +77,7 @@ namespace App.Imaging
                 var index = this.HitTest(point, scaleX, scaleY);
                 if (index >= PackedData.ReadInt(11108))
                 {
-                    this.ResetOffsetX();
+                    this.ClearSelectedImage();
 
                     Cell cell = this.GetCurrentPage();
                     cell.Text = (string)SingletonHolder0162.Invoke(Items, SelfHolder132.Invoke(indices, PackedData.ReadInt(11112)));
@@ -138,7 +138,7 @@ namespace App.Imaging
                 if (InstanceHolder109.Invoke(this.EntriesById, SelectedImageIndex))
                 {
                     bool success = SelfHolder028.Invoke(this.EntriesById, SelectedImageIndex);
-                    this.ResetOffsetX();
+                    this.ClearSelectedImage();
                     if (InstanceHolder126.Invoke(this.EntriesById) <= PackedData.ReadInt(11120))
                     {
                         this.ResetState();

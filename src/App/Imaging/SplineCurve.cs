@@ -315,7 +315,7 @@ namespace App.Imaging
             if (SelectedImageIndex >= PackedData.ReadInt(14484))
             {
                 Points.RemoveAt(SelectedImageIndex);
-                ResetOffsetX();
+                ClearSelectedImage();
                 // ResetState also clears Points.
                 if (Points.Count <= PackedData.ReadInt(14488))
                 {
@@ -752,19 +752,19 @@ namespace App.Imaging
                 int hitIndex = HitTest(position, width, height);
                 if (hitIndex < PackedData.ReadInt(15096))
                 {
-                    ResetOffsetX();
+                    ClearSelectedImage();
                 }
                 else if (e.ClickCount == PackedData.ReadInt(15100))
                 {
-                    // Clicking the already selected tile with either key held calls ResetOffsetX
+                    // Clicking the already selected tile with either key held calls ClearSelectedImage
                     // instead of reselecting it.
                     if (SelectedImageIndex == hitIndex && (Keyboard.IsKeyDown((Key)PackedData.ReadInt(15104)) || Keyboard.IsKeyDown((Key)PackedData.ReadInt(15108))))
                     {
-                        ResetOffsetX();
+                        ClearSelectedImage();
                     }
                     else
                     {
-                        ResetOffsetY();
+                        ClearSelectedItem();
                         SelectedImageIndex = hitIndex;
                         OnResized(width, height);
                         collagePreview.Cursor = Cursors.SizeAll;

@@ -420,7 +420,7 @@ namespace App.Imaging
             {
                 return;
             }
-            ResetOffsets();
+            ClearSelectionIndices();
             RowCount = rows;
             UpdateColumnCount();
             // Rows keep growing until the column count rises above its minimum, so a large scale
@@ -1133,7 +1133,7 @@ namespace App.Imaging
 
         /// <summary>
         /// Selects the cell under the pointer. A press outside the grid or on an empty cell clears
-        /// the offsets and selects nothing.
+        /// the selection and selects nothing.
         /// </summary>
         public override void OnMouseDown(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs args)
         {
@@ -1145,7 +1145,7 @@ namespace App.Imaging
                     int index = HitTest(point, width, height);
                     if (index < PackedData.ReadInt(20208) || !EntriesById.ContainsKey(index) || EntriesById[index].IsEmpty())
                     {
-                        ResetOffsetX();
+                        ClearSelectedImage();
                         return;
                     }
                     if (args.ClickCount == PackedData.ReadInt(20212))
@@ -1154,13 +1154,13 @@ namespace App.Imaging
                         // deselects it instead.
                         if (SelectedImageIndex == index && (SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20216)) || SingletonHolder0892.Invoke((Key)PackedData.ReadInt(20220))))
                         {
-                            ResetOffsetX();
+                            ClearSelectedImage();
                             return;
                         }
                         Cell cell = EntriesById[index];
-                        // Offsets are reset before SelectedImageIndex moves to the new cell, so the new
-                        // selection does not inherit the old cell's offsets.
-                        ResetOffsetY();
+                        // The selected item is cleared before SelectedImageIndex moves to the new cell, so the
+                        // new selection does not inherit the old one.
+                        ClearSelectedItem();
                         SelectedImageIndex = index;
                         if (!cell.IsEmpty())
                         {
