@@ -61,20 +61,20 @@ namespace App.Imaging
                 Mode = (Phase)PackedData.ReadInt(15912);
             }
 
-            // An absent style clears Alignment2. Keys handled without an else branch keep their
+            // An absent style clears BackgroundAlignment. Keys handled without an else branch keep their
             // previous values instead.
             if (state.ContainsKey(StringTable.GetString(27457)))
             {
-                Alignment2 = GeometryHelper.ParseAlignment(((JToken)(JObject)state[StringTable.GetString(27457)]).ToObject<Dictionary<object, object>>());
+                BackgroundAlignment = GeometryHelper.ParseAlignment(((JToken)(JObject)state[StringTable.GetString(27457)]).ToObject<Dictionary<object, object>>());
             }
             else
             {
-                Alignment2 = null;
+                BackgroundAlignment = null;
             }
 
             if (state.ContainsKey(StringTable.GetString(27470)))
             {
-                Alignment3 = (Choice)(int)(long)state[StringTable.GetString(27470)];
+                BackgroundMode = (Choice)(int)(long)state[StringTable.GetString(27470)];
             }
 
 
@@ -239,10 +239,10 @@ namespace App.Imaging
             RemoveCurrentRun();
         }
 
-        public void SetStyle(ImageAlignment alignment)
+        public void SetBackgroundAlignment(ImageAlignment alignment)
         {
             // ResetState runs after the new alignment is assigned, so it sees the new style.
-            Alignment2 = alignment;
+            BackgroundAlignment = alignment;
             ResetState();
         }
 

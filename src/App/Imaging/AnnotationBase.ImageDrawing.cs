@@ -147,7 +147,7 @@ namespace App.Imaging {
 			dictionary.Add(StringTable.GetString(14914), StringTable.GetString(14914));
 			// The casts make the page proportion a floating-point ratio, so a zero Height gives
 			// infinity or NaN rather than throwing.
-			renderer.Render(this.BackgroundImage, (double)this.Width / (double)this.Height, this.Alignment2, PackedData.ReadInt(15796) != 0, (Option)PackedData.ReadInt(15800), dictionary);
+			renderer.Render(this.BackgroundImage, (double)this.Width / (double)this.Height, this.BackgroundAlignment, PackedData.ReadInt(15796) != 0, (Option)PackedData.ReadInt(15800), dictionary);
 		}
 	}
 }

@@ -117,7 +117,7 @@ namespace App.Imaging
 
         public void RenderContent(ContainerVisual CV, double width, double height, bool IfLorneriaTransparent)
         {
-            if (Alignment3 == Choice.Color)
+            if (BackgroundMode == Choice.Color)
             {
                 DrawingVisual DV = new DrawingVisual();
                 using (DrawingContext DC = DV.RenderOpen())
@@ -126,7 +126,7 @@ namespace App.Imaging
                 }
                 CV.Children.Add(DV);
             }
-            else if (Alignment3 == Choice.Pattern && !IfLorneriaTransparent)
+            else if (BackgroundMode == Choice.Pattern && !IfLorneriaTransparent)
             {
                 // Adding 1 before truncating covers a partial last tile: width 250 with 100-wide
                 // tiles gives 3 columns spanning 300.
@@ -157,7 +157,7 @@ namespace App.Imaging
         public void RenderLayer(ContainerVisual CV, double width, double height,
                                                                 double offset, bool IfLorneriaTransparent)
         {
-            DrawImage(CV, null, IfLorneriaTransparent, false, new Rect(0, 0, width, height), Alignment2, offset);
+            DrawImage(CV, null, IfLorneriaTransparent, false, new Rect(0, 0, width, height), BackgroundAlignment, offset);
         }
 
         public RenderTargetBitmap RenderScaled(int sizeStory)

@@ -28,17 +28,17 @@ namespace App.Imaging
             values[StringTable.GetString(27435)] = Resolution;
             values[StringTable.GetString(27444)] = (int)Mode;
 
-            if (Alignment2 != null)
+            if (BackgroundAlignment != null)
             {
-                values[StringTable.GetString(27457)] = GeometryHelper.SerializeStyle(Alignment2);
+                values[StringTable.GetString(27457)] = GeometryHelper.SerializeStyle(BackgroundAlignment);
             }
             else
             {
-                // Drops a style left in a reused map, so a null Alignment2 reads back as absent.
+                // Drops a style left in a reused map, so a null BackgroundAlignment reads back as absent.
                 values.Remove(StringTable.GetString(27457));
             }
 
-            values[StringTable.GetString(27470)] = (int)Alignment3;
+            values[StringTable.GetString(27470)] = (int)BackgroundMode;
 
             if (ImageBytes != null && ImageBytes.Length > 0)
             {

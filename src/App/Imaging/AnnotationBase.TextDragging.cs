@@ -39,12 +39,12 @@ namespace App.Imaging
                 args
             )
         {
-            // Highlight and Alignment are cleared on every press, so state left over from the last
+            // Highlight and DragMode are cleared on every press, so state left over from the last
             // gesture cannot leak into this one.
             HasHighlight = 
                 PackedData.ReadInt(
                     16696) != 0;
-            Alignment = 
+            DragMode = 
                 (Rank)PackedData.ReadInt(
                     16700);
             // CurrentIndex is used as an index into Children, so this guard must come before the
@@ -58,16 +58,16 @@ namespace App.Imaging
                     (CanvasItem)SingletonHolder0162.Invoke(
                         Children,
                         CurrentIndex);
-                // The hit test result replaces the cleared Alignment. That value decides further
+                // The hit test result replaces the cleared DragMode. That value decides further
                 // down whether the press becomes a resize or goes on to item picking.
-                Alignment = 
+                DragMode = 
                     item.HitTest(
                         point,
                         width,
                         height,
                         Width,
                         Height);
-                if ((int)Alignment != 
+                if ((int)DragMode != 
                     PackedData.ReadInt(
                         16708))
                 {
@@ -83,7 +83,7 @@ namespace App.Imaging
             }
             // Item picking is reached only when no handle was hit, whether because nothing is
             // selected or because the press missed every handle.
-            if ((int)Alignment == 
+            if ((int)DragMode == 
                 PackedData.ReadInt(
                     16712))
             {
@@ -145,7 +145,7 @@ namespace App.Imaging
             }
         }
         /// <summary>
-        /// Applies one pointer step from PrevPoint to LastPoint. A grabbed handle (Alignment set)
+        /// Applies one pointer step from PrevPoint to LastPoint. A grabbed handle (DragMode set)
         /// resizes the item; otherwise the item moves and is snapped.
         /// </summary>
         public void MoveWithSnapping(
@@ -197,7 +197,7 @@ namespace App.Imaging
                     = (CanvasItem)SingletonHolder0162.Invoke(
                         Children,
                         CurrentIndex);
-                if ((int)Alignment != 
+                if ((int)DragMode != 
                     PackedData.ReadInt(
                         16748))
                 {
@@ -227,7 +227,7 @@ namespace App.Imaging
                     // width keeps Size in canvas-relative units. For example, a 40-unit move on a
                     // 400-wide canvas changes Size by 0.1 times the chosen factor.
                     item.Size 
-                        += ((int)Alignment == 
+                        += ((int)DragMode == 
                             PackedData.ReadInt(
                                 16752) ? 
                             PackedData.ReadInt(
@@ -631,9 +631,9 @@ namespace App.Imaging
                     MarshHolder.Run(
                         ));
             }
-            // Alignment is reset so the next move without a fresh press on a handle is treated as
+            // DragMode is reset so the next move without a fresh press on a handle is treated as
             // a move and not a resize.
-            Alignment 
+            DragMode 
                 = (Rank)PackedData.ReadInt(
                     16972);
         }

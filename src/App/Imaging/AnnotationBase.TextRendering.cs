@@ -51,7 +51,7 @@ namespace App.Imaging
                         if (!forExport && CurrentIndex == index)
                         {
                             SelfHolder116.Call(textContext, null, Holder057.Invoke(SelfHolder078.Invoke(), PackedData.ReadDouble(17072)), selectionRect);
-                            if (CurrentIndex >= PackedData.ReadInt(17080) && !forExport && (!HasHighlight || (int)Alignment != PackedData.ReadInt(17084)))
+                            if (CurrentIndex >= PackedData.ReadInt(17080) && !forExport && (!HasHighlight || (int)DragMode != PackedData.ReadInt(17084)))
                             {
                                 // The handles go at the two horizontal extremes of the selection
                                 // rectangle, and each takes the larger or smaller of x and x plus

@@ -246,8 +246,8 @@ namespace App.Imaging
 			ImageBytes = source.ImageBytes;
 			BackgroundImage = source.BackgroundImage;
 			CachedBitmap = source.CachedBitmap;
-			Alignment2 = source.Alignment2;
-			Alignment3 = source.Alignment3;
+			BackgroundAlignment = source.BackgroundAlignment;
+			BackgroundMode = source.BackgroundMode;
 			Height = source.Height;
 			Width = source.Width;
 			Resolution = source.Resolution;

@@ -31,8 +31,8 @@ namespace App.Imaging
         public BitmapImage BackgroundImage;
         public RenderTargetBitmap CachedBitmap;
         public Color BackgroundColor;
-        public ImageAlignment Alignment2;
-        public Choice Alignment3;
+        public ImageAlignment BackgroundAlignment;
+        public Choice BackgroundMode;
         public ArrayList Children;
         public Dictionary<int, Cell> EntriesById;
         public int PageCount;
@@ -48,7 +48,7 @@ namespace App.Imaging
         public int CurrentIndex;
         public bool IsDragging;
         public bool HasHighlight;
-        public Rank Alignment;
+        public Rank DragMode;
         public bool ShowGrid;
         public bool IsHidden;
         public bool IsLocked2;
@@ -108,7 +108,7 @@ namespace App.Imaging
             // Each value is cast to byte unchecked, so only its low eight bits survive, and 300
             // becomes 44. The arguments are alpha, red, green, blue in that order.
             BackgroundColor = Color.FromArgb((byte)PackedData.ReadInt(17432), (byte)PackedData.ReadInt(17436), (byte)PackedData.ReadInt(17440), (byte)PackedData.ReadInt(17444));
-            Alignment3 = (Choice)PackedData.ReadInt(17448);
+            BackgroundMode = (Choice)PackedData.ReadInt(17448);
             Children = new ArrayList();
             EntriesById = new Dictionary<int, Cell>();
             IsLocked = PackedData.ReadInt(17452) != 0;
@@ -123,7 +123,7 @@ namespace App.Imaging
             CurrentIndex = PackedData.ReadInt(17476);
             IsDragging = PackedData.ReadInt(17480) != 0;
             HasHighlight = PackedData.ReadInt(17484) != 0;
-            Alignment = (Rank)PackedData.ReadInt(17488);
+            DragMode = (Rank)PackedData.ReadInt(17488);
             ShowGrid = PackedData.ReadInt(17492) != 0;
             IsHidden = PackedData.ReadInt(17496) != 0;
             IsLocked2 = PackedData.ReadInt(17500) != 0;
@@ -170,18 +170,18 @@ namespace App.Imaging
             return rtb;
         }
         /// <summary>
-        /// Only two Alignment3 values have their own code, and every other value falls through to
+        /// Only two BackgroundMode values have their own code, and every other value falls through to
         /// the last one.
         /// </summary>
-        public int GetOrientationCode() 
+        public int GetBackgroundModeIndex() 
         {
-            if ((int)Alignment3 == PackedData.ReadInt(15308))
+            if ((int)BackgroundMode == PackedData.ReadInt(15308))
             {
                 return PackedData.ReadInt(15312);
             }
             else
             {
-                if ((int)Alignment3 == PackedData.ReadInt(15316))
+                if ((int)BackgroundMode == PackedData.ReadInt(15316))
                 {
                     return PackedData.ReadInt(15320);
                 }

@@ -748,7 +748,7 @@ namespace App.Imaging
                 // The indexer throws when SelectedImageIndex is not a key. OnMouseUp keeps the selected id
                 // pointing at the moved tile to hold this invariant.
                 ShapePathBuilder selected = (ShapePathBuilder)EntriesById[SelectedImageIndex];
-                if (IsDragging && (int)Alignment != PackedData.ReadInt(12368) && (int)Alignment != PackedData.ReadInt(12372))
+                if (IsDragging && (int)DragMode != PackedData.ReadInt(12368) && (int)DragMode != PackedData.ReadInt(12372))
                 {
                     if (!selected.IsEmpty())
                     {
@@ -1452,7 +1452,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Resets Alignment, then hit-tests the press. A miss, an unknown id or an empty tile
+        /// Resets DragMode, then hit-tests the press. A miss, an unknown id or an empty tile
         /// clears through ClearSelectedImage. On the expected click count, pressing the selected tile
         /// again with either of two keys held also clears the selection. Otherwise the press
         /// selects the tile. ClearSelectedItem runs before SelectedImageIndex takes the new id, and OnResized then
@@ -1460,10 +1460,10 @@ namespace App.Imaging
         /// </summary>
         public override void OnMouseDown(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs e)
         {
-            Alignment = (Rank)PackedData.ReadInt(13224);
-            if ((int)Alignment != PackedData.ReadInt(13228))
+            DragMode = (Rank)PackedData.ReadInt(13224);
+            if ((int)DragMode != PackedData.ReadInt(13228))
             {
-                if ((int)Alignment != PackedData.ReadInt(13232))
+                if ((int)DragMode != PackedData.ReadInt(13232))
                 {
                     int id = HitTest(point, width, height);
                     if (id < PackedData.ReadInt(13236) || !EntriesById.ContainsKey(id) || EntriesById[id].IsEmpty())
@@ -1505,7 +1505,7 @@ namespace App.Imaging
         /// <summary>
         /// Drops the selected tile on the cell under the pointer: into an empty cell it moves, onto
         /// a filled one the two swap. SelectedImageIndex then follows the tile, so the selection stays on the
-        /// moved photo. OnResized redraws whether or not a drop happened, and Alignment is reset
+        /// moved photo. OnResized redraws whether or not a drop happened, and DragMode is reset
         /// last.
         /// </summary>
         public override void OnMouseUp(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs e)
@@ -1514,7 +1514,7 @@ namespace App.Imaging
             if (SelectedImageIndex >= PackedData.ReadInt(13264))
             {
                 collagePreview.Cursor = MarshHolder.Invoke();
-                if ((int)Alignment != PackedData.ReadInt(13268) && (int)Alignment != PackedData.ReadInt(13272))
+                if ((int)DragMode != PackedData.ReadInt(13268) && (int)DragMode != PackedData.ReadInt(13272))
                 {
                     int id = HitTest(point, width, height);
                     if (id >= PackedData.ReadInt(13276) && SelectedImageIndex != id)
@@ -1543,7 +1543,7 @@ namespace App.Imaging
                 }
                 OnResized(width, height);
             }
-            Alignment = (Rank)PackedData.ReadInt(13280);
+            DragMode = (Rank)PackedData.ReadInt(13280);
         }
 
         public override void Invalidate()

@@ -310,12 +310,12 @@ namespace App.Imaging {
 
             SaveState(PackedData.ReadInt(4936) != 0, PackedData.ReadInt(4940) != 0, StringTable.GetString(14593));
 
-            // Only index 0 and the index read from PackedData change Alignment3. Any other valid
+            // Only index 0 and the index read from PackedData change BackgroundMode. Any other valid
             // index still saves a state and redraws.
             if (scaleComboBox.SelectedIndex == 0) {
-                document.Alignment3 = (Choice)PackedData.ReadInt(4944);
+                document.BackgroundMode = (Choice)PackedData.ReadInt(4944);
             } else if (scaleComboBox.SelectedIndex == PackedData.ReadInt(4948)) {
-                document.Alignment3 = (Choice)PackedData.ReadInt(4952);
+                document.BackgroundMode = (Choice)PackedData.ReadInt(4952);
             }
             BusyOverlay.InvalidateVisual();
             UpdateFromSettings();

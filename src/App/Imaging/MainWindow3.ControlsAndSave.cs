@@ -151,11 +151,11 @@ namespace App.Imaging
                 SingletonHolder0152.Invoke(leftMarginSlider, shape.CellSpacing);
             }
 
-            if (SelfHolder057.Invoke(scaleComboBox) != document.GetOrientationCode())
+            if (SelfHolder057.Invoke(scaleComboBox) != document.GetBackgroundModeIndex())
             {
-                SingletonHolder1262.Invoke(scaleComboBox, document.GetOrientationCode());
+                SingletonHolder1262.Invoke(scaleComboBox, document.GetBackgroundModeIndex());
             }
-            SelfHolder073.Invoke(scaleButton, (int)document.Alignment3 == PackedData.ReadInt(6440));
+            SelfHolder073.Invoke(scaleButton, (int)document.BackgroundMode == PackedData.ReadInt(6440));
             SelfHolder051.Invoke(previewRectangle, ReedHolder.Call(document.BackgroundColor));
 
             // HasBackground picks one of two visibility pairs for the zoom and preview borders.

@@ -59,10 +59,10 @@ namespace App.Imaging
             {
                 if (memento.ContainsKey("plainBitmapPlusTwoGridsMemento"))
                 {
-                    // The snapshot is saved before SetStyle so that restoring it brings back the
+                    // The snapshot is saved before SetBackgroundAlignment so that restoring it brings back the
                     // layout from before the drop.
                     SaveState(true, false, "workspace_drop");
-                    document.SetStyle(alignment);
+                    document.SetBackgroundAlignment(alignment);
                     PlaySlideshow();
                     PlayPreview();
                     SelfHolder099.Invoke(BusyOverlay);

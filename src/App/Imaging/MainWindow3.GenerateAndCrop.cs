@@ -91,7 +91,7 @@ namespace App.Imaging
             // reflect the new layout.
             document.LoadImage(newCanvasLayout);
 
-            document.Alignment2 = null;
+            document.BackgroundAlignment = null;
 
             document.ResetState();
             PlayPreview();

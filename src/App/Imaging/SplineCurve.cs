@@ -504,16 +504,16 @@ namespace App.Imaging
                 if (!HasBackground && SelectedImageIndex >= PackedData.ReadInt(14860) && !isExport)
                 {
                     ViewState point = (ViewState)Points[SelectedImageIndex];
-                    if (!IsDragging || (int)Alignment == PackedData.ReadInt(14864) || (int)Alignment == PackedData.ReadInt(14868))
+                    if (!IsDragging || (int)DragMode == PackedData.ReadInt(14864) || (int)DragMode == PackedData.ReadInt(14868))
                     {
                         // Point is a struct, so shifting this copy leaves PanEnd as it was.
                         Point rotatePosition = PanEnd;
-                        if (IsDragging && (int)Alignment == PackedData.ReadInt(14872))
+                        if (IsDragging && (int)DragMode == PackedData.ReadInt(14872))
                         {
                             rotatePosition.X = rotatePosition.X + (LastPoint.X - OriginPoint.X);
                             rotatePosition.Y = rotatePosition.Y + (LastPoint.Y - OriginPoint.Y);
                         }
-                        if (!IsDragging || (int)Alignment == PackedData.ReadInt(14876))
+                        if (!IsDragging || (int)DragMode == PackedData.ReadInt(14876))
                         {
                             DrawingVisual rotateVisual = new DrawingVisual();
                             using (DrawingContext context = rotateVisual.RenderOpen())
@@ -523,12 +523,12 @@ namespace App.Imaging
                             container.Children.Add(rotateVisual);
                         }
                         Point fitPosition = PanStart;
-                        if (IsDragging && (int)Alignment == PackedData.ReadInt(14880))
+                        if (IsDragging && (int)DragMode == PackedData.ReadInt(14880))
                         {
                             fitPosition.X = fitPosition.X + (LastPoint.X - OriginPoint.X);
                             fitPosition.Y = fitPosition.Y + (LastPoint.Y - OriginPoint.Y);
                         }
-                        if (!IsDragging || (int)Alignment == PackedData.ReadInt(14884))
+                        if (!IsDragging || (int)DragMode == PackedData.ReadInt(14884))
                         {
                             DrawingVisual fitVisual = new DrawingVisual();
                             using (DrawingContext context = fitVisual.RenderOpen())
@@ -722,7 +722,7 @@ namespace App.Imaging
         public override void OnMouseDown(CollageVisualHost collagePreview, Point position, double width, double height, MouseButtonEventArgs e)
         {
             IsDragging = PackedData.ReadInt(15060) != 0;
-            Alignment = (Rank)PackedData.ReadInt(15064);
+            DragMode = (Rank)PackedData.ReadInt(15064);
             if (SelectedImageIndex >= PackedData.ReadInt(15068))
             {
                 // Handle hits are tested against OriginPoint, the drag start, not against
@@ -730,7 +730,7 @@ namespace App.Imaging
                 Rect handleRect = new Rect(PanStart.X, PanStart.Y, IconFit.Width, IconFit.Height);
                 if (handleRect.Contains(OriginPoint))
                 {
-                    Alignment = (Rank)PackedData.ReadInt(15072);
+                    DragMode = (Rank)PackedData.ReadInt(15072);
                     collagePreview.Cursor = Cursors.SizeAll;
                 }
                 else
@@ -738,7 +738,7 @@ namespace App.Imaging
                     handleRect = new Rect(PanEnd.X, PanEnd.Y, IconRotateRight.Width, IconRotateRight.Height);
                     if (handleRect.Contains(OriginPoint))
                     {
-                        Alignment = (Rank)PackedData.ReadInt(15076);
+                        DragMode = (Rank)PackedData.ReadInt(15076);
                         // The value kept in ScaleX is the base OnMouseMove adds the pointer's turn
                         // to before writing point.Count.
                         ScaleX = ((ViewState)Points[SelectedImageIndex]).ComputeRatio();
@@ -747,7 +747,7 @@ namespace App.Imaging
                 }
             }
             // Tiles are hit-tested only when no handle drag was started above.
-            if ((int)Alignment != PackedData.ReadInt(15080) && (int)Alignment != PackedData.ReadInt(15084) && (int)Alignment != PackedData.ReadInt(15088) && (int)Alignment != PackedData.ReadInt(15092))
+            if ((int)DragMode != PackedData.ReadInt(15080) && (int)DragMode != PackedData.ReadInt(15084) && (int)DragMode != PackedData.ReadInt(15088) && (int)DragMode != PackedData.ReadInt(15092))
             {
                 int hitIndex = HitTest(position, width, height);
                 if (hitIndex < PackedData.ReadInt(15096))
@@ -786,7 +786,7 @@ namespace App.Imaging
             if (SelectedImageIndex >= PackedData.ReadInt(15124))
             {
                 ViewState point = (ViewState)Points[SelectedImageIndex];
-                if ((int)Alignment == PackedData.ReadInt(15128))
+                if ((int)DragMode == PackedData.ReadInt(15128))
                 {
                     Point center = new Point(point.Origin.X * width, point.Origin.Y * height);
                     double startAngle = MeasureDistance(center, OriginPoint);
@@ -797,7 +797,7 @@ namespace App.Imaging
                     double angle = ScaleX + (startAngle - currentAngle);
                     point.Count = GeometryHelper.NormalizeAngle(angle);
                 }
-                else if ((int)Alignment == PackedData.ReadInt(15132))
+                else if ((int)DragMode == PackedData.ReadInt(15132))
                 {
                     Point center = new Point(point.Origin.X * width, point.Origin.Y * height);
 
@@ -830,7 +830,7 @@ namespace App.Imaging
                 collagePreview.Cursor = Cursors.Hand;
                 OnResized(width, height);
             }
-            Alignment = (Rank)PackedData.ReadInt(15144);
+            DragMode = (Rank)PackedData.ReadInt(15144);
             ZoomLevel = PackedData.ReadInt(15148);
         }
     }

@@ -307,7 +307,7 @@ namespace App.Imaging
                                     {
                                         if (!cell.IsEmpty())
                                         {
-                                            if (((SelectedImageIndex != index ? PackedData.ReadInt(19124) : (int)Alignment == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)Alignment == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
+                                            if (((SelectedImageIndex != index ? PackedData.ReadInt(19124) : (int)DragMode == PackedData.ReadInt(19108) ? PackedData.ReadInt(19120) : ((int)DragMode == PackedData.ReadInt(19112) ? 1 : 0) == PackedData.ReadInt(19116) ? 1 : 0) | (forExport ? 1 : 0)) != 0)
                                             {
                                                 Rect innerRect = GeometryHelper.Inset(cellRect, inset, inset);
                                                 TransformGroup transform = new TransformGroup();
@@ -350,7 +350,7 @@ namespace App.Imaging
                 WordCell selected = (WordCell)EntriesById[SelectedImageIndex];
                 // The dragged copy follows the pointer. It is offset from the cell's own rectangle
                 // by the distance moved since the press.
-                if (IsDragging && (int)Alignment != PackedData.ReadInt(19168) && (int)Alignment != PackedData.ReadInt(19172))
+                if (IsDragging && (int)DragMode != PackedData.ReadInt(19168) && (int)DragMode != PackedData.ReadInt(19172))
                 {
                     if (!selected.IsEmpty())
                     {
@@ -1137,10 +1137,10 @@ namespace App.Imaging
         /// </summary>
         public override void OnMouseDown(CollageVisualHost collagePreview, Point point, double width, double height, MouseButtonEventArgs args)
         {
-            Alignment = (Rank)PackedData.ReadInt(20196);
-            if ((int)Alignment != PackedData.ReadInt(20200))
+            DragMode = (Rank)PackedData.ReadInt(20196);
+            if ((int)DragMode != PackedData.ReadInt(20200))
             {
-                if ((int)Alignment != PackedData.ReadInt(20204))
+                if ((int)DragMode != PackedData.ReadInt(20204))
                 {
                     int index = HitTest(point, width, height);
                     if (index < PackedData.ReadInt(20208) || !EntriesById.ContainsKey(index) || EntriesById[index].IsEmpty())
@@ -1189,7 +1189,7 @@ namespace App.Imaging
             if (SelectedImageIndex >= PackedData.ReadInt(20236))
             {
                 HarrowHolder.Call(collagePreview, MarshHolder.Invoke());
-                if ((int)Alignment != PackedData.ReadInt(20240) && (int)Alignment != PackedData.ReadInt(20244))
+                if ((int)DragMode != PackedData.ReadInt(20240) && (int)DragMode != PackedData.ReadInt(20244))
                 {
                     int index = HitTest(point, width, height);
                     if (index >= PackedData.ReadInt(20248) && SelectedImageIndex != index)
@@ -1218,8 +1218,8 @@ namespace App.Imaging
                 }
                 OnResized(width, height);
             }
-            // Alignment is set on every release, even when nothing was selected.
-            Alignment = (Rank)PackedData.ReadInt(20252);
+            // DragMode is set on every release, even when nothing was selected.
+            DragMode = (Rank)PackedData.ReadInt(20252);
         }
 
         public override void Invalidate()
