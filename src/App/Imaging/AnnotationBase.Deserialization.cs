@@ -126,7 +126,7 @@ namespace App.Imaging
                         var entryId = int.Parse(entry.Key);
                         var cellObject = (JObject)entry.Value;
                         var cellState = ((JToken)cellObject).ToObject<Dictionary<object, object>>();
-                        var cell = GetCurrentPage();
+                        var cell = CreateCell();
                         cell.ReadState(cellState);
                         EntriesById[entryId] = cell;
                     }

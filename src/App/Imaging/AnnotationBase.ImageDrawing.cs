@@ -140,7 +140,7 @@ namespace App.Imaging {
 			this.DrawImage(container, path, firstFlag, secondFlag, bounds, alignment, firstValue, PackedData.ReadDouble(15788));
 		}
 
-		public void RenderToHost() {
+		public void CropBackgroundImage() {
 			ImageRenderer renderer = new ImageRenderer();
 			SingletonHolder074.Invoke(renderer, ActiveToolbar);
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();

@@ -75,19 +75,19 @@ namespace App.Imaging
         public bool HasOverlay;
         public ArrayList UndoStack;
         public ArrayList LowerValues;
-        public abstract Cell GetCurrentPage();
-        public abstract void SetBusy(bool busy);
-        public abstract void Refresh();
-        public abstract void Reset();
-        public abstract void ApplySelection(Point point, double scaleX, double scaleY, List<int> selection);
-        public abstract Dictionary<string, string> ReadMetadata(BackgroundWorker worker);
+        public abstract Cell CreateCell();
+        public abstract void RebuildGrid(bool keepCellCount);
+        public abstract void GrowGrid();
+        public abstract void ShrinkGrid();
+        public abstract void DropImages(Point point, double scaleX, double scaleY, List<int> selection);
+        public abstract Dictionary<string, string> GenerateLayout(BackgroundWorker worker);
         public abstract void RenderLayer(ContainerVisual visual, double scaleX, double scaleY, bool isPreview);
         public abstract void OnMouseDown(CollageVisualHost collagePreview, Point point, double scaleX, double scaleY, MouseButtonEventArgs e);
         public abstract void OnMouseMove(CollageVisualHost collagePreview, Point point, double scaleX, double scaleY);
         public abstract void OnMouseUp(CollageVisualHost collagePreview, Point point, double scaleX, double scaleY, MouseButtonEventArgs e);
         public abstract void RenderTiles(ContainerVisual visual, double scaleX, double scaleY, double offsetX, double offsetY, bool isPreview, BackgroundWorker worker, double width, double height);
-        public abstract void Invalidate();
-        public abstract void ZoomTo(double zoom, ImageAlignment alignment);
+        public abstract void CropSelectedImage();
+        public abstract void SetSelectedImageAlignment(double zoom, ImageAlignment alignment);
         /// <summary>
         /// LayersByName, UndoStack, LowerValues, ActiveToolbar and SeriesType are not assigned here
         /// and stay null until set elsewhere.

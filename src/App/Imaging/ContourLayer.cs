@@ -22,15 +22,15 @@ namespace App.Imaging
         public ModeKind Shading;
 
         /// <summary>
-        /// Shading and Mode must be set before SetBusy, because SetBusy grows the grid through
-        /// Refresh, which reads Shading in CanFitCells and in the size formulas.
+        /// Shading and Mode must be set before RebuildGrid, because RebuildGrid grows the grid through
+        /// GrowGrid, which reads Shading in CanFitCells and in the size formulas.
         /// </summary>
         public ContourLayer()
         {
             SeriesType = StringTable.GetString(10843);
             Mode = (Phase)PackedData.ReadInt(13312);
             Shading = (ModeKind)PackedData.ReadInt(13316);
-            SetBusy(PackedData.ReadInt(13320) != 0);
+            RebuildGrid(PackedData.ReadInt(13320) != 0);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Maps Shading to the Option passed to ImageRenderer.Render in Invalidate. A Shading with
+        /// Maps Shading to the Option passed to ImageRenderer.Render in CropSelectedImage. A Shading with
         /// no branch keeps the first value read.
         /// </summary>
         public Option GetBrush()
@@ -83,7 +83,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Gives the per-shading value passed to ImageRenderer.Render in Invalidate. A Shading with
+        /// Gives the per-shading value passed to ImageRenderer.Render in CropSelectedImage. A Shading with
         /// no branch keeps the first value read.
         /// </summary>
         public double GetOffset()
@@ -103,7 +103,7 @@ namespace App.Imaging
             }
             else if ((int)Shading == PackedData.ReadInt(11272))
             {
-                // This shading has no offset, so the exception reaches Invalidate, the only caller
+                // This shading has no offset, so the exception reaches CropSelectedImage, the only caller
                 // shown.
                 throw CrestHolder.Invoke(StringTable.GetString(26011));
             }
@@ -113,7 +113,7 @@ namespace App.Imaging
         /// <summary>
         /// Compares the scaled aspect Width / Height with a per-shading limit. True means
         /// the grid grows by rows and the cell size is fitted to the width from ColumnCount. False
-        /// means it grows by columns and is fitted to the height from RowCount. Refresh, Reset
+        /// means it grows by columns and is fitted to the height from RowCount. GrowGrid, ShrinkGrid
         /// and ComputeCellSize must agree on this choice.
         /// </summary>
         public bool CanFitCells()
@@ -222,8 +222,8 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Gives the extent along the height covered by 'columns' cells of cellSize. Refresh and
-        /// Reset keep adding columns while this stays below Height.
+        /// Gives the extent along the height covered by 'columns' cells of cellSize. GrowGrid and
+        /// ShrinkGrid keep adding columns while this stays below Height.
         /// </summary>
         public static double ComputeEdgeStart(int columns, double cellSize, ModeKind shading)
         {
@@ -272,14 +272,14 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Rebuilds the grid from its starting counts and grows it with Refresh until it holds the
-        /// target number of cells. When busy, the target is the cell count read before the reset,
+        /// Rebuilds the grid from its starting counts and grows it with GrowGrid until it holds the
+        /// target number of cells. With keepCellCount, the target is the cell count read before the reset,
         /// so the grid is regrown to at least its current size.
         /// </summary>
-        public override void SetBusy(bool busy)
+        public override void RebuildGrid(bool keepCellCount)
         {
             int target = GetCount();
-            if (busy)
+            if (keepCellCount)
             {
                 // This must run before RowCount and ColumnCount are overwritten below, or the
                 // target would be the count of the starting grid.
@@ -287,11 +287,11 @@ namespace App.Imaging
             }
             RowCount = PackedData.ReadInt(11816);
             ColumnCount = PackedData.ReadInt(11820);
-            // The only exit is GetCellCount reaching target, so each Refresh must add cells for
+            // The only exit is GetCellCount reaching target, so each GrowGrid must add cells for
             // this loop to end.
             while (GetCellCount() < target)
             {
-                Refresh();
+                GrowGrid();
             }
         }
 
@@ -300,7 +300,7 @@ namespace App.Imaging
         /// until its extent reaches the base size. ResetState runs only after both counts are
         /// final.
         /// </summary>
-        public override void Refresh()
+        public override void GrowGrid()
         {
             double cellSize;
             if (CanFitCells())
@@ -352,7 +352,7 @@ namespace App.Imaging
         /// count. Both locals are written back together before ResetState, so the fields never hold
         /// a half-updated size.
         /// </summary>
-        public override void Reset()
+        public override void ShrinkGrid()
         {
             if (RowCount > PackedData.ReadInt(11864))
             {
@@ -558,7 +558,7 @@ namespace App.Imaging
             }
         }
 
-        public override Cell GetCurrentPage()
+        public override Cell CreateCell()
         {
             return new ShapePathBuilder();
         }
@@ -683,7 +683,7 @@ namespace App.Imaging
                             int column = GetColumn(id);
                             int row = GetRow(id);
                             // The cast requires every drawn entry to be a ShapePathBuilder.
-                            // Entries built in ReadMetadata and GetCurrentPage are that type.
+                            // Entries built in GenerateLayout and CreateCell are that type.
                             ShapePathBuilder cell = (ShapePathBuilder)EntriesById[id];
                             Rect bounds = ShapePathBuilder.ComputeCurveBounds(scaledSize, innerOffset, cellSize, width, height, RowCount, ColumnCount, column, row, Shading);
                             // Tiles whose bounds lie wholly above viewTop or wholly below the view
@@ -877,7 +877,7 @@ namespace App.Imaging
         /// too few photos, and null once tiles are placed. Order matters: PageCount is set before
         /// placement uses it, and EntriesById is cleared before any cell is assigned.
         /// </summary>
-        public override Dictionary<string, string> ReadMetadata(BackgroundWorker worker)
+        public override Dictionary<string, string> GenerateLayout(BackgroundWorker worker)
         {
             if (BackgroundImage == null)
             {
@@ -906,7 +906,7 @@ namespace App.Imaging
             // yields at least as many cells as there are photos.
             while (Keys.Count < Items.Count)
             {
-                Refresh();
+                GrowGrid();
                 DetectCells(worker);
                 if (Keys.Count < Items.Count)
                 {
@@ -997,7 +997,7 @@ namespace App.Imaging
                         if (stats != null)
                         {
                             // Frames is not cleared here. Ids depend only on column and row, so a
-                            // cell seen after a Refresh overwrites its earlier stats.
+                            // cell seen after a GrowGrid overwrites its earlier stats.
                             Frames[id] = stats;
                         }
                     }
@@ -1546,7 +1546,7 @@ namespace App.Imaging
             DragMode = (Rank)PackedData.ReadInt(13280);
         }
 
-        public override void Invalidate()
+        public override void CropSelectedImage()
         {
             if (SelectedImageIndex >= PackedData.ReadInt(13284))
             {
@@ -1574,9 +1574,9 @@ namespace App.Imaging
 
         /// <summary>
         /// The alignment is stored per image path, not per cell. Every tile showing the same photo
-        /// shares it, because RenderTiles and Invalidate look it up by ImagePath.
+        /// shares it, because RenderTiles and CropSelectedImage look it up by ImagePath.
         /// </summary>
-        public override void ZoomTo(double scale, ImageAlignment alignment)
+        public override void SetSelectedImageAlignment(double scale, ImageAlignment alignment)
         {
             if (SelectedImageIndex >= PackedData.ReadInt(13308))
             {

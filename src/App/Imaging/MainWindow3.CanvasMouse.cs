@@ -185,7 +185,7 @@ namespace App.Imaging
                 Point base2pos = new Point(pos.X + origin.X, pos.Y + origin.Y);
 
                 // watermarkの座標に追加
-                document.ApplySelection(base2pos, baseWidth, baseHeight, file_page);
+                document.DropImages(base2pos, baseWidth, baseHeight, file_page);
 
                 BusyOverlay.InvalidateVisual();
                 UpdateFromSettings();

@@ -136,7 +136,7 @@ namespace App.Imaging
             // which replaces document with the new one.
             newLayout.CopyFrom(document);
             newLayout.Restore(document.Items, document.ImageCache, document.Attributes);
-            newLayout.SetBusy(PackedData.ReadInt(3608) != 0);
+            newLayout.RebuildGrid(PackedData.ReadInt(3608) != 0);
             InitializeEditor(newLayout);
         }
 
@@ -245,7 +245,7 @@ namespace App.Imaging
             // saved.
             if (document.SeriesType == StringTable.GetString(10771) || document.SeriesType == StringTable.GetString(10843))
             {
-                document.Invalidate();
+                document.CropSelectedImage();
             }
         }
 

@@ -145,11 +145,11 @@ namespace App.Imaging {
 
             // A fast increase is five single steps, so one click here equals five clicks on
             // increasePositions.
-            document.Refresh();
-            document.Refresh();
-            document.Refresh();
-            document.Refresh();
-            document.Refresh();
+            document.GrowGrid();
+            document.GrowGrid();
+            document.GrowGrid();
+            document.GrowGrid();
+            document.GrowGrid();
 
             PlayPreview();
             BusyOverlay.InvalidateVisual();
@@ -164,7 +164,7 @@ namespace App.Imaging {
             }
             SaveState(PackedData.ReadInt(4868) != 0, PackedData.ReadInt(4872) != 0, StringTable.GetString(14273));
 
-            document.Refresh();
+            document.GrowGrid();
             PlayPreview();
             // Update collage image
             BusyOverlay.InvalidateVisual();
@@ -180,13 +180,13 @@ namespace App.Imaging {
             }
             SaveState(PackedData.ReadInt(4876) != 0, PackedData.ReadInt(4880) != 0, StringTable.GetString(14308));
 
-            // A fast decrease is five single steps, matching the five Refresh calls in
+            // A fast decrease is five single steps, matching the five GrowGrid calls in
             // fastIncreasePositions.
-            document.Reset();
-            document.Reset();
-            document.Reset();
-            document.Reset();
-            document.Reset();
+            document.ShrinkGrid();
+            document.ShrinkGrid();
+            document.ShrinkGrid();
+            document.ShrinkGrid();
+            document.ShrinkGrid();
 
             PlayPreview();
             BusyOverlay.InvalidateVisual();
@@ -201,7 +201,7 @@ namespace App.Imaging {
             }
             SaveState(PackedData.ReadInt(4884) != 0, PackedData.ReadInt(4888) != 0, StringTable.GetString(14351));
 
-            document.Reset();
+            document.ShrinkGrid();
             PlayPreview();
             // Update collage image
             BusyOverlay.InvalidateVisual();

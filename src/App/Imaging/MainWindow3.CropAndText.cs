@@ -116,7 +116,7 @@ namespace App.Imaging
             if (document.SelectedImageIndex >= 1)
             {
                 SaveState(true, false, "workspace_drop");
-                document.ZoomTo(zoom, alignment);
+                document.SetSelectedImageAlignment(zoom, alignment);
                 SelfHolder099.Invoke(BusyOverlay);
                 UpdateFromSettings();
                 UpdateControlStates();

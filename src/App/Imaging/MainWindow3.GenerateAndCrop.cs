@@ -111,7 +111,7 @@ namespace App.Imaging
         {
             if (!isUpdating)
             {
-                document.RenderToHost();
+                document.CropBackgroundImage();
             }
         }
 

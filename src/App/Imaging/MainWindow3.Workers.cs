@@ -348,7 +348,7 @@ namespace App.Imaging
 
             internal void ReadSettings(object sender, DoWorkEventArgs args)
             {
-                Dictionary<string, string> metadata = this.owner.document.ReadMetadata(this.worker);
+                Dictionary<string, string> metadata = this.owner.document.GenerateLayout(this.worker);
                 // The completion handler receives this through RunWorkerCompletedEventArgs.Result.
                 // A handler that casts it expects a Dictionary<string, string> or null.
                 args.Result = metadata;

@@ -58,7 +58,7 @@ namespace App.Imaging
                 var temp = this.Height;
                 this.Height = this.Width;
                 this.Width = temp;
-                this.SetBusy(PackedData.ReadInt(11100) != 0);
+                this.RebuildGrid(PackedData.ReadInt(11100) != 0);
                 this.ResetState();
             }
         }
@@ -67,10 +67,10 @@ namespace App.Imaging
         {
             base.ApplyRange(item);
             this.ResetState();
-            this.SetBusy(PackedData.ReadInt(11104) != 0);
+            this.RebuildGrid(PackedData.ReadInt(11104) != 0);
         }
 
-        public override void ApplySelection(Point point, double scaleX, double scaleY, List<int> indices)
+        public override void DropImages(Point point, double scaleX, double scaleY, List<int> indices)
         {
             if (this.HasBackground == false)
             {
@@ -79,7 +79,7 @@ namespace App.Imaging
                 {
                     this.ClearSelectedImage();
 
-                    Cell cell = this.GetCurrentPage();
+                    Cell cell = this.CreateCell();
                     cell.Text = (string)SingletonHolder0162.Invoke(Items, SelfHolder132.Invoke(indices, PackedData.ReadInt(11112)));
                     Holder083.Invoke(this.EntriesById, index, cell);
                     // SelectedImageIndex stores the hit entry index, which IsReady later uses as the key into

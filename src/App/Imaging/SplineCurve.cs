@@ -90,7 +90,7 @@ namespace App.Imaging
         public override HashSet<string> CollectVisibleNames()
         {
             HashSet<string> names = new HashSet<string>();
-            // While HasBackground is set no names are reported; RenderTiles and ApplySelection
+            // While HasBackground is set no names are reported; RenderTiles and DropImages
             // likewise add or draw no tiles then.
             if (!HasBackground)
             {
@@ -221,7 +221,7 @@ namespace App.Imaging
                     foreach (JToken token in pointArray)
                     {
                         JObject pointObject = (JObject)token;
-                        Cell point = GetCurrentPage();
+                        Cell point = CreateCell();
                         point.Deserialize(pointObject.ToObject<Dictionary<object, object>>());
                         Points.Add(point);
                     }
@@ -355,7 +355,7 @@ namespace App.Imaging
         /// The casts to ViewState throughout this class fail on any other Cell, so tiles are
         /// created here.
         /// </summary>
-        public override Cell GetCurrentPage()
+        public override Cell CreateCell()
         {
             return new ViewState();
         }
@@ -553,7 +553,7 @@ namespace App.Imaging
             }
         }
         /// <summary>
-        /// Mean width-to-height ratio over Items; ReadMetadata stores it in scale, which sets
+        /// Mean width-to-height ratio over Items; GenerateLayout stores it in scale, which sets
         /// column width. Example: ratios 1.5 and 1.0 give 1.25.
         /// </summary>
         public double ComputeAverageLength()
@@ -574,7 +574,7 @@ namespace App.Imaging
         /// Builds a new layout from Items. Returns a message dictionary when it cannot start, and
         /// null once tiles are placed.
         /// </summary>
-        public override Dictionary<string, string> ReadMetadata(BackgroundWorker worker)
+        public override Dictionary<string, string> GenerateLayout(BackgroundWorker worker)
         {
             if (BackgroundImage == null)
             {
@@ -603,15 +603,15 @@ namespace App.Imaging
             if (averageRatio != scale)
             {
                 scale = averageRatio;
-                SetBusy(PackedData.ReadInt(14960) != 0);
+                RebuildGrid(PackedData.ReadInt(14960) != 0);
             }
             BuildPuzzle(worker);
             worker.ReportProgress(PackedData.ReadInt(14964));
             double missing = Items.Count - Keys.Count;
-            // BuildPuzzle repeats after Refresh until there are at least as many keys as pictures.
+            // BuildPuzzle repeats after GrowGrid until there are at least as many keys as pictures.
             while (Keys.Count < Items.Count)
             {
-                Refresh();
+                GrowGrid();
                 BuildPuzzle(worker);
                 // Progress is the share of the initial gap closed. Example: missing 10 with 4
                 // still short gives 0.6. missing is positive whenever the loop runs, so the
@@ -698,13 +698,13 @@ namespace App.Imaging
             }
             return PackedData.ReadInt(15044);
         }
-        public override void ApplySelection(Point position, double width, double height, List<int> indices)
+        public override void DropImages(Point position, double width, double height, List<int> indices)
         {
             if (!HasBackground)
             {
                 foreach (var index in indices)
                 {
-                    ViewState point = (ViewState)GetCurrentPage();
+                    ViewState point = (ViewState)CreateCell();
                     point.Source = (string)Items[index];
                     point.Count = MapIndexToValue(RotationRange);
                     // Stored as a fraction of the canvas so the position holds when the canvas is

@@ -18,7 +18,7 @@ namespace App.Imaging
         public double scale;
 
         /// <summary>
-        /// The scale is read before SetBusy runs, because SetBusy recomputes the column count from
+        /// The scale is read before RebuildGrid runs, because RebuildGrid recomputes the column count from
         /// it.
         /// </summary>
         public WordSearchBoard()
@@ -27,7 +27,7 @@ namespace App.Imaging
             RowCount = PackedData.ReadInt(20288);
             ColumnCount = PackedData.ReadInt(20292);
             scale = PackedData.ReadDouble(20296);
-            SetBusy(PackedData.ReadInt(20304) != 0);
+            RebuildGrid(PackedData.ReadInt(20304) != 0);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace App.Imaging
                 scale = PackedData.ReadDouble(18884);
             }
             ResetState();
-            SetBusy(PackedData.ReadInt(18892) != 0);
+            RebuildGrid(PackedData.ReadInt(18892) != 0);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace App.Imaging
             }
         }
 
-        public override Cell GetCurrentPage()
+        public override Cell CreateCell()
         {
             return new WordCell();
         }
@@ -371,7 +371,7 @@ namespace App.Imaging
         /// either the fixed count from GetCount or, when keepCellCount is set, the current rows ×
         /// columns.
         /// </summary>
-        public override void SetBusy(bool keepCellCount)
+        public override void RebuildGrid(bool keepCellCount)
         {
             int cellCount = GetCount();
             if (keepCellCount)
@@ -401,12 +401,12 @@ namespace App.Imaging
             ColumnCount = (int)SingletonHolder052.Invoke(Width / columnSize);
         }
 
-        public override void Refresh()
+        public override void GrowGrid()
         {
             SetRowCount(RowCount + PackedData.ReadInt(19196));
         }
 
-        public override void Reset()
+        public override void ShrinkGrid()
         {
             SetRowCount(RowCount - PackedData.ReadInt(19200));
         }
@@ -518,7 +518,7 @@ namespace App.Imaging
         /// Fills the grid with the item names. It returns a title and message pair when there is no
         /// background or too few items, and null once placement has finished.
         /// </summary>
-        public override Dictionary<string, string> ReadMetadata(BackgroundWorker worker)
+        public override Dictionary<string, string> GenerateLayout(BackgroundWorker worker)
         {
             if (BackgroundImage == null)
             {
@@ -547,11 +547,11 @@ namespace App.Imaging
             // fraction is 0.6. The loop body only runs while something is missing, so this value
             // is never zero when it is divided by.
             double missing = Items.Count - Keys.Count;
-            // Each pass changes the row count through Refresh and selects the dark cells again.
+            // Each pass changes the row count through GrowGrid and selects the dark cells again.
             // The loop ends only once Keys holds at least as many cells as there are items.
             while (Keys.Count < Items.Count)
             {
-                Refresh();
+                GrowGrid();
                 BuildPuzzle(worker);
                 if (Keys.Count < Items.Count)
                 {
@@ -1222,7 +1222,7 @@ namespace App.Imaging
             DragMode = (Rank)PackedData.ReadInt(20252);
         }
 
-        public override void Invalidate()
+        public override void CropSelectedImage()
         {
             if (SelectedImageIndex >= PackedData.ReadInt(20256))
             {
@@ -1252,7 +1252,7 @@ namespace App.Imaging
         /// Alignments are stored by file name, so every cell showing the same picture shares the
         /// new zoom and alignment.
         /// </summary>
-        public override void ZoomTo(double zoom, ImageAlignment alignment)
+        public override void SetSelectedImageAlignment(double zoom, ImageAlignment alignment)
         {
             if (SelectedImageIndex >= PackedData.ReadInt(20284))
             {
