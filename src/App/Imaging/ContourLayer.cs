@@ -112,8 +112,8 @@ namespace App.Imaging
 
         /// <summary>
         /// Compares the scaled aspect Width / Height with a per-shading limit. True means
-        /// the grid grows by rows and the cell size is fitted to the width from ColumnCount. False
-        /// means it grows by columns and is fitted to the height from RowCount. GrowGrid, ShrinkGrid
+        /// the grid grows by columns and the cell size is fitted to the width from ColumnCount. False
+        /// means it grows by rows and is fitted to the height from RowCount. GrowGrid, ShrinkGrid
         /// and ComputeCellSize must agree on this choice.
         /// </summary>
         public bool CanFitCells()
@@ -139,7 +139,7 @@ namespace App.Imaging
 
         /// <summary>
         /// An empty grid returns a fixed size before ComputeOffsetX or ComputeOffsetY run, so their
-        /// per-row and per-column formulas never see a zero count.
+        /// per-column and per-row formulas never see a zero count.
         /// </summary>
         public double ComputeCellSize(double width, double height)
         {
@@ -155,53 +155,53 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Gives the cell size at which 'rows' cells fill 'width' for the current Shading. The
-        /// denominator grows with rows, so more rows give smaller cells. An unmatched Shading
+        /// Gives the cell size at which 'columns' cells fill 'width' for the current Shading. The
+        /// denominator grows with columns, so more columns give smaller cells. An unmatched Shading
         /// returns a fixed value.
         /// </summary>
-        public double ComputeOffsetX(double width, int rows)
+        public double ComputeOffsetX(double width, int columns)
         {
             if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(11408))
             {
-                return width * PackedData.ReadDouble(11412) / (PackedData.ReadDouble(11420) * rows + PackedData.ReadDouble(11428));
+                return width * PackedData.ReadDouble(11412) / (PackedData.ReadDouble(11420) * columns + PackedData.ReadDouble(11428));
             }
             if ((int)Shading == PackedData.ReadInt(11436))
             {
-                return width * PackedData.ReadDouble(11440) / (Math.Sqrt(PackedData.ReadDouble(11448)) * (rows + PackedData.ReadDouble(11456)));
+                return width * PackedData.ReadDouble(11440) / (Math.Sqrt(PackedData.ReadDouble(11448)) * (columns + PackedData.ReadDouble(11456)));
             }
             if ((int)Shading == PackedData.ReadInt(11464))
             {
-                return width * Math.Sqrt(PackedData.ReadDouble(11468)) / (rows + PackedData.ReadDouble(11476));
+                return width * Math.Sqrt(PackedData.ReadDouble(11468)) / (columns + PackedData.ReadDouble(11476));
             }
             if ((int)Shading == PackedData.ReadInt(11484))
             {
-                return width * PackedData.ReadDouble(11488) / (rows + PackedData.ReadDouble(11496));
+                return width * PackedData.ReadDouble(11488) / (columns + PackedData.ReadDouble(11496));
             }
             return PackedData.ReadDouble(11504);
         }
 
         /// <summary>
-        /// Gives the cell size at which 'columns' cells fill 'height' for the current Shading. This
+        /// Gives the cell size at which 'rows' cells fill 'height' for the current Shading. This
         /// mirrors ComputeOffsetX on the other axis, and an unmatched Shading returns a fixed
         /// value.
         /// </summary>
-        public double ComputeOffsetY(double height, int columns)
+        public double ComputeOffsetY(double height, int rows)
         {
             if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(11512))
             {
-                return PackedData.ReadDouble(11516) * height / (Math.Sqrt(PackedData.ReadDouble(11524)) * (PackedData.ReadInt(11532) + columns));
+                return PackedData.ReadDouble(11516) * height / (Math.Sqrt(PackedData.ReadDouble(11524)) * (PackedData.ReadInt(11532) + rows));
             }
             if ((int)Shading == PackedData.ReadInt(11536))
             {
-                return height * PackedData.ReadDouble(11540) / (PackedData.ReadInt(11548) * columns + PackedData.ReadDouble(11552));
+                return height * PackedData.ReadDouble(11540) / (PackedData.ReadInt(11548) * rows + PackedData.ReadDouble(11552));
             }
             if ((int)Shading == PackedData.ReadInt(11560))
             {
-                return height * Math.Sqrt(PackedData.ReadDouble(11564)) / (columns + PackedData.ReadDouble(11572));
+                return height * Math.Sqrt(PackedData.ReadDouble(11564)) / (rows + PackedData.ReadDouble(11572));
             }
             if ((int)Shading == PackedData.ReadInt(11580))
             {
-                return height * PackedData.ReadDouble(11584) / (Math.Sqrt(PackedData.ReadDouble(11592)) * columns);
+                return height * PackedData.ReadDouble(11584) / (Math.Sqrt(PackedData.ReadDouble(11592)) * rows);
             }
             return PackedData.ReadDouble(11600);
         }
@@ -222,51 +222,51 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Gives the extent along the height covered by 'columns' cells of cellSize. GrowGrid and
-        /// ShrinkGrid keep adding columns while this stays below Height.
+        /// Gives the extent along the height covered by 'rows' cells of cellSize. GrowGrid and
+        /// ShrinkGrid keep adding rows while this stays below Height.
         /// </summary>
-        public static double ComputeEdgeStart(int columns, double cellSize, ModeKind shading)
+        public static double ComputeEdgeStart(int rows, double cellSize, ModeKind shading)
         {
             if ((int)shading == 0 || (int)shading == PackedData.ReadInt(11620))
             {
-                return cellSize * PackedData.ReadDouble(11624) * Math.Sqrt(PackedData.ReadDouble(11632)) * (PackedData.ReadInt(11640) + columns);
+                return cellSize * PackedData.ReadDouble(11624) * Math.Sqrt(PackedData.ReadDouble(11632)) * (PackedData.ReadInt(11640) + rows);
             }
             if ((int)shading == PackedData.ReadInt(11644))
             {
-                return cellSize * PackedData.ReadDouble(11648) * (PackedData.ReadInt(11656) + PackedData.ReadInt(11660) * columns);
+                return cellSize * PackedData.ReadDouble(11648) * (PackedData.ReadInt(11656) + PackedData.ReadInt(11660) * rows);
             }
             if ((int)shading == PackedData.ReadInt(11664))
             {
-                return cellSize * PackedData.ReadDouble(11668) * Math.Sqrt(PackedData.ReadDouble(11676)) * (PackedData.ReadInt(11684) + columns);
+                return cellSize * PackedData.ReadDouble(11668) * Math.Sqrt(PackedData.ReadDouble(11676)) * (PackedData.ReadInt(11684) + rows);
             }
             if ((int)shading == PackedData.ReadInt(11688))
             {
-                return cellSize * PackedData.ReadDouble(11692) * Math.Sqrt(PackedData.ReadDouble(11700)) * columns;
+                return cellSize * PackedData.ReadDouble(11692) * Math.Sqrt(PackedData.ReadDouble(11700)) * rows;
             }
             return PackedData.ReadDouble(11708);
         }
 
         /// <summary>
-        /// Gives the extent along the height covered by 'rows' cells of cellSize. This is the
-        /// counterpart of ComputeEdgeStart for the row axis.
+        /// Gives the extent along the width covered by 'columns' cells of cellSize. This is the
+        /// counterpart of ComputeEdgeStart for the column axis.
         /// </summary>
-        public static double ComputeEdgeEnd(int rows, double cellSize, ModeKind shading)
+        public static double ComputeEdgeEnd(int columns, double cellSize, ModeKind shading)
         {
             if ((int)shading == 0 || (int)shading == PackedData.ReadInt(11716))
             {
-                return cellSize * (PackedData.ReadDouble(11720) + PackedData.ReadDouble(11728) * rows);
+                return cellSize * (PackedData.ReadDouble(11720) + PackedData.ReadDouble(11728) * columns);
             }
             if ((int)shading == PackedData.ReadInt(11736))
             {
-                return cellSize * Math.Sqrt(PackedData.ReadDouble(11740)) * PackedData.ReadDouble(11748) * (PackedData.ReadDouble(11756) + rows);
+                return cellSize * Math.Sqrt(PackedData.ReadDouble(11740)) * PackedData.ReadDouble(11748) * (PackedData.ReadDouble(11756) + columns);
             }
             if ((int)shading == PackedData.ReadInt(11764))
             {
-                return cellSize * PackedData.ReadDouble(11768) * Math.Sqrt(PackedData.ReadDouble(11776)) * (PackedData.ReadInt(11784) + rows);
+                return cellSize * PackedData.ReadDouble(11768) * Math.Sqrt(PackedData.ReadDouble(11776)) * (PackedData.ReadInt(11784) + columns);
             }
             if ((int)shading == PackedData.ReadInt(11788))
             {
-                return cellSize * PackedData.ReadDouble(11792) * (PackedData.ReadDouble(11800) + rows);
+                return cellSize * PackedData.ReadDouble(11792) * (PackedData.ReadDouble(11800) + columns);
             }
             return PackedData.ReadDouble(11808);
         }
@@ -305,7 +305,7 @@ namespace App.Imaging
             double cellSize;
             if (CanFitCells())
             {
-                // A grid with no rows yet starts from fixed counts on both axes instead of adding
+                // A grid with no columns yet starts from fixed counts on both axes instead of adding
                 // to zero.
                 if (ColumnCount == 0)
                 {
@@ -317,8 +317,8 @@ namespace App.Imaging
                     ColumnCount += PackedData.ReadInt(11832);
                 }
                 cellSize = ComputeCellSize(Width, Height);
-                // The column count is recomputed by growth only: it rises while a grid with the
-                // extra columns still falls short of Height, and it never shrinks here.
+                // The row count is recomputed by growth only: it rises while a grid with the
+                // extra rows still falls short of Height, and it never shrinks here.
                 while (ComputeEdgeStart(RowCount + PackedData.ReadInt(11840), cellSize, Shading) < Height)
                 {
                     RowCount += PackedData.ReadInt(11836);
@@ -336,7 +336,7 @@ namespace App.Imaging
                     RowCount += PackedData.ReadInt(11852);
                 }
                 cellSize = ComputeCellSize(Width, Height);
-                // This is the row-axis counterpart of the column loop above. It stops at the first
+                // This is the column-axis counterpart of the row loop above. It stops at the first
                 // count whose extended extent reaches Width.
                 while (ComputeEdgeEnd(ColumnCount + PackedData.ReadInt(11860), cellSize, Shading) < Width)
                 {
@@ -358,32 +358,32 @@ namespace App.Imaging
             {
                 if (ColumnCount > PackedData.ReadInt(11868))
                 {
-                    int columns = PackedData.ReadInt(11872);
-                    int rows = PackedData.ReadInt(11876);
+                    int rows = PackedData.ReadInt(11872);
+                    int columns = PackedData.ReadInt(11876);
                     if (CanFitCells())
                     {
-                        rows = ColumnCount;
-                        rows -= PackedData.ReadInt(11880);
-                        // The cell size comes from the reduced row count, so the column loop below
-                        // fits columns to the smaller grid.
-                        double cellSize = ComputeOffsetX(Width, rows);
-                        while (ComputeEdgeStart(columns + PackedData.ReadInt(11888), cellSize, Shading) < Height)
+                        columns = ColumnCount;
+                        columns -= PackedData.ReadInt(11880);
+                        // The cell size comes from the reduced column count, so the row loop below
+                        // fits rows to the smaller grid.
+                        double cellSize = ComputeOffsetX(Width, columns);
+                        while (ComputeEdgeStart(rows + PackedData.ReadInt(11888), cellSize, Shading) < Height)
                         {
-                            columns += PackedData.ReadInt(11884);
+                            rows += PackedData.ReadInt(11884);
                         }
                     }
                     else
                     {
-                        columns = RowCount;
-                        columns -= PackedData.ReadInt(11892);
-                        double cellSize = ComputeOffsetY(Height, columns);
-                        while (ComputeEdgeEnd(rows + PackedData.ReadInt(11900), cellSize, Shading) < Width)
+                        rows = RowCount;
+                        rows -= PackedData.ReadInt(11892);
+                        double cellSize = ComputeOffsetY(Height, rows);
+                        while (ComputeEdgeEnd(columns + PackedData.ReadInt(11900), cellSize, Shading) < Width)
                         {
-                            rows += PackedData.ReadInt(11896);
+                            columns += PackedData.ReadInt(11896);
                         }
                     }
-                    RowCount = columns;
-                    ColumnCount = rows;
+                    RowCount = rows;
+                    ColumnCount = columns;
                     ResetState();
                 }
             }
@@ -399,18 +399,18 @@ namespace App.Imaging
         /// Counts larger than the current grid therefore add no cells. A zero on either axis
         /// returns a fixed value without scanning.
         /// </summary>
-        public int CountCells(int columns, int rows)
+        public int CountCells(int rows, int columns)
         {
-            if (columns == 0 || rows == 0)
+            if (rows == 0 || columns == 0)
             {
                 return PackedData.ReadInt(11904);
             }
             int count = PackedData.ReadInt(11908);
-            for (int column = PackedData.ReadInt(11912); column < columns; column += PackedData.ReadInt(11928))
+            for (int row = PackedData.ReadInt(11912); row < rows; row += PackedData.ReadInt(11928))
             {
-                for (int row = PackedData.ReadInt(11916); row < rows; row += PackedData.ReadInt(11924))
+                for (int column = PackedData.ReadInt(11916); column < columns; column += PackedData.ReadInt(11924))
                 {
-                    if (IsCellInGrid(column, row))
+                    if (IsCellInGrid(row, column))
                     {
                         count += PackedData.ReadInt(11920);
                     }
@@ -421,25 +421,25 @@ namespace App.Imaging
 
         /// <summary>
         /// Tests whether a cell belongs to the core grid. Cells out of range are rejected first.
-        /// For the staggered shadings membership then depends on the parity of column and row. C# %
+        /// For the staggered shadings membership then depends on the parity of row and column. C# %
         /// keeps the sign of the dividend, so Math.Abs makes a negative coordinate give the same
         /// parity as its positive counterpart.
         /// </summary>
-        private bool IsCellInGrid(int column, int row)
+        private bool IsCellInGrid(int row, int column)
         {
-            if (column < PackedData.ReadInt(11932) || column >= RowCount || row < PackedData.ReadInt(11936) || row >= ColumnCount)
+            if (row < PackedData.ReadInt(11932) || row >= RowCount || column < PackedData.ReadInt(11936) || column >= ColumnCount)
             {
                 return PackedData.ReadInt(11940) != 0;
             }
             if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(11944) || (int)Shading == PackedData.ReadInt(11948) || (int)Shading == PackedData.ReadInt(11952))
             {
-                bool oddColumn = Math.Abs(column % PackedData.ReadInt(11956)) == PackedData.ReadInt(11960);
-                bool oddRow = Math.Abs(row % PackedData.ReadInt(11964)) == PackedData.ReadInt(11968);
-                if (!(oddColumn & oddRow))
+                bool oddRow = Math.Abs(row % PackedData.ReadInt(11956)) == PackedData.ReadInt(11960);
+                bool oddColumn = Math.Abs(column % PackedData.ReadInt(11964)) == PackedData.ReadInt(11968);
+                if (!(oddRow & oddColumn))
                 {
-                    if (!oddColumn)
+                    if (!oddRow)
                     {
-                        return (oddRow ? 1 : 0) == PackedData.ReadInt(11972);
+                        return (oddColumn ? 1 : 0) == PackedData.ReadInt(11972);
                     }
                     return PackedData.ReadInt(11976) != 0;
                 }
@@ -457,21 +457,21 @@ namespace App.Imaging
         /// Drawing, hit testing, detection and placement all use this test, so the parity branches
         /// here must stay in step with IsCellInGrid.
         /// </summary>
-        private bool IsCellInExtendedGrid(int column, int row)
+        private bool IsCellInExtendedGrid(int row, int column)
         {
-            if (column < PackedData.ReadInt(11996) || column >= RowCount + PackedData.ReadInt(12000) || row < PackedData.ReadInt(12004) || row >= ColumnCount + PackedData.ReadInt(12008))
+            if (row < PackedData.ReadInt(11996) || row >= RowCount + PackedData.ReadInt(12000) || column < PackedData.ReadInt(12004) || column >= ColumnCount + PackedData.ReadInt(12008))
             {
                 return PackedData.ReadInt(12012) != 0;
             }
             if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(12016) || (int)Shading == PackedData.ReadInt(12020) || (int)Shading == PackedData.ReadInt(12024))
             {
-                bool oddColumn = Math.Abs(column % PackedData.ReadInt(12028)) == PackedData.ReadInt(12032);
-                bool oddRow = Math.Abs(row % PackedData.ReadInt(12036)) == PackedData.ReadInt(12040);
-                if (!(oddColumn & oddRow))
+                bool oddRow = Math.Abs(row % PackedData.ReadInt(12028)) == PackedData.ReadInt(12032);
+                bool oddColumn = Math.Abs(column % PackedData.ReadInt(12036)) == PackedData.ReadInt(12040);
+                if (!(oddRow & oddColumn))
                 {
-                    if (!oddColumn)
+                    if (!oddRow)
                     {
-                        return (oddRow ? 1 : 0) == PackedData.ReadInt(12044);
+                        return (oddColumn ? 1 : 0) == PackedData.ReadInt(12044);
                     }
                     return PackedData.ReadInt(12048) != 0;
                 }
@@ -501,14 +501,14 @@ namespace App.Imaging
                 // The loop bounds use <= with an offset, matching the extended grid scanned by
                 // RenderTiles and DetectCells. Narrowing them here would leave edge tiles
                 // unclickable.
-                for (int column = PackedData.ReadInt(12088); column <= RowCount + PackedData.ReadInt(12108); column += PackedData.ReadInt(12104))
+                for (int row = PackedData.ReadInt(12088); row <= RowCount + PackedData.ReadInt(12108); row += PackedData.ReadInt(12104))
                 {
-                    for (int row = PackedData.ReadInt(12092); row <= ColumnCount + PackedData.ReadInt(12100); row += PackedData.ReadInt(12096))
+                    for (int column = PackedData.ReadInt(12092); column <= ColumnCount + PackedData.ReadInt(12100); column += PackedData.ReadInt(12096))
                     {
-                        if (IsCellInExtendedGrid(column, row))
+                        if (IsCellInExtendedGrid(row, column))
                         {
-                            int id = GetCellId(column, row);
-                            Geometry geometry = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, column, row, Shading);
+                            int id = GetCellId(row, column);
+                            Geometry geometry = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, row, column, Shading);
                             if (geometry.FillContains(point))
                             {
                                 return id;
@@ -564,22 +564,22 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Packs a cell into one int: (column + a) * m + (row + b). GetColumn and GetRow invert
-        /// this with / and %. The round trip holds only while row + b lies in [0, m) and column + a
-        /// is non-negative, for every column and row the extended grid allows. C# / and % truncate
+        /// Packs a cell into one int: (row + a) * m + (column + b). GetRow and GetColumn invert
+        /// this with / and %. The round trip holds only while column + b lies in [0, m) and row + a
+        /// is non-negative, for every row and column the extended grid allows. C# / and % truncate
         /// toward zero, so a value outside that range decodes to another cell.
         /// </summary>
-        private static int GetCellId(int column, int row)
+        private static int GetCellId(int row, int column)
         {
-            return (column + PackedData.ReadInt(12128)) * PackedData.ReadInt(12132) + (row + PackedData.ReadInt(12136));
+            return (row + PackedData.ReadInt(12128)) * PackedData.ReadInt(12132) + (column + PackedData.ReadInt(12136));
         }
 
-        private static int GetColumn(int id)
+        private static int GetRow(int id)
         {
             return id / PackedData.ReadInt(12140) - PackedData.ReadInt(12144);
         }
 
-        private static int GetRow(int id)
+        private static int GetColumn(int id)
         {
             return id % PackedData.ReadInt(12148) - PackedData.ReadInt(12152);
         }
@@ -598,13 +598,13 @@ namespace App.Imaging
                 {
                     Color color = Color.FromArgb((byte)PackedData.ReadInt(12156), (byte)PackedData.ReadInt(12160), (byte)PackedData.ReadInt(12164), (byte)PackedData.ReadInt(12168));
                     Pen pen = new Pen(new SolidColorBrush(color), PackedData.ReadDouble(12172));
-                    for (int column = PackedData.ReadInt(12180); column <= RowCount + PackedData.ReadInt(12200); column += PackedData.ReadInt(12196))
+                    for (int row = PackedData.ReadInt(12180); row <= RowCount + PackedData.ReadInt(12200); row += PackedData.ReadInt(12196))
                     {
-                        for (int row = PackedData.ReadInt(12184); row <= ColumnCount + PackedData.ReadInt(12192); row += PackedData.ReadInt(12188))
+                        for (int column = PackedData.ReadInt(12184); column <= ColumnCount + PackedData.ReadInt(12192); column += PackedData.ReadInt(12188))
                         {
-                            if (IsCellInExtendedGrid(column, row))
+                            if (IsCellInExtendedGrid(row, column))
                             {
-                                Geometry outline = ShapePathBuilder.CreateOutlineGeometry(cellSize, width, height, RowCount, ColumnCount, column, row, Shading);
+                                Geometry outline = ShapePathBuilder.CreateOutlineGeometry(cellSize, width, height, RowCount, ColumnCount, row, column, Shading);
                                 context.DrawGeometry(null, pen, outline);
                             }
                         }
@@ -638,13 +638,13 @@ namespace App.Imaging
                     // Tile ids are grouped by ImagePath, and each group is drawn in sequence.
                     // Entries that are null or empty are left out of the groups.
                     Dictionary<string, List<int>> idsByImage = new Dictionary<string, List<int>>();
-                    for (int column = PackedData.ReadInt(12232); column <= RowCount + PackedData.ReadInt(12252); column += PackedData.ReadInt(12248))
+                    for (int row = PackedData.ReadInt(12232); row <= RowCount + PackedData.ReadInt(12252); row += PackedData.ReadInt(12248))
                     {
-                        for (int row = PackedData.ReadInt(12236); row <= ColumnCount + PackedData.ReadInt(12244); row += PackedData.ReadInt(12240))
+                        for (int column = PackedData.ReadInt(12236); column <= ColumnCount + PackedData.ReadInt(12244); column += PackedData.ReadInt(12240))
                         {
-                            if (IsCellInExtendedGrid(column, row))
+                            if (IsCellInExtendedGrid(row, column))
                             {
-                                int id = GetCellId(column, row);
+                                int id = GetCellId(row, column);
                                 if (EntriesById.ContainsKey(id))
                                 {
                                     Cell entry = EntriesById[id];
@@ -680,12 +680,12 @@ namespace App.Imaging
                                     worker.ReportProgress((int)(progressStart + progressRange * (PackedData.ReadDouble(12272) * drawn / EntriesById.Count)));
                                 }
                             }
-                            int column = GetColumn(id);
                             int row = GetRow(id);
+                            int column = GetColumn(id);
                             // The cast requires every drawn entry to be a ShapePathBuilder.
                             // Entries built in GenerateLayout and CreateCell are that type.
                             ShapePathBuilder cell = (ShapePathBuilder)EntriesById[id];
-                            Rect bounds = ShapePathBuilder.ComputeCurveBounds(scaledSize, innerOffset, cellSize, width, height, RowCount, ColumnCount, column, row, Shading);
+                            Rect bounds = ShapePathBuilder.ComputeCurveBounds(scaledSize, innerOffset, cellSize, width, height, RowCount, ColumnCount, row, column, Shading);
                             // Tiles whose bounds lie wholly above viewTop or wholly below the view
                             // bottom, each widened by a margin, are skipped.
                             if (!(bounds.Y + bounds.Height < viewTop - PackedData.ReadDouble(12280)))
@@ -694,7 +694,7 @@ namespace App.Imaging
                                 {
                                     if (!cell.IsEmpty())
                                     {
-                                        Geometry clip = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, column, row, Shading);
+                                        Geometry clip = ShapePathBuilder.CreateCurveGeometry(scaledSize, innerOffset, cellSize, outerOffset, width, height, RowCount, ColumnCount, row, column, Shading);
                                         TransformGroup transform = new TransformGroup();
                                         // A flipped tile anchors its transform at the right edge
                                         // of its bounds. A plain tile anchors at the left edge
@@ -772,33 +772,33 @@ namespace App.Imaging
         /// outside the extended grid gives a fixed value, and any shading without a branch throws,
         /// so placement fails for it.
         /// </summary>
-        private int GetDistance(int column1, int row1, int column2, int row2)
+        private int GetDistance(int row1, int column1, int row2, int column2)
         {
-            if (IsCellInExtendedGrid(column1, row1))
+            if (IsCellInExtendedGrid(row1, column1))
             {
-                if (IsCellInExtendedGrid(column2, row2))
+                if (IsCellInExtendedGrid(row2, column2))
                 {
-                    int columnDistance = Math.Abs(column1 - column2);
                     int rowDistance = Math.Abs(row1 - row2);
+                    int columnDistance = Math.Abs(column1 - column2);
                     if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(12388))
-                    {
-                        if (columnDistance >= rowDistance)
-                        {
-                            return (columnDistance + rowDistance) / PackedData.ReadInt(12392) - PackedData.ReadInt(12396);
-                        }
-                        return rowDistance - PackedData.ReadInt(12400);
-                    }
-                    if ((int)Shading == PackedData.ReadInt(12404))
                     {
                         if (rowDistance >= columnDistance)
                         {
-                            return (columnDistance + rowDistance) / PackedData.ReadInt(12408) - PackedData.ReadInt(12412);
+                            return (rowDistance + columnDistance) / PackedData.ReadInt(12392) - PackedData.ReadInt(12396);
                         }
-                        return columnDistance - PackedData.ReadInt(12416);
+                        return columnDistance - PackedData.ReadInt(12400);
+                    }
+                    if ((int)Shading == PackedData.ReadInt(12404))
+                    {
+                        if (columnDistance >= rowDistance)
+                        {
+                            return (rowDistance + columnDistance) / PackedData.ReadInt(12408) - PackedData.ReadInt(12412);
+                        }
+                        return rowDistance - PackedData.ReadInt(12416);
                     }
                     if ((int)Shading == PackedData.ReadInt(12420))
                     {
-                        return (columnDistance + rowDistance) / PackedData.ReadInt(12424) - PackedData.ReadInt(12428);
+                        return (rowDistance + columnDistance) / PackedData.ReadInt(12424) - PackedData.ReadInt(12428);
                     }
                     throw CrestHolder.Invoke(StringTable.GetString(26080));
                 }
@@ -812,26 +812,26 @@ namespace App.Imaging
         /// the order of Keys. The square window scanned must reach every cell closer than
         /// PageCount, or repeats inside that distance are missed.
         /// </summary>
-        private bool IsImageAllowed(string imagePath, int column, int row, Dictionary<int, string> assigned)
+        private bool IsImageAllowed(string imagePath, int row, int column, Dictionary<int, string> assigned)
         {
-            int firstColumn = column - PackedData.ReadInt(12440) * PageCount;
-            int firstRow = row - PackedData.ReadInt(12444) * PageCount;
-            int lastColumn = column + PackedData.ReadInt(12448) * PageCount;
-            int lastRow = row + PackedData.ReadInt(12452) * PageCount;
+            int firstRow = row - PackedData.ReadInt(12440) * PageCount;
+            int firstColumn = column - PackedData.ReadInt(12444) * PageCount;
+            int lastRow = row + PackedData.ReadInt(12448) * PageCount;
+            int lastColumn = column + PackedData.ReadInt(12452) * PageCount;
             bool allowed = PackedData.ReadInt(12456) != 0;
-            for (int otherColumn = firstColumn; otherColumn <= lastColumn; otherColumn += PackedData.ReadInt(12472))
+            for (int otherRow = firstRow; otherRow <= lastRow; otherRow += PackedData.ReadInt(12472))
             {
-                for (int otherRow = firstRow; otherRow <= lastRow; otherRow += PackedData.ReadInt(12468))
+                for (int otherColumn = firstColumn; otherColumn <= lastColumn; otherColumn += PackedData.ReadInt(12468))
                 {
-                    if (IsCellInExtendedGrid(otherColumn, otherRow))
+                    if (IsCellInExtendedGrid(otherRow, otherColumn))
                     {
-                        if (otherColumn != column || otherRow != row)
+                        if (otherRow != row || otherColumn != column)
                         {
-                            if (GetDistance(column, row, otherColumn, otherRow) < PageCount)
+                            if (GetDistance(row, column, otherRow, otherColumn) < PageCount)
                             {
-                                if (assigned.ContainsKey(GetCellId(otherColumn, otherRow)))
+                                if (assigned.ContainsKey(GetCellId(otherRow, otherColumn)))
                                 {
-                                    string otherPath = assigned[GetCellId(otherColumn, otherRow)];
+                                    string otherPath = assigned[GetCellId(otherRow, otherColumn)];
                                     if (imagePath == otherPath)
                                     {
                                         return PackedData.ReadInt(12464) != 0;
@@ -930,11 +930,11 @@ namespace App.Imaging
             // an allowed photo, so PageCount must leave at least one photo allowed for every cell.
             foreach (int id in Keys)
             {
-                int column = GetColumn(id);
                 int row = GetRow(id);
+                int column = GetColumn(id);
                 index %= shuffled.Count;
                 string imagePath = shuffled[index];
-                while (!IsImageAllowed(imagePath, column, row, assigned))
+                while (!IsImageAllowed(imagePath, row, column, assigned))
                 {
                     index = (index + PackedData.ReadInt(12580)) % shuffled.Count;
                     imagePath = shuffled[index];
@@ -985,18 +985,18 @@ namespace App.Imaging
             // The cell size comes from the sampled bitmap's pixel size, not from Height and
             // Width, so the cell points line up with the pixels being read.
             double cellSize = ComputeCellSize(bitmap.PixelWidth, bitmap.PixelHeight);
-            for (int column = PackedData.ReadInt(12644); column <= RowCount + PackedData.ReadInt(12664); column += PackedData.ReadInt(12660))
+            for (int row = PackedData.ReadInt(12644); row <= RowCount + PackedData.ReadInt(12664); row += PackedData.ReadInt(12660))
             {
-                for (int row = PackedData.ReadInt(12648); row <= ColumnCount + PackedData.ReadInt(12656); row += PackedData.ReadInt(12652))
+                for (int column = PackedData.ReadInt(12648); column <= ColumnCount + PackedData.ReadInt(12656); column += PackedData.ReadInt(12652))
                 {
-                    if (IsCellInExtendedGrid(column, row))
+                    if (IsCellInExtendedGrid(row, column))
                     {
-                        int id = GetCellId(column, row);
-                        ArrayList points = ShapePathBuilder.BuildPoints(cellSize, bitmap.PixelWidth, bitmap.PixelHeight, RowCount, ColumnCount, column, row, Shading);
+                        int id = GetCellId(row, column);
+                        ArrayList points = ShapePathBuilder.BuildPoints(cellSize, bitmap.PixelWidth, bitmap.PixelHeight, RowCount, ColumnCount, row, column, Shading);
                         CachedItem stats = ComputeCellStats(pixels, points, bitmap.PixelWidth, bitmap.PixelHeight);
                         if (stats != null)
                         {
-                            // Frames is not cleared here. Ids depend only on column and row, so a
+                            // Frames is not cleared here. Ids depend only on row and column, so a
                             // cell seen after a GrowGrid overwrites its earlier stats.
                             Frames[id] = stats;
                         }
@@ -1005,13 +1005,13 @@ namespace App.Imaging
             }
             List<int> filledKeys = new List<int>(RowCount * ColumnCount);
             Dictionary<int, bool> filledById = new Dictionary<int, bool>(RowCount * ColumnCount);
-            for (int column = PackedData.ReadInt(12668); column <= RowCount + PackedData.ReadInt(12692); column += PackedData.ReadInt(12688))
+            for (int row = PackedData.ReadInt(12668); row <= RowCount + PackedData.ReadInt(12692); row += PackedData.ReadInt(12688))
             {
-                for (int row = PackedData.ReadInt(12672); row <= ColumnCount + PackedData.ReadInt(12684); row += PackedData.ReadInt(12680))
+                for (int column = PackedData.ReadInt(12672); column <= ColumnCount + PackedData.ReadInt(12684); column += PackedData.ReadInt(12680))
                 {
-                    if (IsCellInExtendedGrid(column, row))
+                    if (IsCellInExtendedGrid(row, column))
                     {
-                        int id = GetCellId(column, row);
+                        int id = GetCellId(row, column);
                         CachedItem stats = Frames[id];
                         if (stats != null && stats.Average1 < Evaluate(detected))
                         {
@@ -1030,13 +1030,13 @@ namespace App.Imaging
             }
             else if ((int)Mode == PackedData.ReadInt(12700))
             {
-                for (int column = PackedData.ReadInt(12704); column <= RowCount + PackedData.ReadInt(12884); column += PackedData.ReadInt(12880))
+                for (int row = PackedData.ReadInt(12704); row <= RowCount + PackedData.ReadInt(12884); row += PackedData.ReadInt(12880))
                 {
-                    for (int row = PackedData.ReadInt(12708); row <= ColumnCount + PackedData.ReadInt(12876); row += PackedData.ReadInt(12872))
+                    for (int column = PackedData.ReadInt(12708); column <= ColumnCount + PackedData.ReadInt(12876); column += PackedData.ReadInt(12872))
                     {
-                        if (IsCellInExtendedGrid(column, row))
+                        if (IsCellInExtendedGrid(row, column))
                         {
-                            int id = GetCellId(column, row);
+                            int id = GetCellId(row, column);
                             // onEdge starts from a fixed value. Any neighbour that is unfilled or
                             // outside the extended grid sets it to the other fixed value, which
                             // decides whether the cell is kept.
@@ -1044,36 +1044,36 @@ namespace App.Imaging
                             if (filledById.ContainsKey(id))
                             {
                                 // ImageSize is used here as a coordinate pair: Width holds the
-                                // column and Height holds the row.
+                                // row and Height holds the column.
                                 List<ImageSize> neighbours = new List<ImageSize>();
                                 if ((int)Shading == 0 || (int)Shading == PackedData.ReadInt(12716))
                                 {
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12720), row - PackedData.ReadInt(12724)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12728), row - PackedData.ReadInt(12732)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12736), row));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12740), row + PackedData.ReadInt(12744)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12748), row + PackedData.ReadInt(12752)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12756), row));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12720), column - PackedData.ReadInt(12724)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12728), column - PackedData.ReadInt(12732)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12736), column));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12740), column + PackedData.ReadInt(12744)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12748), column + PackedData.ReadInt(12752)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12756), column));
                                 }
                                 else if ((int)Shading == PackedData.ReadInt(12760))
                                 {
-                                    neighbours.Add(new ImageSize(column, row - PackedData.ReadInt(12764)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12768), row - PackedData.ReadInt(12772)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12776), row + PackedData.ReadInt(12780)));
-                                    neighbours.Add(new ImageSize(column, row + PackedData.ReadInt(12784)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12788), row + PackedData.ReadInt(12792)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12796), row - PackedData.ReadInt(12800)));
+                                    neighbours.Add(new ImageSize(row, column - PackedData.ReadInt(12764)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12768), column - PackedData.ReadInt(12772)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12776), column + PackedData.ReadInt(12780)));
+                                    neighbours.Add(new ImageSize(row, column + PackedData.ReadInt(12784)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12788), column + PackedData.ReadInt(12792)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12796), column - PackedData.ReadInt(12800)));
                                 }
                                 else if ((int)Shading == PackedData.ReadInt(12804))
                                 {
-                                    neighbours.Add(new ImageSize(column, row - PackedData.ReadInt(12808)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12812), row - PackedData.ReadInt(12816)));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12820), row));
-                                    neighbours.Add(new ImageSize(column + PackedData.ReadInt(12824), row + PackedData.ReadInt(12828)));
-                                    neighbours.Add(new ImageSize(column, row + PackedData.ReadInt(12832)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12836), row + PackedData.ReadInt(12840)));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12844), row));
-                                    neighbours.Add(new ImageSize(column - PackedData.ReadInt(12848), row - PackedData.ReadInt(12852)));
+                                    neighbours.Add(new ImageSize(row, column - PackedData.ReadInt(12808)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12812), column - PackedData.ReadInt(12816)));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12820), column));
+                                    neighbours.Add(new ImageSize(row + PackedData.ReadInt(12824), column + PackedData.ReadInt(12828)));
+                                    neighbours.Add(new ImageSize(row, column + PackedData.ReadInt(12832)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12836), column + PackedData.ReadInt(12840)));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12844), column));
+                                    neighbours.Add(new ImageSize(row - PackedData.ReadInt(12848), column - PackedData.ReadInt(12852)));
                                 }
                                 else if ((int)Shading == PackedData.ReadInt(12856))
                                 {
