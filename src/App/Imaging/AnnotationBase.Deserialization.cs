@@ -234,9 +234,9 @@ namespace App.Imaging
         {
         }
 
-        public void Refresh2()
+        public void DeleteSelectedItem()
         {
-            RemoveCurrentRun();
+            RemoveCurrentItem();
         }
 
         public void SetBackgroundAlignment(ImageAlignment alignment)

@@ -177,12 +177,12 @@ namespace App.Imaging
                 }
             }
         }
-        public void AddRun()
+        public void AddTextItem()
         {
             ClearSelectionIndices();
             if (Children.Count > 0)
             {
-                // The new run clones the last run and inherits its style. A fresh run takes the
+                // The new item clones the last item and inherits its style. A fresh item takes the
                 // base height and width.
                 CanvasItem last = (CanvasItem)Children[Children.Count - 1];
                 Children.Add(last.Clone());
@@ -191,13 +191,13 @@ namespace App.Imaging
             {
                 Children.Add(new CanvasItem(Width, Height));
             }
-            // While IsLocked2 is set, selection stays on the current run.
+            // While IsLocked2 is set, selection stays on the current item.
             if (!IsLocked2)
             {
                 CurrentIndex = Children.Count - 1;
             }
         }
-        public void SplitRunAtIndex()
+        public void CopyCurrentItem()
         {
             if (CurrentIndex >= 0)
             {
@@ -205,7 +205,7 @@ namespace App.Imaging
                 CanvasItem current = (CanvasItem)Children[index];
                 CanvasItem copy = current.Clone();
                 copy.text = current.text + StringTable.GetString(27819);
-                // The copy is appended at the end, not placed after the current run.
+                // The copy is appended at the end, not placed after the current item.
                 Children.Add(copy);
                 if (!IsLocked2)
                 {
@@ -213,7 +213,7 @@ namespace App.Imaging
                 }
             }
         }
-        public void RemoveCurrentRun()
+        public void RemoveCurrentItem()
         {
             if (CurrentIndex >= 0)
             {
@@ -278,25 +278,25 @@ namespace App.Imaging
                 text.spacing = spacing;
             }
         }
-        public void SubscribeChanged()
+        public void IncreaseBorderSize()
         {
             CanvasItem text = GetCurrentItem();
             if (text != null)
             {
-                // Each call adds 0.1 to the border width of the current run.
+                // Each call adds 0.1 to the border width of the current item.
                 text.fontbordersize = text.fontbordersize + 0.1;
             }
         }
-        public void UnsubscribeChanged()
+        public void DecreaseBorderSize()
         {
             CanvasItem text = GetCurrentItem();
             if (text != null)
             {
-                // Each call subtracts 0.1 from the border width of the current run.
+                // Each call subtracts 0.1 from the border width of the current item.
                 text.fontbordersize = text.fontbordersize - 0.1;
             }
         }
-        public void ResetChangedHandler()
+        public void ResetBorderSize()
         {
             CanvasItem text = GetCurrentItem();
             if (text != null)

@@ -131,7 +131,7 @@ namespace App.Imaging
 
             SaveState(true, false, "remove");
 
-            document.Refresh2();
+            document.DeleteSelectedItem();
 
             RebuildImageList();
             SelfHolder099.Invoke(BusyOverlay);
@@ -183,7 +183,7 @@ namespace App.Imaging
 
             SaveState(true, false, "add_text");
 
-            document.AddRun();
+            document.AddTextItem();
 
             bool focused = SingletonHolder134.Invoke(InputBox);
 
@@ -202,7 +202,7 @@ namespace App.Imaging
             {
                 SaveState(true, false, "make_text_copy");
 
-                document.SplitRunAtIndex();
+                document.CopyCurrentItem();
 
                 bool focused = SingletonHolder134.Invoke(InputBox);
 
@@ -221,7 +221,7 @@ namespace App.Imaging
             {
                 SaveState(true, false, "make_text_copy");
 
-                document.RemoveCurrentRun();
+                document.RemoveCurrentItem();
 
                 SelfHolder099.Invoke(BusyOverlay);
                 UpdateFromSettings();

@@ -48,7 +48,7 @@ namespace App.Imaging
                 PackedData.ReadInt(5396) != 0,
                 StringTable.GetString(15541));
 
-            document.SubscribeChanged();
+            document.IncreaseBorderSize();
             BusyOverlay.InvalidateVisual();
 
             UpdateFromSettings();
@@ -66,7 +66,7 @@ namespace App.Imaging
                 PackedData.ReadInt(5404) != 0,
                 StringTable.GetString(15580));
 
-            document.UnsubscribeChanged();
+            document.DecreaseBorderSize();
             BusyOverlay.InvalidateVisual();
 
             UpdateFromSettings();
@@ -84,7 +84,7 @@ namespace App.Imaging
                 PackedData.ReadInt(5412) != 0,
                 StringTable.GetString(15627));
 
-            document.ResetChangedHandler();
+            document.ResetBorderSize();
             BusyOverlay.InvalidateVisual();
 
             UpdateFromSettings();
