@@ -180,12 +180,12 @@ namespace App.Imaging
 
             if (state.ContainsKey(StringTable.GetString(27390)))
             {
-                IsHidden = (bool)state[StringTable.GetString(27390)];
+                PicturesLocked = (bool)state[StringTable.GetString(27390)];
             }
 
             if (state.ContainsKey(StringTable.GetString(27407)))
             {
-                IsLocked2 = (bool)state[StringTable.GetString(27407)];
+                TextLocked = (bool)state[StringTable.GetString(27407)];
             }
 
             Attributes.Clear();
@@ -254,12 +254,12 @@ namespace App.Imaging
             PrevPoint = new Point(point.X, point.Y);
             LastPoint = new Point(point.X, point.Y);
     #region Mode selection
-            // Routing by flags: visible and unlocked runs both handlers, hidden and unlocked runs
-            // only ProcessMouseDown, and locked and visible runs only OnMouseDown. Hidden and
-            // locked does nothing.
-            if (!IsHidden)
+            // Routing by flags: with nothing locked both handlers run, with only the pictures locked
+            // only ProcessMouseDown runs, and with only the text locked only OnMouseDown runs. With
+            // both locked nothing runs.
+            if (!PicturesLocked)
             {
-                if (!IsLocked2)
+                if (!TextLocked)
                 {
                     ProcessMouseDown(collagePreview, point, width, height, e);
                     // This check reads CurrentIndex after ProcessMouseDown has run, so any change
@@ -274,13 +274,13 @@ namespace App.Imaging
                 }
             }
 
-            if (IsHidden && !IsLocked2)
+            if (PicturesLocked && !TextLocked)
             {
                 ProcessMouseDown(collagePreview, point, width, height, e);
                 return;
             }
 
-            if (IsLocked2 && !IsHidden)
+            if (TextLocked && !PicturesLocked)
             {
                 OnMouseDown(collagePreview, point, width, height, e);
             }

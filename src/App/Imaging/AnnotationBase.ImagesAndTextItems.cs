@@ -191,8 +191,8 @@ namespace App.Imaging
             {
                 Children.Add(new CanvasItem(Width, Height));
             }
-            // While IsLocked2 is set, selection stays on the current item.
-            if (!IsLocked2)
+            // While TextLocked is set, selection stays on the current item.
+            if (!TextLocked)
             {
                 CurrentIndex = Children.Count - 1;
             }
@@ -207,7 +207,7 @@ namespace App.Imaging
                 copy.text = current.text + StringTable.GetString(27819);
                 // The copy is appended at the end, not placed after the current item.
                 Children.Add(copy);
-                if (!IsLocked2)
+                if (!TextLocked)
                 {
                     CurrentIndex = Children.Count - 1;
                 }

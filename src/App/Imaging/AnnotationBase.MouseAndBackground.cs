@@ -10,8 +10,8 @@ namespace App.Imaging
         #region Методы для клика
 
         /// <summary>
-        /// Routing depends on IsHidden, IsLocked2, CurrentIndex and SelectedImageIndex, and the order of the
-        /// two calls differs per branch. When both IsHidden and IsLocked2 are set, only the stored
+        /// Routing depends on PicturesLocked, TextLocked, CurrentIndex and SelectedImageIndex, and the order of the
+        /// two calls differs per branch. When both PicturesLocked and TextLocked are set, only the stored
         /// points change.
         /// </summary>
         public void HandleMove(CollageVisualHost FCC, Point clickPoint, double tempWidth_4,
@@ -22,7 +22,7 @@ namespace App.Imaging
             PrevPoint = new Point(LastPoint.X, LastPoint.Y);
             LastPoint = new Point(clickPoint.X, clickPoint.Y);
 
-            if (!IsHidden && !IsLocked2)
+            if (!PicturesLocked && !TextLocked)
             {
                 if (CurrentIndex == 0 && SelectedImageIndex != 0)
                 {
@@ -44,12 +44,12 @@ namespace App.Imaging
                 OnMouseMove(FCC, clickPoint, tempWidth_4, tempHeight_4);
                 return;
             }
-            if (IsHidden && !IsLocked2)
+            if (PicturesLocked && !TextLocked)
             {
                 MoveWithSnapping(FCC, clickPoint, tempWidth_4, tempHeight_4);
                 return;
             }
-            if (IsLocked2 && !IsHidden)
+            if (TextLocked && !PicturesLocked)
             {
                 OnMouseMove(FCC, clickPoint, tempWidth_4, tempHeight_4);
             }
@@ -85,7 +85,7 @@ namespace App.Imaging
             PrevPoint = new Point(LastPoint.X, LastPoint.Y);
             LastPoint = new Point(clickPoint.X, clickPoint.Y);
 
-            if (!IsHidden && !IsLocked2)
+            if (!PicturesLocked && !TextLocked)
             {
                 if (CurrentIndex == 0 && SelectedImageIndex != 0)
                 {
@@ -101,12 +101,12 @@ namespace App.Imaging
                 OnMouseUp(FCC, clickPoint, tempWidth_4, tempHeight_4, e);
                 return;
             }
-            if (IsHidden && !IsLocked2)
+            if (PicturesLocked && !TextLocked)
             {
                 ProcessMouseUp(FCC, clickPoint, tempWidth_4, tempHeight_4, e);
                 return;
             }
-            if (IsLocked2 && !IsHidden)
+            if (TextLocked && !PicturesLocked)
             {
                 OnMouseUp(FCC, clickPoint, tempWidth_4, tempHeight_4, e);
             }

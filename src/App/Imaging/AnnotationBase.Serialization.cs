@@ -17,8 +17,8 @@ namespace App.Imaging
             {
                 values[StringTable.GetString(27326)] = CurrentIndex;
                 values[StringTable.GetString(27357)] = SelectedImageIndex;
-                values[StringTable.GetString(27390)] = IsHidden;
-                values[StringTable.GetString(27407)] = IsLocked2;
+                values[StringTable.GetString(27390)] = PicturesLocked;
+                values[StringTable.GetString(27407)] = TextLocked;
             }
 
             values[StringTable.GetString(11892)] = SeriesType;

@@ -50,8 +50,8 @@ namespace App.Imaging
         public bool HasHighlight;
         public Rank DragMode;
         public bool ShowGrid;
-        public bool IsHidden;
-        public bool IsLocked2;
+        public bool PicturesLocked;
+        public bool TextLocked;
         public Point OriginPoint;
         public Point LastPoint;
         public Point PrevPoint;
@@ -125,8 +125,8 @@ namespace App.Imaging
             HasHighlight = PackedData.ReadInt(17484) != 0;
             DragMode = (Rank)PackedData.ReadInt(17488);
             ShowGrid = PackedData.ReadInt(17492) != 0;
-            IsHidden = PackedData.ReadInt(17496) != 0;
-            IsLocked2 = PackedData.ReadInt(17500) != 0;
+            PicturesLocked = PackedData.ReadInt(17496) != 0;
+            TextLocked = PackedData.ReadInt(17500) != 0;
             // The Uri constructor throws if a string is not a valid URI, and that aborts
             // construction of the whole object.
             IconZoomIn = new BitmapImage(new Uri(StringTable.GetString(28009)));

@@ -93,7 +93,7 @@ namespace App.Imaging
 
             // This block must stay after the item block. aboutGrid and footerGrid are set here on
             // every path, so their final visibility comes from here and not from the item branch.
-            if (document.IsLocked2)
+            if (document.TextLocked)
             {
                 SelfHolder073.Invoke(applyButton2, PackedData.ReadInt(6296) != 0);
                 SelfHolder073.Invoke(resetButton2, PackedData.ReadInt(6300) != 0);
@@ -131,8 +131,8 @@ namespace App.Imaging
             }
 
             // Both check boxes mirror document state whether or not an item is selected.
-            SelfHolder075.Invoke(autoFitCheck, (bool?)(document.IsHidden));
-            SelfHolder075.Invoke(previewCheck, (bool?)(document.IsLocked2));
+            SelfHolder075.Invoke(autoFitCheck, (bool?)(document.PicturesLocked));
+            SelfHolder075.Invoke(previewCheck, (bool?)(document.TextLocked));
 
             isUpdating = PackedData.ReadInt(6336) != 0;
         }
