@@ -58,7 +58,7 @@ namespace App.Imaging {
         }
         
         private void Set_Image_Shape_Click(object sender, System.Windows.RoutedEventArgs e) {
-            ((MainWindow3)(this.Owner)).EncodeBitmap(((MainWindow3)(this.Owner)).PreviewBitmap, PackedData.ReadInt(1644) != 0);
+            ((MainWindow3)(this.Owner)).ApplyShapeBitmap(((MainWindow3)(this.Owner)).PreviewBitmap, PackedData.ReadInt(1644) != 0);
             this.Close();
         }
         

@@ -47,7 +47,7 @@ private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEve
             UpdateControlStates();
             ClearOverlay();
         }
-        public int GetCursorIndex()
+        public int GetCollageTypeIndex()
         {
             if (document.SeriesType == StringTable.GetString(10771))
             {
@@ -86,7 +86,7 @@ private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEve
             }
             return PackedData.ReadInt(6144);
         }
-        public int FindSelectedShapeIndex()
+        public int FindSelectedSizeIndex()
         {
             for (int i = PackedData.ReadInt(6148); i < formatItems.Count; i += PackedData.ReadInt(6152))
             {

@@ -153,9 +153,9 @@ namespace App.Imaging
             UpdateFromSettings();
             UpdateControlStates();
             ClearOverlay();
-            PlayPreview();
+            RefreshPreview();
             BusyOverlay.InvalidateVisual();
-            PlaySlideshow();
+            RefreshPageView();
         }
 
         private void todo(object sender, RoutedEventArgs e)
@@ -232,7 +232,7 @@ namespace App.Imaging
                 }
             }
             result.Render(resultVisual);
-            EncodeBitmap(result, PackedData.ReadInt(3808) != 0);
+            ApplyShapeBitmap(result, PackedData.ReadInt(3808) != 0);
         }
 
         private void cropSelectedImage(object sender, RoutedEventArgs e)

@@ -64,10 +64,10 @@ namespace App.Imaging {
             // The background image is re-rendered after the range is applied, so it is fitted to
             // the new size.
             updateBackgroundImage(PackedData.ReadInt(4812) != 0);
-            PlaySlideshow();
+            RefreshPageView();
 
             BusyOverlay.InvalidateVisual();
-            PlayPreview();
+            RefreshPreview();
 
             UpdateFromSettings();
             UpdateControlStates();
@@ -77,7 +77,7 @@ namespace App.Imaging {
         private void updateBackgroundImage(bool redraw) {
             // When there is no background image, nothing is re-encoded.
             if (document.BackgroundImage != null) {
-                EncodeBitmap(RenderFittedBitmap(GeometryHelper.RenderImage(document.BackgroundImage)), redraw);
+                ApplyShapeBitmap(RenderFittedBitmap(GeometryHelper.RenderImage(document.BackgroundImage)), redraw);
             }
         }
 
@@ -93,7 +93,7 @@ namespace App.Imaging {
             // This cast throws InvalidCastException unless document is a WordSearchBoard.
             SaveState(PackedData.ReadInt(4820) != 0, PackedData.ReadInt(4824) != 0, StringTable.GetString(14162));
             ((WordSearchBoard)document).SetScaleLevel(marginComboBox.SelectedIndex);
-            PlayPreview();
+            RefreshPreview();
 
             // Update collage image
             BusyOverlay.InvalidateVisual();
@@ -126,7 +126,7 @@ namespace App.Imaging {
                     document.Mode = (Phase)PackedData.ReadInt(4856);
                 }
                 document.ResetState();
-                PlayPreview();
+                RefreshPreview();
 
                 // Update collage image
                 BusyOverlay.InvalidateVisual();
@@ -151,7 +151,7 @@ namespace App.Imaging {
             document.GrowGrid();
             document.GrowGrid();
 
-            PlayPreview();
+            RefreshPreview();
             BusyOverlay.InvalidateVisual();
             UpdateFromSettings();
             UpdateControlStates();
@@ -165,7 +165,7 @@ namespace App.Imaging {
             SaveState(PackedData.ReadInt(4868) != 0, PackedData.ReadInt(4872) != 0, StringTable.GetString(14273));
 
             document.GrowGrid();
-            PlayPreview();
+            RefreshPreview();
             // Update collage image
             BusyOverlay.InvalidateVisual();
 
@@ -188,7 +188,7 @@ namespace App.Imaging {
             document.ShrinkGrid();
             document.ShrinkGrid();
 
-            PlayPreview();
+            RefreshPreview();
             BusyOverlay.InvalidateVisual();
             UpdateFromSettings();
             UpdateControlStates();
@@ -202,7 +202,7 @@ namespace App.Imaging {
             SaveState(PackedData.ReadInt(4884) != 0, PackedData.ReadInt(4888) != 0, StringTable.GetString(14351));
 
             document.ShrinkGrid();
-            PlayPreview();
+            RefreshPreview();
             // Update collage image
             BusyOverlay.InvalidateVisual();
 

@@ -18,13 +18,13 @@ namespace App.Imaging
 
             // A combo box is written only when its index differs from the document's value, so
             // controls already in step are left alone.
-            if (SelfHolder057.Invoke(collageTypeComboBox) != GetCursorIndex())
+            if (SelfHolder057.Invoke(collageTypeComboBox) != GetCollageTypeIndex())
             {
-                SingletonHolder1262.Invoke(collageTypeComboBox, GetCursorIndex());
+                SingletonHolder1262.Invoke(collageTypeComboBox, GetCollageTypeIndex());
             }
-            if (SelfHolder057.Invoke(FormatComboBox) != FindSelectedShapeIndex())
+            if (SelfHolder057.Invoke(FormatComboBox) != FindSelectedSizeIndex())
             {
-                SingletonHolder1262.Invoke(FormatComboBox, FindSelectedShapeIndex());
+                SingletonHolder1262.Invoke(FormatComboBox, FindSelectedSizeIndex());
             }
             if (SelfHolder057.Invoke(paperComboBox) != (int)document.Mode)
             {

@@ -63,8 +63,8 @@ namespace App.Imaging
                     // layout from before the drop.
                     SaveState(true, false, "workspace_drop");
                     document.SetBackgroundAlignment(alignment);
-                    PlaySlideshow();
-                    PlayPreview();
+                    RefreshPageView();
+                    RefreshPreview();
                     SelfHolder099.Invoke(BusyOverlay);
                     UpdateFromSettings();
                     UpdateControlStates();
@@ -150,7 +150,7 @@ namespace App.Imaging
                 SaveState(true, false, "grid_size_up");
                 int rowCount = document.RowCount + 1;
                 document.SetRowCount(rowCount);
-                PlayPreview();
+                RefreshPreview();
                 SelfHolder099.Invoke(BusyOverlay);
             }
 
@@ -168,7 +168,7 @@ namespace App.Imaging
                 // No lower bound is applied here, so a RowCount of 1 is passed on as 0.
                 int rowCount = document.RowCount - 1;
                 document.SetRowCount(rowCount);
-                PlayPreview();
+                RefreshPreview();
                 SelfHolder099.Invoke(BusyOverlay);
             }
 

@@ -46,7 +46,7 @@ namespace App.Imaging {
             SaveState(PackedData.ReadInt(3076) != 0, PackedData.ReadInt(3080) != 0, "Files");
 
             document.UpdateNames(previousSessionImagesProperties);
-            PlayPreview();
+            RefreshPreview();
 
             RebuildImageList();
             BusyOverlay.UpdateLayout();

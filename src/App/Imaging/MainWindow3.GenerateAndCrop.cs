@@ -94,8 +94,8 @@ namespace App.Imaging
             document.BackgroundAlignment = null;
 
             document.ResetState();
-            PlayPreview();
-            PlaySlideshow();
+            RefreshPreview();
+            RefreshPageView();
 
             BusyOverlay.InvalidateVisual();
 

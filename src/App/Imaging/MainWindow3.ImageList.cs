@@ -72,11 +72,11 @@ namespace App.Imaging
             }
             return null;
         }
-        public void PlaySlideshow()
+        public void RefreshPageView()
         {
             pageView.InvalidateVisual();
         }
-        public void PlayPreview()
+        public void RefreshPreview()
         {
             preview.InvalidateVisual();
         }

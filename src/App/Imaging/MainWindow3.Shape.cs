@@ -11,7 +11,7 @@ namespace App.Imaging
 {
     public partial class MainWindow3 : Window
     {
-		public void EncodeBitmap(RenderTargetBitmap source, Boolean flag) 
+		public void ApplyShapeBitmap(RenderTargetBitmap source, Boolean saveUndoState) 
 		{
             BitmapEncoder bitmapEncoder = new PngBitmapEncoder();
 
@@ -38,7 +38,7 @@ namespace App.Imaging
 
                 // If encoding or saving throws, the catch below skips this call and the image is
                 // not applied.
-                ApplyLoadedImage(bytes, flag);
+                ApplyLoadedImage(bytes, saveUndoState);
             }
             catch (Exception)
             {
@@ -98,7 +98,7 @@ namespace App.Imaging
 
             RenderTargetBitmap fitted = RenderFittedBitmap(rtb);
 
-            EncodeBitmap(fitted, PackedData.ReadInt(4372) != 0);
+            ApplyShapeBitmap(fitted, PackedData.ReadInt(4372) != 0);
 
         }
 

@@ -267,7 +267,7 @@ namespace App.Imaging
                 localHoleRect.Height / yScaleFactor
                 );
 
-            PlayPreview();
+            RefreshPreview();
 
             ContainerVisual rotatedImage = new ContainerVisual();
             // The offset is negated so the rotation origin lands where ComputeRotatedOrigin placed

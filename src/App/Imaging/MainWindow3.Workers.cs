@@ -284,7 +284,7 @@ namespace App.Imaging
                     {
                         this.state.BackgroundImage = background;
                         this.state.RenderImage();
-                        this.owner.PlaySlideshow();
+                        this.owner.RefreshPageView();
                     }
                     else
                     {

@@ -232,7 +232,7 @@ namespace App.Imaging
 			zoomSlider.Value = PackedData.ReadDouble(2580);
 			rotationOrigin = new Point(PackedData.ReadDouble(2588), PackedData.ReadDouble(2596));
 			zoomOverlay.Visibility = (Visibility)PackedData.ReadInt(2604);
-			PlayPreview();
+			RefreshPreview();
 		}
 
 		private void zoomerZoomView(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -248,7 +248,7 @@ namespace App.Imaging
 			{
 				zoomOverlay.Visibility = (Visibility)PackedData.ReadInt(2616);
 			}
-			PlayPreview();
+			RefreshPreview();
 			BusyOverlay.InvalidateVisual();
 		}
 

@@ -68,7 +68,7 @@ namespace App.Imaging
 		private void Set_Draw_Shape_Click(object sender, RoutedEventArgs e)
 		{
 			ApplyPendingCommands();
-			((MainWindow3)Owner).EncodeBitmap(((MainWindow3)Owner).ThumbnailBitmap, PackedData.ReadInt(1160) != 0);
+			((MainWindow3)Owner).ApplyShapeBitmap(((MainWindow3)Owner).ThumbnailBitmap, PackedData.ReadInt(1160) != 0);
 			Close();
 		}
 

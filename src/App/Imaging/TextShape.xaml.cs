@@ -129,7 +129,7 @@ namespace App.Imaging
                 if (((MainWindow3)(this.Owner)).AppTitle.Length > 0)
                 {
                     System.Windows.Media.Imaging.RenderTargetBitmap testTextbox_rtb = ((MainWindow3)(this.Owner)).RenderAnnotatedBitmap();
-                    ((MainWindow3)(this.Owner)).EncodeBitmap(testTextbox_rtb, true);
+                    ((MainWindow3)(this.Owner)).ApplyShapeBitmap(testTextbox_rtb, true);
                 }
             }
             this.Close();
