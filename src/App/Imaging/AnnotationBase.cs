@@ -279,11 +279,11 @@ namespace App.Imaging
             return PackedData.ReadInt(15360);
         }
         /// <summary>
-        /// Despite the name, nothing is compared. Items is copied into a working list, and each
+        /// Returns the items in random order. Items is copied into a working list, and each
         /// pass takes a random element out of that copy, so no element is drawn twice. Items itself
         /// is left unchanged. With three items, the draws come from 3, then 2, then 1 remaining.
         /// </summary>
-        public ArrayList SortEntries()
+        public ArrayList ShuffleItems()
         {
             ArrayList remaining = new ArrayList(Items.Count);
             ArrayList list2;
