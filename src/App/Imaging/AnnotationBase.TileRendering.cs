@@ -11,13 +11,13 @@ namespace App.Imaging
 		{
             // Exactly one target must be given: a container gets a new visual, a context is drawn
             // on directly. Both set or both null throws.
-            if ((object)container != null && (object)context != null)
+            if (container != null && context != null)
             {
                 throw CrestHolder.Invoke(
                     StringTable.GetString(26733));
             }
 
-            if ((object)container == null && (object)context == null)
+            if (container == null && context == null)
             {
                 throw CrestHolder.Invoke(
                     StringTable.GetString(26836));
@@ -35,7 +35,7 @@ namespace App.Imaging
                     PackedData.ReadInt(15808));
             }
 
-            if ((object)bitmapImage != null)
+            if (bitmapImage != null)
             {
                 Rect clipped = ComputeClippedRect(bitmapImage, bounds,
                     alignment);
@@ -77,7 +77,7 @@ namespace App.Imaging
                     radius = cornerRadius;
                 }
 
-                if ((object)container != null)
+                if (container != null)
                 {
                     DrawingVisual drawingVisual = Holder025.Invoke();
                     DrawingContext drawingContext = InstanceHolder38.Call(drawingVisual);
@@ -109,7 +109,7 @@ namespace App.Imaging
                 }
 				else
 				{
-					if ((object)context != null)
+					if (context != null)
 					{
 						SingletonHolder0422.Call(context,
 							SharedHolder103.Invoke(bounds,
@@ -128,13 +128,13 @@ namespace App.Imaging
         /// </summary>
         private void RenderTileImage(ContainerVisual container, DrawingContext context, BitmapImage image, Rect bounds, ImageAlignment alignment, double opacity)
         {
-            if ((object)container != null && (object)context != null)
+            if (container != null && context != null)
             {
                 throw CrestHolder.Invoke(
                     StringTable.GetString(26931));
             }
 
-            if ((object)container == null && (object)context == null)
+            if (container == null && context == null)
             {
                 throw CrestHolder.Invoke(
                     StringTable.GetString(27038));
@@ -157,7 +157,7 @@ namespace App.Imaging
                              image);
             Rect target = default(Rect);
             Holder036.Invoke(ref target, x, y, width, height);
-            if ((object)container != null)
+            if (container != null)
             {
                 DrawingVisual drawingVisual = Holder025.Invoke();
                 DrawingContext drawingContext = InstanceHolder38.Call(drawingVisual);
@@ -182,7 +182,7 @@ namespace App.Imaging
             }
             else
             {
-                if ((object)context != null)
+                if (context != null)
                 {
                     ElmHolder.Call(context, image, target);
                 }
@@ -252,7 +252,7 @@ namespace App.Imaging
 			Width = source.Width;
 			Resolution = source.Resolution;
 			Children = source.Children;
-			((Shape)(object)this).CellSpacing = ((Shape)(object)source).CellSpacing;
+			((Shape)this).CellSpacing = ((Shape)source).CellSpacing;
 		}
 
 		/// <summary>

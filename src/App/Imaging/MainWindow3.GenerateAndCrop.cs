@@ -28,7 +28,7 @@ namespace App.Imaging
                     // The state is saved before the point is moved, so undo restores the previous
                     // order.
                     SaveState(PackedData.ReadInt(3836) != 0, PackedData.ReadInt(3840) != 0, null);
-                    ((SplineCurve)(object)document).MoveSelectedPointToFront();
+                    ((SplineCurve)document).MoveSelectedPointToFront();
                     BusyOverlay.InvalidateVisual();
                     UpdateFromSettings();
                     UpdateControlStates();
