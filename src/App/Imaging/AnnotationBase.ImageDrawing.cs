@@ -38,8 +38,7 @@ namespace App.Imaging {
 				width = maxWidth;
 				height = width * (frameSize.Height / frameSize.Width);
 			}
-			Size size = new Size(width, height);
-			return size;
+			return new Size(width, height);
 		}
 
 		public static Rect ComputeArrangedRect(Size containerSize, Size contentSize, ImageAlignment alignment) {
@@ -89,8 +88,7 @@ namespace App.Imaging {
 					y = containerSize.Height * alignment.CenterY - height / PackedData.ReadDouble(15732);
 				}
 			}
-			Rect rect = new Rect(x, y, width, height);
-			return rect;
+			return new Rect(x, y, width, height);
 		}
 
 		public static Rect ComputeImageRect(BitmapSource image, Size contentSize, ImageAlignment alignment) {

@@ -37,8 +37,7 @@ namespace App.Imaging
                     // Json.NET leaves nested values untyped: integers come back as long, arrays as
                     // JArray and objects as JObject, and the getters below depend on that. Text
                     // holding only null yields a null dictionary, which the getters check for.
-                    var result = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<object, object>>(value);
-                    return result;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<object, object>>(value);
                 }
             }
             catch (Exception ex)

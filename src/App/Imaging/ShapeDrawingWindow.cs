@@ -106,8 +106,7 @@ namespace App.Imaging
 
 		private Point GetShapePosition(MouseEventArgs e)
 		{
-			Point a = e.GetPosition(DrawShape);
-			return a;
+			return e.GetPosition(DrawShape);
 		}
 
 		private void drawshape_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
