@@ -178,7 +178,7 @@ namespace App.Imaging
             RenderLayer(DV, widthStory, heightStory, 100, true);
 
             // At 96 DPI, one bitmap pixel matches one device-independent unit of the drawing.
-            RenderTargetBitmap RTB = new RenderTargetBitmap(widthStory, heightStory, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap RTB = new RenderTargetBitmap(widthStory, heightStory, AppConstants.DefaultPixelsPerInch, AppConstants.DefaultPixelsPerInch, PixelFormats.Pbgra32);
             RTB.Render(DV);
             return RTB;
         }

@@ -40,7 +40,7 @@ namespace App.Imaging
             drawingvisual.Transform = new TranslateTransform(0, -y);
             this.document.Render(drawingvisual, width, height, y, innerMaxY, true, worker, operationPercent, operationOf);
 
-            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)width, (int)innerMaxY, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)width, (int)innerMaxY, AppConstants.DefaultPixelsPerInch, AppConstants.DefaultPixelsPerInch, PixelFormats.Pbgra32);
             bitmap.Render(drawingvisual);
 
             return bitmap;
@@ -55,7 +55,7 @@ namespace App.Imaging
         /// <returns>The bitmap.</returns>
         private RenderTargetBitmap RenderSinglePage(long width, long height, BackgroundWorker worker)
         {
-            if (this.document.Resolution < 96)
+            if (this.document.Resolution < AppConstants.DefaultPixelsPerInch)
             {
                 RenderTargetBitmap imageAsBitmap2 = new RenderTargetBitmap((int)width, (int)height, this.document.Resolution, this.document.Resolution, PixelFormats.Pbgra32);
                 DrawingVisual drawingVisual2 = new DrawingVisual();
@@ -69,10 +69,10 @@ namespace App.Imaging
 
             DrawingVisual drawingVisual = new DrawingVisual();
             this.document.Render(drawingVisual, width, height, 0, height, true, worker, 0, 0);
-            RenderTargetBitmap imageAsBitmap = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap imageAsBitmap = new RenderTargetBitmap((int)width, (int)height, AppConstants.DefaultPixelsPerInch, AppConstants.DefaultPixelsPerInch, PixelFormats.Pbgra32);
             imageAsBitmap.Render(drawingVisual);
             // Exactly 96 needs no resampling, so the plain render is returned as it is.
-            if (this.document.Resolution == 96)
+            if (this.document.Resolution == AppConstants.DefaultPixelsPerInch)
             {
                 return imageAsBitmap;
             }
