@@ -154,7 +154,7 @@ namespace App.Imaging
 
             if (state.ContainsKey(StringTable.GetString(27541)))
             {
-                HasBackground = (bool)state[StringTable.GetString(27541)];
+                NotGenerated = (bool)state[StringTable.GetString(27541)];
             }
 
             // This must run after Children is reloaded, because the index is checked against the

@@ -148,7 +148,7 @@ namespace App.Imaging
             }
             // With the transparent flag set, the pattern and the image layer are skipped, but a
             // solid colour is still drawn.
-            if (HasBackground && !IfLorneriaTransparent && BackgroundImage != null)
+            if (NotGenerated && !IfLorneriaTransparent && BackgroundImage != null)
             {
                 RenderLayer(CV, width, height, 2, IfLorneriaTransparent);
             }

@@ -78,7 +78,7 @@ namespace App.Imaging
 
             int a = drawingContext.Children.Add(draw);
 
-            if ((HasBackground && !small) || (IsAnimating && !small))
+            if ((NotGenerated && !small) || (IsAnimating && !small))
             {
                 RenderLayer(drawingContext, w, h, small);
             }

@@ -83,7 +83,7 @@ namespace App.Imaging
                 values.Add(StringTable.GetString(27524), frames);
             }
 
-            values[StringTable.GetString(27541)] = HasBackground;
+            values[StringTable.GetString(27541)] = NotGenerated;
 
             Dictionary<string, Dictionary<object, object>> attributes = new Dictionary<string, Dictionary<object, object>>();
 

@@ -236,8 +236,8 @@ namespace App.Imaging
 
         public string BuildDescription()
         {
-            // With a background set the summary is empty.
-            if (HasBackground)
+            // Before the collage is generated the summary is empty.
+            if (NotGenerated)
             {
                 return "";
             }

@@ -42,7 +42,7 @@ namespace App.Imaging
         public Dictionary<int, CachedItem> Frames;
         public List<int> Keys;
         public Dictionary<int, bool> VisibilityById;
-        public bool HasBackground;
+        public bool NotGenerated;
         public bool IsDirty;
         public int SelectedImageIndex;
         public int CurrentIndex;
@@ -117,7 +117,7 @@ namespace App.Imaging
             Frames = new Dictionary<int, CachedItem>();
             Keys = new List<int>();
             VisibilityById = new Dictionary<int, bool>();
-            HasBackground = PackedData.ReadInt(17464) != 0;
+            NotGenerated = PackedData.ReadInt(17464) != 0;
             IsDirty = PackedData.ReadInt(17468) != 0;
             SelectedImageIndex = PackedData.ReadInt(17472);
             CurrentIndex = PackedData.ReadInt(17476);
@@ -202,9 +202,9 @@ namespace App.Imaging
         public virtual HashSet<string> CollectVisibleNames() 
         {
             HashSet<string> names = new HashSet<string>();
-            // When HasBackground is set, the set stays empty, so CountDistinctNames returns 0.
+            // When NotGenerated is set, the set stays empty, so CountDistinctNames returns 0.
             // Cells sharing a name count once, and a null Name is kept as one entry.
-            if (HasBackground == false) 
+            if (NotGenerated == false) 
             {
                 foreach (Cell cell in EntriesById.Values)
                 {
@@ -226,7 +226,7 @@ namespace App.Imaging
         }
         public virtual void ResetState() 
         {
-            HasBackground = PackedData.ReadInt(15328) != 0;
+            NotGenerated = PackedData.ReadInt(15328) != 0;
             ClearSelectionIndices();
             EntriesById.Clear();
             Frames.Clear();

@@ -487,7 +487,7 @@ namespace App.Imaging
         /// <summary>
         /// Returns the id of the first extended-grid cell whose clip geometry contains the point,
         /// or a fixed sentinel. The geometry is built with the same arguments as in RenderTiles, so
-        /// a click lands on the tile as drawn. The gate on entry count and HasBackground matches
+        /// a click lands on the tile as drawn. The gate on entry count and NotGenerated matches
         /// RenderTiles, so nothing is hit when nothing is drawn.
         /// </summary>
         public override int HitTest(Point point, double width, double height)
@@ -496,7 +496,7 @@ namespace App.Imaging
             double scaledSize = ComputeScaledSize(width, height);
             double innerOffset = PackedData.ReadDouble(12076);
             double cellSize = ComputeCellSize(width, height);
-            if (EntriesById.Count > PackedData.ReadInt(12084) && !HasBackground)
+            if (EntriesById.Count > PackedData.ReadInt(12084) && !NotGenerated)
             {
                 // The loop bounds use <= with an offset, matching the extended grid scanned by
                 // RenderTiles and DetectCells. Narrowing them here would leave edge tiles
@@ -633,7 +633,7 @@ namespace App.Imaging
                 double innerOffset = PackedData.ReadDouble(12212);
                 double imageScale = PackedData.ReadDouble(12220);
                 double cellSize = ComputeCellSize(width, height);
-                if (EntriesById.Count > PackedData.ReadInt(12228) && !HasBackground)
+                if (EntriesById.Count > PackedData.ReadInt(12228) && !NotGenerated)
                 {
                     // Tile ids are grouped by ImagePath, and each group is drawn in sequence.
                     // Entries that are null or empty are left out of the groups.

@@ -169,9 +169,9 @@ namespace App.Imaging
 
         private void CommitSelection(List<int> file_page, Point pos, double cwidth, double cheight)
         {
-            // Items are placed only once the collage is generated (HasBackground is false).
+            // Items are placed only once the collage is generated (NotGenerated is false).
             // Otherwise a warning is shown and nothing changes.
-            if (!document.HasBackground)
+            if (!document.NotGenerated)
             {
                 SaveState(PackedData.ReadInt(5860) != 0, PackedData.ReadInt(5864) != 0, StringTable.GetString(15932));
 

@@ -158,10 +158,10 @@ namespace App.Imaging
             SelfHolder073.Invoke(scaleButton, (int)document.BackgroundMode == PackedData.ReadInt(6440));
             SelfHolder051.Invoke(previewRectangle, ReedHolder.Call(document.BackgroundColor));
 
-            // HasBackground picks one of two visibility pairs for the zoom and preview borders.
+            // NotGenerated picks one of two visibility pairs for the zoom and preview borders.
             // The zoom label is blanked in one case and given the document's description in the
             // other.
-            if (document.HasBackground)
+            if (document.NotGenerated)
             {
                 InstanceHolder73.Invoke(zoomBorder, (Visibility)PackedData.ReadInt(6444));
                 SelfHolder048.Invoke(zoomLabel, "");

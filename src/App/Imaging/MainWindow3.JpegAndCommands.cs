@@ -263,8 +263,8 @@ namespace App.Imaging
             }
 
             GeometryHelper.ReleaseMemory();
-            // With a background, only a notice is shown and nothing is printed.
-            if (document.HasBackground)
+            // Before the collage is generated, only a notice is shown and nothing is printed.
+            if (document.NotGenerated)
             {
                 MessageBoxResult mbr = MessageBox.Show(this, StringTable.GetString(18512), StringTable.GetString(16076), MessageBoxButton.OK, MessageBoxImage.Information);
             }

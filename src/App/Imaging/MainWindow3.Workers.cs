@@ -42,7 +42,7 @@ namespace App.Imaging
 
             if (catdict == null)
             {
-                this.document.HasBackground = PackedData.ReadInt(7364) != 0;
+                this.document.NotGenerated = PackedData.ReadInt(7364) != 0;
                 StartBackgroundWork(StringTable.GetString(20552));
             }
             else

@@ -72,7 +72,7 @@ namespace App.Imaging
 
         public override void DropImages(Point point, double scaleX, double scaleY, List<int> indices)
         {
-            if (this.HasBackground == false)
+            if (this.NotGenerated == false)
             {
                 var index = this.HitTest(point, scaleX, scaleY);
                 if (index >= PackedData.ReadInt(11108))

@@ -90,9 +90,9 @@ namespace App.Imaging
         public override HashSet<string> CollectVisibleNames()
         {
             HashSet<string> names = new HashSet<string>();
-            // While HasBackground is set no names are reported; RenderTiles and DropImages
+            // While NotGenerated is set no names are reported; RenderTiles and DropImages
             // likewise add or draw no tiles then.
-            if (!HasBackground)
+            if (!NotGenerated)
             {
                 foreach (var point in Points)
                 {
@@ -399,7 +399,7 @@ namespace App.Imaging
             // by zero.
             if (RowCount == 0 || ColumnCount == 0)
                 return;
-            if (Points.Count > PackedData.ReadInt(14592) && !HasBackground)
+            if (Points.Count > PackedData.ReadInt(14592) && !NotGenerated)
             {
                 // One effect instance is shared by every tile visual.
                 DropShadowEffect shadow = null;
@@ -501,7 +501,7 @@ namespace App.Imaging
         {
             if (Points.Count > PackedData.ReadInt(14856))
             {
-                if (!HasBackground && SelectedImageIndex >= PackedData.ReadInt(14860) && !isExport)
+                if (!NotGenerated && SelectedImageIndex >= PackedData.ReadInt(14860) && !isExport)
                 {
                     ViewState point = (ViewState)Points[SelectedImageIndex];
                     if (!IsDragging || (int)DragMode == PackedData.ReadInt(14864) || (int)DragMode == PackedData.ReadInt(14868))
@@ -700,7 +700,7 @@ namespace App.Imaging
         }
         public override void DropImages(Point position, double width, double height, List<int> indices)
         {
-            if (!HasBackground)
+            if (!NotGenerated)
             {
                 foreach (var index in indices)
                 {

@@ -101,13 +101,13 @@ namespace App.Imaging
 
         /// <summary>
         /// Returns the index of the first cell whose rectangle holds the point, or a fixed
-        /// not-found value. Cells are only searched when EntriesById has enough entries and no
-        /// background is set.
+        /// not-found value. Cells are only searched when EntriesById has enough entries and the
+        /// collage is generated.
         /// </summary>
         public override int HitTest(Point point, double width, double height)
         {
             double padding = GetCellWidth(width, height);
-            if (EntriesById.Count > PackedData.ReadInt(18896) && !HasBackground)
+            if (EntriesById.Count > PackedData.ReadInt(18896) && !NotGenerated)
             {
                 for (int row = PackedData.ReadInt(18900); row < RowCount; row += PackedData.ReadInt(18916))
                 {
@@ -251,7 +251,7 @@ namespace App.Imaging
                 double padding = GetCellWidth(width, height);
                 double inset = PackedData.ReadDouble(19032);
                 double opacity = PackedData.ReadDouble(19040);
-                if (EntriesById.Count > PackedData.ReadInt(19048) && !HasBackground)
+                if (EntriesById.Count > PackedData.ReadInt(19048) && !NotGenerated)
                 {
                     // Indexes are grouped by file name first, so every cell showing the same
                     // picture is drawn one after another.
