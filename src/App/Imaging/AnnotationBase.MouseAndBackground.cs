@@ -130,8 +130,8 @@ namespace App.Imaging
             {
                 // Adding 1 before truncating covers a partial last tile: width 250 with 100-wide
                 // tiles gives 3 columns spanning 300.
-                var ww = (int)(width / IconSave.Width + 1);
-                var hh = (int)(height / IconSave.Height + 1);
+                var ww = (int)(width / PatternTile.Width + 1);
+                var hh = (int)(height / PatternTile.Height + 1);
                 for (int i = 0; i < ww; i++)
                 {
                     for (int j = 0; j < hh; j++)
@@ -139,8 +139,8 @@ namespace App.Imaging
                         DrawingVisual DV = new DrawingVisual();
                         using (DrawingContext DC = DV.RenderOpen())
                         {
-                            DC.DrawImage(IconSave, new Rect(i * IconSave.Width,
-                                j * IconSave.Height, IconSave.Width, IconSave.Height));
+                            DC.DrawImage(PatternTile, new Rect(i * PatternTile.Width,
+                                j * PatternTile.Height, PatternTile.Width, PatternTile.Height));
                         }
                         CV.Children.Add(DV);
                     }
@@ -160,25 +160,25 @@ namespace App.Imaging
             DrawImage(CV, null, IfLorneriaTransparent, false, new Rect(0, 0, width, height), BackgroundAlignment, offset);
         }
 
-        public RenderTargetBitmap RenderScaled(int sizeStory)
+        public RenderTargetBitmap RenderScaled(int size)
         {
-            int widthStory, heightStory;
+            int pixelWidth, pixelHeight;
             if (Width > Height)
             {
-                widthStory = sizeStory;
-                heightStory = (int)(widthStory * ((double)Height / (double)Width));
+                pixelWidth = size;
+                pixelHeight = (int)(pixelWidth * ((double)Height / Width));
             }
             else
             {
-                heightStory = sizeStory;
-                widthStory = (int)(heightStory * ((double)Width / (double)Height));
+                pixelHeight = size;
+                pixelWidth = (int)(pixelHeight * ((double)Width / Height));
             }
 
             DrawingVisual DV = new DrawingVisual();
-            RenderLayer(DV, widthStory, heightStory, 100, true);
+            RenderLayer(DV, pixelWidth, pixelHeight, 100, true);
 
             // At 96 DPI, one bitmap pixel matches one device-independent unit of the drawing.
-            RenderTargetBitmap RTB = new RenderTargetBitmap(widthStory, heightStory, AppConstants.DefaultPixelsPerInch, AppConstants.DefaultPixelsPerInch, PixelFormats.Pbgra32);
+            RenderTargetBitmap RTB = new RenderTargetBitmap(pixelWidth, pixelHeight, AppConstants.DefaultPixelsPerInch, AppConstants.DefaultPixelsPerInch, PixelFormats.Pbgra32);
             RTB.Render(DV);
             return RTB;
         }

@@ -65,7 +65,7 @@ namespace App.Imaging
         public BitmapImage IconRotateRight;
         public BitmapImage IconFit;
         public BitmapImage IconDelete;
-        public BitmapImage IconSave;
+        public BitmapImage PatternTile;
         public BitmapImage IconPrint;
         public BitmapImage IconHelp;
         public bool IsAnimating;
@@ -135,7 +135,7 @@ namespace App.Imaging
             IconRotateRight = new BitmapImage(new Uri(StringTable.GetString(28324)));
             IconFit = new BitmapImage(new Uri(StringTable.GetString(28433)));
             IconDelete = new BitmapImage(new Uri(StringTable.GetString(28540)));
-            IconSave = new BitmapImage(new Uri(StringTable.GetString(28635)));
+            PatternTile = new BitmapImage(new Uri(StringTable.GetString(28635)));
             IconPrint = new BitmapImage(new Uri(StringTable.GetString(28765)));
             IconHelp = new BitmapImage(new Uri(StringTable.GetString(28901)));
             IsAnimating = PackedData.ReadInt(17504) != 0;

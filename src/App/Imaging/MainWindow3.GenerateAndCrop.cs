@@ -62,7 +62,7 @@ namespace App.Imaging
                 // ProgressChanged and RunWorkerCompleted are raised on the thread that called
                 // RunWorkerAsync, so the handlers can touch controls directly.
                 mosaicJob.worker.ProgressChanged += GenerateMosaicWorker_ProgressChanged;
-                mosaicJob.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnCatalogLoaded);
+                mosaicJob.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnMosaicJobCompleted);
                 // All handlers are attached before starting, so no event is raised without a
                 // handler.
                 mosaicJob.worker.RunWorkerAsync();

@@ -34,7 +34,7 @@ namespace App.Imaging
             StartBackgroundWork(StringTable.GetString(20523));
         }
 
-        private void OnCatalogLoaded(object s, RunWorkerCompletedEventArgs args)
+        private void OnMosaicJobCompleted(object s, RunWorkerCompletedEventArgs args)
         {
             // A null result is the normal outcome. A dictionary means the worker returned the
             // message and caption for the box.
