@@ -69,7 +69,7 @@ namespace App.Imaging
         public BitmapImage IconPrint;
         public BitmapImage IconHelp;
         public bool IsAnimating;
-        public double ScaleX;
+        public double StartRotation;
         public double ScaleY;
         public int ZoomLevel;
         public bool HasOverlay;

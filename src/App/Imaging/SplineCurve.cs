@@ -739,9 +739,9 @@ namespace App.Imaging
                     if (handleRect.Contains(OriginPoint))
                     {
                         DragMode = (Rank)PackedData.ReadInt(15076);
-                        // The value kept in ScaleX is the base OnMouseMove adds the pointer's turn
+                        // The value kept in StartRotation is the base OnMouseMove adds the pointer's turn
                         // to before writing point.Count.
-                        ScaleX = ((ViewState)Points[SelectedImageIndex]).ComputeRatio();
+                        StartRotation = ((ViewState)Points[SelectedImageIndex]).ComputeRatio();
                         collagePreview.Cursor = Cursors.SizeAll;
                     }
                 }
@@ -792,9 +792,9 @@ namespace App.Imaging
                     double startAngle = MeasureDistance(center, OriginPoint);
                     double currentAngle = MeasureDistance(center, LastPoint);
                     // Rotation is measured from OriginPoint, the drag start, against the base
-                    // saved in ScaleX, so each event recomputes the angle from scratch instead of
+                    // saved in StartRotation, so each event recomputes the angle from scratch instead of
                     // adding to the last one.
-                    double angle = ScaleX + (startAngle - currentAngle);
+                    double angle = StartRotation + (startAngle - currentAngle);
                     point.Count = GeometryHelper.NormalizeAngle(angle);
                 }
                 else if ((int)DragMode == PackedData.ReadInt(15132))
