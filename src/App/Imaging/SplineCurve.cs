@@ -122,7 +122,7 @@ namespace App.Imaging
                 ViewState point = (ViewState)Points[index];
                 BitmapImage image = LoadImage(point.Source, PackedData.ReadInt(14308) != 0, PackedData.ReadInt(14312));
                 TransformGroup transform = new TransformGroup();
-                transform.Children.Add(new RotateTransform(point.Count));
+                transform.Children.Add(new RotateTransform(point.Rotation));
                 transform.Children.Add(new TranslateTransform(width * point.Origin.X, height * point.Origin.Y));
                 // Inverting rotate-then-translate brings the click into the tile's own frame,
                 // where the tile is an unrotated rectangle. The child order matches the
@@ -461,7 +461,7 @@ namespace App.Imaging
                         // Pushed translate then rotate, so the tile turns about its own Origin and
                         // then sits at that point on the canvas.
                         context.PushTransform(new TranslateTransform(width * point.Origin.X, height * point.Origin.Y));
-                        context.PushTransform(new RotateTransform(point.Count));
+                        context.PushTransform(new RotateTransform(point.Rotation));
                         double imageScale = Math.Sqrt(tileSize * tileSize / (image.Width * image.Width + image.Height * image.Height)) * point.Scale;
                         double imageWidth = image.Width * imageScale;
                         double imageHeight = image.Height * imageScale;
@@ -543,7 +543,7 @@ namespace App.Imaging
                             // Drawn in the tile's rotated frame, so the delete icon turns with the
                             // tile.
                             context.PushTransform(new TranslateTransform(width * point.Origin.X, height * point.Origin.Y));
-                            context.PushTransform(new RotateTransform(point.Count));
+                            context.PushTransform(new RotateTransform(point.Rotation));
                             Rect deleteRect = new Rect(-IconDelete.Width / PackedData.ReadDouble(14888), -IconDelete.Height / PackedData.ReadDouble(14896), IconDelete.Width, IconDelete.Height);
                             context.DrawImage(IconDelete, deleteRect);
                         }
@@ -647,7 +647,7 @@ namespace App.Imaging
                 ViewState point = new ViewState(source);
                 // Origin is treated everywhere as a fraction of canvas width and height.
                 point.Origin = frame.Position;
-                point.Count = MapIndexToValue(RotationRange);
+                point.Rotation = MapIndexToValue(RotationRange);
                 EntriesById[key] = point;
 
                 // Dictionary.Add throws if Keys holds the same key twice.
@@ -673,7 +673,7 @@ namespace App.Imaging
             return null;
         }
         /// <summary>
-        /// Redraws every tile's tilt from RotationRange; Count is a rotation angle in degrees, as it
+        /// Redraws every tile's tilt from RotationRange; Rotation is an angle in degrees, as it
         /// feeds RotateTransform.
         /// </summary>
         public void UpdatePointValues()
@@ -682,7 +682,7 @@ namespace App.Imaging
             {
                 if (current != null)
                 {
-                    current.Count = MapIndexToValue(RotationRange);
+                    current.Rotation = MapIndexToValue(RotationRange);
                 }
             }
         }
@@ -706,7 +706,7 @@ namespace App.Imaging
                 {
                     ViewState point = (ViewState)CreateCell();
                     point.Source = (string)Items[index];
-                    point.Count = MapIndexToValue(RotationRange);
+                    point.Rotation = MapIndexToValue(RotationRange);
                     // Stored as a fraction of the canvas so the position holds when the canvas is
                     // resized.
                     point.Origin = new Point(position.X / width, position.Y / height);
@@ -740,8 +740,8 @@ namespace App.Imaging
                     {
                         DragMode = (Rank)PackedData.ReadInt(15076);
                         // The value kept in StartRotation is the base OnMouseMove adds the pointer's turn
-                        // to before writing point.Count.
-                        StartRotation = ((ViewState)Points[SelectedImageIndex]).ComputeRatio();
+                        // to before writing point.Rotation.
+                        StartRotation = ((ViewState)Points[SelectedImageIndex]).GetRotationRadians();
                         collagePreview.Cursor = Cursors.SizeAll;
                     }
                 }
@@ -795,7 +795,7 @@ namespace App.Imaging
                     // saved in StartRotation, so each event recomputes the angle from scratch instead of
                     // adding to the last one.
                     double angle = StartRotation + (startAngle - currentAngle);
-                    point.Count = GeometryHelper.NormalizeAngle(angle);
+                    point.Rotation = GeometryHelper.NormalizeAngle(angle);
                 }
                 else if ((int)DragMode == PackedData.ReadInt(15132))
                 {

@@ -9,7 +9,7 @@ namespace App.Imaging
     {
         public Point Origin;
 
-        public System.Int32 Count;
+        public System.Int32 Rotation;
 
         public System.Double Scale;
 
@@ -23,13 +23,13 @@ namespace App.Imaging
         public ViewState(string name) : base(name)
         {
             Origin = new Point(PackedData.ReadDouble(15240), PackedData.ReadDouble(15248));
-            Count = PackedData.ReadInt(15256);
+            Rotation = PackedData.ReadInt(15256);
             Scale = PackedData.ReadDouble(15260);
         }
 
-        public System.Double ComputeRatio()
+        public System.Double GetRotationRadians()
         {
-            return GeometryHelper.ToRatio(Count);
+            return GeometryHelper.ToRatio(Rotation);
         }
 
         public double GetMinimum()
@@ -48,7 +48,7 @@ namespace App.Imaging
             
             // These keys must match the ones Deserialize reads.
             InstanceHolder48.Invoke(data, StringTable.GetString(26704), GeometryHelper.PointToDictionary(Origin));
-            InstanceHolder48.Invoke(data, StringTable.GetString(26713), (object)Count);
+            InstanceHolder48.Invoke(data, StringTable.GetString(26713), (object)Rotation);
             InstanceHolder48.Invoke(data, StringTable.GetString(26722), (object)Scale);
             return data;
         }
@@ -56,14 +56,14 @@ namespace App.Imaging
         public override void Deserialize(Dictionary<object , object> data)
         {
             base.Deserialize(data);
-            // Each key is optional, and a missing origin or count keeps the current value. The
+            // Each key is optional, and a missing origin or rotation keeps the current value. The
             // origin must arrive as a JObject, which is what parsed JSON gives.
             if (SelfHolder007.Invoke(data, StringTable.GetString(26704)))
                 Origin = GeometryHelper.PointFromDictionary(((JObject)SingletonHolder083.Invoke(data, StringTable.GetString(26704))).ToObject<Dictionary<object , object>>());
-            // The count must be a boxed long, as Json.NET gives for integers; a boxed int would
+            // The rotation must be a boxed long, as Json.NET gives for integers; a boxed int would
             // throw when unboxed.
             if (SelfHolder007.Invoke(data, StringTable.GetString(26713)))
-                Count = (int)(long)SingletonHolder083.Invoke(data, StringTable.GetString(26713));
+                Rotation = (int)(long)SingletonHolder083.Invoke(data, StringTable.GetString(26713));
             // Unlike the others, a missing scale is reset to a packed default rather than kept.
             if (SelfHolder007.Invoke(data, StringTable.GetString(26722)))
                 Scale = SelfHolder058.Invoke(SingletonHolder083.Invoke(data, StringTable.GetString(26722)));
