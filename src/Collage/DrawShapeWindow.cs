@@ -36,15 +36,11 @@ namespace Collage
 		/// </summary>
 		private void SyncControls()
 		{
-			bool? isChecked = this.DrawRadio.IsChecked;
-			bool flag = this.IsDrawing;
-			if (!(isChecked.GetValueOrDefault() == flag & isChecked != null))
+			if (this.DrawRadio.IsChecked != this.IsDrawing)
 			{
 				this.DrawRadio.IsChecked = new bool?(this.IsDrawing);
 			}
-			isChecked = this.EraseRadio.IsChecked;
-			flag = !this.IsDrawing;
-			if (!(isChecked.GetValueOrDefault() == flag & isChecked != null))
+			if (this.EraseRadio.IsChecked != !this.IsDrawing)
 			{
 				this.EraseRadio.IsChecked = new bool?(!this.IsDrawing);
 			}
@@ -70,17 +66,13 @@ namespace Collage
 
 		private void changeDrawErase(object sender, RoutedEventArgs e)
 		{
-			bool? isChecked = this.DrawRadio.IsChecked;
-			bool flag = true;
-			if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+			if (this.DrawRadio.IsChecked == true)
 			{
 				this.IsDrawing = true;
 			}
 			else
 			{
-				isChecked = this.EraseRadio.IsChecked;
-				flag = true;
-				if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+				if (this.EraseRadio.IsChecked == true)
 				{
 					this.IsDrawing = false;
 				}

@@ -27,10 +27,8 @@ namespace Collage
 			MarkDocumentDirty(true, false, "changeDrawShadow");
 			// Throws InvalidCastException unless the document is a FreeformMosaicLayout.
 			FreeformMosaicLayout layout = (FreeformMosaicLayout)document;
-			bool? isChecked = ShadowCheck.IsChecked;
-			bool expected = true;
 			// True only when IsChecked is true; an indeterminate (null) check box counts as off.
-			layout.ShadowEnabled = ((isChecked.GetValueOrDefault() == expected) ? isChecked.HasValue : false);
+			layout.ShadowEnabled = ShadowCheck.IsChecked == true;
 			CollageView.InvalidateVisual();
 			ShadowOffsetSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
 			ShadowBlurSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
@@ -205,11 +203,9 @@ namespace Collage
 					fontChooser.FontWeight = item.FontWeight;
 					fontChooser.FontStyle = item.FontStyle;
 					fontChooser.ShowDialog();
-					bool? dialogResult = fontChooser.DialogResult;
-					bool expected = true;
 					// Cancelling or closing the dialog leaves the item unchanged, but the view is
 					// still redrawn and the controls refreshed.
-					if ((dialogResult.GetValueOrDefault() == expected) ? dialogResult.HasValue : false)
+					if (fontChooser.DialogResult == true)
 					{
 						MarkDocumentDirty(true, false, "selectFontButton_Click");
 						item.FontFamilyName = fontChooser.FontFamily.Source;
@@ -240,8 +236,7 @@ namespace Collage
 			}
 			else
 			{
-				Point point = new Point((bounds.Width - bounds.Height / y * x) / 2.0, 0.0);
-				origin = point;
+				origin = new Point((bounds.Width - bounds.Height / y * x) / 2.0, 0.0);
 				fitSize = new Size(bounds.Height / y * x, bounds.Height);
 			}
 			return new Rect(origin.X, origin.Y, fitSize.Width, fitSize.Height);
@@ -260,8 +255,7 @@ namespace Collage
 			// sits at the view centre. Example: pictureRect 800x400 at (0,100), zoomFactor 2,
 			// panOffset (0.5,0.5) gives (400,100), so the view centre (400,300) maps to (800,400),
 			// the middle of the 1600x800 canvas.
-			Point result = new Point(0.0 - (halfWidth - point.X) - pictureRect.X, 0.0 - (halfHeight - point.Y) - pictureRect.Y);
-			return result;
+			return new Point(0.0 - (halfWidth - point.X) - pictureRect.X, 0.0 - (halfHeight - point.Y) - pictureRect.Y);
 		}
 
 		public void BuildZoomedPictureVisual(VisualCollection visuals, double width, double height)

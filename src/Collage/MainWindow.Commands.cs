@@ -144,12 +144,7 @@ namespace Collage
 
 		private MessageBoxResult ConfirmSaveChanges()
 		{
-			string messageBoxText = "Save changes to " + this.GetDocumentName() + "?";
-			string caption = "FigrCollage";
-			MessageBoxButton button = MessageBoxButton.YesNoCancel;
-			MessageBoxImage icon = MessageBoxImage.Exclamation;
-			MessageBoxResult result = MessageBox.Show(this, messageBoxText, caption, button, icon);
-			return result;
+			return MessageBox.Show(this, "Save changes to " + this.GetDocumentName() + "?", "FigrCollage", MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
 		}
 
 		private void NewCmdExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -157,8 +152,7 @@ namespace Collage
 			// New starts another instance of this executable instead of clearing the current
 			// window.
 			AppUtilities.ReleaseMemory();
-			string location = base.GetType().Assembly.Location;
-			System.Diagnostics.Process.Start(location);
+			System.Diagnostics.Process.Start(base.GetType().Assembly.Location);
 		}
 
 		private void OpenCmdExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -621,8 +615,7 @@ namespace Collage
 				MessageBox.Show(this, "Please Generate Collage before Print.", "Generate Collage", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
 			}
-			MessageBoxResult messageBoxResult = MessageBox.Show("FigrCollage would like to open this collage as a photo in the default photo viewer application on your system. You should then print the photo using the photo viewer application.", "Print Collage", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
-			if (messageBoxResult != MessageBoxResult.OK)
+			if (MessageBox.Show("FigrCollage would like to open this collage as a photo in the default photo viewer application on your system. You should then print the photo using the photo viewer application.", "Print Collage", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) != MessageBoxResult.OK)
 			{
 				return;
 			}

@@ -51,20 +51,12 @@ namespace Collage
 
         public void ShowThanksMessage()
         {
-            string caption = "Thanks for Joining!";
-            string messageBoxText = "We are sending you a confirmation email. Please be sure your mail filters will not block any replies from us.";
-            MessageBoxButton button = MessageBoxButton.OK;
-            MessageBoxImage icon = MessageBoxImage.Asterisk;
-            MessageBox.Show(messageBoxText, caption, button, icon);
+            MessageBox.Show("We are sending you a confirmation email. Please be sure your mail filters will not block any replies from us.", "Thanks for Joining!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         public void ShowSubscribeError()
         {
-            string caption = "Subscribe Error";
-            string messageBoxText = "We are currently facing a problem in subscribing you to the email list. Please try again later.";
-            MessageBoxButton button = MessageBoxButton.OK;
-            MessageBoxImage icon = MessageBoxImage.Hand;
-            MessageBox.Show(messageBoxText, caption, button, icon);
+            MessageBox.Show("We are currently facing a problem in subscribing you to the email list. Please try again later.", "Subscribe Error", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
 
         public void MarkDocumentDirty(bool recordUndo, bool throttle, string source)
@@ -88,8 +80,7 @@ namespace Collage
                 {
                     this.lastSnapshotTime = DateTime.Now;
                     ImageEntry item = this.CaptureSnapshot();
-                    int num = 25;
-                    if (this.undoStack.Count == num)
+                    if (this.undoStack.Count == 25)
                     {
                         this.undoStack.RemoveAt(0);
                     }
@@ -106,8 +97,7 @@ namespace Collage
             if (this.document != null)
             {
                 ImageEntry snapshot = new ImageEntry();
-                string json = this.document.ToJson(false);
-                snapshot.Json = json;
+                snapshot.Json = this.document.ToJson(false);
                 Dictionary<string, BitmapImage> dictionary = new Dictionary<string, BitmapImage>();
                 foreach (KeyValuePair<string, BitmapImage> keyValuePair in this.document.ImageCache)
                 {

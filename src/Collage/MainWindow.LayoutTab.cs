@@ -74,9 +74,7 @@ namespace Collage
                     height1 = source.PixelHeight - y1;
                 } //--height
 
-                Rect shape_rect = new Rect(x1, y1, width1, height1);
-
-                return shape_rect;
+                return new Rect(x1, y1, width1, height1);
             }
 
             AppUtilities.Log("no shape");
@@ -310,10 +308,8 @@ namespace Collage
             openFileDialog.Multiselect = false;
             openFileDialog.ValidateNames = true;
 
-            bool? nullable = openFileDialog.ShowDialog();
-            bool flag = true;
             // Proceeds only on OK with a file chosen.
-            if (nullable.GetValueOrDefault() == flag && nullable.HasValue && openFileDialog.FileNames.Length != 0) {
+            if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length != 0) {
                 BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(openFileDialog.FileName, false, 1000);
                 if (bitmapImage != null) {
                     RenderTargetBitmap bmp = this.document.CreateThumbnailBitmap();
@@ -387,17 +383,13 @@ namespace Collage
         {
             if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, false, "changeOrientation");
-            bool? nullable = this.HorizontalRadio.IsChecked;
-            bool flag = true;
             // Horizontal swaps with 0 and vertical with 1. If neither radio is checked, no swap
             // happens, but the redraw and refresh still run.
-            if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+            if (this.HorizontalRadio.IsChecked == true) {
                 this.document.SetOrientation(0);
             }
             else {
-                nullable = this.VerticalRadio.IsChecked;
-                flag = true;
-                if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+                if (this.VerticalRadio.IsChecked == true) {
                     this.document.SetOrientation(1);
                 }
             }
@@ -436,11 +428,9 @@ namespace Collage
         {
             CustomSizeWindow customSize = new CustomSizeWindow(this.document.Width, this.document.Height, this.document.Resolution);
             customSize.Owner = this;
-            bool? nullable = customSize.ShowDialog();
-            bool flag = true;
             // Only the cancel path refreshes the controls and ends the edit here. On OK, this
             // method does nothing further.
-            if (!(nullable.GetValueOrDefault() == flag && nullable.HasValue)) {
+            if (customSize.ShowDialog() != true) {
                 this.UpdateControlsFromCollage();
                 this.NotifyEditFinished();
                 return;
@@ -468,8 +458,7 @@ namespace Collage
         private void RedrawShape(bool markDirty)
         {
             if (this.document.ShapeImage != null) {
-                RenderTargetBitmap rgbBitmap = this.FitBitmapToCanvas(AppUtilities.RenderOnWhiteBackground(this.document.ShapeImage));
-                this.ApplyShapeBitmap(rgbBitmap, markDirty);
+                this.ApplyShapeBitmap(this.FitBitmapToCanvas(AppUtilities.RenderOnWhiteBackground(this.document.ShapeImage)), markDirty);
             }
         } //region RedrawShape
 
@@ -612,9 +601,7 @@ namespace Collage
             colorPicker.StartingColor = ((FreeformMosaicLayout)this.document).BorderColor;
             colorPicker.Owner = this;
 
-            bool? nullable = colorPicker.ShowDialog();
-            bool flag = true;
-            if (nullable.GetValueOrDefault() == flag && nullable.HasValue) {
+            if (colorPicker.ShowDialog() == true) {
                 ((FreeformMosaicLayout)this.document).BorderColor = colorPicker.SelectedColor;
                 this.CollageView.InvalidateVisual();
                 this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).BorderColor);

@@ -130,8 +130,7 @@ namespace Collage
 			/// </summary>
 			internal void OnGenerateDoWork(object sender, DoWorkEventArgs e)
 			{
-				Dictionary<string, string> result = Main.document.Generate(worker);
-				e.Result = result;
+				e.Result = Main.document.Generate(worker);
 			}
 		}
 
@@ -158,8 +157,7 @@ namespace Collage
 				{
 					try
 					{
-						byte[] contents = Main.SerializeCollage();
-						File.WriteAllBytes(SavePath, contents);
+						File.WriteAllBytes(SavePath, Main.SerializeCollage());
 						flag = true;
 					}
 					catch (Exception)

@@ -210,11 +210,7 @@ namespace Collage
             }
             else if (this.document.IsModified && this.updateCheckUserInitiated)
             {
-                string caption = "Save";
-                string messageBoxText = "Please save your collage and try again.";
-                System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.OK;
-                System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Asterisk;
-                System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+                System.Windows.MessageBox.Show("Please save your collage and try again.", "Save", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
             }
         }
 
@@ -258,29 +254,17 @@ namespace Collage
                         AppUtilities.Log("=================== Up to Date =============");
                         if (this.updateCheckUserInitiated)
                         {
-                            string caption = "You're up-to-date!";
-                            string messageBoxText = "TeltaNor " + version2.ToString() + " is currently the newest version available.";
-                            System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.OK;
-                            System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Asterisk;
-                            System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+                            System.Windows.MessageBox.Show("TeltaNor " + version2.ToString() + " is currently the newest version available.", "You're up-to-date!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                         }
                     }
                     else if (this.updateCheckUserInitiated)
                     {
-                        string caption2 = "You're running a newer version!";
-                        string messageBoxText2 = "TeltaNor " + version2.ToString() + " is newer than the version available online:" + value;
-                        System.Windows.MessageBoxButton button2 = System.Windows.MessageBoxButton.OK;
-                        System.Windows.MessageBoxImage icon2 = System.Windows.MessageBoxImage.Asterisk;
-                        System.Windows.MessageBox.Show(messageBoxText2, caption2, button2, icon2);
+                        System.Windows.MessageBox.Show("TeltaNor " + version2.ToString() + " is newer than the version available online:" + value, "You're running a newer version!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     }
                 }
                 else if (this.updateCheckUserInitiated)
                 {
-                    string caption3 = "Update Error!";
-                    string messageBoxText3 = "An error occured in retrieving update information. Please try again later.";
-                    System.Windows.MessageBoxButton button3 = System.Windows.MessageBoxButton.OK;
-                    System.Windows.MessageBoxImage icon3 = System.Windows.MessageBoxImage.Asterisk;
-                    System.Windows.MessageBox.Show(messageBoxText3, caption3, button3, icon3);
+                    System.Windows.MessageBox.Show("An error occured in retrieving update information. Please try again later.", "Update Error!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 }
             }
             catch (System.Exception ex)
@@ -336,8 +320,7 @@ namespace Collage
 
         private string GetSetupFilePath()
         {
-            string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            return System.IO.Path.Combine(folderPath, "TeltaNorSetup.exe");
+            return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "TeltaNorSetup.exe");
         }
 
         private void DownloadSetupFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
@@ -391,8 +374,7 @@ namespace Collage
 
         public void InstallUpdate()
         {
-            string path = this.GetSetupFilePath();
-            System.Diagnostics.Process.Start(path);
+            System.Diagnostics.Process.Start(this.GetSetupFilePath());
             System.Windows.Application.Current.Shutdown();
         }
 
@@ -515,8 +497,7 @@ namespace Collage
         public System.Windows.Media.Imaging.BitmapEncoder EncodeCollage(string format, double quality, int width, int height, bool includeMetadata)
         {
             AppUtilities.ReleaseMemory();
-            System.Windows.Media.Imaging.RenderTargetBitmap bitmap = this.RenderFullImage(width, height, null);
-            return this.BuildEncoder(bitmap, quality, format, includeMetadata);
+            return this.BuildEncoder(this.RenderFullImage(width, height, null), quality, format, includeMetadata);
         }
 
         public System.Windows.Media.Imaging.BitmapEncoder BuildEncoder(System.Windows.Media.Imaging.RenderTargetBitmap bitmap, double quality, string format, bool includeMetadata)
