@@ -674,8 +674,7 @@ namespace Collage
 
                     // Rotation is rebuilt from the angle at press time plus the total angle swept
                     // since the press. It is not accumulated per move event, so it does not drift.
-                    double a3 = this.PressRotation + (a1 - a2);
-                    cell.Rotation = AppUtilities.NormalizeRotationAngle(a3);
+                    cell.Rotation = AppUtilities.NormalizeRotationAngle(this.PressRotation + (a1 - a2));
                 }
                 else if (this.CurrentDragMode == OrdinalPosition.Value12)
                 {
@@ -911,8 +910,7 @@ namespace Collage
                         continue;
                     }
 
-                    string filepath = cell.ImageName;
-                    BitmapImage image = this.GetCachedImage(filepath, false, -1);
+                    BitmapImage image = this.GetCachedImage(cell.ImageName, false, -1);
 
                     DrawingVisual drawingVisual = new DrawingVisual();
                     using (DrawingContext drawingContext = drawingVisual.RenderOpen())

@@ -394,9 +394,7 @@ namespace Collage
             DrawingVisual drawingVisual = new DrawingVisual();
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
             {
-                byte r = 170; byte g = 170; byte b = 170;
-                System.Windows.Media.Color color = System.Windows.Media.Color.FromArgb(255, r, g, b);
-                Pen pen = new Pen(new System.Windows.Media.SolidColorBrush(color), 1.0);
+                Pen pen = new Pen(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 170, 170, 170)), 1.0);
                 for (int row = -2; row <= (GridRowCount + 1); row++)
                 {
                     for (int column = -2; column <= (GridColumnCount + 1); column++)
@@ -682,9 +680,7 @@ namespace Collage
                     index = (index + 1) % list3.Count;
                     str2 = list3[index];
                 }
-                HexShapeFactory point = new HexShapeFactory(str2);
-
-                Cells[key] = point;
+                Cells[key] = new HexShapeFactory(str2);
 
                 placedImages[key] = str2;
                 index = (index + 1) % list3.Count;

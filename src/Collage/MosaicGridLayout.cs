@@ -192,8 +192,7 @@ namespace Collage
                 {
                     double cellHeight = height / GridRowCount;
                     double cellWidth = AspectRatio * cellHeight;
-                    System.Windows.Media.Color lineColor = Color.FromArgb(255, 170, 170, 170);
-                    System.Windows.Media.Pen pen = new System.Windows.Media.Pen(new SolidColorBrush(lineColor), 1);
+                    System.Windows.Media.Pen pen = new System.Windows.Media.Pen(new SolidColorBrush(Color.FromArgb(255, 170, 170, 170)), 1);
                     for (int row = 0; row <= GridRowCount; row++)
                     {
                         // Lines run 1 unit past each edge so the border lines are drawn in full.
@@ -251,8 +250,7 @@ namespace Collage
                         int drawn = 0;
                         foreach (KeyValuePair<string, List<int>> entry in cellsByImage)
                         {
-                            List<int> value = entry.Value;
-                            foreach (int cellIndex in value)
+                            foreach (int cellIndex in entry.Value)
                             {
                                 drawn++;
                                 // Reports about 100 times per export: with 450 cells, every 5th
@@ -394,8 +392,7 @@ namespace Collage
             double cellHeight = height / GridRowCount;
             double cellWidth = AspectRatio * cellHeight;
             double spacing = (cellWidth < cellHeight) ? cellWidth * CellSpacing : cellHeight * CellSpacing;
-            double margin = 0.5 * spacing;
-            return margin;
+            return 0.5 * spacing;
         }
         public Rect GetCellBounds(int row, int column, double margin, double width, double height, bool forExport)
         {
@@ -538,8 +535,7 @@ namespace Collage
                         count = (count + 1) % shuffled.Count;
                         imageName = shuffled[count];
                     }
-                    ImageItem item = new ImageItem(imageName);
-                    Cells[index] = (CellBase)item;
+                    Cells[index] = new ImageItem(imageName);
                     assigned[index] = imageName;
                     // Step past the chosen picture so the next cell starts with the one after it.
                     count = (count + 1) % shuffled.Count;

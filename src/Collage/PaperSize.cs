@@ -219,8 +219,7 @@ namespace Collage
             }
             if (primaryScreenWidth > 100.0 && primaryScreenHeight > 100.0)
             {
-                PaperSize value = new PaperSize(primaryScreenWidth, primaryScreenHeight, TriLevelMode.Value3, 300, true, "Desktop Background Picture Size");
-                arrayList.Add(value);
+                arrayList.Add(new PaperSize(primaryScreenWidth, primaryScreenHeight, TriLevelMode.Value3, 300, true, "Desktop Background Picture Size"));
             }
             return arrayList;
         }
@@ -285,8 +284,7 @@ namespace Collage
         public static void SaveCustomSize(PaperSize size)
         {
             bool alreadyListed = false;
-            ArrayList arrayList = PaperSize.GetAllSizes();
-            foreach (PaperSize current in arrayList)
+            foreach (PaperSize current in PaperSize.GetAllSizes())
             {
                 // A size counts as present when its pixel dimensions match in either orientation
                 // at the same resolution. Standard, desktop and saved sizes are all checked, so
@@ -309,8 +307,7 @@ namespace Collage
                 {
                     arrayList2 = new ArrayList();
                 }
-                Dictionary<object, object> value = size.ToDictionary();
-                arrayList2.Add(value);
+                arrayList2.Add(size.ToDictionary());
                 PreferenceStore.SetArrayList(AppConstants.CustomSizesSettingKey, arrayList2);
                 return;
             }

@@ -8,8 +8,7 @@ namespace Collage
 		public PreferencesWindow()
 		{
 			this.InitializeComponent();
-			bool flag = PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey);
-			this.gettingStartedCheckBox.IsChecked = new bool?(!flag);
+			this.gettingStartedCheckBox.IsChecked = new bool?(!PreferenceStore.GetBool(AppConstants.GettingStartedHiddenKey));
 			this.customSizesStatusText.Visibility = Visibility.Hidden;
 		}
 		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)

@@ -24,11 +24,9 @@ namespace Collage
 				AppUtilities.Log("overallAppContainerDirectory:" + text);
 				string path = System.IO.Path.Combine(text, AppConstants.ShapesFolder);
 				string[] files = Directory.GetFiles(path);
-				string[] array = files;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < files.Length; i++)
 				{
-					string item = array[i];
-					this.shapeListBox.Items.Add(item);
+					this.shapeListBox.Items.Add(files[i]);
 				}
 				this.shapeListBox.SelectedIndex = 0;
 			}

@@ -19,8 +19,7 @@ namespace Collage {
         protected override void OnRender(System.Windows.Media.DrawingContext drawingContext) {
             if (this.ShapeWindow != null) {
                 this.visuals.Clear();
-                System.Windows.Rect bounds = new System.Windows.Rect(0, 0, this.ActualWidth, this.ActualHeight);
-                System.Windows.Rect fitRect = ((MainWindow)this.ShapeWindow.Owner).ComputeFitRect(bounds);
+                System.Windows.Rect fitRect = ((MainWindow)this.ShapeWindow.Owner).ComputeFitRect(new System.Windows.Rect(0, 0, this.ActualWidth, this.ActualHeight));
                 System.Windows.Media.DrawingVisual visual = new System.Windows.Media.DrawingVisual();
                 System.Windows.Media.DrawingContext context = visual.RenderOpen();
                 context.DrawRectangle(System.Windows.Media.Brushes.White, null, fitRect);

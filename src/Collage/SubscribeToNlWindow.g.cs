@@ -100,8 +100,7 @@ namespace Collage {
         private void InitializeControls() {
             this.EmailErrorLabel.Visibility = System.Windows.Visibility.Hidden;  
             this.SubmittingLabel.Visibility = System.Windows.Visibility.Hidden; 
-            int count = PreferenceStore.GetInt(AppConstants.SubscribePromptCountKey);
-            if (count > 2) {
+            if (PreferenceStore.GetInt(AppConstants.SubscribePromptCountKey) > 2) {
                 this.DontShowAgainCheckBox.Visibility = System.Windows.Visibility.Visible;
             }
             else {
@@ -128,9 +127,7 @@ namespace Collage {
                 else {
                     fields.Add("MERGE2", "Paid");
                 }
-                System.DateTime now = System.DateTime.Now;
-                string today = now.ToString("yyyy-MM-dd");
-                fields.Add("MERGE3", today);
+                fields.Add("MERGE3", System.DateTime.Now.ToString("yyyy-MM-dd"));
                 fields.Add("MERGE4", "2001-01-01");
                 fields.Add("MERGE5", AppUtilities.GetOsName());
                 fields.Add("MERGE6", AppUtilities.GetOsVersion());

@@ -126,8 +126,7 @@ namespace Collage {
         
         private void Set_Text_Shape_Click(object sender, System.Windows.RoutedEventArgs e) {
             if ((((MainWindow)this.Owner).ShapeText != null) && (((MainWindow)this.Owner).ShapeText.Trim().Length > 0)) {
-                System.Windows.Media.Imaging.RenderTargetBitmap bitmap = ((MainWindow)this.Owner).RenderTextShape(); 
-                ((MainWindow)this.Owner).ApplyShapeBitmap(bitmap, true);
+                ((MainWindow)this.Owner).ApplyShapeBitmap(((MainWindow)this.Owner).RenderTextShape(), true);
             }
             this.Close();
         }
