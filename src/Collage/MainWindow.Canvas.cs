@@ -30,9 +30,9 @@ namespace Collage
 			// True only when IsChecked is true; an indeterminate (null) check box counts as off.
 			layout.ShadowEnabled = ShadowCheck.IsChecked == true;
 			CollageView.InvalidateVisual();
-			ShadowOffsetSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
+			ShadowXOffsetSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
+			ShadowYOffsetSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
 			ShadowBlurSlider.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
-			ShadowBlurSlider2.IsEnabled = ((FreeformMosaicLayout)document).ShadowEnabled;
 		}
 
 		private void changeShadowXOffset(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -42,7 +42,7 @@ namespace Collage
 				return;
 			}
 			MarkDocumentDirty(true, true, "changeShadowXOffset");
-			((FreeformMosaicLayout)document).ShadowOffsetX = ShadowOffsetSlider.Value;
+			((FreeformMosaicLayout)document).ShadowOffsetX = ShadowXOffsetSlider.Value;
 			CollageView.InvalidateVisual();
 		}
 
@@ -53,7 +53,7 @@ namespace Collage
 				return;
 			}
 			MarkDocumentDirty(true, true, "changeShadowYOffset");
-			((FreeformMosaicLayout)document).ShadowOffsetY = ShadowBlurSlider.Value;
+			((FreeformMosaicLayout)document).ShadowOffsetY = ShadowYOffsetSlider.Value;
 			CollageView.InvalidateVisual();
 		}
 
@@ -64,7 +64,7 @@ namespace Collage
 				return;
 			}
 			MarkDocumentDirty(true, true, "changeShadowBlur");
-			((FreeformMosaicLayout)document).ShadowBlurScale = ShadowBlurSlider2.Value;
+			((FreeformMosaicLayout)document).ShadowBlurScale = ShadowBlurSlider.Value;
 			CollageView.InvalidateVisual();
 		}
 

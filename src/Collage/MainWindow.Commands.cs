@@ -21,17 +21,17 @@ namespace Collage
 			// handler fired by the writes below sees it set. Each write is guarded by an
 			// inequality check, so a control that already matches raises no change event.
 			this.isUpdatingControls = true;
-			if (this.ColumnsBox.SelectedIndex != this.GetCollageTypeIndex())
+			if (this.CollageTypeBox.SelectedIndex != this.GetCollageTypeIndex())
 			{
-				this.ColumnsBox.SelectedIndex = this.GetCollageTypeIndex();
+				this.CollageTypeBox.SelectedIndex = this.GetCollageTypeIndex();
 			}
-			if (this.LayoutTypeBox.SelectedIndex != this.FindPaperSizeIndex())
+			if (this.PaperSizeBox.SelectedIndex != this.FindPaperSizeIndex())
 			{
-				this.LayoutTypeBox.SelectedIndex = this.FindPaperSizeIndex();
+				this.PaperSizeBox.SelectedIndex = this.FindPaperSizeIndex();
 			}
-			if (this.RowsBox.SelectedIndex != (int)this.document.FillStyle)
+			if (this.PlacementBox.SelectedIndex != (int)this.document.FillStyle)
 			{
-				this.RowsBox.SelectedIndex = (int)this.document.FillStyle;
+				this.PlacementBox.SelectedIndex = (int)this.document.FillStyle;
 			}
 			if (this.document.Width > this.document.Height)
 			{
@@ -72,72 +72,72 @@ namespace Collage
 				}
 			}
 			// The && stops the cast to MosaicGridLayout from running unless the style is "grid".
-			if (this.document.StyleName.Equals(AppConstants.GridLayoutName) && this.GridStyleBox.SelectedIndex != ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex())
+			if (this.document.StyleName.Equals(AppConstants.GridLayoutName) && this.CellSizeBox.SelectedIndex != ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex())
 			{
-				this.GridStyleBox.SelectedIndex = ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex();
+				this.CellSizeBox.SelectedIndex = ((MosaicGridLayout)this.document).GetAspectRatioPresetIndex();
 			}
 			if (this.document.StyleName.Equals(AppConstants.FreeformLayoutName))
 			{
 				FreeformMosaicLayout freeform = (FreeformMosaicLayout)this.document;
-				if (this.SpacingSlider.Value != freeform.PictureSizeFactor)
+				if (this.PhotoSizeSlider.Value != freeform.PictureSizeFactor)
 				{
-					this.SpacingSlider.Value = freeform.PictureSizeFactor;
+					this.PhotoSizeSlider.Value = freeform.PictureSizeFactor;
 				}
-				if (this.MarginSlider.Value != freeform.RotationRange)
+				if (this.PhotoRotationSlider.Value != freeform.RotationRange)
 				{
-					this.MarginSlider.Value = freeform.RotationRange;
+					this.PhotoRotationSlider.Value = freeform.RotationRange;
 				}
-				if (this.BackgroundOpacitySlider.Value != freeform.BorderWidthFactor)
+				if (this.BorderWidthSlider.Value != freeform.BorderWidthFactor)
 				{
-					this.BackgroundOpacitySlider.Value = freeform.BorderWidthFactor;
+					this.BorderWidthSlider.Value = freeform.BorderWidthFactor;
 				}
-				this.BackgroundSwatch.Fill = new SolidColorBrush(freeform.BorderColor);
+				this.BorderColorSwatch.Fill = new SolidColorBrush(freeform.BorderColor);
 				this.ShadowCheck.IsChecked = new bool?(freeform.ShadowEnabled);
-				this.ShadowOffsetSlider.Value = freeform.ShadowOffsetX;
-				this.ShadowBlurSlider.Value = freeform.ShadowOffsetY;
-				this.ShadowBlurSlider2.Value = freeform.ShadowBlurScale;
-				this.ShadowOffsetSlider.IsEnabled = freeform.ShadowEnabled;
+				this.ShadowXOffsetSlider.Value = freeform.ShadowOffsetX;
+				this.ShadowYOffsetSlider.Value = freeform.ShadowOffsetY;
+				this.ShadowBlurSlider.Value = freeform.ShadowBlurScale;
+				this.ShadowXOffsetSlider.IsEnabled = freeform.ShadowEnabled;
+				this.ShadowYOffsetSlider.IsEnabled = freeform.ShadowEnabled;
 				this.ShadowBlurSlider.IsEnabled = freeform.ShadowEnabled;
-				this.ShadowBlurSlider2.IsEnabled = freeform.ShadowEnabled;
 			}
 			// This cast runs for every style, so the document must derive from GridLayoutBase.
-			if (this.BorderWidthSlider.Value != ((GridLayoutBase)this.document).CellSpacing)
+			if (this.CellSpacingSlider.Value != ((GridLayoutBase)this.document).CellSpacing)
 			{
-				this.BorderWidthSlider.Value = ((GridLayoutBase)this.document).CellSpacing;
+				this.CellSpacingSlider.Value = ((GridLayoutBase)this.document).CellSpacing;
 			}
-			if (this.BorderColorBox.SelectedIndex != this.document.GetBackgroundModeIndex())
+			if (this.BackgroundModeBox.SelectedIndex != this.document.GetBackgroundModeIndex())
 			{
-				this.BorderColorBox.SelectedIndex = this.document.GetBackgroundModeIndex();
+				this.BackgroundModeBox.SelectedIndex = this.document.GetBackgroundModeIndex();
 			}
-			this.BorderColorButton.IsEnabled = (this.document.CurrentBackgroundMode == AlternatingMode.Value1);
-			this.backgroundSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
+			this.BackgroundColorButton.IsEnabled = (this.document.CurrentBackgroundMode == AlternatingMode.Value1);
+			this.BackgroundColorSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
 			if (this.document.NeedsGeneration)
 			{
-				this.ZoomBorder.Visibility = Visibility.Visible;
-				this.PageSizeLabel.Content = "";
+				this.GenerateBorder.Visibility = Visibility.Visible;
+				this.UsageLabel.Content = "";
 				this.StatusBorder.Visibility = Visibility.Collapsed;
 			}
 			else
 			{
-				this.ZoomBorder.Visibility = Visibility.Collapsed;
-				this.PageSizeLabel.Content = this.document.GetUsageText();
+				this.GenerateBorder.Visibility = Visibility.Collapsed;
+				this.UsageLabel.Content = this.document.GetUsageText();
 				this.StatusBorder.Visibility = Visibility.Visible;
 			}
 			this.UpdatePictureCountLabel();
-			// The crop button (ZoomInButton) shows only for a selected grid or hexagon cell, and
+			// The crop button shows only for a selected grid or hexagon cell, and
 			// the delete and move buttons only for a selected freeform tile.
-			this.ZoomInButton.Visibility = ((!this.document.HasSelectedGridCell()) ? Visibility.Collapsed : Visibility.Visible);
+			this.CropButton.Visibility = ((!this.document.HasSelectedGridCell()) ? Visibility.Collapsed : Visibility.Visible);
 			if (this.document.HasSelectedTile())
 			{
-				this.ZoomOutButton.Visibility = Visibility.Visible;
-				this.ZoomResetButton.Visibility = Visibility.Visible;
-				this.FitButton.Visibility = Visibility.Visible;
+				this.DeleteButton.Visibility = Visibility.Visible;
+				this.MoveUpButton.Visibility = Visibility.Visible;
+				this.MoveDownButton.Visibility = Visibility.Visible;
 			}
 			else
 			{
-				this.ZoomOutButton.Visibility = Visibility.Collapsed;
-				this.ZoomResetButton.Visibility = Visibility.Collapsed;
-				this.FitButton.Visibility = Visibility.Collapsed;
+				this.DeleteButton.Visibility = Visibility.Collapsed;
+				this.MoveUpButton.Visibility = Visibility.Collapsed;
+				this.MoveDownButton.Visibility = Visibility.Collapsed;
 			}
 			this.isUpdatingControls = false;
 		}

@@ -174,8 +174,8 @@ namespace Collage
 
         public void UpdateUndoRedoMenus()
         {
-            this.FileMenuItem.IsEnabled = (this.undoStack.Count > 0);
-            this.HelpMenuItem.IsEnabled = (this.redoStack.Count > 0);
+            this.UndoMenuItem.IsEnabled = (this.undoStack.Count > 0);
+            this.RedoMenuItem.IsEnabled = (this.redoStack.Count > 0);
         }
 
         private void zoomView_MouseMove(object sender, MouseEventArgs e)
@@ -310,10 +310,10 @@ namespace Collage
             this.MainMenu.Items.Add(fileMenu);
 
             MenuItem editMenu = new MenuItem { Header = "_Edit" };
-            this.FileMenuItem = new MenuItem { Command = ApplicationCommands.Undo };
-            editMenu.Items.Add(this.FileMenuItem);
-            this.HelpMenuItem = new MenuItem { Command = ApplicationCommands.Redo };
-            editMenu.Items.Add(this.HelpMenuItem);
+            this.UndoMenuItem = new MenuItem { Command = ApplicationCommands.Undo };
+            editMenu.Items.Add(this.UndoMenuItem);
+            this.RedoMenuItem = new MenuItem { Command = ApplicationCommands.Redo };
+            editMenu.Items.Add(this.RedoMenuItem);
             this.MainMenu.Items.Add(editMenu);
 
             MenuItem helpMenu = new MenuItem { Header = "_Help" };
@@ -347,19 +347,19 @@ namespace Collage
             Grid.SetColumn(this.mainTabs, 0);
             this.MainGrid.Children.Add(this.mainTabs);
 
-            this.FileTab = new TabItem { Header = "Pictures" };
+            this.PicturesTab = new TabItem { Header = "Pictures" };
             DockPanel picturesPanel = new DockPanel();
             StackPanel pictureButtons = new StackPanel { Orientation = Orientation.Horizontal };
             DockPanel.SetDock(pictureButtons, Dock.Top);
-            this.OpenButton = new Button { Content = "Add Pictures" };
-            this.OpenButton.Click += new RoutedEventHandler(this.addImagesButtonClicked);
-            pictureButtons.Children.Add(this.OpenButton);
-            this.PageSizeBox = new ComboBox { MinWidth = 100.0, ItemsSource = new string[] { "Sample Pictures", "200 Sample Pictures", "Flower Pictures", "Dog Pictures" }, SelectedIndex = 0 };
-            this.PageSizeBox.SelectionChanged += new SelectionChangedEventHandler(this.addSampleTilePictures);
-            pictureButtons.Children.Add(this.PageSizeBox);
-            this.SaveButton = new Button { Content = "Remove" };
-            this.SaveButton.Click += new RoutedEventHandler(this.removeImageButtonClicked);
-            pictureButtons.Children.Add(this.SaveButton);
+            this.AddImagesButton = new Button { Content = "Add Pictures" };
+            this.AddImagesButton.Click += new RoutedEventHandler(this.addImagesButtonClicked);
+            pictureButtons.Children.Add(this.AddImagesButton);
+            this.SamplePicturesBox = new ComboBox { MinWidth = 100.0, ItemsSource = new string[] { "Sample Pictures", "200 Sample Pictures", "Flower Pictures", "Dog Pictures" }, SelectedIndex = 0 };
+            this.SamplePicturesBox.SelectionChanged += new SelectionChangedEventHandler(this.addSampleTilePictures);
+            pictureButtons.Children.Add(this.SamplePicturesBox);
+            this.RemoveImagesButton = new Button { Content = "Remove" };
+            this.RemoveImagesButton.Click += new RoutedEventHandler(this.removeImageButtonClicked);
+            pictureButtons.Children.Add(this.RemoveImagesButton);
             picturesPanel.Children.Add(pictureButtons);
             this.CountLabel = new Label();
             DockPanel.SetDock(this.CountLabel, Dock.Bottom);
@@ -374,16 +374,16 @@ namespace Collage
             this.PictureList.KeyDown += new KeyEventHandler(this.imageBrowser_KeyDown);
             this.PictureList.MouseMove += new MouseEventHandler(this.imageBrowser_MouseMove);
             picturesPanel.Children.Add(this.PictureList);
-            this.FileTab.Content = picturesPanel;
-            this.mainTabs.Items.Add(this.FileTab);
+            this.PicturesTab.Content = picturesPanel;
+            this.mainTabs.Items.Add(this.PicturesTab);
 
             this.LayoutTab = new TabItem { Header = "Layout" };
             StackPanel layoutPanel = new StackPanel();
 
             layoutPanel.Children.Add(new Label { Content = "Size" });
-            this.LayoutTypeBox = new ComboBox();
-            this.LayoutTypeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageSize);
-            layoutPanel.Children.Add(this.LayoutTypeBox);
+            this.PaperSizeBox = new ComboBox();
+            this.PaperSizeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageSize);
+            layoutPanel.Children.Add(this.PaperSizeBox);
             Button customSizeButton = new Button { Content = "Custom Size..." };
             customSizeButton.Click += new RoutedEventHandler(this.setCustomSize);
             layoutPanel.Children.Add(customSizeButton);
@@ -396,56 +396,56 @@ namespace Collage
             layoutPanel.Children.Add(this.VerticalRadio);
 
             layoutPanel.Children.Add(new Label { Content = "Collage Type" });
-            this.ColumnsBox = new ComboBox { ItemsSource = new string[] { "Freeform", "Grid", "Circles", "Hexagons (Flat)", "Hexagons (Pointy)", "Diamonds" } };
-            this.ColumnsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageType);
-            layoutPanel.Children.Add(this.ColumnsBox);
+            this.CollageTypeBox = new ComboBox { ItemsSource = new string[] { "Freeform", "Grid", "Circles", "Hexagons (Flat)", "Hexagons (Pointy)", "Diamonds" } };
+            this.CollageTypeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCollageType);
+            layoutPanel.Children.Add(this.CollageTypeBox);
 
-            this.ColumnsPanel = new StackPanel();
-            this.ColumnsPanel.Children.Add(new Label { Content = "Placement" });
-            this.RowsBox = new ComboBox { ItemsSource = new string[] { "Fill Shape", "Outline Shape", "Fill All Shades" } };
-            this.RowsBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellPlacement);
-            this.ColumnsPanel.Children.Add(this.RowsBox);
-            layoutPanel.Children.Add(this.ColumnsPanel);
+            this.PlacementPanel = new StackPanel();
+            this.PlacementPanel.Children.Add(new Label { Content = "Placement" });
+            this.PlacementBox = new ComboBox { ItemsSource = new string[] { "Fill Shape", "Outline Shape", "Fill All Shades" } };
+            this.PlacementBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellPlacement);
+            this.PlacementPanel.Children.Add(this.PlacementBox);
+            layoutPanel.Children.Add(this.PlacementPanel);
 
-            this.RowsPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            this.AddPicturesButton = new Button { Content = "+" };
-            this.AddPicturesButton.Click += new RoutedEventHandler(this.increasePositions);
-            this.RowsPanel.Children.Add(this.AddPicturesButton);
-            this.RemovePicturesButton = new Button { Content = "-" };
-            this.RemovePicturesButton.Click += new RoutedEventHandler(this.decreasePositions);
-            this.RowsPanel.Children.Add(this.RemovePicturesButton);
-            this.MoveUpButton = new Button { Content = "++" };
-            this.MoveUpButton.Click += new RoutedEventHandler(this.fastIncreasePositions);
-            this.RowsPanel.Children.Add(this.MoveUpButton);
-            this.MoveDownButton = new Button { Content = "--" };
-            this.MoveDownButton.Click += new RoutedEventHandler(this.fastDecreasePositions);
-            this.RowsPanel.Children.Add(this.MoveDownButton);
-            layoutPanel.Children.Add(this.RowsPanel);
+            this.PositionsPanel = new StackPanel { Orientation = Orientation.Horizontal };
+            this.IncreasePositionsButton = new Button { Content = "+" };
+            this.IncreasePositionsButton.Click += new RoutedEventHandler(this.increasePositions);
+            this.PositionsPanel.Children.Add(this.IncreasePositionsButton);
+            this.DecreasePositionsButton = new Button { Content = "-" };
+            this.DecreasePositionsButton.Click += new RoutedEventHandler(this.decreasePositions);
+            this.PositionsPanel.Children.Add(this.DecreasePositionsButton);
+            this.FastIncreasePositionsButton = new Button { Content = "++" };
+            this.FastIncreasePositionsButton.Click += new RoutedEventHandler(this.fastIncreasePositions);
+            this.PositionsPanel.Children.Add(this.FastIncreasePositionsButton);
+            this.FastDecreasePositionsButton = new Button { Content = "--" };
+            this.FastDecreasePositionsButton.Click += new RoutedEventHandler(this.fastDecreasePositions);
+            this.PositionsPanel.Children.Add(this.FastDecreasePositionsButton);
+            layoutPanel.Children.Add(this.PositionsPanel);
 
             this.GridOptionsPanel = new StackPanel();
             this.GridOptionsPanel.Children.Add(new Label { Content = "Cell Size" });
-            this.GridStyleBox = new ComboBox { ItemsSource = new string[] { "1:1", "4:3", "3:4", "3:2", "2:3", "16:9", "9:16", "2:1", "1:2" } };
-            this.GridStyleBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellSize);
-            this.GridOptionsPanel.Children.Add(this.GridStyleBox);
+            this.CellSizeBox = new ComboBox { ItemsSource = new string[] { "1:1", "4:3", "3:4", "3:2", "2:3", "16:9", "9:16", "2:1", "1:2" } };
+            this.CellSizeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeCellSize);
+            this.GridOptionsPanel.Children.Add(this.CellSizeBox);
             layoutPanel.Children.Add(this.GridOptionsPanel);
 
-            this.SpacingPanel = new StackPanel();
-            this.SpacingPanel.Children.Add(new Label { Content = "Photo Size" });
-            this.SpacingSlider = new Slider { Minimum = 0.5, Maximum = 1.5 };
-            this.SpacingSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoSize);
-            this.SpacingPanel.Children.Add(this.SpacingSlider);
-            layoutPanel.Children.Add(this.SpacingPanel);
+            this.PhotoSizePanel = new StackPanel();
+            this.PhotoSizePanel.Children.Add(new Label { Content = "Photo Size" });
+            this.PhotoSizeSlider = new Slider { Minimum = 0.5, Maximum = 1.5 };
+            this.PhotoSizeSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoSize);
+            this.PhotoSizePanel.Children.Add(this.PhotoSizeSlider);
+            layoutPanel.Children.Add(this.PhotoSizePanel);
 
-            this.MarginPanel = new StackPanel();
-            this.MarginPanel.Children.Add(new Label { Content = "Photo Rotation" });
-            this.MarginSlider = new Slider { Minimum = 0.0, Maximum = 70.0 };
-            this.MarginSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoRotation);
-            this.MarginPanel.Children.Add(this.MarginSlider);
+            this.PhotoRotationPanel = new StackPanel();
+            this.PhotoRotationPanel.Children.Add(new Label { Content = "Photo Rotation" });
+            this.PhotoRotationSlider = new Slider { Minimum = 0.0, Maximum = 70.0 };
+            this.PhotoRotationSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePilePhotoRotation);
+            this.PhotoRotationPanel.Children.Add(this.PhotoRotationSlider);
             Button invertButton = new Button { Content = "Invert Shape" };
             invertButton.Click += new RoutedEventHandler(this.invertShape);
             layoutPanel.Children.Add(invertButton);
-            this.backgroundOptions = new OverlayRenderHost { Height = 150.0 };
-            layoutPanel.Children.Add(this.backgroundOptions);
+            this.shapePreview = new OverlayRenderHost { Height = 150.0 };
+            layoutPanel.Children.Add(this.shapePreview);
             StackPanel shapeButtons = new StackPanel { Orientation = Orientation.Horizontal };
             Button standardShapeButton = new Button { Content = "Shape" };
             standardShapeButton.Click += new RoutedEventHandler(this.selectStandardShapeStart);
@@ -460,43 +460,43 @@ namespace Collage
             drawShapeButton.Click += new RoutedEventHandler(this.drawEditShapeStart);
             shapeButtons.Children.Add(drawShapeButton);
             layoutPanel.Children.Add(shapeButtons);
-            layoutPanel.Children.Add(this.MarginPanel);
+            layoutPanel.Children.Add(this.PhotoRotationPanel);
 
             this.BackgroundLabel = new Label();
             layoutPanel.Children.Add(this.BackgroundLabel);
 
-            this.BackgroundPanel = new StackPanel();
-            this.BackgroundPanel.Children.Add(new Label { Content = "Spacing" });
-            this.BorderWidthSlider = new Slider { Minimum = 0.0, Maximum = 0.2 };
-            this.BorderWidthSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeCellSpacing);
-            this.BackgroundPanel.Children.Add(this.BorderWidthSlider);
+            this.CellSpacingPanel = new StackPanel();
+            this.CellSpacingPanel.Children.Add(new Label { Content = "Spacing" });
+            this.CellSpacingSlider = new Slider { Minimum = 0.0, Maximum = 0.2 };
+            this.CellSpacingSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeCellSpacing);
+            this.CellSpacingPanel.Children.Add(this.CellSpacingSlider);
+            layoutPanel.Children.Add(this.CellSpacingPanel);
+
+            this.BackgroundPanel = new StackPanel { Orientation = Orientation.Horizontal };
+            this.BackgroundPanel.Children.Add(new Label { Content = "Background" });
+            this.BackgroundModeBox = new ComboBox { MinWidth = 80.0, ItemsSource = new string[] { "Color", "Transparent" } };
+            this.BackgroundModeBox.SelectionChanged += new SelectionChangedEventHandler(this.changeBackgroundIs);
+            this.BackgroundPanel.Children.Add(this.BackgroundModeBox);
+            this.BackgroundColorButton = new Button { Content = "Color..." };
+            this.BackgroundColorButton.Click += new RoutedEventHandler(this.changeBackgroundColor);
+            this.BackgroundPanel.Children.Add(this.BackgroundColorButton);
+            this.BackgroundColorSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
+            this.BackgroundPanel.Children.Add(this.BackgroundColorSwatch);
             layoutPanel.Children.Add(this.BackgroundPanel);
 
-            this.BorderPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            this.BorderPanel.Children.Add(new Label { Content = "Background" });
-            this.BorderColorBox = new ComboBox { MinWidth = 80.0, ItemsSource = new string[] { "Color", "Transparent" } };
-            this.BorderColorBox.SelectionChanged += new SelectionChangedEventHandler(this.changeBackgroundIs);
-            this.BorderPanel.Children.Add(this.BorderColorBox);
-            this.BorderColorButton = new Button { Content = "Color..." };
-            this.BorderColorButton.Click += new RoutedEventHandler(this.changeBackgroundColor);
-            this.BorderPanel.Children.Add(this.BorderColorButton);
-            this.backgroundSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
-            this.BorderPanel.Children.Add(this.backgroundSwatch);
-            layoutPanel.Children.Add(this.BorderPanel);
-
-            this.BackgroundColorPanel = new StackPanel();
-            this.BackgroundColorPanel.Children.Add(new Label { Content = "Border Width" });
-            this.BackgroundOpacitySlider = new Slider { Minimum = 0.0, Maximum = 0.15 };
-            this.BackgroundOpacitySlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePileBorderWidth);
-            this.BackgroundColorPanel.Children.Add(this.BackgroundOpacitySlider);
+            this.BorderPanel = new StackPanel();
+            this.BorderPanel.Children.Add(new Label { Content = "Border Width" });
+            this.BorderWidthSlider = new Slider { Minimum = 0.0, Maximum = 0.15 };
+            this.BorderWidthSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changePileBorderWidth);
+            this.BorderPanel.Children.Add(this.BorderWidthSlider);
             StackPanel borderColorRow = new StackPanel { Orientation = Orientation.Horizontal };
-            this.BackgroundColorButton = new Button { Content = "Border Color..." };
-            this.BackgroundColorButton.Click += new RoutedEventHandler(this.changeBorderColor);
-            borderColorRow.Children.Add(this.BackgroundColorButton);
-            this.BackgroundSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
-            borderColorRow.Children.Add(this.BackgroundSwatch);
-            this.BackgroundColorPanel.Children.Add(borderColorRow);
-            layoutPanel.Children.Add(this.BackgroundColorPanel);
+            this.BorderColorButton = new Button { Content = "Border Color..." };
+            this.BorderColorButton.Click += new RoutedEventHandler(this.changeBorderColor);
+            borderColorRow.Children.Add(this.BorderColorButton);
+            this.BorderColorSwatch = new Rectangle { Width = 20.0, Height = 20.0, Stroke = Brushes.Black };
+            borderColorRow.Children.Add(this.BorderColorSwatch);
+            this.BorderPanel.Children.Add(borderColorRow);
+            layoutPanel.Children.Add(this.BorderPanel);
 
             this.ShadowPanel = new StackPanel();
             this.ShadowCheck = new CheckBox { Content = "Shadow" };
@@ -504,17 +504,17 @@ namespace Collage
             this.ShadowCheck.Unchecked += new RoutedEventHandler(this.changeDrawShadow);
             this.ShadowPanel.Children.Add(this.ShadowCheck);
             this.ShadowPanel.Children.Add(new Label { Content = "X Offset" });
-            this.ShadowOffsetSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
-            this.ShadowOffsetSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
-            this.ShadowPanel.Children.Add(this.ShadowOffsetSlider);
+            this.ShadowXOffsetSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
+            this.ShadowXOffsetSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
+            this.ShadowPanel.Children.Add(this.ShadowXOffsetSlider);
             this.ShadowPanel.Children.Add(new Label { Content = "Y Offset" });
-            this.ShadowBlurSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
-            this.ShadowBlurSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
-            this.ShadowPanel.Children.Add(this.ShadowBlurSlider);
+            this.ShadowYOffsetSlider = new Slider { Minimum = -1.0, Maximum = 1.0 };
+            this.ShadowYOffsetSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
+            this.ShadowPanel.Children.Add(this.ShadowYOffsetSlider);
             this.ShadowPanel.Children.Add(new Label { Content = "Blur" });
-            this.ShadowBlurSlider2 = new Slider { Minimum = 0.0, Maximum = 1.0 };
-            this.ShadowBlurSlider2.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
-            this.ShadowPanel.Children.Add(this.ShadowBlurSlider2);
+            this.ShadowBlurSlider = new Slider { Minimum = 0.0, Maximum = 1.0 };
+            this.ShadowBlurSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
+            this.ShadowPanel.Children.Add(this.ShadowBlurSlider);
             layoutPanel.Children.Add(this.ShadowPanel);
 
             this.LayoutTab.Content = new ScrollViewer { Content = layoutPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
@@ -529,8 +529,8 @@ namespace Collage
             Grid.SetColumn(workArea, 1);
             this.MainGrid.Children.Add(workArea);
 
-            this.PreviewBorder = new Border();
-            Grid.SetRow(this.PreviewBorder, 0);
+            this.ToolbarBorder = new Border();
+            Grid.SetRow(this.ToolbarBorder, 0);
             StackPanel toolbar = new StackPanel { Orientation = Orientation.Horizontal };
             Button toolbarAddButton = new Button { Content = "Add Pictures" };
             toolbarAddButton.Click += new RoutedEventHandler(this.addImagesButtonClickedFromToolbar);
@@ -547,8 +547,8 @@ namespace Collage
             this.ExportButton = new Button { Content = "Buy" };
             this.ExportButton.Click += new RoutedEventHandler(this.PurchaseTurboCollage_Click);
             toolbar.Children.Add(this.ExportButton);
-            this.PreviewBorder.Child = toolbar;
-            workArea.Children.Add(this.PreviewBorder);
+            this.ToolbarBorder.Child = toolbar;
+            workArea.Children.Add(this.ToolbarBorder);
 
             this.CanvasBorder = new Border();
             Grid.SetRow(this.CanvasBorder, 1);
@@ -562,33 +562,33 @@ namespace Collage
             this.CanvasBorder.Child = this.CollageView;
             workArea.Children.Add(this.CanvasBorder);
 
-            this.ZoomBorder = new Border { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
-            Grid.SetRow(this.ZoomBorder, 1);
+            this.GenerateBorder = new Border { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetRow(this.GenerateBorder, 1);
             Button generateButton = new Button { Content = "Generate Collage" };
             generateButton.Click += new RoutedEventHandler(this.generateMosaicLayout);
-            this.ZoomBorder.Child = generateButton;
-            workArea.Children.Add(this.ZoomBorder);
+            this.GenerateBorder.Child = generateButton;
+            workArea.Children.Add(this.GenerateBorder);
 
             this.StatusBorder = new Border();
             Grid.SetRow(this.StatusBorder, 2);
             StackPanel canvasStatus = new StackPanel { Orientation = Orientation.Horizontal };
-            this.PageSizeLabel = new Label();
-            canvasStatus.Children.Add(this.PageSizeLabel);
+            this.UsageLabel = new Label();
+            canvasStatus.Children.Add(this.UsageLabel);
             Button statusGenerateButton = new Button { Content = "Generate" };
             statusGenerateButton.Click += new RoutedEventHandler(this.generateMosaicLayout);
             canvasStatus.Children.Add(statusGenerateButton);
-            this.ZoomInButton = new Button { Content = "Crop" };
-            this.ZoomInButton.Click += new RoutedEventHandler(this.cropSelectedImage);
-            canvasStatus.Children.Add(this.ZoomInButton);
-            this.ZoomOutButton = new Button { Content = "Delete" };
-            this.ZoomOutButton.Click += new RoutedEventHandler(this.deleteSelectedInPileShapeCollage);
-            canvasStatus.Children.Add(this.ZoomOutButton);
-            this.ZoomResetButton = new Button { Content = "Move Up" };
-            this.ZoomResetButton.Click += new RoutedEventHandler(this.moveUpSelectedInPileShapeCollage);
-            canvasStatus.Children.Add(this.ZoomResetButton);
-            this.FitButton = new Button { Content = "Move Down" };
-            this.FitButton.Click += new RoutedEventHandler(this.moveDownSelectedInPileShapeCollage);
-            canvasStatus.Children.Add(this.FitButton);
+            this.CropButton = new Button { Content = "Crop" };
+            this.CropButton.Click += new RoutedEventHandler(this.cropSelectedImage);
+            canvasStatus.Children.Add(this.CropButton);
+            this.DeleteButton = new Button { Content = "Delete" };
+            this.DeleteButton.Click += new RoutedEventHandler(this.deleteSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.DeleteButton);
+            this.MoveUpButton = new Button { Content = "Move Up" };
+            this.MoveUpButton.Click += new RoutedEventHandler(this.moveUpSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.MoveUpButton);
+            this.MoveDownButton = new Button { Content = "Move Down" };
+            this.MoveDownButton.Click += new RoutedEventHandler(this.moveDownSelectedInPileShapeCollage);
+            canvasStatus.Children.Add(this.MoveDownButton);
             this.StatusBorder.Child = canvasStatus;
             workArea.Children.Add(this.StatusBorder);
 

@@ -406,10 +406,10 @@ namespace Collage
         private void changeCollageSize(object obj, SelectionChangedEventArgs ea)
         {
             if (this.isUpdatingControls) { return; }
-            if (this.LayoutTypeBox.SelectedIndex < 0) { return; }
+            if (this.PaperSizeBox.SelectedIndex < 0) { return; }
             // paperSizes is indexed by the combo box selection, so its order must match the box's
             // items.
-            PaperSize collageProfile = (PaperSize)this.paperSizes[this.LayoutTypeBox.SelectedIndex];
+            PaperSize collageProfile = (PaperSize)this.paperSizes[this.PaperSizeBox.SelectedIndex];
             if (collageProfile.IsCustomSize) {
                 this.OpenCustomSizeDialog();
             }
@@ -465,9 +465,9 @@ namespace Collage
         private void changeCellSize(object obj, SelectionChangedEventArgs ea)
         {
             if (this.isUpdatingControls) { return; }
-            if (this.GridStyleBox.SelectedIndex < 0) { return; }
+            if (this.CellSizeBox.SelectedIndex < 0) { return; }
             this.MarkDocumentDirty(true, false, "changeCellSize");
-            ((MosaicGridLayout)this.document).SetAspectRatioPreset(this.GridStyleBox.SelectedIndex);
+            ((MosaicGridLayout)this.document).SetAspectRatioPreset(this.CellSizeBox.SelectedIndex);
 
             this.RefreshOverlayCanvas();
             this.CollageView.InvalidateVisual();
@@ -478,23 +478,23 @@ namespace Collage
         private void changeCellPlacement(object obj, SelectionChangedEventArgs ea)
         {
             if (this.isUpdatingControls) { return; }
-            if (this.RowsBox.SelectedIndex < 0) { return; }
+            if (this.PlacementBox.SelectedIndex < 0) { return; }
             // Choosing the placement already in effect returns before the document is marked
             // dirty. This compares the index with the enum's integer value.
-            if (this.RowsBox.SelectedIndex == (int)this.document.FillStyle)
+            if (this.PlacementBox.SelectedIndex == (int)this.document.FillStyle)
                 return;
             this.MarkDocumentDirty(true, false, "changeCellPlacement");
             // Indexes 0, 1 and 2 map to Value0, Value1 and Value2. Any other index marks the
             // document dirty but leaves the alignment as it was.
-            if (this.RowsBox.SelectedIndex == 0) {
+            if (this.PlacementBox.SelectedIndex == 0) {
                 this.document.FillStyle = TripleState.Value0;
             }
             else {
-                if (this.RowsBox.SelectedIndex == 1) {
+                if (this.PlacementBox.SelectedIndex == 1) {
                     this.document.FillStyle = TripleState.Value1;
                 }
                 else {
-                    if (this.RowsBox.SelectedIndex == 2) {
+                    if (this.PlacementBox.SelectedIndex == 2) {
                         this.document.FillStyle = TripleState.Value2;
                     }
                 }
@@ -566,7 +566,7 @@ namespace Collage
             // Slider handlers pass true as MarkDocumentDirty's second argument and only
             // invalidate. They call neither UpdateControlsFromCollage nor NotifyEditFinished.
             this.MarkDocumentDirty(true, true, "changePilePhotoSize");
-            ((FreeformMosaicLayout)this.document).PictureSizeFactor = this.SpacingSlider.Value;
+            ((FreeformMosaicLayout)this.document).PictureSizeFactor = this.PhotoSizeSlider.Value;
             this.CollageView.InvalidateVisual();
         } //region changePilePhotoSize
 
@@ -574,7 +574,7 @@ namespace Collage
         {
             if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changePilePhotoRotation");
-            ((FreeformMosaicLayout)this.document).RotationRange = (int)this.MarginSlider.Value;
+            ((FreeformMosaicLayout)this.document).RotationRange = (int)this.PhotoRotationSlider.Value;
             ((FreeformMosaicLayout)this.document).RandomizeRotations();
             this.CollageView.InvalidateVisual();
         } //region changePilePhotoRotation
@@ -585,7 +585,7 @@ namespace Collage
         {
             if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changePileBorderWidth");
-            ((FreeformMosaicLayout)this.document).BorderWidthFactor = this.BackgroundOpacitySlider.Value;
+            ((FreeformMosaicLayout)this.document).BorderWidthFactor = this.BorderWidthSlider.Value;
             this.CollageView.InvalidateVisual();
         } //region changePileBorderWidth
 
@@ -604,7 +604,7 @@ namespace Collage
             if (colorPicker.ShowDialog() == true) {
                 ((FreeformMosaicLayout)this.document).BorderColor = colorPicker.SelectedColor;
                 this.CollageView.InvalidateVisual();
-                this.BackgroundSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).BorderColor);
+                this.BorderColorSwatch.Fill = new SolidColorBrush(((FreeformMosaicLayout)this.document).BorderColor);
             }
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();
@@ -614,22 +614,22 @@ namespace Collage
         {
             if (this.isUpdatingControls) { return; }
             this.MarkDocumentDirty(true, true, "changeCellSpacing");
-            ((GridLayoutBase)this.document).CellSpacing = this.BorderWidthSlider.Value;
+            ((GridLayoutBase)this.document).CellSpacing = this.CellSpacingSlider.Value;
             this.CollageView.InvalidateVisual();
         } //region changeCellSpacing
 
         private void changeBackgroundIs(object obj, SelectionChangedEventArgs ea)
         {
             if (this.isUpdatingControls) { return; }
-            if (this.BorderColorBox.SelectedIndex < 0) { return; }
+            if (this.BackgroundModeBox.SelectedIndex < 0) { return; }
             this.MarkDocumentDirty(true, false, "changeBackgroundIs");
             // Index 0 maps to Value1 and index 1 to Value3. Any other index marks the document
             // dirty but leaves the mode unchanged.
-            if (this.BorderColorBox.SelectedIndex == 0) {
+            if (this.BackgroundModeBox.SelectedIndex == 0) {
                 this.document.CurrentBackgroundMode = AlternatingMode.Value1;
             }
             else {
-                if (this.BorderColorBox.SelectedIndex == 1) {
+                if (this.BackgroundModeBox.SelectedIndex == 1) {
                     this.document.CurrentBackgroundMode = AlternatingMode.Value3;
                 }
             }
@@ -653,7 +653,7 @@ namespace Collage
             if (isSelected.HasValue && isSelected.Value) {
                 this.document.BackgroundColor = colorPicker.SelectedColor;
                 this.CollageView.InvalidateVisual();
-                this.backgroundSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
+                this.BackgroundColorSwatch.Fill = new SolidColorBrush(this.document.BackgroundColor);
             }
             this.UpdateControlsFromCollage();
             this.NotifyEditFinished();

@@ -90,12 +90,12 @@ namespace Collage
 		}
 		private void FillPaperSizeBox() 
 		{
-			this.LayoutTypeBox.Items.Clear();
+			this.PaperSizeBox.Items.Clear();
 			foreach (PaperSize info in this.paperSizes)
 			{
 				var comboBoxItem = new System.Windows.Controls.ComboBoxItem();
 				comboBoxItem.Content = info.DisplayText;
-				this.LayoutTypeBox.Items.Add(comboBoxItem);
+				this.PaperSizeBox.Items.Add(comboBoxItem);
 			}
 		}
 		#endregion
@@ -224,7 +224,7 @@ namespace Collage
 		#endregion
 		
 		public void RefreshShapePreview() {
-			backgroundOptions.InvalidateVisual();
+			shapePreview.InvalidateVisual();
 		}
 		#region add image files
 
@@ -283,8 +283,8 @@ namespace Collage
 				return;
 			string exeAssemblyPath = Assembly.GetExecutingAssembly().Location;
 			AppUtilities.Log("exepath:"+exeAssemblyPath);
-			int sampleTilesIndexSelected = this.PageSizeBox.SelectedIndex;
-			this.PageSizeBox.SelectedIndex = 0;
+			int sampleTilesIndexSelected = this.SamplePicturesBox.SelectedIndex;
+			this.SamplePicturesBox.SelectedIndex = 0;
 			
 			if (exeAssemblyPath != null && exeAssemblyPath.Trim().Length > 0) {
 				string overallAppContainerDirectory = System.IO.Directory.GetParent(exeAssemblyPath).FullName;
@@ -385,14 +385,14 @@ namespace Collage
 				return;
 			CollageBase toAdd = null;
 
-			if (ColumnsBox.SelectedIndex == 1) {
+			if (CollageTypeBox.SelectedIndex == 1) {
 				if (!document.StyleName.Equals(AppConstants.GridLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGridLayout();
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 3) {
+			} else if (CollageTypeBox.SelectedIndex == 3) {
 				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
@@ -404,7 +404,7 @@ namespace Collage
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 4) {
+			} else if (CollageTypeBox.SelectedIndex == 4) {
 				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
@@ -416,7 +416,7 @@ namespace Collage
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 2) {
+			} else if (CollageTypeBox.SelectedIndex == 2) {
 				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
@@ -428,7 +428,7 @@ namespace Collage
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 5) {
+			} else if (CollageTypeBox.SelectedIndex == 5) {
 				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
@@ -440,7 +440,7 @@ namespace Collage
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 6) {
+			} else if (CollageTypeBox.SelectedIndex == 6) {
 				if (!document.StyleName.Equals(AppConstants.HexagonLayoutName)) {
 					MarkDocumentDirty(true, false, "changeCollageType");
 					toAdd = new MosaicGenerator();
@@ -452,7 +452,7 @@ namespace Collage
 				} else {
 					return;
 				}
-			} else if (ColumnsBox.SelectedIndex == 0) {
+			} else if (CollageTypeBox.SelectedIndex == 0) {
 				if (document.StyleName.Equals(AppConstants.FreeformLayoutName)) {
 					return;
 				} else {
