@@ -340,7 +340,7 @@ namespace Collage
         public static RenderTargetBitmap RenderOnWhiteBackground(BitmapSource image)
         {
             Rect rect = new Rect(0.0, 0.0, image.PixelWidth, image.PixelHeight);
-            RenderTargetBitmap bitmap = new RenderTargetBitmap(image.PixelWidth, image.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
+            RenderTargetBitmap bitmap = new RenderTargetBitmap(image.PixelWidth, image.PixelHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen())
             {

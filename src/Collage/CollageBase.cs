@@ -418,7 +418,7 @@ namespace Collage
             {
                 mask[i + 3] = (byte)(255 - pixels[i + 3]);
             }
-            BitmapSource maskSource = BitmapSource.Create(bitmap.PixelWidth, bitmap.PixelHeight, 96, 96, PixelFormats.Pbgra32, null, mask, bitmap.PixelWidth * 4);
+            BitmapSource maskSource = BitmapSource.Create(bitmap.PixelWidth, bitmap.PixelHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32, null, mask, bitmap.PixelWidth * 4);
             RenderTargetBitmap maskBitmap = CreateThumbnailBitmap();
             DrawingVisual maskVisual = new DrawingVisual();
             using (DrawingContext dc = maskVisual.RenderOpen())
@@ -692,9 +692,9 @@ namespace Collage
         {
             if (Width > Height)
             {
-                return new RenderTargetBitmap(longSide, (int)(longSide * (Height / (double)Width)), 96, 96, PixelFormats.Pbgra32);
+                return new RenderTargetBitmap(longSide, (int)(longSide * (Height / (double)Width)), AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32);
             }
-            return new RenderTargetBitmap((int)(longSide * (Width / (double)Height)), longSide, 96, 96, PixelFormats.Pbgra32);
+            return new RenderTargetBitmap((int)(longSide * (Width / (double)Height)), longSide, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32);
         }
 
         /// <summary>

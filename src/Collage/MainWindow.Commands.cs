@@ -358,16 +358,16 @@ namespace Collage
 			AppUtilities.Log("Number Of Fragments:" + fragmentCount);
 			// The fractional quality is scaled to LibJpeg's 0–100 range, and anything outside is
 			// clamped. For example, 0.85 becomes 85 and 1.2 becomes 100.
-			int jpegQuality = (int)(quality * 100.0);
+			int jpegQuality = (int)(quality * AppConstants.MaxPercentage);
 			if (jpegQuality < 0)
 			{
 				jpegQuality = 0;
 			}
 			else
 			{
-				if (jpegQuality > 100)
+				if (jpegQuality > AppConstants.MaxPercentage)
 				{
-					jpegQuality = 100;
+					jpegQuality = AppConstants.MaxPercentage;
 				}
 			}
 			FileStream fileStream = null;
@@ -395,7 +395,7 @@ namespace Collage
 					JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
 					// The intermediate WPF encoding always uses the top quality level. The user's
 					// quality is applied only by the LibJpeg re-encode, through jpeg_set_quality.
-					jpegBitmapEncoder.QualityLevel = 100;
+					jpegBitmapEncoder.QualityLevel = AppConstants.MaxPercentage;
 					ColorContext colorContext = new ColorContext(PixelFormats.Pbgra32);
 					List<ColorContext> list = new List<ColorContext>();
 					list.Add(colorContext);

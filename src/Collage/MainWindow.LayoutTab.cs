@@ -92,7 +92,7 @@ namespace Collage
 
             int bitmap_width = (int)(croppedBitmap.PixelWidth * 1.1);
             int bitmap_height = (int)(croppedBitmap.PixelHeight * 1.1);
-            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(bitmap_width, bitmap_height, 96.0, 96.0, PixelFormats.Pbgra32);
+            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(bitmap_width, bitmap_height, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
                 // The white fill is drawn first so the 10% margin reads as background, not
@@ -193,7 +193,7 @@ namespace Collage
         public void ApplyShapeFile(string fileName)
         {
             BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(fileName, false, 1000);
-            RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
+            RenderTargetBitmap bitmapRep = new RenderTargetBitmap(bitmapImage.PixelWidth, bitmapImage.PixelHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
                 drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, bitmapImage.PixelWidth, bitmapImage.PixelHeight)));

@@ -460,14 +460,14 @@ namespace Collage
                 Y = -(double)top
             };
             this.document.DrawCollage(drawingVisual, width, height, top, num, true, worker, progressStart, progressRange);
-            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap.Render(drawingVisual);
             return renderTargetBitmap;
         }
 
         private System.Windows.Media.Imaging.RenderTargetBitmap RenderFullImage(int width, int height, System.ComponentModel.BackgroundWorker worker)
         {
-            if (this.document.Resolution < 96)
+            if (this.document.Resolution < AppConstants.NinetySixDpi)
             {
                 System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, this.document.Resolution, this.document.Resolution, System.Windows.Media.PixelFormats.Pbgra32);
                 System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
@@ -477,9 +477,9 @@ namespace Collage
             }
             System.Windows.Media.DrawingVisual drawingVisual2 = new System.Windows.Media.DrawingVisual();
             this.document.DrawCollage(drawingVisual2, width, height, 0.0, height, true, worker, 5.0, 90.0);
-            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap2 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap2 = new System.Windows.Media.Imaging.RenderTargetBitmap(width, height, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap2.Render(drawingVisual2);
-            if (this.document.Resolution == 96)
+            if (this.document.Resolution == AppConstants.NinetySixDpi)
             {
                 return renderTargetBitmap2;
             }
@@ -507,7 +507,7 @@ namespace Collage
             if (format.Equals(AppConstants.JpegFilterLabel))
             {
                 bitmapEncoder = new System.Windows.Media.Imaging.JpegBitmapEncoder();
-                int num = (int)(100.0 * quality);
+                int num = (int)(AppConstants.MaxPercentage * quality);
                 if (num < 1)
                 {
                     num = 1;

@@ -214,8 +214,8 @@ namespace Collage
             // If either side is 100 or less, no desktop entry is added and the list is empty.
             using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero))
             {
-                primaryScreenWidth = primaryScreenWidth * graphics.DpiX / 96.0;
-                primaryScreenHeight = primaryScreenHeight * graphics.DpiY / 96.0;
+                primaryScreenWidth = primaryScreenWidth * graphics.DpiX / AppConstants.NinetySixDpi;
+                primaryScreenHeight = primaryScreenHeight * graphics.DpiY / AppConstants.NinetySixDpi;
             }
             if (primaryScreenWidth > 100.0 && primaryScreenHeight > 100.0)
             {

@@ -45,7 +45,7 @@ namespace Collage
                         array[num2 + 3] = 255;
                     }
                 }
-                System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapSource.Create(((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelWidth, ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32, null, array, num);
+                System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapSource.Create(((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelWidth, ((MainWindow)this.ParentWindow.Owner).ThresholdSourceBitmap.PixelHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32, null, array, num);
                 ((MainWindow)this.ParentWindow.Owner).ThresholdedBitmap = ((MainWindow)this.ParentWindow.Owner).CreateWorkingBitmap();
                 DrawingVisual drawingVisual = new DrawingVisual();
                 using (DrawingContext drawingContext2 = drawingVisual.RenderOpen())
