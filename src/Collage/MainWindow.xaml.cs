@@ -79,7 +79,7 @@ namespace Collage
 			return collageInfoToSet;
 		}
 		#endregion
-		#region Change-Tile-Shape
+		#region Paper-Sizes
 
 		public void LoadPaperSizes()
 		{
@@ -176,7 +176,7 @@ namespace Collage
 		}
 
 		#endregion	
-		#region Title-Click-Current-Design
+		#region Export-To-Temp-File
 		public string ExportToTempFile(int width, int height) {
 			AppUtilities.LogTime();
 
@@ -493,7 +493,7 @@ namespace Collage
 			RefreshShapePreview();
 		} 
 		#endregion
-		#region Tile-A-Single-Shape
+		#region Invert-And-Crop
 		private void todo (object sender, RoutedEventArgs e) {
 			
 		}
@@ -568,7 +568,7 @@ namespace Collage
 
 		#region Freeform-Shape-Layering
 		
-		#region Update-Sample-Shape-Demo
+		#region Freeform-Delete-And-Move
 		private void deleteSelectedInPileShapeCollage (object sender, RoutedEventArgs e) {
 			if (this.isUpdatingControls)
 				return;
@@ -605,7 +605,7 @@ namespace Collage
 			}
 		}
 		#endregion
-		#region freeform-saves
+		#region Generate
 		private void generateMosaicLayout(object sender, RoutedEventArgs e)
 		{
 			var analysisContext = new AnalysisWorkContext();
@@ -670,7 +670,7 @@ namespace Collage
 
 		
 		#endregion
-		#region GenerateAndSubmitImage
+		#region Fit-Rect
 		
 		public Rect ComputeFitRect(Rect bounds) {
 			double num;

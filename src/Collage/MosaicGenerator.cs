@@ -825,7 +825,7 @@ namespace Collage
                         {
                             CellsToFillSet[key] = true;
                             CellsToFill.Add(key);
-                        } //Add Black Hole Point
+                        }
                     }
                 }
             }

@@ -1159,8 +1159,8 @@ namespace Collage
                     {
                         placement = ImagePlacements[item.ImageName];
                     }
-                    // The cached copy at 1024 is tried first. The call with false and -1 is used
-                    // only when that returns null.
+                    // The picture is decoded from its file at 1024 first. The cached thumbnail is
+                    // used only when that returns null.
                     System.Windows.Media.Imaging.BitmapImage image = GetCachedImage(item.ImageName, true, 1024);
                     if (image == null)
                     {
