@@ -86,26 +86,26 @@ namespace Collage
             float den = 2 * sigma * sigma;
             // Starts above any expected entry so the first value always replaces it; it ends as
             // the smallest entry, which is a corner.
-            float min_num = 1000;
+            float minEntry = 1000;
 
             for (int i = -size / 2; i <= size / 2; i++)
             {
                 for (int j = -size / 2; j <= size / 2; j++)
                 {
                     kernel[size / 2 + i, size / 2 + j] = (1 / gaussianPeak) * (float)Math.Exp(-(i * i + j * j) / (den));
-                    if (kernel[size / 2 + i, size / 2 + j] < min_num)
+                    if (kernel[size / 2 + i, size / 2 + j] < minEntry)
                     {
-                        min_num = kernel[size / 2 + i, size / 2 + j];
+                        minEntry = kernel[size / 2 + i, size / 2 + j];
                     }
                 }
             }
 
             // convert to coefficient array and store it in gaussianKernel
-            int mulCoefficient = (int)(1 / min_num);
+            int mulCoefficient = (int)(1 / minEntry);
             int sumCoefficient = 0;
             // If the smallest entry is 1 or more, the factor above would be 0 or 1, so values are
             // only rounded instead. Size 3 with σ 1 takes this path, because its corner is 2.31.
-            if (min_num > 0 && min_num < 1)
+            if (minEntry > 0 && minEntry < 1)
             {
                 for (int i = -size / 2; i <= size / 2; i++)
                 {

@@ -193,11 +193,11 @@ namespace Collage
             Point point = this.GetZoomViewPoint(e);
             this.dragOrigin = this.dragEnd;
             this.dragEnd = point;
-            double num = this.dragEnd.X - this.dragOrigin.X;
-            double num2 = this.dragEnd.Y - this.dragOrigin.Y;
+            double dx = this.dragEnd.X - this.dragOrigin.X;
+            double dy = this.dragEnd.Y - this.dragOrigin.Y;
             if (this.viewportDrag == BinaryOption.Enabled)
             {
-                this.panOffset = new Point(this.panOffset.X + num / this.pictureBounds.Width, this.panOffset.Y + num2 / this.pictureBounds.Height);
+                this.panOffset = new Point(this.panOffset.X + dx / this.pictureBounds.Width, this.panOffset.Y + dy / this.pictureBounds.Height);
                 if (this.panOffset.X < this.normalizedViewport.Width / 2.0)
                 {
                     this.panOffset = new Point(this.normalizedViewport.Width / 2.0, this.panOffset.Y);

@@ -296,25 +296,25 @@ namespace Collage
 
         private void DownloadSetupProgressCallback(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
-            string[] array = new string[]
+            string[] units = new string[]
             {
                 "B",
                 "KB",
                 "MB",
                 "GB"
             };
-            double num = e.BytesReceived;
-            int num2 = 0;
-            while (num >= 1024.0)
+            double size = e.BytesReceived;
+            int unitIndex = 0;
+            while (size >= 1024.0)
             {
-                if (num2 + 1 >= array.Length)
+                if (unitIndex + 1 >= units.Length)
                 {
                     break;
                 }
-                num2++;
-                num /= 1024.0;
+                unitIndex++;
+                size /= 1024.0;
             }
-            string text = string.Format("{0:0.##} {1}", num, array[num2]);
+            string text = string.Format("{0:0.##} {1}", size, units[unitIndex]);
             this.downloadWindow.StatusLabel.Content = "Downloading Update... " + text + " downloaded.";
         }
 
@@ -325,7 +325,7 @@ namespace Collage
 
         private void DownloadSetupFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            bool flag = false;
+            bool failed = false;
             try
             {
                 if (!e.Cancelled && e.Error == null)
@@ -347,21 +347,21 @@ namespace Collage
                     }
                     else
                     {
-                        flag = true;
+                        failed = true;
                     }
                 }
                 else
                 {
-                    flag = true;
+                    failed = true;
                 }
             }
             catch (System.Exception ex)
             {
-                flag = true;
+                failed = true;
                 AppUtilities.Log("Exception in DownloadSetupFileCompleted");
                 AppUtilities.Log(ex.ToString());
             }
-            if (flag)
+            if (failed)
             {
                 this.downloadWindow.StatusLabel.Content = "Download Error... Try Again Later.";
             }

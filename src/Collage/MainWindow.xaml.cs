@@ -673,17 +673,17 @@ namespace Collage
 		#region Fit-Rect
 		
 		public Rect ComputeFitRect(Rect bounds) {
-			double num;
-			double num2;
+			double width;
+			double height;
 			
 			if ((double)document.Height / document.Width < bounds.Height / bounds.Width)  {
-				 num = bounds.Width;
-				 num2 = num * ( (this.document.Height*1.00000) / this.document.Width);
+				 width = bounds.Width;
+				 height = width * ( (this.document.Height*1.00000) / this.document.Width);
 			} else {
-				num2 = bounds.Height;
-				 num = num2 * ( (this.document.Width*1.00000) / this.document.Height);
+				height = bounds.Height;
+				 width = height * ( (this.document.Width*1.00000) / this.document.Height);
 			}
-			return new Rect(0.0, 0.0, num, num2);
+			return new Rect(0.0, 0.0, width, height);
 		}
 		#endregion
 	}

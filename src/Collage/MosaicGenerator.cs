@@ -654,13 +654,13 @@ namespace Collage
 
             backgroundWorker.ReportProgress(85);
             Dictionary<int, string> placedImages = new Dictionary<int, string>(GridRowCount * GridColumnCount); //intialize once
-            List<string> list2 = new List<string>();
-            foreach (string str in ImageNames)
+            List<string> names = new List<string>();
+            foreach (string name in ImageNames)
             {
-                list2.Add(str);
+                names.Add(name);
             }
 
-            List<string> list3 = AppUtilities.Shuffle<string>(list2);
+            List<string> shuffledNames = AppUtilities.Shuffle<string>(names);
             int totalFilled = 0;
             int index = 0;
             foreach (int key in CellsToFill)
@@ -670,20 +670,20 @@ namespace Collage
 
                 // index carries over between cells, so consecutive cells walk the shuffled list in
                 // order.
-                index %= list3.Count;
-                string str2 = list3[index];
+                index %= shuffledNames.Count;
+                string imageName = shuffledNames[index];
                 // This loop only ends because the neighbourhood CanPlaceImage checks holds fewer
-                // other cells than there are names in list3: 3n(n+1) for the hex shapes and
+                // other cells than there are names in shuffledNames: 3n(n+1) for the hex shapes and
                 // (2n+1)²-1 for Value3. With distinct names, at least one always passes.
-                while (!CanPlaceImage(str2, row, column, placedImages))
+                while (!CanPlaceImage(imageName, row, column, placedImages))
                 {
-                    index = (index + 1) % list3.Count;
-                    str2 = list3[index];
+                    index = (index + 1) % shuffledNames.Count;
+                    imageName = shuffledNames[index];
                 }
-                Cells[key] = new HexShapeFactory(str2);
+                Cells[key] = new HexShapeFactory(imageName);
 
-                placedImages[key] = str2;
-                index = (index + 1) % list3.Count;
+                placedImages[key] = imageName;
+                index = (index + 1) % shuffledNames.Count;
                 totalFilled++;
                 if (totalFilled % (1 * 10) == 0)
                 {
@@ -860,7 +860,7 @@ namespace Collage
             int row_5 = top + (height / 3);
             int row_6 = top + (2 * height / 3);
 
-            int pixelCount5050Total = 0,
+            int pixelCount = 0,
             surrounding5050Count01 = 0, surrounding5050Count10 = 0, surrounding5050Count11 = 0, surrounding5050Count00 = 0,
 
             surrounding53Count00 = 0, surrounding53Count01 = 0, surrounding53Count11 = 0, surrounding53Count10 = 0,
@@ -880,7 +880,7 @@ namespace Collage
                         // 255/256].
                         double r = pixels[offset + 2] / 256.0, g = pixels[offset + 1] / 256.0, b = pixels[offset + 0] / 256.0, a = pixels[offset + 3] / 256.0;
                         pictureSamplingInfo.Alpha += a; pictureSamplingInfo.R += r; pictureSamplingInfo.G += g; pictureSamplingInfo.B += b;
-                        pixelCount5050Total++;
+                        pixelCount++;
 
                         // R0 to R3 are quadrants: 0 is top-left, 1 is top-right, 2 is bottom-left
                         // and 3 is bottom-right. Pixels on the middle row or column go to the
@@ -954,12 +954,12 @@ namespace Collage
                     }
                 }
             }
-            if (pixelCount5050Total > 0)
+            if (pixelCount > 0)
             {
-                pictureSamplingInfo.Alpha = pictureSamplingInfo.Alpha / pixelCount5050Total;
-                pictureSamplingInfo.R = pictureSamplingInfo.R / pixelCount5050Total;
-                pictureSamplingInfo.G = pictureSamplingInfo.G / pixelCount5050Total;
-                pictureSamplingInfo.B = pictureSamplingInfo.B / pixelCount5050Total;
+                pictureSamplingInfo.Alpha = pictureSamplingInfo.Alpha / pixelCount;
+                pictureSamplingInfo.R = pictureSamplingInfo.R / pixelCount;
+                pictureSamplingInfo.G = pictureSamplingInfo.G / pixelCount;
+                pictureSamplingInfo.B = pictureSamplingInfo.B / pixelCount;
             }
             else { pictureSamplingInfo.Alpha = 1.0; pictureSamplingInfo.R = 1.0; pictureSamplingInfo.G = 1.0; pictureSamplingInfo.B = 1.0; }
             if (surrounding5050Count00 > 0)

@@ -516,33 +516,33 @@ namespace Collage
             }
             List<string> shuffled = AppUtilities.Shuffle(names);
             {
-                int cnt = 0;
-                int count = 0;
+                int placed = 0;
+                int nameIndex = 0;
                 foreach (int index in CellsToFill)
                 {
                     int row = GetRow(index);
                     int column = GetColumn(index);
-                    // count carries over from cell to cell and walks the shuffled list
+                    // nameIndex carries over from cell to cell and walks the shuffled list
                     // round-robin. The modulo keeps it in range.
-                    count = count % shuffled.Count;
-                    string imageName = shuffled[count];
+                    nameIndex = nameIndex % shuffled.Count;
+                    string imageName = shuffled[nameIndex];
                     // This search ends only if some picture is free. The window holds at most
                     // size*size-1 other cells, and GetRadiusForCount keeps size*size no larger
                     // than the picture count, so with distinct names at least one picture always
                     // passes.
                     while (!IsNeighborhoodFree(imageName, row, column, assigned, neighborhoodSize))
                     {
-                        count = (count + 1) % shuffled.Count;
-                        imageName = shuffled[count];
+                        nameIndex = (nameIndex + 1) % shuffled.Count;
+                        imageName = shuffled[nameIndex];
                     }
                     Cells[index] = new ImageItem(imageName);
                     assigned[index] = imageName;
                     // Step past the chosen picture so the next cell starts with the one after it.
-                    count = (count + 1) % shuffled.Count;
-                    cnt++;
-                    if (cnt % 10 == 0)
+                    nameIndex = (nameIndex + 1) % shuffled.Count;
+                    placed++;
+                    if (placed % 10 == 0)
                     {
-                        worker.ReportProgress(((int)(85 + 10.0 * ((1.0 * cnt) / CellsToFill.Count))));
+                        worker.ReportProgress(((int)(85 + 10.0 * ((1.0 * placed) / CellsToFill.Count))));
                     }
                 }
                 HashSet<string> usedNames = new HashSet<string>();

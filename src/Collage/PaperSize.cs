@@ -236,18 +236,18 @@ namespace Collage
                     double height = (double)dictionary["height"];
                     // Missing keys fall back to 300 dpi, pixel units, an empty name and
                     // OrientationMatters false.
-                    int num = 300;
+                    int resolution = 300;
                     if (dictionary.ContainsKey("resolution"))
                     {
                         // Stored integers come back as boxed long, so the long cast must come
                         // first; a value boxed as any other type throws InvalidCastException.
                         // Width and height are required and must be boxed doubles.
-                        num = (int)((long)dictionary["resolution"]);
+                        resolution = (int)((long)dictionary["resolution"]);
                     }
-                    string text = "";
+                    string name = "";
                     if (dictionary.ContainsKey("name"))
                     {
-                        text = (string)dictionary["name"];
+                        name = (string)dictionary["name"];
                     }
                     TriLevelMode unit = TriLevelMode.Value3;
                     if (dictionary.ContainsKey("unit"))
@@ -259,7 +259,7 @@ namespace Collage
                     {
                         orientationMatters = (bool)dictionary["orientationMatters"];
                     }
-                    arrayList.Add(new PaperSize(width, height, unit, num, orientationMatters, text)
+                    arrayList.Add(new PaperSize(width, height, unit, resolution, orientationMatters, name)
                     {
                         isUserDefined = true
                     });

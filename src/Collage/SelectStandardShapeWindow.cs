@@ -20,9 +20,9 @@ namespace Collage
 			AppUtilities.Log("exepath:" + location);
 			if (location != null && location.Trim().Length > 0)
 			{
-				string text = Directory.GetParent(location).FullName;
-				AppUtilities.Log("overallAppContainerDirectory:" + text);
-				string path = System.IO.Path.Combine(text, AppConstants.ShapesFolder);
+				string appFolder = Directory.GetParent(location).FullName;
+				AppUtilities.Log("overallAppContainerDirectory:" + appFolder);
+				string path = System.IO.Path.Combine(appFolder, AppConstants.ShapesFolder);
 				string[] files = Directory.GetFiles(path);
 				for (int i = 0; i < files.Length; i++)
 				{
