@@ -864,7 +864,7 @@ namespace Collage
                     dropShadowEffect.Direction = Math.Atan2(shadowY, shadowX) * 180 / Math.PI;
                     dropShadowEffect.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
 
-                    if (isFinalRender == true)
+                    if (isFinalRender)
                     {
                         dropShadowEffect.RenderingBias = RenderingBias.Quality;
                     }

@@ -42,7 +42,7 @@ namespace Collage
             // 1.5*size and rows step half a height, so cells one row apart fit together only when
             // they are also one column apart. Example: size 10, column 2 gives x = 35 plus the
             // offset, and the left corner sits at 30.
-            if (shape == default(FiveLevelMode))
+            if (shape == FiveLevelMode.Value0)
             {
                 double columnFactor = 0.5 + 1.5 * column;
                 double x = size * columnFactor + (width - columnsWidth) / 2.0;

@@ -326,7 +326,7 @@ namespace Collage
                         HexShapeFactory contentPoint = (HexShapeFactory)Cells[key];
                         if (contentPoint == null || contentPoint.IsEmpty()) { continue; }
                         Geometry geomFill = HexShapeFactory.CreateInsetGeometry(inset, secondInset, cellSize, cornerRadius, width, height, GridRowCount, GridColumnCount, row, column, Shape);
-                        if (geomFill.FillContains(point)) { return key; };
+                        if (geomFill.FillContains(point)) { return key; }
                     }
                 }
             }
@@ -450,7 +450,7 @@ namespace Collage
                             index++;
                             // This reports about 100 times per export. With 500 cells, a report
                             // goes out every 6th cell.
-                            if (backgroundWorker != null && isExport && index % (1 + (Cells.Count / (1 * 100))) == 0)
+                            if (backgroundWorker != null && isExport && index % (1 + (Cells.Count / 100)) == 0)
                             {
                                 backgroundWorker.ReportProgress((int) (progressStart + ((1.0 * index / Cells.Count) * progressRange)));
                             }
@@ -685,7 +685,7 @@ namespace Collage
                 placedImages[key] = imageName;
                 index = (index + 1) % shuffledNames.Count;
                 totalFilled++;
-                if (totalFilled % (1 * 10) == 0)
+                if (totalFilled % 10 == 0)
                 {
                     backgroundWorker.ReportProgress((int) (85 + ((1.0 * totalFilled / CellsToFill.Count) * 10)));
                 }
@@ -708,7 +708,7 @@ namespace Collage
 
             // The cell size is taken from the bitmap's own pixel size, so the vertices line up
             // with the sampled pixels whatever size is returned.
-            RenderTargetBitmap renderTargetBitmap = RenderPreviewBitmap(1 * 1024);
+            RenderTargetBitmap renderTargetBitmap = RenderPreviewBitmap(1024);
             byte[] pixelBuffer1 = AppUtilities.GetPixelBytes(renderTargetBitmap);
 
             double cellSize = GetCellSize(renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight);
@@ -1146,7 +1146,7 @@ namespace Collage
                     }
                     // The 1024-pixel cached copy is tried first, and the full image is used if it
                     // is unavailable.
-                    BitmapImage bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, true, 1 * 1024);
+                    BitmapImage bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, true, 1024);
                     if (bitmapImage == null) { bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, false, -1); }
                     cropDialog.Open(bitmapImage, GetCellAspectRatio(), value, true, GetPictureOrientation(), null);
                 }

@@ -622,9 +622,9 @@ namespace Collage
                             bool isInterior = true;
                             if (candidateFlags.ContainsKey(index))
                             {
-                                for (int columnOffset = -1; columnOffset < 1 + 1; columnOffset++)
+                                for (int columnOffset = -1; columnOffset <= 1; columnOffset++)
                                 {
-                                    for (int rowOffset = -1; rowOffset < 1 + 1; rowOffset++)
+                                    for (int rowOffset = -1; rowOffset <= 1; rowOffset++)
                                     {
                                         if (columnOffset != 0 || rowOffset != 0)
                                         {
