@@ -403,7 +403,7 @@ namespace Collage
                 MaskBitmap = null;
                 return;
             }
-            RenderTargetBitmap bitmap = CreateThumbnailBitmap();
+            RenderTargetBitmap bitmap = CreateWorkingBitmap();
             Rect rect = new Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight);
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext dc = visual.RenderOpen())
@@ -419,7 +419,7 @@ namespace Collage
                 mask[i + 3] = (byte)(255 - pixels[i + 3]);
             }
             BitmapSource maskSource = BitmapSource.Create(bitmap.PixelWidth, bitmap.PixelHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, PixelFormats.Pbgra32, null, mask, bitmap.PixelWidth * 4);
-            RenderTargetBitmap maskBitmap = CreateThumbnailBitmap();
+            RenderTargetBitmap maskBitmap = CreateWorkingBitmap();
             DrawingVisual maskVisual = new DrawingVisual();
             using (DrawingContext dc = maskVisual.RenderOpen())
             {
@@ -688,7 +688,7 @@ namespace Collage
         /// Empty bitmap with the document's aspect ratio and a long side of longSide pixels. The
         /// default is the working size that generation renders the shape at.
         /// </summary>
-        public RenderTargetBitmap CreateThumbnailBitmap(int longSide = 1024)
+        public RenderTargetBitmap CreateWorkingBitmap(int longSide = 1024)
         {
             if (Width > Height)
             {
@@ -702,7 +702,7 @@ namespace Collage
         /// </summary>
         public RenderTargetBitmap RenderPreviewBitmap(int size)
         {
-            RenderTargetBitmap bitmap = CreateThumbnailBitmap(size);
+            RenderTargetBitmap bitmap = CreateWorkingBitmap(size);
             DrawingVisual visual = new DrawingVisual();
             DrawMainImage(visual, bitmap.PixelWidth, bitmap.PixelHeight, 1.0, true);
             bitmap.Render(visual);

@@ -288,19 +288,19 @@ namespace Collage
 			catch (Exception)
 			{
 			}
-			string text = this.NameBox.Text.Trim();
+			string name = this.NameBox.Text.Trim();
 			// Names are capped at 25 characters and trimmed again, so the cut never leaves
 			// trailing spaces.
-			if (text.Length > 25)
+			if (name.Length > 25)
 			{
-				text = text.Substring(0, 25).Trim();
+				name = name.Substring(0, 25).Trim();
 			}
 			// ValidateInput has just confirmed that DPI parses.
 			int dpi = (int)double.Parse(this.DpiBox.Text.Trim());
 			TriLevelMode unit = this.currentUnit;
 			// The owner must be a MainWindow. Pictures are loaded, then the layout is applied,
 			// both with the same size.
-			PaperSize paperSize = new PaperSize(widthValue, heightValue, unit, dpi, true, text);
+			PaperSize paperSize = new PaperSize(widthValue, heightValue, unit, dpi, true, name);
 			((MainWindow)this.Owner).SaveCustomPaperSize(paperSize);
 			((MainWindow)this.Owner).ApplyPaperSize(paperSize);
 			base.DialogResult = new bool?(true);

@@ -587,7 +587,7 @@ namespace Collage
         /// scale button before the rotate button. Only when neither is hit does the press select,
         /// deselect or keep a tile.
         /// </summary>
-        public override void OnCanvasMouseDown(CollageRenderHost uiImage, Point pos, double width, double height, MouseButtonEventArgs e)
+        public override void OnCanvasMouseDown(CollageRenderHost renderHost, Point pos, double width, double height, MouseButtonEventArgs e)
         {
             this.IsPanning = true;
             this.CurrentDragMode = OrdinalPosition.Value15;
@@ -599,7 +599,7 @@ namespace Collage
                 if (rectangle.Contains(this.PressPoint))
                 {                    
                     this.CurrentDragMode = OrdinalPosition.Value12;
-                    uiImage.Cursor = Cursors.Hand;
+                    renderHost.Cursor = Cursors.Hand;
                 }
                 else
                 {
@@ -611,7 +611,7 @@ namespace Collage
                         // The tile's rotation at press time, in radians, is kept in PressRotation as the
                         // base that OnCanvasMouseMove adds the swept angle to.
                         this.PressRotation = cell.GetRotationRadians();
-                        uiImage.Cursor = Cursors.Hand;
+                        renderHost.Cursor = Cursors.Hand;
                     }
                 }
             }
@@ -642,7 +642,7 @@ namespace Collage
                             this.SelectedImagePos = hitCell;
 
                             this.PlaceToolButtons(width, height);
-                            uiImage.Cursor = Cursors.Hand;
+                            renderHost.Cursor = Cursors.Hand;
                         }
                     }
                 }
@@ -658,7 +658,7 @@ namespace Collage
             }
         }
 
-        public override void OnCanvasMouseMove(CollageRenderHost uiImage, Point pos, double width, double height)
+        public override void OnCanvasMouseMove(CollageRenderHost renderHost, Point pos, double width, double height)
         {
             this.IsPanning = true;
 
@@ -716,13 +716,13 @@ namespace Collage
         /// Buttons are re-placed at the tile's final position, since move and scale drags do not
         /// update them.
         /// </summary>
-        public override void OnCanvasMouseUp(CollageRenderHost uiImage, Point pos, double width, double height, System.Windows.Input.MouseButtonEventArgs e)
+        public override void OnCanvasMouseUp(CollageRenderHost renderHost, Point pos, double width, double height, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.IsPanning = false;
 
             if (this.SelectedImagePos >= 0)
             {                
-                uiImage.Cursor = Cursors.Arrow;
+                renderHost.Cursor = Cursors.Arrow;
 
                 this.PlaceToolButtons(width, height);                
             }

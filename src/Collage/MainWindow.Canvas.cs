@@ -90,7 +90,7 @@ namespace Collage
 		{
 			if (options != null && options.ContainsKey(AppConstants.CropNewShapeImageKey))
 			{
-				RenderTargetBitmap renderTargetBitmap = document.CreateThumbnailBitmap();
+				RenderTargetBitmap renderTargetBitmap = document.CreateWorkingBitmap();
 				System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
 				using (DrawingContext drawingContext = drawingVisual.RenderOpen())
 				{
@@ -123,7 +123,7 @@ namespace Collage
 			}
 			else if (options != null && options.ContainsKey(AppConstants.CropNewShapeImageKey))
 			{
-				RenderTargetBitmap renderTargetBitmap = document.CreateThumbnailBitmap();
+				RenderTargetBitmap renderTargetBitmap = document.CreateWorkingBitmap();
 				Rect cropRect = CollageBase.GetCropRect(sourceImage, new Rect(0.0, 0.0, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight), placement);
 				// The int casts truncate the crop rectangle, e.g. X 10.7 becomes 10. CroppedBitmap
 				// needs whole pixels inside the source.

@@ -191,10 +191,10 @@ namespace Collage
         private void DragZoomView(MouseEventArgs e)
         {
             Point point = this.GetZoomViewPoint(e);
-            this.dragOrigin = this.dragEnd;
-            this.dragEnd = point;
-            double dx = this.dragEnd.X - this.dragOrigin.X;
-            double dy = this.dragEnd.Y - this.dragOrigin.Y;
+            this.lastDragPoint = this.dragPoint;
+            this.dragPoint = point;
+            double dx = this.dragPoint.X - this.lastDragPoint.X;
+            double dy = this.dragPoint.Y - this.lastDragPoint.Y;
             if (this.viewportDrag == BinaryOption.Enabled)
             {
                 this.panOffset = new Point(this.panOffset.X + dx / this.pictureBounds.Width, this.panOffset.Y + dy / this.pictureBounds.Height);
@@ -235,8 +235,8 @@ namespace Collage
             this.viewportDrag = BinaryOption.Disabled;
             Point currentMousePosition = this.GetZoomViewPoint(e);
             this.dragStart = currentMousePosition;
-            this.dragOrigin = currentMousePosition;
-            this.dragEnd = currentMousePosition;
+            this.lastDragPoint = currentMousePosition;
+            this.dragPoint = currentMousePosition;
             Rect rectangle = new Rect(this.pictureBounds.Width * this.normalizedViewport.X, this.pictureBounds.Height * this.normalizedViewport.Y, this.pictureBounds.Width * this.normalizedViewport.Width, this.pictureBounds.Height * this.normalizedViewport.Height);
             if (AppUtilities.Inflate(rectangle, 4.0, 4.0).Contains(currentMousePosition))
             {
@@ -253,8 +253,8 @@ namespace Collage
         private void zoomView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             Point point = this.GetZoomViewPoint(e);
-            this.dragOrigin = this.dragEnd;
-            this.dragEnd = point;
+            this.lastDragPoint = this.dragPoint;
+            this.dragPoint = point;
             if (this.viewportDrag != BinaryOption.Disabled)
             {
                 this.overlayCanvas.Cursor = Cursors.Arrow;

@@ -110,7 +110,7 @@ namespace Collage
         private RenderTargetBitmap FitBitmapToCanvas(RenderTargetBitmap source)
         {
             RenderTargetBitmap renderTargetBitmap = CropToContent(source);
-            RenderTargetBitmap renderTargetBitmap2 = this.document.CreateThumbnailBitmap();
+            RenderTargetBitmap renderTargetBitmap2 = this.document.CreateWorkingBitmap();
             Rect rect = default(Rect);
             // If the content is narrower in aspect than the canvas, the height is fitted;
             // otherwise the width is. Example: 220x110 (2.0) into 300x300 (1.0) takes the else
@@ -138,7 +138,7 @@ namespace Collage
         } //region FitBitmapToCanvas
         public RenderTargetBitmap CreateWorkingBitmap()
         {
-            return this.document.CreateThumbnailBitmap();
+            return this.document.CreateWorkingBitmap();
         } //region CreateWorkingBitmap
         /// <summary>
         /// Encodes the bitmap as PNG in memory and passes the bytes and markDirty to
@@ -218,9 +218,9 @@ namespace Collage
         /// </summary>
         public RenderTargetBitmap RenderTextShape()
         {
-            RenderTargetBitmap tempBitmapRep = this.document.CreateThumbnailBitmap();
+            RenderTargetBitmap tempBitmapRep = this.document.CreateWorkingBitmap();
             if (this.ShapeText != null && this.ShapeText.Trim().Length > 0) {
-                tempBitmapRep = this.document.CreateThumbnailBitmap();
+                tempBitmapRep = this.document.CreateWorkingBitmap();
                 DrawingVisual visual = new DrawingVisual();
                 using (DrawingContext drawingContext = visual.RenderOpen()) {
                     drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, tempBitmapRep.PixelWidth, tempBitmapRep.PixelHeight)));
@@ -278,7 +278,7 @@ namespace Collage
             if (this.isUpdatingControls) { return; }
             // EditSourceBitmap is filled before the dialog opens. The shape image is
             // stretched to the full canvas, not aspect-fitted.
-            this.EditSourceBitmap = this.document.CreateThumbnailBitmap();
+            this.EditSourceBitmap = this.document.CreateWorkingBitmap();
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext drawingContext = visual.RenderOpen()) {
                 Geometry geometry = new RectangleGeometry(new Rect(0.0, 0.0, this.EditSourceBitmap.PixelWidth, this.EditSourceBitmap.PixelHeight));
@@ -312,7 +312,7 @@ namespace Collage
             if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length != 0) {
                 BitmapImage bitmapImage = AppUtilities.LoadBitmapImage(openFileDialog.FileName, false, 1000);
                 if (bitmapImage != null) {
-                    RenderTargetBitmap bmp = this.document.CreateThumbnailBitmap();
+                    RenderTargetBitmap bmp = this.document.CreateWorkingBitmap();
                     DrawingVisual visual = new DrawingVisual();
                     using (DrawingContext drawingContext = visual.RenderOpen()) {
                         drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), null, new RectangleGeometry(new Rect(0.0, 0.0, bmp.PixelWidth, bmp.PixelHeight)));
@@ -334,10 +334,10 @@ namespace Collage
 
                     CropDialog cropWindow = new CropDialog();
                     cropWindow.Owner = this;
-                    Dictionary<string, object> Parameters = new Dictionary<string, object>();
-                    Parameters.Add(AppConstants.CropNewShapeImageKey, AppConstants.CropNewShapeImageKey);
+                    Dictionary<string, object> parameters = new Dictionary<string, object>();
+                    parameters.Add(AppConstants.CropNewShapeImageKey, AppConstants.CropNewShapeImageKey);
                     // The crop dialog gets the document's width-to-height ratio.
-                    cropWindow.Open(bmp, ((double)this.document.Width / this.document.Height), null, true, IndexOffset.ValueMinus1, Parameters);
+                    cropWindow.Open(bmp, ((double)this.document.Width / this.document.Height), null, true, IndexOffset.ValueMinus1, parameters);
                 }
             }
         } //region selectPictureAsShapeStart
@@ -409,12 +409,12 @@ namespace Collage
             if (this.PaperSizeBox.SelectedIndex < 0) { return; }
             // paperSizes is indexed by the combo box selection, so its order must match the box's
             // items.
-            PaperSize collageProfile = (PaperSize)this.paperSizes[this.PaperSizeBox.SelectedIndex];
-            if (collageProfile.IsCustomSize) {
+            PaperSize paperSize = (PaperSize)this.paperSizes[this.PaperSizeBox.SelectedIndex];
+            if (paperSize.IsCustomSize) {
                 this.OpenCustomSizeDialog();
             }
             else {
-                this.ApplyPaperSize(collageProfile);
+                this.ApplyPaperSize(paperSize);
             }
         } //region changeCollageSize
 

@@ -10,8 +10,8 @@ namespace Collage
         private System.Windows.Rect normalizedViewport;
         private BinaryOption viewportDrag;
         private System.Windows.Point dragStart;
-        private System.Windows.Point dragEnd;
-        private System.Windows.Point dragOrigin;
+        private System.Windows.Point dragPoint;
+        private System.Windows.Point lastDragPoint;
         private System.Windows.Rect pictureBounds;
         public string ShapeText;
         public string FontFamilyName;

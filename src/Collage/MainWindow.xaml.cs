@@ -505,7 +505,7 @@ namespace Collage
 				MessageBox.Show (this, "Please select a Shape.", "No Shape", MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
-			RenderTargetBitmap rendered = document.CreateThumbnailBitmap();
+			RenderTargetBitmap rendered = document.CreateWorkingBitmap();
 			
 			DrawingVisual drawingVisual = new DrawingVisual();
 			using (DrawingContext context2 = drawingVisual.RenderOpen()) {
@@ -519,7 +519,7 @@ namespace Collage
 			byte[] itemSourceBytes = AppUtilities.GetPixelBytes (rendered);
 			int itemSourceBytesStride = rendered.PixelWidth*4;
 			
-			RenderTargetBitmap rtc = document.CreateThumbnailBitmap();
+			RenderTargetBitmap rtc = document.CreateWorkingBitmap();
 			DrawingVisual inverted = new DrawingVisual();
 			using (DrawingContext busyDc = inverted.RenderOpen()) {
 			

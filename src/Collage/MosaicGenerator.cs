@@ -323,8 +323,8 @@ namespace Collage
                         if (!IsGridCell(row, column)) { continue; }
                         int key = GetCellKey(row, column);
                         if (!Cells.ContainsKey(key)) { continue; }
-                        HexShapeFactory contentPoint = (HexShapeFactory)Cells[key];
-                        if (contentPoint == null || contentPoint.IsEmpty()) { continue; }
+                        HexShapeFactory cell = (HexShapeFactory)Cells[key];
+                        if (cell == null || cell.IsEmpty()) { continue; }
                         Geometry geomFill = HexShapeFactory.CreateInsetGeometry(inset, secondInset, cellSize, cornerRadius, width, height, GridRowCount, GridColumnCount, row, column, Shape);
                         if (geomFill.FillContains(point)) { return key; }
                     }
@@ -498,18 +498,18 @@ namespace Collage
 
             if (SelectedImagePos >= 0 && !isExport) //Render Selected Point
             {
-                HexShapeFactory hexPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (IsPanning && CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10 && !hexPoint.IsEmpty())
+                HexShapeFactory selectedCell = (HexShapeFactory)Cells[SelectedImagePos];
+                if (IsPanning && CurrentDragMode != OrdinalPosition.Value9 && CurrentDragMode != OrdinalPosition.Value10 && !selectedCell.IsEmpty())
                 {
                     // The dragged copy follows the pointer by the offset from the press point, and
                     // uses r2 from the draw loop.
                     Rect dragRect = new Rect(selectedRect.X + (LastPoint.X - PressPoint.X), selectedRect.Y + (LastPoint.Y - PressPoint.Y), selectedRect.Width, selectedRect.Height);
                     ImagePlacement placement = null;
-                    if (ImagePlacements.ContainsKey(hexPoint.ImageName))
+                    if (ImagePlacements.ContainsKey(selectedCell.ImageName))
                     {
-                        placement = ImagePlacements[hexPoint.ImageName];
+                        placement = ImagePlacements[selectedCell.ImageName];
                     }
-                    DrawImageOnVisualTop(containerVisual, hexPoint.ImageName, isExport, false, dragRect, placement, 0.7);
+                    DrawImageOnVisualTop(containerVisual, selectedCell.ImageName, isExport, false, dragRect, placement, 0.7);
                 }
             }
         }
@@ -1081,12 +1081,12 @@ namespace Collage
                         }
                     }
 
-                    CellBase mosaicContentPoint = Cells[hitKey];
+                    CellBase cell = Cells[hitKey];
                     ClearSelectedItem();
                     SelectedImagePos = hitKey;
 
                     // A black-hole cell can be selected but gets no redraw or hand cursor.
-                    if (!mosaicContentPoint.IsEmpty())
+                    if (!cell.IsEmpty())
                     {
                         PlaceToolButtons(width, height);
                         renderHost.Cursor = Cursors.Hand;
@@ -1111,14 +1111,14 @@ namespace Collage
                     int target = HitTestCell(position, width, height);
                     if (target >= 0 && SelectedImagePos != target)
                     {
-                        HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                        if (!mosaicContentPoint.IsEmpty())
+                        HexShapeFactory draggedCell = (HexShapeFactory)Cells[SelectedImagePos];
+                        if (!draggedCell.IsEmpty())
                         {
-                            HexShapeFactory mosaicContentPoint2 = (HexShapeFactory)Cells[target];
+                            HexShapeFactory targetCell = (HexShapeFactory)Cells[target];
                             // Only the contents of the two cells swap. The selection follows the
                             // moved picture, and the target may be a black hole.
-                            Cells[target] = mosaicContentPoint;
-                            Cells[SelectedImagePos] = mosaicContentPoint2;
+                            Cells[target] = draggedCell;
+                            Cells[SelectedImagePos] = targetCell;
                             SelectedImagePos = target;
                         }
                     }
@@ -1134,20 +1134,20 @@ namespace Collage
         {
             if (SelectedImagePos >= 0)
             {
-                HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (!mosaicContentPoint.IsEmpty())
+                HexShapeFactory item = (HexShapeFactory)Cells[SelectedImagePos];
+                if (!item.IsEmpty())
                 {
                     CropDialog cropDialog = new CropDialog();
                     cropDialog.Owner = (Window)OwnerHost;
                     ImagePlacement value = null;
-                    if (ImagePlacements.ContainsKey(mosaicContentPoint.ImageName))
+                    if (ImagePlacements.ContainsKey(item.ImageName))
                     {
-                        value = ImagePlacements[mosaicContentPoint.ImageName];
+                        value = ImagePlacements[item.ImageName];
                     }
                     // The 1024-pixel cached copy is tried first, and the full image is used if it
                     // is unavailable.
-                    BitmapImage bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, true, 1024);
-                    if (bitmapImage == null) { bitmapImage = GetCachedImage(mosaicContentPoint.ImageName, false, -1); }
+                    BitmapImage bitmapImage = GetCachedImage(item.ImageName, true, 1024);
+                    if (bitmapImage == null) { bitmapImage = GetCachedImage(item.ImageName, false, -1); }
                     cropDialog.Open(bitmapImage, GetCellAspectRatio(), value, true, GetPictureOrientation(), null);
                 }
             }
@@ -1157,12 +1157,12 @@ namespace Collage
         {
             if (SelectedImagePos >= 0)
             {
-                HexShapeFactory mosaicContentPoint = (HexShapeFactory)Cells[SelectedImagePos];
-                if (!mosaicContentPoint.IsEmpty())
+                HexShapeFactory item = (HexShapeFactory)Cells[SelectedImagePos];
+                if (!item.IsEmpty())
                 {
                     // Placement is keyed by picture name, so every cell showing that picture takes
                     // the same crop.
-                    ImagePlacements[mosaicContentPoint.ImageName] = placement;
+                    ImagePlacements[item.ImageName] = placement;
                 }
             }
         }
