@@ -698,24 +698,24 @@ namespace Collage
 
             internal void LoadCachedImages(object sender, DoWorkEventArgs e)
             {
-                int num = 0;
+                int loadedCount = 0;
                 for (int i = 0; i < this.Items.Count; i++)
                 {
-                    string text = (string)this.Items[i];
-                    BitmapImage bitmapImage = this.Host.LoadThumbnailIfNew(text);
+                    string path = (string)this.Items[i];
+                    BitmapImage bitmapImage = this.Host.LoadThumbnailIfNew(path);
                     if (bitmapImage != null)
                     {
-                        num++;
-                        this.Document.ImageCache[text] = bitmapImage;
+                        loadedCount++;
+                        this.Document.ImageCache[path] = bitmapImage;
                     }
                     else
                     {
                         this.FailedIndexes.Add(i);
-                        this.FailedPaths.Add(text);
+                        this.FailedPaths.Add(path);
                     }
-                    if (num > 0)
+                    if (loadedCount > 0)
                     {
-                        this.Worker.ReportProgress(num);
+                        this.Worker.ReportProgress(loadedCount);
                     }
                 }
             }

@@ -213,7 +213,7 @@ namespace Collage
             textShapeWindow.ShowDialog();
         } //region selectTextShapeStart
         /// <summary>
-        /// With no text, returns the blank thumbnail bitmap as created. Otherwise draws the text in
+        /// With no text, returns the blank working bitmap as created. Otherwise draws the text in
         /// black on white, scaled to nearly fill the canvas, then crops and refits it.
         /// </summary>
         public RenderTargetBitmap RenderTextShape()

@@ -147,26 +147,26 @@ namespace Collage
 			internal void OnSaveDoWork(object sender, DoWorkEventArgs e)
 			{
 				AppUtilities.ReleaseMemory();
-				string text = Main.GetExportFilterName(SavePath);
+				string saveType = Main.GetExportFilterName(SavePath);
 				Dictionary<string, object> dictionary = new Dictionary<string, object>();
-				dictionary["saveType"] = text;
-				bool flag = false;
+				dictionary["saveType"] = saveType;
+				bool saveSuccess = false;
 				// Only the design format is written here; any other filter name leaves saveSuccess
 				// false.
-				if (text.Equals(AppConstants.DesignFilterLabel))
+				if (saveType.Equals(AppConstants.DesignFilterLabel))
 				{
 					try
 					{
 						File.WriteAllBytes(SavePath, Main.SerializeCollage());
-						flag = true;
+						saveSuccess = true;
 					}
 					catch (Exception)
 					{
-						flag = false;
+						saveSuccess = false;
 					}
 				}
 				// OnSaveCompleted reads these keys back, so the names must match on both sides.
-				dictionary["saveSuccess"] = flag;
+				dictionary["saveSuccess"] = saveSuccess;
 				dictionary["filename"] = SavePath;
 				e.Result = dictionary;
 			}
@@ -229,10 +229,10 @@ namespace Collage
 			{
 				AppUtilities.ReleaseMemory();
 				string extension = Path.GetExtension(ExportPath).ToLower();
-				string text = Main.GetExportFilterName(ExportPath);
+				string saveType = Main.GetExportFilterName(ExportPath);
 				// With no extension the path is left unchanged, and only the local extension value
 				// is set to ".jpg".
-				if (text.Equals(AppConstants.JpegFilterLabel) && !extension.Equals(".jpg"))
+				if (saveType.Equals(AppConstants.JpegFilterLabel) && !extension.Equals(".jpg"))
 				{
 					if (extension != null && extension.Length > 0)
 					{
@@ -241,16 +241,16 @@ namespace Collage
 					extension = ".jpg";
 				}
 				Dictionary<string, object> dictionary = new Dictionary<string, object>();
-				dictionary["saveType"] = text;
+				dictionary["saveType"] = saveType;
 				dictionary["toPrint"] = ToPrint;
-				bool flag = false;
+				bool saveSuccess = false;
 				try
 				{
 					// Above 104,857,600 pixels (100 × 1024 × 1024), JPEG is encoded in pieces. For
 					// example, 10240 × 10240 is exactly that limit and still renders in one piece.
-					if (Main.document.Width * Main.document.Height > 104857600 && text.Equals(AppConstants.JpegFilterLabel))
+					if (Main.document.Width * Main.document.Height > 104857600 && saveType.Equals(AppConstants.JpegFilterLabel))
 					{
-						flag = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Quality, worker);
+						saveSuccess = Main.EncodeJpegInFragments(Main.document.Width, Main.document.Height, Main.document.Resolution, ExportPath, Quality, worker);
 					}
 					else
 					{
@@ -258,22 +258,22 @@ namespace Collage
 						// Freezing lets the bitmap be read outside the thread that created it,
 						// such as by the encoder.
 						renderTargetBitmap.Freeze();
-						BitmapEncoder bitmapEncoder = Main.BuildEncoder(renderTargetBitmap, Quality, text, true);
+						BitmapEncoder bitmapEncoder = Main.BuildEncoder(renderTargetBitmap, Quality, saveType, true);
 						// FileMode.Create overwrites any existing file at the path.
 						using (FileStream stream = new FileStream(ExportPath, FileMode.Create))
 						{
 							bitmapEncoder.Save(stream);
 						}
-						flag = true;
+						saveSuccess = true;
 					}
 				}
 				catch (Exception ex)
 				{
 					// Any failure is recorded as text and reported as an unsuccessful save.
 					Main.lastErrorDetail = ex.ToString();
-					flag = false;
+					saveSuccess = false;
 				}
-				dictionary["saveSuccess"] = flag;
+				dictionary["saveSuccess"] = saveSuccess;
 				dictionary["filename"] = ExportPath;
 				e.Result = dictionary;
 			}

@@ -448,10 +448,10 @@ namespace Collage
 
         private System.Windows.Media.Imaging.RenderTargetBitmap RenderTile(int width, int height, int top, int tileHeight, System.ComponentModel.BackgroundWorker worker, double progressStart, double progressRange)
         {
-            int num = tileHeight;
+            int drawnHeight = tileHeight;
             if (top + tileHeight > height)
             {
-                num = height - top;
+                drawnHeight = height - top;
             }
             System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
             drawingVisual.Transform = new System.Windows.Media.TranslateTransform
@@ -459,8 +459,8 @@ namespace Collage
                 X = 0.0,
                 Y = -(double)top
             };
-            this.document.DrawCollage(drawingVisual, width, height, top, num, true, worker, progressStart, progressRange);
-            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, num, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, System.Windows.Media.PixelFormats.Pbgra32);
+            this.document.DrawCollage(drawingVisual, width, height, top, drawnHeight, true, worker, progressStart, progressRange);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(width, drawnHeight, AppConstants.NinetySixDpi, AppConstants.NinetySixDpi, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap.Render(drawingVisual);
             return renderTargetBitmap;
         }
